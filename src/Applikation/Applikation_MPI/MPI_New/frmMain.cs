@@ -1,0 +1,687 @@
+using System;
+using System.Windows.Forms;
+using System.Collections.Generic;
+using System.IO.Ports;
+using System.Diagnostics;
+using System.Linq;
+using System.Data;
+using Microsoft.Win32;
+using NamespaceUserCtrlTreeView;
+using System.Collections;
+using MPI.Properties;
+
+using System.Dynamic;
+
+namespace MPI
+{
+    public partial class mdiMPI
+    {
+        #region //Methoden
+        private void fillData(object sender, CMatrix.ClassTransfer.ClassParameterCoding_ParameterData classParameterCoding_Frame)
+        {
+            try
+            {
+                bool IsTreeViewFocusSet = treeViewNew.Focused;
+                bool IsFillData = m_classSimulatorFlag.IsFillData;
+                List<object> listDebug = new List<object>();
+
+                ClassLogFile.WriteFunctionData("fillData()- >editPrmStatus", m_editPrmStatus.ToString());
+
+                if (IsFillData)
+                {
+                    listDebug.Add("fillData() Sender: " + sender.ToString());
+                    listDebug.Add("fillData().ParameterCoding");
+                }
+
+                if (treeViewNew.IsNodeLevel3 == false)
+                {
+                    m_classTrace1.Add("fillData-55a", treeViewNew.GetSelectLevel().ToString());
+                    if (treeViewNew.Tag != null)
+                    {
+                        m_classTrace1.Add("fillData-55b", treeViewNew.Tag.ToString());
+                    }
+
+                    m_classTrace1.Add("fillData-55c", classParameterCoding_Frame.ToString());
+                    m_classTrace1.Add1("fillData-55c", classParameterCoding_Frame.ToString());
+
+                    reset("fillData()", EnumUserControl.Parameter);
+                    SetEditModeSperre(sender != null ? sender.ToString() : "fillData(30)", true);
+                    return;
+                }
+                else
+                {
+                    if (treeViewNew.SelectedNode != null &&
+                        treeViewNew.SelectedNode.Text.IndexOf(mdiMPI.cnstrParenthesis) == -1 &&
+                        treeViewNew.SelectedNode.Text != mdiMPI.cnstrAdd &&
+                        treeViewNew.SelectedNode.Text != mdiMPI.cnstrSub1)
+                    {
+                        var obj = treeViewNew.GetSelectedNode_Tag();
+
+                        if (obj is UserControlTreeView.StructParameterNodes)
+                        {
+                            UserControlTreeView.StructParameterNodes structParameterNodes_CurrentTag = (UserControlTreeView.StructParameterNodes)obj;
+
+                            m_objTest.Add("vor der Verarbeitung (1)");
+                            m_objTest.Add(classParameterCoding_Frame.HashCode);
+
+                            if (m_cMatrix.m_classPM.GetData(classParameterCoding_Frame.M_structNodeParameterNum, out var classParameterProfile_Frame))
+                            {
+                                if (classParameterProfile_Frame.M_structNodeParameterNum.CompareTo(structParameterNodes_CurrentTag.M_structNodeParameterNum) == 0)
+                                {
+                                    if (classParameterProfile_Frame.M_structNodeValueNum.CompareTo(structParameterNodes_CurrentTag.M_structNodeValueNum) == 0)
+                                    {
+                                        var structParameterNodes = new
+                                        {
+                                            classParameterProfile_Frame.M_structNodeParameterNum,
+                                            classParameterProfile_Frame.M_structNodeValueNum,
+                                            bUserLevel = classParameterProfile_Frame.M_structAccessID.Check(m_enModusLevel),
+                                            strParameterName = classParameterProfile_Frame.M_strParameterName,
+                                            strValueText = classParameterCoding_Frame.M_strValueText,
+                                            strUnitName = classParameterProfile_Frame.M_strUnitName,
+                                            bEditModeAvilable = classParameterProfile_Frame.M_structAccessID.IsEditable && classParameterProfile_Frame.M_structAccessID.IsSetable,
+                                            uPRM_MAG = classParameterCoding_Frame.M_uParMag,
+                                            uPRM_DATA = classParameterCoding_Frame.M_uParData,
+                                            uSliderValue1 = classParameterCoding_Frame.M_uParData,
+                                            uSliderMin1 = classParameterProfile_Frame.M_PLBoarder,
+                                            uSliderMax1 = classParameterProfile_Frame.M_PUBoarder,
+                                            bShowDataDetails = Convert.ToBoolean((ushort)classParameterProfile_Frame.M_enAccessFormatID & 0x0C),
+                                            bEditable = classParameterProfile_Frame.M_structAccessID.IsEditable,
+                                            bEditModusActive = classParameterCoding_Frame.IsEditModusActive,
+                                            classDP = classParameterProfile_Frame.M_classDP,
+                                            classUnitRangeBase = classParameterProfile_Frame.M_classUnitRangeBase,
+                                            bSaveButton = classParameterProfile_Frame.M_structAccessID.IsEditable,
+                                            IsTextList = classParameterProfile_Frame.M_enDataTyp == CMatrix.ClassTransfer.ClassParameterProfile.EnumDataTyp.TextList,
+                                            IsCalculated = classParameterProfile_Frame.IsCalculated,
+                                            classParameterProfile_Frame.M_enDataTyp
+                                        };
+
+                                        if (IsFillData)
+                                        {
+                                            listDebug.Add(classParameterProfile_Frame.M_enIdentifierID);
+                                            listDebug.Add(classParameterProfile_Frame.M_enAccessFormatID);
+                                            listDebug.Add(classParameterProfile_Frame.M_structAccessID.M_enAccess);
+                                            listDebug.Add(string.Format("FormatID: 0x{0:X2}", classParameterProfile_Frame.M_structFormatID, classParameterProfile_Frame.M_structAccessID.M_enAccess));
+                                            listDebug.Add(structParameterNodes);
+                                            listDebug.Add("--- structParameterNodes_CurrentTag ---");
+                                            listDebug.Add(structParameterNodes_CurrentTag);
+                                            listDebug.Add("--- classParameterCoding_Frame ---");
+                                            listDebug.Add(classParameterCoding_Frame);
+                                            listDebug.Add("--- classParameterProfile_Frame ---");
+                                            listDebug.Add(classParameterProfile_Frame);
+                                        }
+
+                                        if (structParameterNodes.bUserLevel == false)
+                                        {
+                                            SetEditModeSperre(sender != null ? sender.ToString() : "->fillData(20)", true);
+                                            userControlParameter1.Clear("fillData()->UserLevel (wrong)");
+                                        }
+                                        else
+                                        {
+                                            UserControlParameter.EnumButtonEnabled3 enButtonEnabled3 = 0;
+
+                                            StructShowData structShowData_CurentData = default;
+                                            StructShowData structShowData_Min = new StructShowData(structParameterNodes.uSliderMin1, structParameterNodes.strUnitName);
+                                            StructShowData structShowData_Max = new StructShowData(structParameterNodes.uSliderMax1, structParameterNodes.strUnitName);
+
+                                            if (structParameterNodes.bEditModeAvilable == true)
+                                            {
+                                                if (structParameterNodes.bEditModusActive == true)
+                                                {
+                                                    SetEditModeSperre("fillData1", false);
+
+                                                    enButtonEnabled3 |= UserControlParameter.EnumButtonEnabled3.Cancel;
+                                                    enButtonEnabled3 |= UserControlParameter.EnumButtonEnabled3.Back;
+                                                    enButtonEnabled3 |= UserControlParameter.EnumButtonEnabled3.Increase;
+                                                    enButtonEnabled3 |= UserControlParameter.EnumButtonEnabled3.Decrease;
+
+                                                    if (classParameterProfile_Frame.M_structAccessID.IsPushSet)
+                                                    {
+                                                        enButtonEnabled3 |= UserControlParameter.EnumButtonEnabled3.Rapid;
+                                                    }
+                                                    if (classParameterProfile_Frame.M_structAccessID.IsSetable)
+                                                    {
+                                                        enButtonEnabled3 |= UserControlParameter.EnumButtonEnabled3.Default;
+                                                    }
+                                                }
+                                                else
+                                                {
+                                                    enButtonEnabled3 |= UserControlParameter.EnumButtonEnabled3.Edit;
+                                                }
+                                            }
+
+                                            uint uPRM_MAG = structParameterNodes.uPRM_MAG;
+                                            uint uPRM_DATA = structParameterNodes.uPRM_DATA;
+
+                                            if (userControlParameter1.M_enLastButton == UserControlParameter.EnumLastButton.ButtonSelectDefault ||
+                                                userControlParameter1.M_enLastButton == UserControlParameter.EnumLastButton.ButtonSelectSource)
+                                            {
+                                                m_uEditTimeOut_PrmData = uPRM_DATA;
+                                                Console.WriteLine("fillData(1) {0}; {1};", m_uEditTimeOut_PrmData, uPRM_DATA);
+                                            }
+
+                                            UserControlParameter.EnumSliderDataType enSliderDataType = UserControlParameter.EnumSliderDataType.PrnData;
+                                            int nMinValue = Convert.ToInt32(structParameterNodes.uSliderMin1);
+                                            int nMaxValue = Convert.ToInt32(structParameterNodes.uSliderMax1);
+                                            int nSliderValue = Convert.ToInt32(structParameterNodes.uSliderValue1);
+                                            int nTicks = 1;
+
+                                            if ((enButtonEnabled3 & UserControlParameter.EnumButtonEnabled3.Edit) > 0)
+                                            {
+                                                structShowData_Max = default;
+                                                structShowData_Min = default;
+                                            }
+
+                                            if (structParameterNodes.IsTextList)
+                                            {
+                                                if (IsFillData)
+                                                {
+                                                    m_objTest.Add("vor der Verarbeitung (3)");
+                                                    m_objTest.Add(classParameterCoding_Frame.HashCode);
+                                                    m_objTest.Add(structParameterNodes.strValueText + " <<" + structParameterNodes.strUnitName + ">>");
+                                                }
+
+                                                structShowData_CurentData = new StructShowData(structParameterNodes.strValueText, structParameterNodes.strUnitName);
+                                                structShowData_Max = default;
+                                                structShowData_Min = default;
+                                            }
+                                            else
+                                            {
+                                                bool bWriteable = structParameterNodes.bEditable;
+
+                                                var classDP_Unit = structParameterNodes.classDP;
+                                                ClassUnitRangeBase classUnitRangeBase = structParameterNodes.classUnitRangeBase;
+                                                string strUnitName = structParameterNodes.strUnitName;
+
+                                                strUnitName.IndexOf(mdiMPI.cnstrChangeUnit);
+
+                                                if (m_cMatrix.ChangeCalculatedUnit(classParameterCoding_Frame, ref strUnitName, ref classDP_Unit, ref classUnitRangeBase) == true)
+                                                {
+                                                    Console.WriteLine(classDP_Unit.M_uStep);
+                                                }
+
+                                                classDP_Unit.GetUnitString();
+
+                                                ClassGlobalFunction.CalculateValuePrmDataToDisplay(classDP_Unit, uPRM_MAG, classUnitRangeBase, out structShowData_CurentData, strUnitName);
+                                                ClassGlobalFunction.CalculateValuePrmDataToDisplay(classDP_Unit, structParameterNodes.uSliderMax1, classUnitRangeBase, out structShowData_Max, strUnitName);
+                                                ClassGlobalFunction.CalculateValuePrmDataToDisplay(classDP_Unit, structParameterNodes.uSliderMin1, classUnitRangeBase, out structShowData_Min, strUnitName);
+
+                                                double factorPow = classDP_Unit.ConvertPow();
+
+                                                var StructFormatID = classParameterProfile_Frame.M_structFormatID;
+                                                if (StructFormatID.IsNumberList)
+                                                {
+                                                    double valData = Convert.ToDouble(uPRM_DATA);
+                                                    double valMax = Convert.ToDouble(structParameterNodes.uSliderMax1);
+                                                    double valMin = Convert.ToDouble(structParameterNodes.uSliderMin1);
+
+                                                    nMinValue = Convert.ToInt32(valMin);
+                                                    nMaxValue = Convert.ToInt32(valMax);
+                                                    nSliderValue = Convert.ToInt32(valData);
+                                                    structShowData_Max = new StructShowData(structParameterNodes.uSliderMax1, "");
+                                                    structShowData_Min = new StructShowData(structParameterNodes.uSliderMin1, "");
+                                                }
+                                                else
+                                                {
+                                                    double valData = ClassGlobalFunction.CalculateValuePrmDataToDisplay(classDP_Unit, uPRM_MAG, classUnitRangeBase);
+                                                    double valMax = ClassGlobalFunction.CalculateValuePrmDataToDisplay(classDP_Unit, structParameterNodes.uSliderMax1, classUnitRangeBase);
+                                                    double valMin = ClassGlobalFunction.CalculateValuePrmDataToDisplay(classDP_Unit, structParameterNodes.uSliderMin1, classUnitRangeBase);
+
+                                                    nMinValue = Convert.ToInt32(valMin * factorPow);
+                                                    nMaxValue = Convert.ToInt32(valMax * factorPow);
+                                                    nSliderValue = Convert.ToInt32(valData * factorPow);
+                                                }
+
+
+                                                enSliderDataType = UserControlParameter.EnumSliderDataType.ShowData;
+
+                                                var StructFormatID1 = classParameterProfile_Frame.M_structFormatID;
+                                                nTicks = StructFormatID1.IsNumberList ? 1 : classDP_Unit.M_uStep;
+
+
+                                                uint nValue = Convert.ToUInt32(classDP_Unit.M_uStep);
+                                                if (nValue >= 1)
+                                                {
+                                                    nTicks = (int)nValue;
+                                                }
+
+
+
+                                                enButtonEnabled3 |= UserControlParameter.EnumButtonEnabled3.LblMinMax;
+
+                                                if (structParameterNodes.M_enDataTyp == CMatrix.ClassTransfer.ClassParameterProfile.EnumDataTyp.NumList)
+                                                {
+                                                    structShowData_Max = default;
+                                                    structShowData_Min = default;
+                                                }
+                                                else
+                                                {
+                                                    enButtonEnabled3 |= UserControlParameter.EnumButtonEnabled3.txtBxEditSlider_Enable;
+                                                    enButtonEnabled3 |= UserControlParameter.EnumButtonEnabled3.Slider_Enable;
+                                                }
+                                            }
+
+                                            if (ClassChangeUnitVNN.IsChangeUnitVNN(structShowData_CurentData.M_strUnit))
+                                            {
+
+                                                if (ClassChangeUnitVNN.ChangeUnitVNN(m_cMatrix, classParameterCoding_Frame, ref structShowData_CurentData, false))
+                                                {
+                                                    if (structParameterNodes.M_enDataTyp != CMatrix.ClassTransfer.ClassParameterProfile.EnumDataTyp.NumList)
+                                                    {
+                                                        var strUnit = "";
+                                                        structShowData_Max = new StructShowData(structShowData_Max.M_objData, strUnit);
+                                                        structShowData_Min = new StructShowData(structShowData_Min.M_objData, strUnit);
+                                                    }
+                                                }
+                                            }
+
+                                            if (IsFillData)
+                                            {
+                                                listDebug.Add(string.Format("ParameterValue: <<{0}>>", structShowData_CurentData));
+                                                listDebug.Add("ShowPrmData_new(......)");
+                                                listDebug.Add("-------------------");
+                                            }
+
+                                            if (structParameterNodes.uPRM_DATA >= structParameterNodes.uSliderMax1)
+                                            {
+                                                enButtonEnabled3 &= ~UserControlParameter.EnumButtonEnabled3.Increase;
+                                            }
+
+                                            if (structParameterNodes.uPRM_DATA <= structParameterNodes.uSliderMin1)
+                                            {
+                                                enButtonEnabled3 &= ~UserControlParameter.EnumButtonEnabled3.Decrease;
+                                            }
+
+                                            m_strPrnDataInfo = string.Format("{0}. fillData(2): {1}; {2}; {3}; {4}; {5};", DateTime.Now.Millisecond, m_uEditTimeOut_PrmData, nMinValue, nMaxValue, nTicks, nSliderValue);
+
+                                            userControlParameter1.SuspendLayout();
+                                            userControlParameter1.Tag = classParameterCoding_Frame;
+
+                                            userControlParameter1.M_strParameterMax = structShowData_Max.ToString();
+                                            userControlParameter1.M_strParameterMin = structShowData_Min.ToString();
+                                            userControlParameter1.M_strParameterName = classParameterProfile_Frame.M_strParameterName;
+                                            userControlParameter1.M_strParameterCurrentValue = structShowData_CurentData.ToString();
+                                            userControlParameter1.M_enParameterCurrentValue_TextAlign = structParameterNodes.IsTextList ? UserControlParameter.EnumTextAlign.Center : UserControlParameter.EnumTextAlign.Right;
+                                            userControlParameter1.M_enButtonEnabled3 = enButtonEnabled3;
+                                            m_classTrace1.Add("UserControlParameter.M_enButtonEnabled3-A", enButtonEnabled3.ToString());
+
+                                            userControlParameter1.SetSliderMinMaxTicks(nMinValue, nMaxValue, nTicks, enSliderDataType, nSliderValue);
+
+                                            userControlParameter1.Trace(true, false);
+                                            userControlParameter1.ResumeLayout();
+
+                                            if (IsFillData)
+                                            {
+                                                listDebug.Add(string.Format("ParameterFill.HashCode(a): {0}", userControlParameter1.HashCode));
+                                                listDebug.Add(string.Format("ParameterFill.HashCode(b): {0}", userControlParameter1.HashCode));
+                                            }
+
+                                            SetEditModeSperre("fillData2", userControlParameter1.IsEditMode == false);
+                                        }
+                                    }
+                                }
+                            }
+
+                            if (IsFillData)
+                            {
+                                SaveTest("fillData()", listDebug, "nur Test");
+                            }
+                        }
+                    }
+                }
+
+                if (IsTreeViewFocusSet)
+                {
+                    treeViewNew.Focus();
+                }
+
+                string strTrace = string.Format("EditMode: {0}; Button: {1}; Tree: {2};",
+                userControlParameter1.IsEditMode,
+                userControlParameter1.M_enButtonEnabled3,
+                treeViewNew.GetSelectLevel());
+
+                if (treeViewNew != null && treeViewNew.Tag != null)
+                {
+                    strTrace += "TreeView: " + treeViewNew.Tag.ToString();
+                }
+
+                m_classTrace1.Add1("fillData(1a)", classParameterCoding_Frame.ToString());
+                m_classTrace1.Add1("fillData(1b)", strTrace);
+            }
+            catch (Exception ex)
+            {
+                ClassLogFile.TraceException("fillData()", ex);
+            }
+        }
+
+        private void getNodes()
+        {
+            ClassLogFile.WriteFunctionData("getNodes(1)", "");
+
+            EnumNodeID enNodeID = 0;
+
+            if (m_bUserLevelChange == false)
+            {
+                EnumUserControl enUserControlReset;
+
+                enUserControlReset = 0;
+                enUserControlReset |= EnumUserControl.ProcessValue;
+                enUserControlReset |= EnumUserControl.Parameter;
+                enUserControlReset |= EnumUserControl.SourceValue;
+                enUserControlReset |= EnumUserControl.TreeView;
+                enUserControlReset |= EnumUserControl.Queue;
+                enUserControlReset |= EnumUserControl.TextHelp;
+                enUserControlReset |= EnumUserControl.AllBufferAndDisplayAndTreeView;
+
+                reset("getNodes().m_bUserLevelChange (2)", enUserControlReset);
+            }
+            else
+            {
+                var enUserControlReset1 = EnumUserControl.AllBufferAndDisplayAndTreeView & ~EnumUserControl.Reset;
+                reset("getNodes().m_bUserLevelChange (3)", enUserControlReset1);
+
+                m_bUserLevelChange = false;
+            }
+
+            m_editPrmStatus = EnumParStatus.Idle;
+            tm_EditTimeout.Enabled = false;
+
+            lock (_objectTimerLock)
+            {
+                for (int nI = 0; nI < cnArrStructNodeScan.Length; nI++)
+                {
+                    var enNodeID1 = ScanDeviceData("getNodes()", cnArrStructNodeScan[nI], EnumQueueType.WithCache);
+                    enNodeID = enNodeID | enNodeID1;
+                }
+
+                M_bWaitForResponse = true;
+                tm_SendFramesInQueue.Enabled = true;
+            }
+
+            int PRM_COM_NUM = ClassDllApi.DllPrHApplnGetParameterDataMag(m_StructDataBaseValues.PRM_NUM_COM_NUM);
+            StructLanguage PC_LANG = new StructLanguage((byte)(ClassDllApi.DllPrHApplnGetParameterDataMag(m_StructDataBaseValues.PRM_NUM_PC_LANG) | (ClassDllApi.DllPrHApplnGetParameterDataMag(m_StructDataBaseValues.PRM_NUM_TEXT_SELECTION) > 0 ? (byte)0x80 : (byte)0x00)));
+            bool TEXT_SELECTION = (ClassDllApi.DllPrHApplnGetParameterDataMag(m_StructDataBaseValues.PRM_NUM_TEXT_SELECTION) > 0);
+            int PRM_FTDI_NO = ClassDllApi.DllPrHApplnGetParameterDataMag(m_StructDataBaseValues.PRM_NUM_FTDI_NO);
+            int PRM_MPI_POWER = ClassDllApi.DllPrHApplnGetParameterDataMag(m_StructDataBaseValues.PRM_NUM_PAR_MPI_POWER);
+            int pc_node_num = ClassDllApi.DllPrHApplnGetParameterDataMag(m_StructDataBaseValues.PRM_NUM_PC_NODE);
+            int pc_node_number = ClassDllApi.DllPrHApplnGetParameterDataMag(m_StructDataBaseValues.PRM_NUM_PC_NODE_NUMBER);
+            int pc_node_type = ClassDllApi.DllPrHApplnGetParameterDataMag(m_StructDataBaseValues.PRM_NUM_PC_NODE_TYPE);
+            int par_count = ClassDllApi.DllPrHApplnGetParameterDataMag(m_StructDataBaseValues.PRM_NUM_PC_PARAMETER_COUNT) + 1;
+            int val_count = ClassDllApi.DllPrHApplnGetParameterDataMag(m_StructDataBaseValues.PRM_NUM_PC_VALUE_COUNT) + 1;
+            int conf = ClassDllApi.DllPrHApplnGetParameterDataMag(m_StructDataBaseValues.PRM_NUM_CONF);
+            EnumConfirm enConfirm = ClassDllApi.DllPrHApplnGetParameterDataMag(m_StructDataBaseValues.PRM_NUM_CONF) == 0 ? EnumConfirm.ON : EnumConfirm.OFF;
+
+            var PC_SELF_TIMED_CYCLE_PARAMETER = new { PRM_COM_NUM, PC_LANG, TEXT_SELECTION, PRM_FTDI_NO, PRM_MPI_POWER, pc_node_num, pc_node_number, pc_node_type, par_count, val_count, conf, enConfirm, selftimed = ClassDllApi.DllPrHApplnGetParameterDataMag(m_StructDataBaseValues.PRM_NUM_SELF_TIMED_PERIOD) };
+
+            int pc_node_num1 = PC_SELF_TIMED_CYCLE_PARAMETER.pc_node_num & 0x07;
+            m_classWaiting2.Node[pc_node_num1].Values.M_uLength = PC_SELF_TIMED_CYCLE_PARAMETER.val_count;
+            m_classWaiting2.Node[pc_node_num1].Parameters.M_uLength = PC_SELF_TIMED_CYCLE_PARAMETER.par_count;
+
+            var objProfileList = new List<object>();
+            CMatrix.ClassTransfer.ClassValueProfile classValueProfile = null;
+            foreach (StructNodeValueNum structNodeValueNum in CMatrix.cnArrStructNodeValueNumDevice)
+            {
+                if (m_cMatrix.m_classVM.GetData(structNodeValueNum, out classValueProfile))
+                {
+                    objProfileList.Add(classValueProfile);
+                }
+            }
+
+            if (objProfileList.Count > 0)
+            {
+                CreateTree("getNodes()", objProfileList);
+            }
+
+            ClassLogFile.WriteFunctionData("frmMain.getNodes(2c)", "nur Info");
+        }
+
+        private ClassSerialInit GetComAndFtdiID()        {
+            int PRM_COM_NUM = ClassDllApi.DllPrHApplnGetParameterDataMag(m_StructDataBaseValues.PRM_NUM_COM_NUM);
+            int PRM_FTDI_NO = ClassDllApi.DllPrHApplnGetParameterDataMag(m_StructDataBaseValues.PRM_NUM_FTDI_NO);
+            return new ClassSerialInit(PRM_COM_NUM, PRM_FTDI_NO);
+
+        }
+
+
+        private void CreateTree(object sender, List<object> objClassArrProfile)
+        {
+            var objTreeNodeValueNumNullable = new List<object>();
+
+            for (int nI = 0; nI < objClassArrProfile.Count; nI++)
+            {
+                if (objClassArrProfile[nI] is CMatrix.ClassTransfer.ClassValueProfile)
+                {
+                    CMatrix.ClassTransfer.ClassValueProfile classValueProfile_Current = (CMatrix.ClassTransfer.ClassValueProfile)objClassArrProfile[nI];
+
+                    if (classValueProfile_Current.IsDevice)
+                    {
+                        //Additional device names in the tree
+                        EnumNodeID enNodeId = default;
+                        if (classValueProfile_Current.GetDeviceName(out string strName, out enNodeId, out int nHelpCode))
+                        {
+                            objTreeNodeValueNumNullable.Add(new UserControlTreeView.StructDevice(enNodeId, strName, nHelpCode));
+                        }
+
+                        StructNodeValueNum structNodeValueNum1 = classValueProfile_Current.M_structDestinationNodeValNum;
+                        var ValueNumNullable = new
+                        {
+                            structNodeValueNum1.M_enNodeID,
+                            strValueName = classValueProfile_Current.M_ValueName,
+                            structNode = classValueProfile_Current.M_structDestinationNodeValNum.M_structNode,
+                            IsUserLevel = classValueProfile_Current.Check(m_enModusLevel)
+                        };
+
+                        if (ValueNumNullable.IsUserLevel == true)
+                        {
+                            int nValueHelpCode = 0;
+                            string strValueName;
+
+                            if (classValueProfile_Current.GetValueName(out strValueName, out nValueHelpCode))
+                            {
+                                UserControlTreeView.StructValueNodes1 StructValueNodes_A = new UserControlTreeView.StructValueNodes1(ValueNumNullable.structNode, strValueName, nValueHelpCode);
+                                objTreeNodeValueNumNullable.Add(StructValueNodes_A);
+                            }
+                        }
+                    }
+                    else
+                    {
+                        StructNodeValueNum structNodeValueNum1 = classValueProfile_Current.M_structDestinationNodeValNum;
+                        var ValueNumNullable = new
+                        {
+                            structNodeValueNum1.M_enNodeID,
+                            strValueName = classValueProfile_Current.M_ValueName,
+                            structNodeValueNum1 = classValueProfile_Current.M_structDestinationNodeValNum,
+                            IsUserLevel = classValueProfile_Current.Check(m_enModusLevel),
+                            nHelpCode = (int?)classValueProfile_Current.M_Designator
+                        };
+
+                        if (ValueNumNullable.IsUserLevel == true && !string.IsNullOrEmpty(ValueNumNullable.strValueName) == true)
+                        {
+                            UserControlTreeView.StructValueNodes2 StructValueNodes_B = new UserControlTreeView.StructValueNodes2(ValueNumNullable.structNodeValueNum1, ValueNumNullable.strValueName, ValueNumNullable.nHelpCode.Value);
+                            objTreeNodeValueNumNullable.Add(StructValueNodes_B);
+                        }
+                    }
+                }
+                else if (objClassArrProfile[nI] is CMatrix.ClassTransfer.ClassParameterProfile)
+                {
+                    CMatrix.ClassTransfer.ClassParameterProfile cmatrixClassParameterInformation = (CMatrix.ClassTransfer.ClassParameterProfile)objClassArrProfile[nI];
+
+                    var StructParameterNodes = new
+                    {
+                        cmatrixClassParameterInformation.M_structNodeParameterNum,
+                        uValueNum = cmatrixClassParameterInformation.M_ValueNumber,
+                        strParameterName = cmatrixClassParameterInformation.M_strParameterName,
+                        nHelpCode = cmatrixClassParameterInformation.M_Designator,
+                        cmatrixClassParameterInformation.M_structAccessID,
+                        cmatrixClassParameterInformation.M_structFormatID,
+                        IsUserLevel = cmatrixClassParameterInformation.Check(m_enModusLevel)
+                    };
+
+                    if (StructParameterNodes.IsUserLevel == true && !string.IsNullOrEmpty(StructParameterNodes.strParameterName) == true)
+                    {
+                        UserControlTreeView.StructParameterNodes StructParameterNodes_new = new UserControlTreeView.StructParameterNodes(StructParameterNodes.M_structNodeParameterNum, StructParameterNodes.uValueNum, StructParameterNodes.strParameterName, StructParameterNodes.nHelpCode, StructParameterNodes.M_structAccessID, StructParameterNodes.M_structFormatID);
+                        objTreeNodeValueNumNullable.Add(StructParameterNodes_new);
+
+                        if (StructParameterNodes_new.M_structNodeValueNum.M_uValNum == 1)
+                        {
+                            Console.WriteLine(StructParameterNodes_new.M_strTitle);
+                        }
+                    }
+                }
+            }
+
+            if (objTreeNodeValueNumNullable.Count > 0)
+            {
+                treeViewNew.AddTree(sender.ToString() + "->CreateTree(List<object>)", objTreeNodeValueNumNullable.ToArray());
+                treeViewNew.SelectedNode = m_trNodeSelect;
+            }
+        }
+
+        private bool PcRouter(object sender, ref byte[,] Frame, ref byte[,] Res, EnumQueueType enQueueType)
+        {
+            bool bResult = false;
+
+            try
+            {
+                string strDebug = sender != null ? sender.ToString() : "";
+                enQueueType = EnumQueueType.Direct;
+
+                EnumNodeID srcEnumNodeID = 0;
+
+                if (ClassGlobalFunction.GetSrcNodeNum(Frame, out srcEnumNodeID))
+                {
+                    if (Convert.ToBoolean(srcEnumNodeID & m_SrcNodeNum.M_enNodeID))
+                    {
+                        m_classWaiting2.SetPing(m_SrcNodeNum);
+
+                        byte nMask1 = 0xC0;
+                        byte nMask2 = 0xF8;
+                        byte nMask3 = 0x78;
+
+                        byte byIdentifierID = Frame[0, 3];
+                        var x1 = new
+                        {
+                            x0 = byIdentifierID & nMask1,
+                            IsWaiting = (byIdentifierID & nMask1) != 0,
+                            IsIdle = ((byIdentifierID & nMask2) != nMask3),
+                            IsResponse = ((byIdentifierID & nMask1) != 0) && !((byIdentifierID & nMask2) == nMask3),
+                            enIdentifierID = (EnumIdentifierID)(byIdentifierID & 0xF8)
+                        };
+
+                        var str1 = x1.ToString();
+
+                        ClassDllApi.DllPrHandler(Frame, Res);
+
+                        OnUpdateData("PcRouter()", Res);
+
+                        Res = new byte[1, 263];
+                        bResult = true;
+                    }
+
+                    if (Convert.ToBoolean(srcEnumNodeID & ~m_SrcNodeNum.M_enNodeID))
+                    {
+                        if (enQueueType == EnumQueueType.NodeScanning ||
+                            enQueueType == EnumQueueType.Direct)
+                        {
+                            if (m_classSerial.IsOpen)
+                            {
+                                m_ulSerialOutCounter++;
+                                int nLength1 = ConvertToUartOutputFrame(Frame, out dataSC);
+                                m_classSerial.Write(strDebug + "->PcRouter()", dataSC, 0, nLength1, m_classSimulatorFlag.IsClassVersuch);
+                            }
+                        }
+                        else
+                        {
+                            M_bWaitForResponse = true;
+                            tm_SendFramesInQueue.Enabled = true;
+                            m_enWaitForRespose = EnumWaitForRespose.Send;
+
+                            ClassLogFile.WriteFunctionData("PCRouter()->ClassQueue()", enQueueType.ToString());
+
+                            m_classQueue.SetData(Frame, treeViewNew, false);
+                            tm_SendFramesInQueue.Enabled = true;
+                        }
+
+                        bResult = false;
+                    }
+                }
+
+            }
+            catch (Exception ex)
+            {
+                ClassLogFile.TraceException("frmMain.PcRouter()", ex);
+            }
+
+            return bResult;
+        }
+
+        private static bool validateAccessLevel(byte[,] resValPflData, EnumModeLevel enUserLevel_Current)
+        {
+            int nl;
+
+            #region check userlevel
+
+            nl = Convert.ToInt32(((resValPflData[0, 5] >> 1) & 7)); //enAccess
+
+            var enModusLevel = (EnumModeLevel)(byte)nl;
+
+            if (enModusLevel > enUserLevel_Current)
+            {
+                return false;
+            }
+
+            #endregion
+
+            return true;
+        }
+
+        private void ValuePrmsCount(object sender, byte[,] DATA_FRAME)
+        {
+            try
+            {
+                CMatrix.ClassTransfer.ClassParameterCoding_ParameterData classParameterCoding_ParameterData1 = new CMatrix.ClassTransfer.ClassParameterCoding_ParameterData(DATA_FRAME);
+                var stru = new
+                {
+                    m_DestNodeNumber = classParameterCoding_ParameterData1.m_DestNodeNumber,
+                    dstEnNodeID = classParameterCoding_ParameterData1.M_structNodeParameterNum.M_structNode
+                };
+
+                if (m_classSimulatorFlag.IsClassVersuch == true)
+                {
+                    m_classVersuch.Write(string.Format("ValuePrmsCount({0})->A", sender), DATA_FRAME);
+                    m_classVersuch.Write(string.Format("ValuePrmsCount({0})->B", sender), classParameterCoding_ParameterData1.ToString());
+                }
+
+                if (classParameterCoding_ParameterData1.IsMaxValueCounter)
+                {
+                    var dstNodeNum = stru.m_DestNodeNumber & 0x07;
+                    m_classWaiting2.Node[dstNodeNum].Values.M_uLength = Convert.ToInt32(classParameterCoding_ParameterData1.M_uParData + 1u);
+                    m_classWaiting2.Node[dstNodeNum].Values.Waiting = m_classWaiting2.Node[dstNodeNum].Values.M_uLength;
+
+                    if (treeViewNew.IsNodeLevel1 == true)
+                    {
+                        SELECTED_VALUE_NODE = treeViewNew.SelectedNode;
+                    }
+
+                    m_classWaiting2.Node[(int)m_NodeNumber.M_uNode].Values.Requested = true;
+                }
+                else if (classParameterCoding_ParameterData1.IsMaxParameterCounter)
+                {
+                    var dstNodeNum = stru.m_DestNodeNumber & 0x07;
+                    if (m_classWaiting2.Node[dstNodeNum].Parameters.M_uLength == 0)
+                    {
+                        m_classWaiting2.Node[dstNodeNum].Parameters.M_uLength = Convert.ToInt32(classParameterCoding_ParameterData1.M_uParData + 1u);
+                        m_classWaiting2.Node[dstNodeNum].Parameters.Waiting = m_classWaiting2.Node[dstNodeNum].Parameters.M_uLength;
+                    }
+
+                    m_classWaiting2.Node[(int)m_NodeNumber.M_uNode].Parameters.Requested = true;
+                }
+            }
+            catch (Exception ex)
+            {
+                ClassLogFile.TraceException("frmMain.ValuePrmsCount()", ex);
+            }
+
+        }
+        #endregion
+    }
+}

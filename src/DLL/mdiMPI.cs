@@ -1,0 +1,650 @@
+using System.Collections.Generic;
+using System.Threading;
+using System.Windows.Forms.DataVisualization.Charting;
+using CMatrix;
+using CMatrix.ClassFunction;
+using CMatrix.ClassTransfer;
+using CMatrix.CMatrix;
+using CMatrix.Interface_CMatrix;
+using CMatrix.Interface_PowerPlay;
+using CMatrix.Interface_Serial;
+using CMatrix.Struct;
+using NamespaceUserCtrlTreeView;
+using MPI.Properties;
+using System;
+using System.Windows.Forms;
+
+using System.Data;
+using System.Linq;
+using System.Collections;
+
+namespace MPI
+{
+	public partial class mdiMPI : Form
+	{
+		private void LoadTreeParameters()
+		{
+			try
+			{
+				bool isLoadTreeParameters = this.m_classSimulatorFlag.IsLoadTreeParameters;
+				List<object> list = new List<object>();
+				mdiMPI.ag nodeFilter = new mdiMPI.ag();
+				nodeFilter.strctNode_Current = new StructNode(this.m_NodeNumber);
+				int parameterLength = (int)this.m_classWaiting2.Node[(int)nodeFilter.strctNode_Current.M_uNode].Parameters.M_uLength;
+				TreeNode selectedNode = this.treeViewNew.SelectedNode;
+				string strLog = string.Format("selectedNode: {0}; {1}; ", selectedNode.Level, selectedNode.Text);
+				ClassLogFile.WriteFunctionData("frmMain.LoadTreeParameters()", strLog);
+				this.m_extNode = new TreeNode();
+				new List<StructNodeValueNum>();
+				if (this.treeViewNew.IsNodeLevel2)
+				{
+					selectedNode.Nodes.Clear();
+				}
+				object selectedNode_Tag = this.treeViewNew.GetSelectedNode_Tag();
+				if (selectedNode_Tag is UserControlTreeView.IInterfaceTag_Level2_or_3)
+				{
+					mdiMPI.ah valueFilter = new mdiMPI.ah();
+					valueFilter.mm = nodeFilter;
+					valueFilter.structNodeValueNum_Current = ((UserControlTreeView.IInterfaceTag_Level2_or_3)selectedNode_Tag).M_structNodeValueNum;
+					List<ClassParameterProfile> list2 = new List<ClassParameterProfile>();
+					List<StructNodeParameterNum> list3 = new List<StructNodeParameterNum>();
+					for (int i = 0; i < parameterLength; i++)
+					{
+						StructNodeParameterNum structNodeParameterNum = new StructNodeParameterNum(this.m_NodeNumber, i);
+						ClassParameterProfile item;
+						if (this.m_cMatrix.m_classPM.GetData(structNodeParameterNum, out item))
+						{
+							list2.Add(item);
+						}
+						else
+						{
+							list3.Add(structNodeParameterNum);
+						}
+					}
+					new List<object>();
+					ClassParameterProfile[] allProfiles = list2.ToArray();
+					IEnumerable<ClassParameterProfile> nodeProfiles = allProfiles
+						.Where(new Func<ClassParameterProfile, bool>(nodeFilter.ml))
+						.Where(new Func<ClassParameterProfile, bool>(valueFilter.mn))
+						.Where(new Func<ClassParameterProfile, bool>(valueFilter.mo));
+					if (mdiMPI.dh == null)
+					{
+						mdiMPI.dh = new Func<ClassParameterProfile, bool>(ey);
+					}
+					if (mdiMPI.dj == null)
+					{
+						mdiMPI.dj = new Func<ClassParameterProfile, byte>(ez);
+					}
+					if (mdiMPI.dk == null)
+					{
+						mdiMPI.dk = new Func<ClassParameterProfile, bool>(fa);
+					}
+					ClassParameterProfile[] sortedProfiles = nodeProfiles.Where(mdiMPI.dh).OrderBy(mdiMPI.dj).OrderBy(mdiMPI.dk).ToArray<ClassParameterProfile>();
+					if (mdiMPI.dl == null)
+					{
+						mdiMPI.dl = new Func<ClassParameterProfile, byte>(fc);
+					}
+					if (mdiMPI.dm == null)
+					{
+						mdiMPI.dm = new Func<ClassParameterProfile, bool>(fd);
+					}
+					ClassParameterProfile[] array = sortedProfiles.Where(new Func<ClassParameterProfile, bool>(fb)).OrderBy(mdiMPI.dl).OrderBy(mdiMPI.dm).ToArray<ClassParameterProfile>();
+					TreeNode treeNode = selectedNode;
+					bool flag = false;
+					if (isLoadTreeParameters)
+					{
+						list.Add("LoadTreeParameter() -> listExtendedMenu_all_with_UserLevel -> all");
+						list.AddRange(allProfiles);
+						list.Add("LoadTreeParameter() -> listExtendedMenu_all_with_UserLevel -> ungefiltert");
+						list.AddRange(sortedProfiles);
+						list.Add("LoadTreeParameter() -> listExtendedMenu_all_with_UserLevel -> gefilter: " + this.m_enModusLevel.ToString());
+						list.AddRange(array);
+						this.SaveTest("LoadTreeParameter()", list, null);
+					}
+					ClassParameterProfile[] array2 = array;
+					for (int j = 0; j < array2.Length; j++)
+					{
+						ClassParameterProfile classParameterProfile2 = array2[j];
+						UserControlTreeView.StructParameterNodes structParameterNodes = new UserControlTreeView.StructParameterNodes(classParameterProfile2.M_structNodeParameterNum, classParameterProfile2.M_structNodeValueNum.M_uValNum, classParameterProfile2.M_strParameterName, classParameterProfile2.M_Designator, classParameterProfile2.M_structAccessID, classParameterProfile2.M_structFormatID);
+						if (!classParameterProfile2.M_structAccessID.IsExtendedMenu)
+						{
+							TreeNode treeNode2 = new TreeNode();
+							treeNode2.Text = structParameterNodes.M_strTitle;
+							treeNode2.Tag = structParameterNodes;
+							treeNode2.Name = structParameterNodes.GetTreeName();
+							treeNode2.ForeColor = ClassColorMpi.cnColorGreen;
+							treeNode.Nodes.Add(treeNode2);
+						}
+						else
+						{
+							if (!flag)
+							{
+								UserControlTreeView.StructParameterNodes structParameterNodes2 = new UserControlTreeView.StructParameterNodes(new StructNodeParameterNum(classParameterProfile2.M_structNodeParameterNum.M_structNode, 0), classParameterProfile2.M_structNodeValueNum.M_uValNum, "(+)", 0, new StructAccessID(2), default(StructFormatID));
+								TreeNode treeNode3 = new TreeNode();
+								treeNode3.Text = "(+)";
+								treeNode3.Tag = structParameterNodes2;
+								treeNode3.Name = structParameterNodes2.GetTreeName();
+								treeNode3.ForeColor = ClassColorMpi.cnColorGreen;
+								treeNode.Nodes.Add(treeNode3);
+								flag = true;
+							}
+							TreeNode treeNode4 = new TreeNode();
+							treeNode4.Text = structParameterNodes.M_strTitle;
+							treeNode4.Tag = structParameterNodes;
+							treeNode4.Name = structParameterNodes.GetTreeName();
+							treeNode4.ForeColor = ClassColorMpi.cnColorGreen;
+							this.m_extNode.Nodes.Add(treeNode4);
+						}
+					}
+				}
+			}
+			catch (Exception ex)
+			{
+				ClassLogFile.TraceException("frmMain.LoadTreeParameters()", ex);
+			}
+		}
+
+		private void reset(object sender, mdiMPI.EnumUserControl enUserControl)
+		{
+			bool focused = this.treeViewNew.Focused;
+			if ((enUserControl & mdiMPI.EnumUserControl.ValueDef_ProcessValue) != 0)
+			{
+				this.userControlValueDef_ProcessValue.Clear(sender.ToString() + "reset()", false);
+			}
+			if ((enUserControl & mdiMPI.EnumUserControl.ValueDef_SourceValue) != 0)
+			{
+				this.userControlValueDef_SourceValue.Clear(sender.ToString() + "reset()", false);
+			}
+			if ((enUserControl & mdiMPI.EnumUserControl.Parameter) != 0)
+			{
+				this.userControlParameter1.Clear(sender.ToString() + "reset()");
+				this.SetEditModeSperre((sender != null) ? sender.ToString() : "->reset()", true);
+			}
+			if ((enUserControl & mdiMPI.EnumUserControl.TreeView) != 0)
+			{
+				this.treeViewNew.Clear((sender != null) ? sender.ToString() : "reset()");
+			}
+			if ((enUserControl & mdiMPI.EnumUserControl.ClassQueue) != 0)
+			{
+				this.m_classQueue = new mdiMPI.ClassQueue();
+				this.m_classQueue.ClearBuffer(sender.ToString() + "reset()");
+			}
+			if ((enUserControl & mdiMPI.EnumUserControl.Help) != 0)
+			{
+				this.txtHelp.Text = "";
+			}
+			if ((enUserControl & mdiMPI.EnumUserControl.Node) != 0)
+			{
+				this.m_classWaiting2.Reset(sender.ToString() + "reset()");
+				this.m_cMatrix.m_classVM.ClearDataBuffer(sender.ToString() + "reset()");
+				this.m_cMatrix.m_classPM.ClearDataBuffer(sender.ToString() + "reset()");
+			}
+			if (focused)
+			{
+				this.treeViewNew.Focus();
+			}
+		}
+
+		private bool ShowAfterSelect(object sender, EnumNodeID enNodeID_Show)
+		{
+			bool result = false;
+			new List<ClassValueProfile>();
+			EnumNodeID[] nodes = new EnumNodeID[]
+			{
+				EnumNodeID.Node0,
+				EnumNodeID.Node1,
+				EnumNodeID.Node2,
+				EnumNodeID.Node3,
+				EnumNodeID.Node4,
+				EnumNodeID.Node5,
+				EnumNodeID.Node6,
+				EnumNodeID.Node7
+			};
+			List<object> list = new List<object>();
+			for (byte b = 0; b < nodes.Length; b += 1)
+			{
+				if ((nodes[b] & enNodeID_Show) != 0)
+				{
+					var entry = new
+					{
+						enUserLevel = this.m_enModusLevel,
+						nNodeNumber = b,
+						structNodeValueNum_Device = new StructNodeValueNum(b, 0),
+						structNodeDevice = new StructNode(b)
+					};
+					if (this.m_cMatrix.m_classVM.IsData(entry.structNodeValueNum_Device))
+					{
+						int num = (int)this.m_classWaiting2.Node[(int)entry.nNodeNumber].Values.M_uLength;
+						int num2 = (int)this.m_classWaiting2.Node[(int)entry.nNodeNumber].Parameters.M_uLength;
+						if (num == 0)
+						{
+							this.ScanMaxValueNum(entry.structNodeDevice);
+							num = (int)this.m_classWaiting2.Node[(int)entry.nNodeNumber].Values.M_uLength;
+						}
+						if (num2 == 0)
+						{
+							this.ScanMaxParameterNum(entry.structNodeDevice);
+							num2 = (int)this.m_classWaiting2.Node[(int)entry.nNodeNumber].Parameters.M_uLength;
+						}
+						List<object> list2 = new List<object>();
+						for (int i = 0; i < num; i++)
+						{
+							StructNodeValueNum structNodeValueNum = new StructNodeValueNum(entry.nNodeNumber, (ushort)i);
+							ClassValueProfile classValueProfile;
+							if (this.m_cMatrix.m_classVM.GetData(structNodeValueNum, out classValueProfile))
+							{
+								StructAccessID structAccessID = classValueProfile.M_structAccessID;
+								if (structAccessID.Check(entry.enUserLevel))
+								{
+									if (classValueProfile.IsDevice)
+									{
+										list2.Add(classValueProfile);
+									}
+									else if (!string.IsNullOrEmpty(classValueProfile.M_ValueName))
+									{
+										list2.Add(classValueProfile);
+									}
+								}
+							}
+							else
+							{
+								list.Add(structNodeValueNum);
+								byte[,] framedata = null;
+								if (this.ScanValueProfile("ShowAfterSelect()", structNodeValueNum, out framedata, mdiMPI.EnumQueueType.Direct) > 0)
+								{
+									this.SetFrameData(sender.ToString() + "->ShowAfterSelect(35)", framedata);
+								}
+							}
+						}
+						for (int j = 0; j < num2; j++)
+						{
+							StructNodeParameterNum structNodeParameterNum = new StructNodeParameterNum(entry.nNodeNumber, j);
+							ClassParameterProfile classParameterProfile;
+							if (this.m_cMatrix.m_classPM.GetData(structNodeParameterNum, out classParameterProfile))
+							{
+								if (classParameterProfile.M_structAccessID.Check(entry.enUserLevel))
+								{
+									if (classParameterProfile.M_structNodeParameterNum.M_uParNum == 0)
+									{
+										list2.Add(classParameterProfile);
+									}
+									else if (!string.IsNullOrEmpty(classParameterProfile.M_strParameterName))
+									{
+										list2.Add(classParameterProfile);
+									}
+								}
+							}
+							else
+							{
+								list.Add(structNodeParameterNum);
+								this.ScanParameterProfile(structNodeParameterNum, mdiMPI.EnumQueueType.Direct);
+							}
+						}
+					}
+					else
+					{
+						list.Add(entry.structNodeDevice);
+						this.ScanDeviceData("ShowAfterSelect(40)", entry.structNodeDevice, mdiMPI.EnumQueueType.Direct);
+					}
+				}
+			}
+			if (list.Count > 0)
+			{
+				Console.WriteLine(list.Count);
+			}
+			return result;
+		}
+
+		private void OnEventScanValue(object sender, mdiMPI.ChangeValue0EventArgs e)
+		{
+			string str = (sender != null) ? sender.ToString() : "";
+			mdiMPI.m_classTrace1.Add(str + "->OnEventScanValue()", "Start");
+			StructNode m_structNode = e.M_structNode;
+			byte b = m_structNode.M_uNode;
+			bool setEnabledRemoveNode_S = this.SetEnabledRemoveNode(false);
+			this.m_nTmScanNodeCounter = 0;
+			this.tmScanNode.Stop();
+			this.m_structNodeScanNode = new StructNode?(m_structNode);
+			this.treeViewNew.IsWaiting = true;
+			int valueLength = (int)this.m_classWaiting2.Node[(int)b].Values.M_uLength;
+			int parameterLength = (int)this.m_classWaiting2.Node[(int)b].Parameters.M_uLength;
+			int timeout = READ_TIMEOUT;
+			if (valueLength == 0)
+			{
+				this.ScanMaxValueNum(m_structNode);
+				Thread.Sleep(timeout);
+				Application.DoEvents();
+				valueLength = (int)this.m_classWaiting2.Node[(int)b].Values.M_uLength;
+			}
+			if (parameterLength == 0)
+			{
+				this.ScanMaxParameterNum(m_structNode);
+				Thread.Sleep(timeout);
+				Application.DoEvents();
+				parameterLength = (int)this.m_classWaiting2.Node[(int)b].Parameters.M_uLength;
+			}
+			for (int i = 0; i < valueLength; i++)
+			{
+				StructNodeValueNum structNodeValueNum = new StructNodeValueNum(b, (ushort)i);
+				if (!this.m_cMatrix.m_classVM.IsData(structNodeValueNum))
+				{
+					byte[,] array = null;
+					this.ScanValueProfile(str + "->OnEventScanValue()", structNodeValueNum, out array, mdiMPI.EnumQueueType.WithCache);
+				}
+			}
+			for (int j = 0; j < parameterLength; j++)
+			{
+				StructNodeParameterNum structNodeParameterNum = new StructNodeParameterNum(b, j);
+				if (!this.m_cMatrix.m_classPM.IsData(structNodeParameterNum))
+				{
+					this.ScanParameterProfile(structNodeParameterNum, mdiMPI.EnumQueueType.WithCache);
+				}
+			}
+			Application.DoEvents();
+			this.tmScanNode.Start();
+			this.SetEnabledRemoveNode(setEnabledRemoveNode_S);
+			mdiMPI.m_classTrace1.Add(str + "->OnEventScanValue()", "End\r\n");
+		}
+
+		private object[] GetProfileEntry(StructNode structNode, EnumModeLevel enUserLevel)
+		{
+			List<object> list = new List<object>();
+			int valueLength = (int)this.m_classWaiting2.Node[(int)structNode.M_uNode].Values.M_uLength;
+			int parameterLength = (int)this.m_classWaiting2.Node[(int)structNode.M_uNode].Parameters.M_uLength;
+			ClassValueProfile[] array = null;
+			this.m_cMatrix.m_classVM.GetData(structNode, enUserLevel, valueLength, out array);
+			list.AddRange(array);
+			ClassParameterProfile[] array2 = null;
+			this.m_cMatrix.m_classPM.GetData(structNode, enUserLevel, parameterLength, out array2);
+			list.AddRange(array2);
+			return list.ToArray();
+		}
+
+		private void OnEventUpdateTree(object sender, mdiMPI.ChangeValue0EventArgs e)
+		{
+			if (base.InvokeRequired)
+			{
+				base.Invoke(new mdiMPI.DelOnEventUpdateTree(this.OnEventUpdateTree), new object[]
+				{
+					sender,
+					e
+				});
+				return;
+			}
+			StructNode m_structNode = e.M_structNode;
+			int m_uNode = (int)m_structNode.M_uNode;
+			bool flag = false;
+			if (!m_structNode.IsEmpty)
+			{
+				int num = (int)this.m_classWaiting2.Node[m_uNode].Values.M_uLength;
+				int num2 = (int)this.m_classWaiting2.Node[m_uNode].Parameters.M_uLength;
+				if (num == 0)
+				{
+					this.ScanMaxValueNum(m_structNode);
+					num = (int)this.m_classWaiting2.Node[m_uNode].Values.M_uLength;
+				}
+				if (num2 == 0)
+				{
+					this.ScanMaxParameterNum(m_structNode);
+					num2 = (int)this.m_classWaiting2.Node[m_uNode].Parameters.M_uLength;
+				}
+				if (num == 0 || num2 == 0 || (int)this.m_cMatrix.m_classVM.GetNodeLen(m_structNode) != num || (int)this.m_cMatrix.m_classPM.GetNodeLen(m_structNode) != num2)
+				{
+					mdiMPI.EnumScanEbene enumScanEbene = mdiMPI.EnumScanEbene.Empty;
+					this.GetNextNodeInfo(m_structNode, out enumScanEbene, out flag);
+					this.tmScanNode.Start();
+					return;
+				}
+				List<object> list = new List<object>(this.GetProfileEntry(m_structNode, this.m_enModusLevel));
+				this.OnCreateTree("OnEventUpdateTree(3)", list);
+				this.treeViewNew.IsWaiting = false;
+			}
+		}
+
+		private void trLevelNodes_AfterSelect(object sender, TreeViewEventArgs e)
+		{
+		}
+
+		private void trLevelNodes_AfterSelect_fkt(object sender, TreeViewEventArgs e)
+		{
+			Console.WriteLine("trLevelNodes_AfterSelect_fkt: {0}; {1};", e.Node, e.Action);
+			if (e.Action == TreeViewAction.ByKeyboard || e.Action == TreeViewAction.ByMouse || e.Action == TreeViewAction.Collapse || e.Action == TreeViewAction.Expand)
+			{
+				string str = (sender != null) ? sender.ToString() : "";
+				TreeView treeView = sender as TreeView;
+				if (treeView != null)
+				{
+					TreeNode selectedNode = treeView.SelectedNode;
+					bool focused = treeView.Focused;
+					if (selectedNode != null)
+					{
+						string text = (selectedNode.Tag != null) ? string.Format("{0};{1};", selectedNode.FullPath, selectedNode.Tag) : string.Format("{0};", selectedNode.FullPath);
+						bool setEnabledRemoveNode_S = this.SetEnabledRemoveNode(false);
+						if (this.m_strCurrentTree != text)
+						{
+							bool flag = false;
+							this.m_strCurrentTree = text;
+							this.tmGalviren.Stop();
+							this.tmGalviren.Tag = null;
+							this.m_classTmScan.Clear();
+							this.reset("trLevelNode_AfterSelect_fkt(1)", mdiMPI.EnumUserControl.ClearDisplay);
+							if (selectedNode.Tag is UserControlTreeView.IInterfaceTagNew)
+							{
+								int helpCode = ((UserControlTreeView.IInterfaceTagNew)selectedNode.Tag).M_nHelpCode;
+								this.SetHelpCode(helpCode);
+							}
+							if (selectedNode.Tag is UserControlTreeView.StructValueNodes1)
+							{
+								if (selectedNode.Nodes.Count == 0)
+								{
+									UserControlTreeView.StructValueNodes1 structValueNodes = (UserControlTreeView.StructValueNodes1)selectedNode.Tag;
+									this.OnEventScanValue("trLevelNodes_AfterSelect_fkt()", new mdiMPI.ChangeValue0EventArgs(structValueNodes.M_structNode));
+								}
+								this.treeViewNew.Expand(selectedNode);
+							}
+							else
+							{
+								if (selectedNode.Tag is UserControlTreeView.IInterfaceTag_Level2_or_3)
+								{
+									UserControlTreeView.IInterfaceTag_Level2_or_3 @interface = (NamespaceUserCtrlTreeView.UserControlTreeView.IInterfaceTag_Level2_or_3)selectedNode.Tag;
+									List<StructNodeValueNum> list = new List<StructNodeValueNum>();
+									var classNumbers = new
+									{
+										M_structNodeValueNum_ProcessValue = @interface.M_structNodeValueNum,
+										@interface.M_strTitle
+									};
+									StructNodeValueNum m_structNodeValueNum_ProcessValue = classNumbers.M_structNodeValueNum_ProcessValue;
+									if (m_structNodeValueNum_ProcessValue.M_uValNum > 0)
+									{
+										mdiMPI.ClassNameUnit classNameUnit = new mdiMPI.ClassNameUnit();
+										mdiMPI.ClassNameUnit classNameUnit2 = new mdiMPI.ClassNameUnit();
+										ClassValueProfile classValueProfile = null;
+										if (selectedNode.Nodes.Count == 0)
+										{
+											this.ScanValueProfile(str + "trLevelNodes_AfterSelect_fkt(31)", classNumbers.M_structNodeValueNum_ProcessValue, mdiMPI.EnumQueueType.WithCache);
+											if (this.m_cMatrix.m_classVM.GetData(classNumbers.M_structNodeValueNum_ProcessValue, out classValueProfile))
+											{
+												this.ScanValueProfile(str + "trLevelNodes_AfterSelect_fkt(32)", classValueProfile.M_structSourceNodeValNum, mdiMPI.EnumQueueType.WithCache);
+											}
+											this.GetProcessValueAndSourceValue(classNumbers.M_structNodeValueNum_ProcessValue, out classNameUnit, out classNameUnit2);
+											byte[,] framedata = null;
+											if (!this.m_cMatrix.m_classVM.IsSelfTimed(classNumbers.M_structNodeValueNum_ProcessValue) && this.ScanValueData(classNumbers.M_structNodeValueNum_ProcessValue, out framedata))
+											{
+												this.ShowValueData("trLevel_AfterSelect(51)", framedata);
+											}
+											List<StructNodeValueNum> scanList = new List<StructNodeValueNum>();
+											scanList.Add(classNameUnit2.m_structDestNodeValueNum);
+											if (!classNameUnit2.m_structSrcNodeValueNum.IsEmpty)
+											{
+												scanList.Add(classNameUnit2.m_structSrcNodeValueNum);
+											}
+											this.m_classTmScan.SetData(scanList.ToArray());
+											flag = true;
+											if (!classNameUnit2.m_structDestNodeValueNum.IsEmpty && !this.m_cMatrix.m_classVM.IsSelfTimed(classNameUnit2.m_structDestNodeValueNum) && this.ScanValueData(classNameUnit2.m_structDestNodeValueNum, out framedata))
+											{
+												this.ShowValueData("trLevel_AfterSelect(52)", framedata);
+											}
+										}
+										else
+										{
+											this.GetProcessValueAndSourceValue(classNumbers.M_structNodeValueNum_ProcessValue, out classNameUnit, out classNameUnit2);
+											this.m_cMatrix.m_classVM.GetData(classNumbers.M_structNodeValueNum_ProcessValue, out classValueProfile);
+										}
+										bool flag2 = true;
+										if (classValueProfile != null && this.m_cMatrix.m_classVM.IsAccess(classValueProfile.M_structSourceNodeValNum, this.m_enModusLevel))
+										{
+											flag2 = false;
+										}
+										this.userControlValueDef_ProcessValue.M_strName = classNameUnit.m_ValueName;
+										this.userControlValueDef_ProcessValue.M_strUnit = classNameUnit.m_ValueUnit;
+										if (flag2)
+										{
+											this.userControlValueDef_SourceValue.M_strName = "";
+											this.userControlValueDef_SourceValue.M_strUnit = "";
+											this.userControlValueDef_SourceValue.Clear("trLevelNode_AfterSelect_fkt(45)", false);
+										}
+										else
+										{
+											this.userControlValueDef_SourceValue.M_strName = classNameUnit2.m_ValueName;
+											this.userControlValueDef_SourceValue.M_strUnit = classNameUnit2.m_ValueUnit;
+										}
+										if (classValueProfile != null)
+										{
+											StructNodeValueNum m_structDestinationNodeValNum = classValueProfile.M_structDestinationNodeValNum;
+											if (!m_structDestinationNodeValNum.IsEmpty)
+											{
+												StructFormatID m_structFormatID = classValueProfile.M_structFormatID;
+												if (!m_structFormatID.IsSelfTimed)
+												{
+													list.Add(classValueProfile.M_structDestinationNodeValNum);
+												}
+											}
+											if (!flag2)
+											{
+												if (!classValueProfile.M_structSourceNodeValNum.IsEmpty)
+												{
+													ClassValueProfile classValueProfile2;
+													if (this.m_cMatrix.m_classVM.GetData(classValueProfile.M_structSourceNodeValNum, out classValueProfile2))
+													{
+														StructFormatID m_structFormatID = classValueProfile2.M_structFormatID;
+														if (!m_structFormatID.IsSelfTimed)
+														{
+															list.Add(classValueProfile.M_structSourceNodeValNum);
+														}
+													}
+												}
+											}
+										}
+										if (list.Count > 0)
+										{
+											this.m_classTmScan.SetData(list.ToArray());
+											flag = true;
+										}
+									}
+								}
+								if (selectedNode.Tag is UserControlTreeView.StructParameterNodes && selectedNode.Nodes.Count == 0)
+								{
+									UserControlTreeView.StructParameterNodes structParameterNodes = (UserControlTreeView.StructParameterNodes)selectedNode.Tag;
+									var parameterEntry = new
+									{
+										structParameterNodes.M_structNodeParameterNum,
+										structParameterNodes.M_structNodeValueNum,
+										strParameterName = structParameterNodes.M_strTitle
+									};
+									if (parameterEntry.strParameterName != "(+)" && parameterEntry.strParameterName != "(-)")
+									{
+										this.userControlParameter1.M_strParameterName = parameterEntry.strParameterName;
+									}
+									this.ScanParameterProfile(parameterEntry.M_structNodeParameterNum, mdiMPI.EnumQueueType.WithCache);
+									ClassParameterProfile classParameterProfile = null;
+									if (this.m_cMatrix.m_classPM.GetData(parameterEntry.M_structNodeParameterNum, out classParameterProfile))
+									{
+										byte[,] framedata = null;
+										bool m_struct_uFormatIDSelfTimed = classParameterProfile.M_structFormatID.IsSelfTimed;
+										ClassValueProfile classValueProfile;
+										if (this.m_cMatrix.m_classVM.GetData(parameterEntry.M_structNodeValueNum, out classValueProfile))
+										{
+											StructNodeValueNum m_structSourceNodeValNum = classValueProfile.M_structSourceNodeValNum;
+											if (this.ScanValueProfile(str + "->trLevelNodes_AfterSelect_fkt(1)", m_structSourceNodeValNum, out framedata, mdiMPI.EnumQueueType.WithCache) > 0)
+											{
+												this.SetFrameData("trLevelNodes_AfterSelect(34)", framedata);
+											}
+										}
+										else if (this.ScanValueProfile(str + "->trLevelNodes_AfterSelect_fkt(2)", parameterEntry.M_structNodeValueNum, out framedata, mdiMPI.EnumQueueType.WithCache) > 0)
+										{
+											this.SetFrameData("trLevelNodes_AfterSelect(34)", framedata);
+										}
+										if (!m_struct_uFormatIDSelfTimed)
+										{
+											this.m_classTmScan.SetData(parameterEntry.M_structNodeParameterNum);
+											flag = true;
+										}
+									}
+									byte[,] framedata2 = null;
+									if (this.ScanParameterData(parameterEntry.M_structNodeParameterNum, out framedata2))
+									{
+										this.fillData("trLevelNodes_AfterSelect", framedata2);
+									}
+								}
+								this.treeViewNew.Expand(selectedNode);
+							}
+							if (flag)
+							{
+								this.tmGalviren.Tag = this.m_classTmScan;
+								this.tmGalviren.Start();
+								this.tmGalviren_Tick(this, mdiMPI.AfterSelectEventArgs.AfterSelect);
+							}
+						}
+						this.SetEnabledRemoveNode(setEnabledRemoveNode_S);
+					}
+					else
+					{
+						this.reset("trLevelNode_AfterSelect_fkt(1)", mdiMPI.EnumUserControl.ClearDisplay);
+						this.treeViewNew.Expand(selectedNode);
+					}
+					if (focused)
+					{
+						treeView.Focus();
+					}
+				}
+			}
+		}
+
+		private void SetHelpCode(int HelpCode)
+		{
+			this.txtHelp.Text = this.GetHelpText(HelpCode, mdiMPI.m_enLanguage);
+		}
+
+		private string GetHelpText(int HelpCode, StructLanguage enLanguage)
+		{
+			string result = "";
+			if (this.myDataSet != null && this.myDataSet.Tables["HelpData"].Columns.Count != 0)
+			{
+				string strFilter = "HelpCode = '" + string.Format("{0}", HelpCode) + "' and LngCode = '" + string.Format("{0:00}", (byte)enLanguage.M_enLanguageCode) + "'";
+				DataRow[] rows = this.myDataSet.Tables["HelpData"].Select(strFilter);
+				string strLog = string.Format("rowLen: {0}={1}; Rows.M_uLength: {2}; ", rows.Length, (rows.Length == 0) ? "(Empty)" : "(Found)", this.myDataSet.Tables["HelpData"].Rows.Count);
+				strLog += strFilter;
+				ClassLogFile.WriteFunctionData("trLevelNodes_AfterSelect()->HelpCode.4", strLog);
+				if (rows.Length > 0)
+				{
+					string strHelpText = Convert.ToString(rows[0]["HelpText"]);
+					strHelpText = strHelpText.Replace("\\", "\r\n");
+					strHelpText = strHelpText.Replace("\"", "");
+					result = Convert.ToString(strHelpText);
+				}
+				else
+				{
+					result = "";
+				}
+			}
+			return result;
+		}
+
+		private void ReadHelpFile()
+		{
+			ClassLogFile.WriteFunctionData("ReadHelpFile()", "");
+			this.myDataSet = this.GetData();
+			this.Dump(this.myDataSet);
+		}
+	}
+}

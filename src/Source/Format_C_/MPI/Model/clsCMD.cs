@@ -1,0 +1,83 @@
+namespace MPI
+{
+    //*************************************************************************
+    internal class ClassCmd
+    //*************************************************************************
+    {
+        private const int cnRcvBuffSize = 0x41;
+
+        //---------------------------------------------------------------------
+        private ClassCmd()
+        //---------------------------------------------------------------------
+        {
+            M_enCMD = EnumCMD.EMPTY;
+            M_uAdress = -1;
+        }      
+
+        //---------------------------------------------------------------------
+        public ClassCmd(byte[,] Data)
+        //---------------------------------------------------------------------
+        {
+            if (IsFrame(Data))
+            {
+                EnumCMD enCmd;
+                if (GetCmd(Data, out enCmd))
+                {
+                    M_enCMD = enCmd;
+                }
+
+                byte uCmd;
+                if (GetAdress(Data, out uCmd))
+	            {		 
+                    M_uAdress = uCmd;
+	            }
+            }
+        }
+
+        //***********************************************************************
+        public EnumCMD M_enCMD { get; private set; }
+        //***********************************************************************
+        public int M_uAdress { get; private set; }
+        //***********************************************************************        
+
+        //---------------------------------------------------------------------
+        private static bool IsFrame(byte[,] Data)
+        //---------------------------------------------------------------------
+        {
+            if (Data != null && Data.GetLength(0) == 1 && Data.GetLength(1) > 2 && (Data[0, 1] != 0x00))
+            {
+                return true;
+            }
+            else
+            {
+                return false;
+            }
+        }
+
+        //---------------------------------------------------------------------
+        public static bool GetCmd(byte[,] Data, out EnumCMD enCMD)
+        //---------------------------------------------------------------------
+        {
+            if (IsFrame(Data) && (Data[0, 1] != 0x00))
+            {
+                enCMD = (EnumCMD)((Data[0, 3] & 0xF8 | 0x00));
+                return true;
+            }
+            enCMD = EnumCMD.EMPTY;
+            return false;
+        }
+
+        //---------------------------------------------------------------------
+        public static bool GetAdress(byte[,] Data, out byte uAdress)
+        //---------------------------------------------------------------------
+        {
+            if (IsFrame(Data))
+            {
+                uAdress = Data[0, 1];
+                return true;
+            }
+            uAdress = 0xFF;
+            return false;
+        }
+    }
+}

@@ -1,0 +1,525 @@
+using System;
+
+using System.Collections.Generic;
+using System.Text;
+using System.Windows.Forms;
+using System.Data;
+using System.Data.SqlClient;
+using System.Resources;
+
+using System.Linq;
+
+using System.Reflection;
+
+using Microsoft.Win32;
+
+
+using MultiPlexingInfo.Forms;
+
+namespace MPI
+{
+    public partial class mdiMPI : Form
+    {
+        private bool exportData(object sender, string strWindowsText, FormDataInfo2.EnumScanOption enScanOption, bool bDruckerMenu, ref StructExportHeader structExportHeaderP, ref IClassPrint iClassPrint)
+        {
+            bool bRc = false;
+            DateTime time = DateTime.Now;
+            FormExportParameterData frm =
+                new FormExportParameterData(M_enLanguage, structExportHeaderP);
+
+            iClassPrint.M_strPrintername = "";
+
+            frm.IsPrinterSelect = bDruckerMenu;
+
+            if (bDruckerMenu)
+            {
+                iClassPrint.M_strPrintername = frm.M_strPrinterName;
+                iClassPrint.M_printerSettings = frm.M_printerSettings;
+            }
+            frm.checkBoxExtendedPrint.Enabled = bDruckerMenu;
+            frm.checkBoxExtendedPrint.Visible = bDruckerMenu;
+
+            EnumNodeID iD = m_classCmdLine.m_classExportCmdLine.M_enNodeID;
+
+            if (m_enModusLevel == EnumModeLevel.Factory)
+            {
+                frm.M_strTextInfo = m_enLanguage.ToString();
+            }
+
+            SetCheckBox(ref frm, m_cMatrix, m_SrcNodeNum, iD);
+
+            if (m_classSimulatorFlag.IsInfoFenster)
+            {
+                frm.textBoxSerialNumber.Text = "v23a";
+
+                if (frm.checkedListBoxData.Items.Count > 0)
+                {
+                    frm.checkedListBoxData.SetItemCheckState(0, CheckState.Checked);
+                }
+            }
+
+            frm.Text = strWindowsText;
+
+            if (frm.ShowDialog() == DialogResult.OK)
+            {
+                try
+                {
+                    structExportHeaderP = frm.M_structExportHeader;
+                    structExportHeaderP.SaveRegistry();
+                }
+                catch (Exception ex)
+                {
+                    ClassLogFile.TraceException("exportData.ClassRegistry.GetRegData()", ex);
+                }
+
+                StructLanguage enLanguage = m_enLanguage;
+                CMatrix clCMatrix = m_cMatrix;
+
+                iClassPrint.M_printerSettings = frm.M_printerSettings;
+
+                iClassPrint.IsExtendedMenu = frm.IsExtendedMenu;
+                iClassPrint.M_strPrintername = frm.M_strPrinterName;
+
+                if (m_enLanguage.M_enLanguage != frm.M_enLanguage.M_enLanguage)
+                {
+                    m_enLanguage = frm.M_enLanguage;
+                    clCMatrix = new CMatrix();
+
+                    iClassPrint.M_enLanguage = frm.M_enLanguage;
+                }
+
+                UseWaitCursor = true;
+                SetEnabledRemoveNode(false);
+                UseWaitCursor = false;
+
+                if (frm.IsExtendedMenu)
+                {
+                    enScanOption |= FormDataInfo2.EnumScanOption.ScanPrmDataList;
+                    enScanOption |= FormDataInfo2.EnumScanOption.ScanDefPrnData;
+                }
+
+                String strCaption = ClassLanguageString.GetLanguageString(enLanguage, "Data Processing");
+
+                this.m_formDataInfo2 = new FormDataInfo2(
+                    strCaption,
+                    enScanOption,
+                    frm.M_enNodeID, clCMatrix, myDataSet, this.m_enLanguage, this.m_enModusLevel
+                    , null);
+
+                m_formDataInfo2.OnScanValueNum += new FormDataInfo2.OnScanValueNumHandler(formDataInfo_OnScanValueNum);
+                m_formDataInfo2.OnScanParameterNum += new FormDataInfo2.OnScanParameterNumHandler(formDataInfo_OnScanParameterNum);
+                m_formDataInfo2.OnScanEditParameterData += new FormDataInfo2.OnScanEditParameterDataHandler(formDataInfo_OnScanEditParameterData);
+                m_formDataInfo2.OnScanValueData += new FormDataInfo2.OnScanValueDataHandler(formDataInfo_OnScanValueData);
+                m_formDataInfo2.OnScanParameterData += new FormDataInfo2.OnScanParameterDataHandler(formDataInfo_OnScanParameterData);
+                m_formDataInfo2.OnScanDefaultParameterNum += new FormDataInfo2.OnScanDefaultParameterNumHandler(formDataInfo_OnScanDefaultParameterNum);
+
+                if (m_formDataInfo2.ShowDialog() == DialogResult.OK)
+                {
+                    ClassLanguageString excelString = new ClassLanguageString(M_enLanguage);
+                    try
+                    {
+                        StringBuilder msg = new StringBuilder(1024);
+
+                        string strHelp = excelString.GetLanguageString("Date");
+
+                        msg.AppendFormat("{0} {1}\r\n", ClassPrintFkt.SetSpace(30, strHelp + ":"), time.ToShortDateString());
+
+                        String[] arrStr = new String[3];
+
+                        for (int i = 0; i < ClassPrintFkt.cnstrArrPrnHeader2.Length; i++)
+                        {
+                            arrStr[0] = excelString.GetLanguageString(ClassPrintFkt.cnstrArrPrnHeader2[i]);
+                            arrStr[1] = ClassPrintFkt.SetSpace(30, arrStr[0] + ":");
+
+                            arrStr[2] = structExportHeaderP.GetData((StructExportHeader.EnumDataID)i);
+
+                            msg.AppendFormat("{0} {1}\r\n", arrStr[1], arrStr[2]);
+                        }
+
+                        strHelp = excelString.GetLanguageString("Mode");
+
+                        msg.AppendFormat("{0} {1}\r\n", ClassPrintFkt.SetSpace(30, strHelp + ":"), excelString.GetLanguageString(m_enModusLevel.ToString()));
+
+                        msg.AppendLine();
+
+                        msg.AppendFormat("{0}:\r\n", excelString.GetLanguageString("Modes"));
+
+                        foreach (String s in Enum.GetNames(typeof(EnumModeLevel)))
+                        {
+                            strHelp = s[0] + ": " + s;
+
+                            if ((int)this.m_enLanguage.M_enLanguageCode == 0)
+                            {
+                                msg.AppendFormat("{0}\r\n", strHelp);
+                            }
+                            else
+                            {
+                                msg.AppendFormat("{0} {1}\r\n", ClassPrintFkt.SetSpace(30, strHelp), excelString.GetLanguageString(s));
+                            }
+
+                            if (s.ToString() == m_enModusLevel.ToString())
+                            {
+                                break;
+                            }
+                        }
+                        msg.AppendFormat("\r\n{0}\r\n", new string('-', 70));
+                        msg.AppendLine();
+
+                        iClassPrint.AddHeader(structExportHeaderP, this.m_enModusLevel);
+
+                        DataTable dtDevice, dtModule, dtValue, dtParam, dtParamData;
+                        DataSet currentDataSet;
+
+                        string strDevice = EnumNodeTyp.Device.ToString(), strModule = EnumNodeTyp.Module.ToString()
+                            , strValuePrf = EnumNodeTyp.ValuePrf.ToString(), strParameterPrf = EnumNodeTyp.ParameterPrf.ToString()
+                            , strParameterData = EnumNodeTyp.ParameterData.ToString();
+
+                        currentDataSet = m_formDataInfo2.GetDataSet(m_enModusLevel);
+
+                        if (m_classSimulatorFlag.IsInfoFenster)
+                        {
+                            FormShowTable.SaveTable(GetMPIWorkPath() + @"DataTable.txt", currentDataSet);
+                        }
+
+                        m_formDataInfo2.m_cMatrix.Save(GetMPIWorkPath() + @"TestDataSet.xml", currentDataSet);
+
+                        dtDevice = currentDataSet.Tables[strDevice];
+                        dtModule = currentDataSet.Tables[strModule];
+                        dtValue = currentDataSet.Tables[strValuePrf];
+                        dtParam = currentDataSet.Tables[strParameterPrf];
+                        dtParamData = currentDataSet.Tables[strParameterData];
+
+                        msg.AppendLine("\r\n--- DataSet-Link ---\r\n");
+
+                        var device = dtDevice.AsEnumerable();
+
+                        var query1 = from dev in device
+                                     from module in dtModule.AsEnumerable()
+                                     where (dev.Field<Byte>(EnumTabDeviceName.DeviceMask.ToString()) & module.Field<Byte>(EnumTabModuleName.ModuleID.ToString())) > 0
+                                     select new { device = dev.Field<String>(EnumTabDeviceName.Name.ToString())
+                                         , deviceMask = dev.Field<Byte>(EnumTabDeviceName.DeviceMask.ToString())
+                                         , module = module.Field<String>(EnumTabModuleName.Name.ToString())
+                                         , FullPath = dev.Field<String>(EnumTabDeviceName.Name.ToString()) + "\\" + module.Field<String>(EnumTabModuleName.Name.ToString())
+                                         , ModuleID = module.Field<Byte>(EnumTabModuleName.ModuleID.ToString())
+                                         , structNode = module.Field<StructNode>(EnumTabModuleName.StructNode.ToString())
+                                         , classValueProfileDevice = dev.Field<CMatrix.ClassTransfer.ClassValueProfile>(EnumTabDeviceName.Data.ToString())
+                                         , classValueProfileModule = module.Field<CMatrix.ClassTransfer.ClassValueProfile>(EnumTabModuleName.Data.ToString())
+                                     };
+
+                        var moduleRows = query1.ToArray();
+
+                        Dictionary<StructNodeParameterNum, CMatrix.ClassTransfer.ClassParameterCoding_ParameterData> myParameterList =
+                            new Dictionary<StructNodeParameterNum, CMatrix.ClassTransfer.ClassParameterCoding_ParameterData>();
+
+                        m_formDataInfo2.GetParameterData(out myParameterList);
+
+                        String subStrH1 = @"\(#) " + excelString.GetLanguageString("Basic adjustment");
+
+                        strDevice = "";
+
+                        foreach (var moduleRow in moduleRows)
+                        {
+                            if ((moduleRow.structNode.M_enNodeID & frm.M_enNodeID) == 0)
+                                continue;
+
+                            if (strDevice != moduleRow.device) // Falls Device geändert wird
+                            {
+                                strDevice = moduleRow.device;
+                                msg.AppendFormat("Dev {0:X2} {1}\r\n", moduleRow.deviceMask, moduleRow.device);
+
+                                String strDesignator = null;
+
+                                if (moduleRow.classValueProfileDevice.M_uDeviceDesignator != 0)
+                                    strDesignator = GetHelpText(moduleRow.classValueProfileDevice.M_uDeviceDesignator, iClassPrint.M_enLanguage);
+
+                                iClassPrint.AddDevice(
+                                    (EnumNodeID)moduleRow.deviceMask, moduleRow.device, moduleRow.classValueProfileDevice, strDesignator);
+                            }
+
+                            msg.AppendFormat("Mod {0:X2} {1}\r\n", moduleRow.ModuleID, moduleRow.FullPath);
+
+                            {
+                                String strDesignator = null;
+                                
+                                if (moduleRow.classValueProfileModule.M_Designator != 0)
+                                    strDesignator = GetHelpText(moduleRow.classValueProfileModule.M_Designator, iClassPrint.M_enLanguage);
+
+                                iClassPrint.AddModule((EnumNodeID)moduleRow.ModuleID, moduleRow.FullPath, moduleRow.classValueProfileModule, strDesignator);
+                            }
+
+                            var v0 = dtValue.AsEnumerable();
+                            var v1 = v0.Select(val => new
+                            {
+                                val,
+                                structNodeValueNumM = val.Field<StructNodeValueNum>(EnumTabValuePrfName.StructNodeValueNumID.ToString())
+                            }).Where(e => 
+                                e.structNodeValueNumM.IsValueNodeID
+                            );
+                            var v2 = v1.Select(e => new
+                            {
+                                structNodeValueNum = e.structNodeValueNumM,
+                                Name = e.val.Field<string>(EnumTabValuePrfName.Name.ToString()),
+                                classValueProfile = e.val.Field<CMatrix.ClassTransfer.ClassValueProfile>(EnumTabValuePrfName.Data.ToString())
+                            });
+
+                            var valPfl2Rows = v2.ToArray();
+
+                            String moduleFullPathTmp = moduleRow.FullPath;
+
+                            StructNodeValueNum structNodeValueNum0;
+
+                            structNodeValueNum0 = new StructNodeValueNum(moduleRow.structNode, 0);
+
+                            StringBuilder sb1 = new StringBuilder(512);
+
+                            String subStrH1M = moduleFullPathTmp + subStrH1;
+
+                            sb1.AppendFormat("Val {0} {1}\r\n", structNodeValueNum0, subStrH1M);
+
+                            var prmPrf3Rows = (from prmPrf in dtParam.AsEnumerable()
+                                               let structNodeParameterNumP = prmPrf.Field<StructNodeParameterNum>(EnumTabParameterPrfName.StructNodeParameterNumID.ToString())
+                                               let structNodeValueNumP = prmPrf.Field<StructNodeValueNum>(EnumTabParameterPrfName.StructNodeValueNumID.ToString())
+                                               let NameP = prmPrf.Field<string>(EnumTabParameterPrfName.Name.ToString())
+                                               let classParameterProfileP = prmPrf.Field<CMatrix.ClassTransfer.ClassParameterProfile>(EnumTabParameterPrfName.Data.ToString())
+                                               where structNodeValueNumP == structNodeValueNum0
+                                               orderby classParameterProfileP
+                                               select new
+                                               {
+                                                   Name = NameP,
+                                                   structNodeParameterNum = structNodeParameterNumP,
+                                                   structNodeValueNum = structNodeValueNumP,
+                                                   structNodePath = new StructNodePath(structNodeParameterNumP, structNodeValueNumP.M_uValNum),
+                                                   classParameterProfile = classParameterProfileP
+                                               }).ToArray();
+
+                            // Eigentlicher Druck-Beginn
+                            foreach (var prmPrf3Row in prmPrf3Rows)
+                            {
+                                if (sb1.Length > 0)
+                                {
+                                    iClassPrint.AddParenthesis(structNodeValueNum0, subStrH1M, null);
+
+                                    msg.Append(sb1.ToString()); sb1.Length = 0;
+                                }
+
+                                var strFullPathName = subStrH1M + "\\" + prmPrf3Row.Name;
+
+                                msg.AppendFormat("Prm {0} {1}", prmPrf3Row.structNodePath, strFullPathName);
+
+                                if (myParameterList.ContainsKey(prmPrf3Row.structNodeParameterNum))
+                                {
+                                    CMatrix.ClassTransfer.ClassParameterCoding_ParameterData cl = myParameterList[prmPrf3Row.structNodeParameterNum];
+
+                                    StructShowData structShowData;
+
+                                    m_cMatrix.CalculatedData(cl, out structShowData);
+
+                                    msg.AppendFormat(" -> {0}\r\n", myParameterList[prmPrf3Row.structNodeParameterNum]);
+                                }
+                                else
+                                {
+                                    msg.AppendLine(" ->");
+                                }
+                            }
+
+                            {
+                                foreach (var valPfl2Row in valPfl2Rows)
+                                {
+                                    var strFullPathName = string.Format("{0}\\{1}", moduleFullPathTmp, valPfl2Row.Name);
+
+                                    msg.AppendFormat("Val {0} {1}\r\n", valPfl2Row.structNodeValueNum, strFullPathName);
+
+                                    if (!valPfl2Row.classValueProfile.IsEmpty)
+                                    {
+                                        String designator = valPfl2Row.classValueProfile.M_Designator != 0 ? GetHelpText(valPfl2Row.classValueProfile.M_Designator, iClassPrint.M_enLanguage) : null;
+                                        String strUnitNameN = valPfl2Row.classValueProfile.M_strUnitName;
+
+                                            if (strUnitNameN.IndexOf(cnstrChangeUnit) != -1)
+                                            {
+                                                StructNodeValueNum structNodeValueNumTmp;
+
+                                                structNodeValueNumTmp = valPfl2Row.classValueProfile.M_structSourceNodeValNum;
+
+                                                if (structNodeValueNumTmp.IsValueNum)
+                                                {
+                                                    strUnitNameN = m_cMatrix.m_classVM.GetUnitName(structNodeValueNumTmp);
+                                                }
+                                            }
+
+                                            iClassPrint.AddValuePrf(
+                                                valPfl2Row.structNodeValueNum, strFullPathName,
+                                            valPfl2Row.classValueProfile,
+                                                strUnitNameN,
+                                            designator);
+                                    }
+
+                                    var prmPrf2Rows = (from prmPrf in dtParam.AsEnumerable()
+                                                       let structNodeParameterNumP = prmPrf.Field<StructNodeParameterNum>(EnumTabParameterPrfName.StructNodeParameterNumID.ToString())
+                                                       let structNodeValueNumP = prmPrf.Field<StructNodeValueNum>(EnumTabParameterPrfName.StructNodeValueNumID.ToString())
+                                                       let classParameterProfileP = prmPrf.Field<CMatrix.ClassTransfer.ClassParameterProfile>(EnumTabParameterPrfName.Data.ToString())
+                                                       where valPfl2Row.structNodeValueNum == structNodeValueNumP
+                                                       orderby classParameterProfileP
+                                                       select new
+                                                       {
+                                                           Name = prmPrf.Field<string>(EnumTabParameterPrfName.Name.ToString()),
+                                                           structNodePath = new StructNodePath(structNodeParameterNumP, structNodeValueNumP.M_uValNum),
+                                                           structNodeParameterNum = structNodeParameterNumP,
+                                                           structNodeValueNum = structNodeValueNumP,
+                                                           classParameterProfile = classParameterProfileP
+                                                       }).ToArray();
+
+                                    {
+                                        foreach (var prmPrf2Row in prmPrf2Rows)
+                                        {
+                                            var strFullPathName2 = string.Format("{0}\\{1}", strFullPathName, prmPrf2Row.Name);
+                                            String designatorH = prmPrf2Row.classParameterProfile.M_Designator != 0 ? GetHelpText(prmPrf2Row.classParameterProfile.M_Designator, iClassPrint.M_enLanguage) : null;
+
+                                            msg.AppendFormat("Prm {0} {1}", prmPrf2Row.structNodePath, strFullPathName2);
+
+                                            var v3 =
+                                            from dtRSel in dtParamData.AsEnumerable()
+                                            let structNodeParameterNumDL = dtRSel.Field<StructNodeParameterNum>(EnumTabPrmDataListName.StructNodeParameterNum.ToString())
+                                            let showPrnDataP = dtRSel.Field<StructShowData?>(EnumTabPrmDataListName.ShowPrnData.ToString())
+                                            let showDefPrnDataP = dtRSel.Field<StructShowData?>(EnumTabPrmDataListName.ShowDefPrnData.ToString())
+                                            let showListPrnDataP = dtRSel.Field<StructShowData[]>(EnumTabPrmDataListName.ShowListPrnData.ToString())
+                                            where prmPrf2Row.structNodeParameterNum == structNodeParameterNumDL
+                                                select new
+                                                {
+                                                    m_showPrnData = showPrnDataP,
+                                                    m_showDefPrnData = showDefPrnDataP,
+                                                    m_showListPrnData = showListPrnDataP
+                                                };
+
+                                            var v3b = v3.ToArray();
+
+                                            ClassPrint.StructParameterPrfAndData structPrmDataAndPrf = new ClassPrint.StructParameterPrfAndData();
+
+                                            StructShowData? structShowDataDefauttmp = null;
+                                            StructShowData[] arrStructShowData1 = null;
+
+                                                if (v3b.Length > 0)
+                                            {
+                                                if (v3b[0].m_showPrnData != null)
+                                                {
+                                                    if (!v3b[0].m_showPrnData.Value.IsEmpty)
+                                                    {
+                                                        structPrmDataAndPrf.structShowData = v3b[0].m_showPrnData;
+                                                    }
+                                                }
+
+                                                if (v3b[0].m_showDefPrnData != null)
+                                                {
+                                                    if (!v3b[0].m_showDefPrnData.Value.IsEmpty)
+                                                    {
+                                                        structShowDataDefauttmp = v3b[0].m_showDefPrnData;
+                                                        structPrmDataAndPrf.structShowDataDefault = structShowDataDefauttmp;
+                                                    }
+                                                }
+
+                                                if (v3b[0].m_showListPrnData != null)
+                                                {
+                                                    if (v3b[0].m_showListPrnData.Length > 0)
+                                                    {
+                                                        List<StructShowData> structShowData1 = new List<StructShowData>();
+
+                                                        for (int i = 0; i < v3b[0].m_showListPrnData.Length; i++)
+                                                        {
+                                                            structShowData1.Add(v3b[0].m_showListPrnData[i]);
+                                                        }
+
+                                                        arrStructShowData1 = structShowData1.ToArray();
+
+                                                        structPrmDataAndPrf.arrStructShowDataList = arrStructShowData1;
+                                                    }
+                                                }
+                                            }
+
+                                            structPrmDataAndPrf.structNodePath = prmPrf2Row.structNodePath;
+                                            structPrmDataAndPrf.strFullPathName = strFullPathName2;
+                                            structPrmDataAndPrf.classParameterProfile = prmPrf2Row.classParameterProfile;
+                                            structPrmDataAndPrf.strHelp = designatorH;
+
+                                            StructShowData m_structShowDataMinN = new StructShowData(), m_structShowDataMaxNM = new StructShowData();
+
+                                            {
+                                                m_cMatrix.CalculatedData(prmPrf2Row.structNodeParameterNum, prmPrf2Row.classParameterProfile.M_PLBoarder, out m_structShowDataMinN);
+                                                m_cMatrix.CalculatedData(prmPrf2Row.structNodeParameterNum, prmPrf2Row.classParameterProfile.M_PUBoarder, out m_structShowDataMaxNM);
+
+                                                structPrmDataAndPrf.structShowDataMin = m_structShowDataMinN;
+                                                structPrmDataAndPrf.structShowDataMax = m_structShowDataMaxNM;
+                                            }
+
+                                                if (myParameterList.ContainsKey(prmPrf2Row.structNodeParameterNum))
+                                                {
+                                                    CMatrix.ClassTransfer.ClassParameterCoding_ParameterData cl = myParameterList[prmPrf2Row.structNodeParameterNum];
+
+                                                    if (structPrmDataAndPrf.structShowData == null)
+                                                    {
+                                                        StructShowData structShowData; 
+
+                                                        m_cMatrix.CalculatedData(cl, out structShowData);
+
+                                                        if (ClassChangeUnitVNN.IsChangeUnitVNN(structShowData.M_strUnit))
+                                                        {
+                                                            ClassChangeUnitVNN.ChangeUnitVNN(clCMatrix, cl, ref structShowData, true);
+                                                        }
+
+                                                        structPrmDataAndPrf.structShowData = structShowData;
+                                                    }
+
+                                                    ChangeUnitVNN(m_cMatrix, ref structPrmDataAndPrf.structShowData, cl, true);
+                                                    ChangeUnitVNN(m_cMatrix, ref structPrmDataAndPrf.structShowDataDefault, cl, true);
+
+                                                    if (structPrmDataAndPrf.arrStructShowDataList != null)
+                                                    {
+                                                        for (int i = 0; i < structPrmDataAndPrf.arrStructShowDataList.Length; i++)
+                                                        {
+                                                            var arrStructShowDataList = new StructShowData?(structPrmDataAndPrf.arrStructShowDataList[i]);
+
+                                                            if (ChangeUnitVNN(m_cMatrix, ref arrStructShowDataList,
+                                                                cl, true))
+                                                                structPrmDataAndPrf.arrStructShowDataList[i] = arrStructShowDataList.Value;
+
+                                                        }
+                                                    }
+
+                                                    ConvertUnitVNN(ref structPrmDataAndPrf.structShowDataMin);
+                                                    ConvertUnitVNN(ref structPrmDataAndPrf.structShowDataMax);
+
+                                                    structPrmDataAndPrf.classParameterCoding_ParameterData = cl;
+
+                                                    iClassPrint.AddParameterPrfAndData(structPrmDataAndPrf);
+
+                                                    msg.AppendFormat(" -> {0}\r\n", myParameterList[prmPrf2Row.structNodeParameterNum]);
+                                                }
+                                                else
+                                                {
+                                                    iClassPrint.AddParameterPrfAndData(structPrmDataAndPrf);
+
+                                                    msg.AppendLine(" ->");
+                                                }
+                                        }
+                                    }
+                                }
+                            }
+                        }
+                        bRc = true;
+                    }
+                    catch (Exception ex)
+                    {
+                        ClassLogFile.TraceException("frMain.exportData()", ex);
+                    }
+                }
+                m_enLanguage = enLanguage;
+
+                m_formDataInfo2 = null;
+
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+
+                SetEnabledRemoveNode(true);
+            }
+            return bRc;
+        }
+    }
+}
