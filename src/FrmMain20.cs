@@ -6,9 +6,9 @@ using System.Text;
 using System.Windows.Forms;
 
 using NamespaceUserCtrlTreeView;
-using NamespaceMemory;
-using CMatrix;
-using CMatrix.ClassTransfer;
+using CALDAZA;
+using static MPI.CMatrix;
+using static MPI.CMatrix.ClassTransfer;
 
 namespace MPI
 {

@@ -5,13 +5,13 @@ using System.IO;
 using System.Text;
 using System.Windows.Forms;
 using NamespaceUserCtrlTreeView;
-using GalvirenTest;
-using CMatrix;
-using CMatrix.ClassTransfer;
+using static MPI.CMatrix;
+using static MPI.CMatrix.ClassTransfer;
 using MPI.Properties;
 using System.Threading;
 using System.Globalization;
 using System.IO.Ports;
+using CALDAZA;
 #endregion
 
 namespace MPI

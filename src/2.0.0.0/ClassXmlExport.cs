@@ -7,7 +7,8 @@ using System.Xml;
 using System.Xml.Linq;
 using System.Collections;
 using System.Collections.Generic;
-using CMatrix.ClassTransfer;
+using CALDAZA;
+using static MPI.CMatrix.ClassTransfer;
 
 namespace MPI
 {

@@ -8,11 +8,10 @@ using System.Text;
 using System.Windows.Forms;
 
 using System.Threading;
+using CALDAZA;
 
-using CMatrix;
-using NamespaceGenericFrame;
-using GetSetValueFromName;
-using CMatrix.ClassTransfer;
+using static MPI.CMatrix;
+using static MPI.CMatrix.ClassTransfer;
 
 namespace MPI
 {

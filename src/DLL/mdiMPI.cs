@@ -1,14 +1,8 @@
 using System.Collections.Generic;
 using System.Threading;
 using System.Windows.Forms.DataVisualization.Charting;
-using CMatrix;
-using CMatrix.ClassFunction;
-using CMatrix.ClassTransfer;
-using CMatrix.CMatrix;
-using CMatrix.Interface_CMatrix;
-using CMatrix.Interface_PowerPlay;
-using CMatrix.Interface_Serial;
-using CMatrix.Struct;
+using static MPI.CMatrix;
+using static MPI.CMatrix.ClassTransfer;
 using NamespaceUserCtrlTreeView;
 using MPI.Properties;
 using System;
@@ -17,6 +11,7 @@ using System.Windows.Forms;
 using System.Data;
 using System.Linq;
 using System.Collections;
+using CALDAZA;
 
 namespace MPI
 {

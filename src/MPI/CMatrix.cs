@@ -5,6 +5,7 @@ using System.Text;
 using System.Data;
 using System.Xml.Linq;
 using System.IO;
+using CALDAZA;
 
 namespace MPI
 {

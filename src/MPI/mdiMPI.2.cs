@@ -4,10 +4,11 @@ using System.Collections.Concurrent;
 using System.Linq;
 using System.Windows.Forms;
 using MPI.Slider;
-using CMatrix;
+using static MPI.CMatrix;
 using System.IO.Ports;
 using System.Runtime.InteropServices;
 using System.Data.SqlClient;
+using CALDAZA;
 
 namespace MPI
 {

@@ -1,5 +1,5 @@
-using CMatrix;
-using CMatrix.ClassTransfer;
+using static MPI.CMatrix;
+using static MPI.CMatrix.ClassTransfer;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -7,7 +7,7 @@ using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
 using System.Windows.Forms;
-using Zentavik;
+using CALDAZA;
 
 namespace MPI
 {

@@ -6,6 +6,7 @@ namespace MPI{
     using System.IO;
     using System.Resources;
     using System.Text;
+    using CALDAZA;
     using System.Windows.Forms;
     using System.Data.SqlTypes;
     using System.Windows.Forms.DataVisualization.Charting;

@@ -6,6 +6,7 @@ using System.Drawing.Printing;
 using System.IO;
 using System.Text;
 using System.Windows.Forms;
+using MPI;
 
 namespace CALDAZA
 {

@@ -7,7 +7,7 @@ using System.Drawing.Printing;
 using System.IO;
 using Microsoft.Win32;
 using System.Collections.Generic;
-using ClassLibraryWork;
+using CALDAZA;
 
 namespace MPI
 {

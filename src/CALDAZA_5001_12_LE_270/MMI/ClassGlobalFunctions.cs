@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows.Forms.DataVisualization.Charting;
 using System.Windows.Forms;
 using System.Data.OleDb;
+using MPI;
 
 
 namespace CALDAZA

@@ -9,12 +9,10 @@ using System.IO;
 using System.Security.Cryptography;
 using System.Net.Sockets;
 using NamespaceUserCtrlTreeView;
-using MConstants;
-using MDllInterface;
 using Microsoft.Win32;
 using System.Resources;
 using System.Drawing.Drawing2D;
-using FormBroadCast;
+using CALDAZA;
 
 namespace MPI
 { 

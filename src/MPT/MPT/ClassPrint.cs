@@ -5,9 +5,10 @@ using System.Windows.Forms;
 using System.Drawing.Printing;
 using System.Data;
 using System.Diagnostics;
-using QuaroNex.ClassTransfer;
+using static MPI.CMatrix.ClassTransfer;
 using MPI;
 using System.Text;
+using CALDAZA;
 
 namespace MPI
 {

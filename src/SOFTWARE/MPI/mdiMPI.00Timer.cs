@@ -9,12 +9,12 @@ using System.Reflection;
 using System.Threading;
 using System.Text;
 
-using CMatrix;
-using CMatrix.ClassTransfer;
+using static MPI.CMatrix;
+using static MPI.CMatrix.ClassTransfer;
 using System.IO;
 using System.IO.Ports;
-using meComA.mdiComANego;
 using NamespaceUserCtrlTreeView;
+using CALDAZA;
 
 
 namespace MPI

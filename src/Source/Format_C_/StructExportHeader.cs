@@ -1,5 +1,6 @@
 using System;
 using MPI;
+using CALDAZA;
 
 
 namespace MPI

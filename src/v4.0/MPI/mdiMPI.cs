@@ -8,6 +8,7 @@ using System.Windows.Forms;
 using System.Windows.Forms.DataVisualization.Charting;
 
 using MPI.Versuch;
+using CALDAZA;
 
 namespace MPI
 {

@@ -11,6 +11,7 @@ using System.Collections;
 using MPI.Properties;
 
 using System.Dynamic;
+using CALDAZA;
 
 namespace MPI
 {

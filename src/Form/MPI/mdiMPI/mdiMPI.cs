@@ -11,13 +11,9 @@ using System.Windows.Forms;
 using System.Windows.Forms.DataVisualization.Charting;
 using System.Security.AccessControl;
 using System.Security.Principal;
+using CALDAZA;
 
-using MPI.USBPnP;
-using MPICAN;
-using CData;
-using CMatrix;
-using CCommon;
-using CRefresh;
+using static MPI.CMatrix;
 
 namespace MPI
 {

@@ -5,9 +5,8 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.Threading;
 using MPI.Properties;
-using MPI.PCANBasic;
-using MPI.UserDef;
 using NamespaceUserCtrlTreeView;
+using CALDAZA;
 
 #endregion
 

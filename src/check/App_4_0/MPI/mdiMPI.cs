@@ -12,9 +12,9 @@ using System.Linq;
 using System.Reflection;
 
 using Microsoft.Win32;
+using CALDAZA;
 
 
-using MultiPlexingInfo.Forms;
 
 namespace MPI
 {

@@ -8,8 +8,8 @@ using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using System.Windows.Forms.DataVisualization.Charting;
-using CPlotter;
 using Microsoft.Win32;
+using CALDAZA;
 
 namespace MPI
 {
