@@ -138,9 +138,9 @@ namespace MPI
 								int frmIndexNodeID = classProfileData.M_structNodeParameterNum.M_uNode & 7;
 								if ((classProfileData.IsMaxValueCounter) && (m_classWaiting2.Node[frmIndexNodeID].Values.M_uLength == 0)) { m_classWaiting2.Node[frmIndexNodeID].Values.M_uLength = Convert.ToInt32(classProfileData.M_uParData + 1); }
 								if ((classProfileData.IsMaxParameterCounter) && (m_classWaiting2.Node[frmIndexNodeID].Parameters.M_uLength == 0)) { m_classWaiting2.Node[frmIndexNodeID].Parameters.M_uLength = Convert.ToInt32(classProfileData.M_uParData + 1); }
-								if (dg != null)
+								if (EventSaveParameterNumAndData != null)
 								{
-									dg.Invoke("updateTree(55)", classProfileData);
+									EventSaveParameterNumAndData("updateTree(55)", classProfileData);
 								}
 								m_classProfileData.Add(classProfileData);
 								if ((this.treeViewNew.IsNodeLevel1) || (this.treeViewNew.IsNodeLevel2) || (this.treeViewNew.IsNodeLevel3))
@@ -418,7 +418,7 @@ namespace MPI
 			int val_count = Convert.ToInt32(ClassDllApi.DllPrHApplnGetParameterDataMag(m_StructDataBaseValues.PRM_NUM_PC_VALUE_COUNT) + 1);
 			int retMP_WRITP = Convert.ToInt32(ClassDllApi.DllPrHApplnGetParameterDataMag(m_StructDataBaseValues.PRM_NUM_CONF));
 			EnumConfirm confirm = (Convert.ToInt32(ClassDllApi.DllPrHApplnGetParameterDataMag(m_StructDataBaseValues.PRM_NUM_CONF)) == 0) ?
-							EnumConfirm.Confirmed : EnumConfirm.NotConfirmed;
+							EnumConfirm.Yes : EnumConfirm.No;
 			var arg = new
 			{
 				ComNum          = pc_lang_num,
@@ -550,7 +550,7 @@ namespace MPI
 		private void SetUsbPower()
 		{
 			byte bInverse = Convert.ToByte(ClassDllApi.DllPrHApplnGetParameterDataMag(m_StructDataBaseValues.PRM_NUM_PAR_MPI_POWER));
-			this.m_classSerial.M_enUsbPower = (bInverse == 0) ? ClassSerial.EnumUsbPower.On : ClassSerial.EnumUsbPower.Off;
+			this.m_classSerial.M_enUsbPower = (bInverse == 0) ? ClassSerial.EnumUsbPower.PowerOn : ClassSerial.EnumUsbPower.PowerOff;
 		}
 
 		private static string GetString2(byte[,] aData, int frmIndex, int nLen)

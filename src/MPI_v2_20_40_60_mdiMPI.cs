@@ -54,7 +54,7 @@ namespace MPI
                 else
                 {
                     ClassLogFile.WriteFunctionData("GetRowData()->Help.txt", "No Help Available");
-                    ClassMessageBox.Show(this, rm.GetString("No Help Available"), msgBoxTitle + " (5)");
+                    ClassMessageBox.Show4(this, rm.GetString("No Help Available"), msgBoxTitle + " (5)");
                 }
             }
             catch (Exception exception)
@@ -164,7 +164,7 @@ namespace MPI
                     usrLanguage = "en-US";
                     break;
                 default:
-                    m_enLanguage = new StructLanguage(StructLanguage.EnumLanguage.Default);
+                    m_enLanguage = StructLanguage.Default();
                     usrLanguage = "en-US";
                     break;
             }
@@ -202,7 +202,7 @@ namespace MPI
                     var response = new
                     {
                         IsReceieved = abMsgIn[0, 1] != DATA_FRAME,
-                        enIdentifierID = (EnumIdentifierID)(byte)(abMsgIn[0, 1] & 248),
+                        enIdentifierID = (EnumIdentifierID)(byte)(abMsgIn[0, 3] & 248),
                         PrmData = Convert.ToUInt32(65535u & (abMsgIn[0, 5] * 256u + abMsgIn[0, 6])),
                         editPrmStatus = (EnumParStatus)abMsgIn[0, 9]
                     };
@@ -439,7 +439,7 @@ namespace MPI
                 };
                 var uParData = classParameterCoding.M_uParData;
                 DialogResult yes = enumConfirm.enConfirm == EnumConfirm.No
-                            ? ClassMessageBox.Show(this,
+                            ? ClassMessageBox.Show4(this,
                                                                      rm.GetString("Do you want to save the changes?"),
                                                                      msgBoxTitle + " (11)",
                                                                      MessageBoxButtons.YesNo)
@@ -538,7 +538,7 @@ namespace MPI
             catch (Exception exception)
             {
                 ClassLogFile.TraceException("frmMain.savePrmData(15)", exception);
-                ClassMessageBox.Show(this, exception.Message, msgBoxTitle + @" (15)");
+                ClassMessageBox.Show4(this, exception.Message, msgBoxTitle + @" (15)");
             }
             return bResult;
         }
@@ -567,7 +567,7 @@ namespace MPI
             {
                 if (ch.ToString() != "\b")
                 {
-                    ClassMessageBox.Show(this, rm.GetString("Please enter numbers only"),
+                    ClassMessageBox.Show4(this, rm.GetString("Please enter numbers only"),
                                          msgBoxTitle + " (16)");
                     e.Handled = true;
                 }
@@ -783,7 +783,7 @@ namespace MPI
         private void SetReconnectEnable(bool bEnabled)
         {
             reconnectToolStripMenuItem.Enabled = bEnabled;
-            toolStripButtonGeneralReset.Enabled = false;
+            toolStripButtonReconnect.Enabled = bEnabled;
         }
         #endregion
     }

@@ -539,7 +539,7 @@ namespace MPI
                 double dbMult = classDP.Multiplicator_2;
                 double num = dbValue * dbMult;
                 result = (num - UnitBase) * 65536 / UnitRange;
-                uValue = Convert.ToUInt32(result);
+                uValue = Convert.ToUInt32(Math.Min(Math.Max(result, 0), UInt16.MaxValue));
                 if (uValue > UInt16.MaxValue) uValue = UInt16.MaxValue;
             }
             return uValue;

@@ -108,7 +108,7 @@ namespace CALDAZA
         /// <param name="caption">Caption of the message box</param>
         public static DialogResult Show4(String text, String caption)
         {
-            FormMessageBox wDialog = new FormMessageBox(mdiCALDAZA.M_enLanguage, text, caption, MessageBoxButtons.OK);
+            FormMessageBox wDialog = new FormMessageBox(mdiMPI.M_enLanguage, text, caption, MessageBoxButtons.OK);
             return wDialog.ShowDialog();
         }
         
@@ -130,7 +130,7 @@ namespace CALDAZA
         /// <param name="BackTextColor">Color of the background of the text label in the message box</param>
         public static DialogResult Show4(String text, String caption, Color BackTextColor)
         {
-            FormMessageBox wDialog = new FormMessageBox(mdiCALDAZA.M_enLanguage, text, caption,BackTextColor, MessageBoxButtons.OK);
+            FormMessageBox wDialog = new FormMessageBox(mdiMPI.M_enLanguage, text, caption,BackTextColor, MessageBoxButtons.OK);
             return wDialog.ShowDialog();
         }
 
@@ -152,7 +152,7 @@ namespace CALDAZA
         /// <param name="caption">Caption of the message box</param>
         public static DialogResult Show3(IWin32Window owner, String text, String caption)
         {
-            FormMessageBox wDialog = new FormMessageBox(mdiCALDAZA.M_enLanguage, text, caption, MessageBoxButtons.OK);
+            FormMessageBox wDialog = new FormMessageBox(mdiMPI.M_enLanguage, text, caption, MessageBoxButtons.OK);
             return wDialog.ShowDialog();
         }
 
@@ -163,7 +163,7 @@ namespace CALDAZA
         /// <param name="caption">Caption of the message box</param>
         public static DialogResult Show3(String text, String caption)
         {
-            FormMessageBox wDialog = new FormMessageBox(mdiCALDAZA.M_enLanguage, text, caption, MessageBoxButtons.OK);
+            FormMessageBox wDialog = new FormMessageBox(mdiMPI.M_enLanguage, text, caption, MessageBoxButtons.OK);
             return wDialog.ShowDialog();
         }
 
@@ -176,7 +176,7 @@ namespace CALDAZA
         /// <param name="button">Buttons in the message box</param>
         public static DialogResult Show4(IWin32Window owner, String text, String caption, MessageBoxButtons button)
         {
-            FormMessageBox wDialog = new FormMessageBox(mdiCALDAZA.M_enLanguage, text, caption, button);
+            FormMessageBox wDialog = new FormMessageBox(mdiMPI.M_enLanguage, text, caption, button);
 
             return wDialog.ShowDialog();
 

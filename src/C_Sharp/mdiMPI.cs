@@ -130,14 +130,7 @@ namespace MPI
         private readonly bool m_bRadiaoButtonSystem;
 
         #region UI-Enumeration
-        private enum EnumIncSlider
-        {
-            on = 0
-        , off
-        ,
-        } // enum EnumIncSlider 
-
-        private EnumIncSlider m_enIncSlider = EnumIncSlider.on;
+        private EnumIncSlider m_enIncSlider = EnumIncSlider.Empty;
         #endregion UI-Enumeration
 
         private long timeElapsed;
@@ -395,7 +388,7 @@ namespace MPI
         private bool m_bUserLevelChange;
         private EnumParStatus m_editPrmStatus = EnumParStatus.ENON;
         private EventSaveParameterNumAndDataHandler dg = null;
-        private int m_nScanEbenenCounter = -1;
+        private int m_nScanEbenenCounter = 0;
         private int m_nCounterTrace2;
         private int m_nTmScanNodeCounter;
         private int m_nTmScanNodeCounter2;

@@ -23,9 +23,8 @@ namespace MPI
 			{
 				bool isLoadTreeParameters = this.m_classSimulatorFlag.IsLoadTreeParameters;
 				List<object> list = new List<object>();
-				mdiMPI.ag nodeFilter = new mdiMPI.ag();
-				nodeFilter.strctNode_Current = new StructNode(this.m_NodeNumber);
-				int parameterLength = (int)this.m_classWaiting2.Node[(int)nodeFilter.strctNode_Current.M_uNode].Parameters.M_uLength;
+				StructNode strctNode_Current = new StructNode(this.m_NodeNumber);
+				int parameterLength = (int)this.m_classWaiting2.Node[(int)strctNode_Current.M_uNode].Parameters.M_uLength;
 				TreeNode selectedNode = this.treeViewNew.SelectedNode;
 				string strLog = string.Format("selectedNode: {0}; {1}; ", selectedNode.Level, selectedNode.Text);
 				ClassLogFile.WriteFunctionData("frmMain.LoadTreeParameters()", strLog);
@@ -38,9 +37,7 @@ namespace MPI
 				object selectedNode_Tag = this.treeViewNew.GetSelectedNode_Tag();
 				if (selectedNode_Tag is UserControlTreeView.IInterfaceTag_Level2_or_3)
 				{
-					mdiMPI.ah valueFilter = new mdiMPI.ah();
-					valueFilter.mm = nodeFilter;
-					valueFilter.structNodeValueNum_Current = ((UserControlTreeView.IInterfaceTag_Level2_or_3)selectedNode_Tag).M_structNodeValueNum;
+					StructNodeValueNum structNodeValueNum_Current = ((UserControlTreeView.IInterfaceTag_Level2_or_3)selectedNode_Tag).M_structNodeValueNum;
 					List<ClassParameterProfile> list2 = new List<ClassParameterProfile>();
 					List<StructNodeParameterNum> list3 = new List<StructNodeParameterNum>();
 					for (int i = 0; i < parameterLength; i++)
@@ -59,31 +56,11 @@ namespace MPI
 					new List<object>();
 					ClassParameterProfile[] allProfiles = list2.ToArray();
 					IEnumerable<ClassParameterProfile> nodeProfiles = allProfiles
-						.Where(new Func<ClassParameterProfile, bool>(nodeFilter.ml))
-						.Where(new Func<ClassParameterProfile, bool>(valueFilter.mn))
-						.Where(new Func<ClassParameterProfile, bool>(valueFilter.mo));
-					if (mdiMPI.dh == null)
-					{
-						mdiMPI.dh = new Func<ClassParameterProfile, bool>(ey);
-					}
-					if (mdiMPI.dj == null)
-					{
-						mdiMPI.dj = new Func<ClassParameterProfile, byte>(ez);
-					}
-					if (mdiMPI.dk == null)
-					{
-						mdiMPI.dk = new Func<ClassParameterProfile, bool>(fa);
-					}
-					ClassParameterProfile[] sortedProfiles = nodeProfiles.Where(mdiMPI.dh).OrderBy(mdiMPI.dj).OrderBy(mdiMPI.dk).ToArray<ClassParameterProfile>();
-					if (mdiMPI.dl == null)
-					{
-						mdiMPI.dl = new Func<ClassParameterProfile, byte>(fc);
-					}
-					if (mdiMPI.dm == null)
-					{
-						mdiMPI.dm = new Func<ClassParameterProfile, bool>(fd);
-					}
-					ClassParameterProfile[] array = sortedProfiles.Where(new Func<ClassParameterProfile, bool>(fb)).OrderBy(mdiMPI.dl).OrderBy(mdiMPI.dm).ToArray<ClassParameterProfile>();
+						.Where(p => p.M_structNodeParameterNum.M_structNode.CompareTo(strctNode_Current) == 0)
+						.Where(p => p.M_structNodeValueNum.M_uValNum == structNodeValueNum_Current.M_uValNum)
+						.Where(p => p.M_structNodeParameterNum.M_uParNum != 0);
+					ClassParameterProfile[] sortedProfiles = nodeProfiles.Where(p => !string.IsNullOrEmpty(p.M_strParameterName)).OrderBy(p => p.M_structNodeParameterNum.M_uParNum).OrderBy(p => p.M_structAccessID.IsExtendedMenu).ToArray<ClassParameterProfile>();
+					ClassParameterProfile[] array = sortedProfiles.Where(p => p.M_structAccessID.Check(this.m_enModusLevel)).OrderBy(p => p.M_structNodeParameterNum.M_uParNum).OrderBy(p => p.M_structAccessID.IsExtendedMenu).ToArray<ClassParameterProfile>();
 					TreeNode treeNode = selectedNode;
 					bool flag = false;
 					if (isLoadTreeParameters)
@@ -142,11 +119,11 @@ namespace MPI
 		private void reset(object sender, mdiMPI.EnumUserControl enUserControl)
 		{
 			bool focused = this.treeViewNew.Focused;
-			if ((enUserControl & mdiMPI.EnumUserControl.ValueDef_ProcessValue) != 0)
+			if ((enUserControl & mdiMPI.EnumUserControl.ProcessValue) != 0)
 			{
 				this.userControlValueDef_ProcessValue.Clear(sender.ToString() + "reset()", false);
 			}
-			if ((enUserControl & mdiMPI.EnumUserControl.ValueDef_SourceValue) != 0)
+			if ((enUserControl & mdiMPI.EnumUserControl.SourceValue) != 0)
 			{
 				this.userControlValueDef_SourceValue.Clear(sender.ToString() + "reset()", false);
 			}
@@ -159,16 +136,16 @@ namespace MPI
 			{
 				this.treeViewNew.Clear((sender != null) ? sender.ToString() : "reset()");
 			}
-			if ((enUserControl & mdiMPI.EnumUserControl.ClassQueue) != 0)
+			if ((enUserControl & mdiMPI.EnumUserControl.Queue) != 0)
 			{
 				this.m_classQueue = new mdiMPI.ClassQueue();
 				this.m_classQueue.ClearBuffer(sender.ToString() + "reset()");
 			}
-			if ((enUserControl & mdiMPI.EnumUserControl.Help) != 0)
+			if ((enUserControl & mdiMPI.EnumUserControl.TextHelp) != 0)
 			{
 				this.txtHelp.Text = "";
 			}
-			if ((enUserControl & mdiMPI.EnumUserControl.Node) != 0)
+			if ((enUserControl & mdiMPI.EnumUserControl.ResetBuffer) != 0)
 			{
 				this.m_classWaiting2.Reset(sender.ToString() + "reset()");
 				this.m_cMatrix.m_classVM.ClearDataBuffer(sender.ToString() + "reset()");
@@ -629,7 +606,7 @@ namespace MPI
 				}
 				else
 				{
-					result = "";
+					result = this.rm.GetString("No Help available");
 				}
 			}
 			return result;

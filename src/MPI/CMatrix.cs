@@ -1172,11 +1172,12 @@ namespace MPI
                         M_TextFormat = DATA_FRAME[(byte)ValPfl.TextFormat];
                         if (M_TextFormat > 0)
                         {
+                            bool bLongText = (M_TextFormat & 0x80) != 0;
                             M_TextFormat = (byte)((M_TextFormat - 1) & 0x7f);
-                            // bit 8 gesetzt?
-                            if ((M_TextFormat & 0x80) != 0)
+                            // bit 8 gesetzt? -> lange Bezeichnung, doppelte Anzahl der Zeichen
+                            if (bLongText)
                             {
-                                M_TextFormat = cnTextFormatLenShortSize;
+                                M_TextFormat = (byte)(M_TextFormat * 2);
                             }
                         }
 

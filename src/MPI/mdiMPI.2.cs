@@ -260,6 +260,7 @@ namespace MPI
 		{
 			Yes,	// new settings loaded from xml flash
 			No,		// default settings initialized
+			Ask = 2	// nachfragen: Ask | 1 heisst nicht fragen
 		}
 
 		private enum EnumIncSlider

@@ -185,7 +185,29 @@ namespace MPI
                 ReadTimeout = READ_TIMEOUT;     // required only for read commands, that wait for response!
                 WriteTimeout = WRITE_TIMEOUT;  // required in case something goes wrong
                 RtsEnable = (m_enUsbPower == EnumUsbPower.PowerOff) ? false : true;
-                GetPortNameIni();
+                M_strDefaultPortName = GetPortNameIni();
+                if (Type.GetType("Mono.Runtime") != null) m_timerPoll = new System.Threading.Timer(Poll, null, 50, 50);
+            }
+            #endregion
+
+            #region DataReceived ...
+            // Mono löst DataReceived nie aus: dort ruft ein Timer die Empfänger auf, sobald Daten anstehen
+            private SerialDataReceivedEventHandler m_dataReceived;
+            private readonly System.Threading.Timer m_timerPoll;
+            public new event SerialDataReceivedEventHandler DataReceived
+            {
+                add { m_dataReceived += value; base.DataReceived += value; }
+                remove { m_dataReceived -= value; base.DataReceived -= value; }
+            }
+            private void Poll(object state)
+            {
+                if (!Monitor.TryEnter(m_timerPoll)) return;
+                try
+                {
+                    if (IsOpen && BytesToRead > 0 && m_dataReceived != null) m_dataReceived(this, null);
+                }
+                catch (Exception) { }
+                finally { Monitor.Exit(m_timerPoll); }
             }
             #endregion
 
@@ -1091,7 +1113,7 @@ namespace MPI
             {
                 mdiMPI.m_classTrace1.Add("frmMain.ClassWaiting.SetPing()",string.Format("{0} => Reset()",structNode));
                 Node[structNode.M_uNode].Reset();
-                if (((byte)M_enNodeID & (byte)structNode.M_enNodeID) > 0)
+                if (((byte)M_enNodeID & (byte)structNode.M_enNodeID) == 0)
                 {
                     M_enNodeID = (EnumNodeID)((byte)M_enNodeID | (byte)structNode.M_enNodeID);
                     return true;

@@ -14,7 +14,7 @@ namespace MPI
     /// 'uParData' (actual parameter value) = 'uOffsParDat' (offset of parameter) + 'M_nOffset' (current offset of control-value in dropdown)
     internal class ClassDataBase
     {
-        private CMatrix.CMatrix m_cMatrix;
+        private CMatrix m_cMatrix;
         [Serializable]
         private struct StructInfo
         {
@@ -53,7 +53,7 @@ namespace MPI
 
         private List<ClassParameterCoding_SetData> m_listClassParameterCoding_SetData = new List<ClassParameterCoding_SetData>();
 
-        public ClassDataBase(CMatrix.CMatrix cMatrix)
+        public ClassDataBase(CMatrix cMatrix)
         {
             m_cMatrix = cMatrix;
         }
@@ -65,7 +65,7 @@ namespace MPI
             m_listClassParameterCoding_SetData = new List<ClassParameterCoding_SetData>();
         }
 
-        public void Add(CMatrix.CMatrix classVM)
+        public void Add(CMatrix classVM)
         {
             m_cMatrix = classVM;
         }
@@ -87,12 +87,12 @@ namespace MPI
         /// </summary>
         public bool Load(string strFilename)
         {
-            CMatrix.CMatrix cMatrix = m_cMatrix;
+            CMatrix cMatrix = m_cMatrix;
 
             return Load(strFilename, cMatrix);
         }
 
-        private bool Load(string strFilename, CMatrix.CMatrix cMatrix)
+        private bool Load(string strFilename, CMatrix cMatrix)
         {
             bool bResult = false;
 

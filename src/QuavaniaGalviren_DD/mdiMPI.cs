@@ -68,7 +68,7 @@ namespace MPI{
         {
             InitializeComponent();
             string strSourcePath = System.IO.Path.GetDirectoryName(GetType().Assembly.Location);
-            string strFilenameFtd2xx = String.Format(@"{0}\{1}", strSourcePath, "FTD2XX.DLL");
+            string strFilenameFtd2xx = Path.Combine(strSourcePath, "FTD2XX.DLL");
 
             if (!File.Exists(strFilenameFtd2xx))
             {
@@ -120,7 +120,7 @@ namespace MPI{
             }
 
 
-            string cnstrFileHTD_H = GetMPIWorkPath() + "HTD.h";
+            string cnstrFileHTD_H = cnstrFileHelpHTD_H;
 
             if (!File.Exists(cnstrFileHTD_H))
             {
@@ -203,6 +203,7 @@ namespace MPI{
             if (m_classCmdLine.IsUartLog)
             {
                 m_classUartLog = new ClassUartLog();
+                tmUartLog.Start();
             }
 
             if (m_classCmdLine.IsPWFactory)
@@ -298,15 +299,10 @@ namespace MPI{
                 CMatrix.ClassTransfer.ClassParameterProfile classPM = null;
                 if (m_cMatrix.m_classPM.GetData(classParameterCoding.M_structNodeParameterNum, out classPM))
                 {
-                    var localVarResult = new t<int, StructNodeParameterNum, ClassDP, ClassUnitRangeBase, string, string>(structParameterCoding_Value.M_nPrgVal,
-                     classPM.M_structNodeParameterNum,
-                     classPM.M_classDP,
-                     classPM.M_classUnitRangeBase,
-                     classPM.M_classDP.GetUnitString(),
-                     classPM.M_strUnitName);
-                    ClassDP classDP = localVarResult.classDP;
-                    ClassUnitRangeBase classUnitRangeBase = localVarResult.classUnitRangeBase;
-                    bool bOk = ClassGlobalFunction.CalculateValuePrmDataToDisplay(classDP, localVarResult.nParValue, classUnitRangeBase, out structShowValue, localVarResult.strUnit);
+                    int nParValue = structParameterCoding_Value.M_nPrgVal;
+                    ClassDP classDP = classPM.M_classDP;
+                    ClassUnitRangeBase classUnitRangeBase = classPM.M_classUnitRangeBase;
+                    bool bOk = ClassGlobalFunction.CalculateValuePrmDataToDisplay(classDP, nParValue, classUnitRangeBase, out structShowValue, classDP.GetUnitString());
                     return bOk;
                 }
             }
@@ -377,10 +373,10 @@ namespace MPI{
         //**********************************************************************************
         static public string GetMPIWorkPath()
         {
-            string strPath = System.Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\Galviren\\";
+            string strPath = Path.Combine(System.Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Galviren") + Path.DirectorySeparatorChar;
             if (!Directory.Exists(strPath))
             {
-                string[] arrs = strPath.Split('\\');
+                string[] arrs = strPath.Split(Path.DirectorySeparatorChar);
                 if (arrs.Length > 0)
                 {
                     StringBuilder sBuilder = new StringBuilder(1024);
@@ -389,7 +385,7 @@ namespace MPI{
                     {
                         if (!String.IsNullOrEmpty(arrs[nCnt]))
                         {
-                            sBuilder.AppendFormat("\\{0}", arrs[nCnt]);
+                            sBuilder.AppendFormat("{0}{1}", Path.DirectorySeparatorChar, arrs[nCnt]);
                             if (!System.IO.Directory.Exists(sBuilder.ToString()))
                             {
                                 Directory.CreateDirectory(sBuilder.ToString());

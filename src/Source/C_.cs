@@ -309,7 +309,7 @@ namespace CALDAZA
             string m_strSerialNumber = "";
             StructLanguage m_enLanguage = StructLanguage.Default();
             DateTime m_dt = DateTime.Now;
-            readonly string cnstrFilenameTrace = mdiCALDAZA.GetCALDAZAWorkPath() + "TestRect.txt";
+            readonly string cnstrFilenameTrace = mdiMPI.GetMPIWorkPath() + "TestRect.txt";
 
             int m_nPage;
             int m_nRowIndex;
@@ -1307,7 +1307,7 @@ namespace CALDAZA
                         stringBuilder.AppendLine();
                     }
 
-                    File.WriteAllText(mdiCALDAZA.GetCALDAZAWorkPath() + "TabPrnData_Rect.txt",
+                    File.WriteAllText(mdiMPI.GetMPIWorkPath() + "TabPrnData_Rect.txt",
                         stringBuilder.ToString(), Encoding.Default);
                 }
                 public void SetData(Rectangle rectF, string strInfo)
@@ -1396,7 +1396,7 @@ namespace CALDAZA
             {
                 static bool m_bData;
                 const int cnLineOffs3 = 10;
-                readonly string cnstrFilename = mdiCALDAZA.GetCALDAZAWorkPath() + "StructRectangleData.txt";
+                readonly string cnstrFilename = mdiMPI.GetMPIWorkPath() + "StructRectangleData.txt";
                 readonly int[] cnLineXOffs = new int[] { 10, 30, 50, 70 };
 
                 public ClassTreeLine()

@@ -275,11 +275,11 @@ namespace CALDAZA
                 i32 += nStep;
             }else if(nStep>0)
             {
-                i32 += i32Mod;
+                i32 += (i32 >= 0) ? nStep - i32Mod : i32Mod;
             }
             else 
             {
-                i32 -= Math.Abs(nStep) - i32Mod;
+                i32 -= (i32 >= 0) ? i32Mod : Math.Abs(nStep) - i32Mod;
             }
 
             double dbValEditScaled = Convert.ToDouble(i32);

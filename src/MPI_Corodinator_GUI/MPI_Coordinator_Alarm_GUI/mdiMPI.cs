@@ -578,7 +578,7 @@ namespace MPI
                                     if (m_cMatrix.m_classPM.GetData(data.M_structNodeParameterNum, out prmProfile))
                                     {
 
-                                        var itemResult = new { nMin = prmProfile.M_PUBoarder, nMax = prmProfile.M_PLBoarder, uPrmData = data.M_uParData, uPrmMag = data.M_uParMag, M_classDP = prmProfile.M_classDP, M_classUnitRangeBase = prmProfile.M_classUnitRangeBase, targetUnitName = prmProfile.M_classDP.GetUnitString(), M_strUnitName = prmProfile.M_strUnitName, IsText = Convert.ToBoolean((EnumAccessFormatID)((UInt16)prmProfile.M_enAccessFormatID & 0x0C)) };
+                                        var itemResult = new { nMin = prmProfile.M_PLBoarder, nMax = prmProfile.M_PUBoarder, uPrmData = data.M_uParData, uPrmMag = data.M_uParMag, M_classDP = prmProfile.M_classDP, M_classUnitRangeBase = prmProfile.M_classUnitRangeBase, targetUnitName = prmProfile.M_classDP.GetUnitString(), M_strUnitName = prmProfile.M_strUnitName, IsText = Convert.ToBoolean((EnumAccessFormatID)((UInt16)prmProfile.M_enAccessFormatID & 0x0C)) };
                                         string sUnitName = itemResult.M_strUnitName;
                                         var objUnitRangeDP = itemResult.M_classDP;
                                         var objUnitRangeBase = itemResult.M_classUnitRangeBase;
@@ -614,7 +614,7 @@ namespace MPI
 
                     if (m_cMatrix.m_classPM.GetData(data.M_structNodeParameterNum, out prmProfile))
                     {
-                        var itemResult = new { nMin = prmProfile.M_PUBoarder, nMax = prmProfile.M_PLBoarder, uPrmData = data.M_uParData, uPrmMag = data.M_uParMag, M_classDP = prmProfile.M_classDP, M_classUnitRangeBase = prmProfile.M_classUnitRangeBase, targetUnitName = prmProfile.M_classDP.GetUnitString(), M_strUnitName = prmProfile.M_strUnitName, IsText = Convert.ToBoolean((EnumAccessFormatID)((UInt16)prmProfile.M_enAccessFormatID & 0x0C)) };
+                        var itemResult = new { nMin = prmProfile.M_PLBoarder, nMax = prmProfile.M_PUBoarder, uPrmData = data.M_uParData, uPrmMag = data.M_uParMag, M_classDP = prmProfile.M_classDP, M_classUnitRangeBase = prmProfile.M_classUnitRangeBase, targetUnitName = prmProfile.M_classDP.GetUnitString(), M_strUnitName = prmProfile.M_strUnitName, IsText = Convert.ToBoolean((EnumAccessFormatID)((UInt16)prmProfile.M_enAccessFormatID & 0x0C)) };
 
                         double dblNewPrmData;
 
@@ -682,7 +682,7 @@ namespace MPI
                             strValue += string.Format("PrnData: {0}; ", uPrmDataCal);
 
                             strValue += "\r\n\r\n";
-                            EDIT_DATA(uPrmDataCal, data);
+                            EDIT_DATA((uint)uNewPrmData, data);
 
                             fRtn = true;
                         }

@@ -6,6 +6,7 @@ using System.Drawing.Printing;
 using System.Data;
 using System.Diagnostics;
 using static MPI.CMatrix.ClassTransfer;
+using QuaroNex = MPI.CMatrix;
 using MPI;
 using System.Text;
 using CALDAZA;
@@ -177,7 +178,7 @@ namespace MPI
 			foreach(string strMode in Enum.GetNames(typeof(EnumModeLevel)))
 			{
 				strItem = strMode[0].ToString() + ": " + strMode;
-				if (M_enLanguage.M_enLanguageCode == EnumLanguageCode.en) {
+				if (M_enLanguage.M_enLanguageCode == StructLanguage.EnumLanguageCode.English) {
 					m_sBuilder.AppendFormat("{0}\r\n", strItem);
 				} else {
 					m_sBuilder.AppendFormat("{0} {1}\r\n", ClassPrintFkt.SetSpace(cnCol1Len, strItem), m_classLanguage.GetLanguageString(strMode));
@@ -359,7 +360,7 @@ namespace MPI
 			foreach(string strMode in Enum.GetNames(typeof(EnumModeLevel)))
 			{
 				strItem = strMode[0].ToString() + ": " + strMode;
-				if (M_enLanguage.M_enLanguageCode == EnumLanguageCode.en) {
+				if (M_enLanguage.M_enLanguageCode == StructLanguage.EnumLanguageCode.English) {
 					sB.AppendFormat("{0}\r\n", strItem);
 				} else {
 					sB.AppendFormat("{0}:\t{1}\r\n", strItem, m_classLanguage.GetLanguageString(strMode));
@@ -491,7 +492,7 @@ namespace MPI
 				rowNew[EnumTabName.DataDef.ToString()] = structParameterPrfAndData.structShowDataDefault;
 			}
 			if (structParameterPrfAndData.arrStructShowDataList != null && structParameterPrfAndData.arrStructShowDataList.Length > 0) {
-				rowNew[EnumTabName.DataList.ToString()] = GetListInfoStructShowData(ref structParameterPrfAndData);
+				rowNew[EnumTabName.DataList.ToString()] = structParameterPrfAndData.arrStructShowDataList;
 			}
 			if (!string.IsNullOrEmpty(structParameterPrfAndData.strHelp)) {
 				rowNew[EnumTabName.Help.ToString()] = structParameterPrfAndData.strHelp;

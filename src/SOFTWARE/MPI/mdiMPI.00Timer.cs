@@ -101,7 +101,7 @@ namespace MPI
             var wx01 = m_classWaiting2.Node[node].GetTimeoutStatus;
             m_classWaiting2.Node[node].Increment();
 
-            if ((wx01 & (EnumTimeoutStatus.Timeout2_9s | EnumTimeoutStatus.Timeout3_6s)) > 0)
+            if ((wx01 & (EnumTimeoutStatus.Timeout3 | EnumTimeoutStatus.Timeout9)) > 0)
                 {
                 m_classTrace1.Add("frmMain.tm_Value_Tick()", string.Format("ScanValueData({0});{1};{2}"
                     , struScanDataAddress, m_classWaiting2.Node[node].M_enCounterStatus, m_classWaiting2.Node[node].M_nAliveCounter));
@@ -111,7 +111,7 @@ namespace MPI
 
                 m_classTrace1.AddInData("tm_Value_Tick(" + bSendFrame.ToString() + ")", struScanDataAddress);
 
-                if (((wx01 & EnumTimeoutStatus.Timeout3_6s) > 0) && m_bTimeOut)
+                if (((wx01 & EnumTimeoutStatus.Timeout9) > 0) && m_bTimeOut)
                     {
                     System.Console.WriteLine("CMatrix(e): {0}; {1} -> RemoveTree()", m_cMatrix.m_classVM.M_uVCounter, m_bTimeOut);
 
@@ -207,7 +207,7 @@ namespace MPI
                                 {
                                 M_bWaitForResponse = false;
                                 tm_SendFramesInQueue.Enabled = false;
-                                if (PcRouter("tm_EditTimeout_Tick()", ref dataCopy, ref dataSC))
+                                if (PcRouter("tm_EditTimeout_Tick()", ref dataCopy, ref dataSC, EnumQueueType.Direct))
                                     {
                                     var SndRcvAdr = dataSC[0, 1];
                                     if (SndRcvAdr != 0)
@@ -272,6 +272,13 @@ namespace MPI
             try
                 {
                 Monitor.Enter(objTimer, ref bLock);
+                byte[,] outQueue;
+                if (m_classQueue.GetData(out outQueue) && m_classSerial.IsOpen)
+                    {
+                    byte[] dataOut;
+                    int nLength = ConvertToUartOutputFrame(outQueue, out dataOut);
+                    m_classSerial.Write("tm_SendFramesInQueue_Tick()", dataOut, 0, nLength, m_classSimulatorFlag.IsClassVersuch);
+                    }
                 }
             finally
                 {
@@ -423,7 +430,7 @@ namespace MPI
                 SetUsbPower();
                 SetSelfTimed();
 
-                m_SrcNodeNum = new StructNode((byte)(v.pc_node & 0x07));
+                m_SrcNodeNum = new StructNode((byte)(v.node_num & 0x07));
 
                 m_classSerial.IsAbort = false;
                 m_classSerialFlags.IsAbort = false;
@@ -605,7 +612,7 @@ namespace MPI
                 m_classUartLog.Save();
 
             // Edit-Modus noch aktiv
-            if ((userControlParameter1.M_enButtonEnabled3 & EnumButtonEnabled.Edit) > 0)
+            if ((userControlParameter1.M_enButtonEnabled3 & UserControlParameter.EnumButtonEnabled3.Edit) > 0)
                 {
                 ClassMessageBox.Show4(this, rm.GetString("Please close edit mode!"), rm.GetString("Edit Mode is active"));
                 e.Cancel = true;

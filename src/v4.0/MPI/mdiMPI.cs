@@ -395,7 +395,7 @@ namespace MPI
 					StructNodeParameterNum structNodeParameterNum = classParameterCoding_ParameterData.M_structNodeParameterNum;
 					CMatrix.ClassTransfer.ClassParameterProfile classParameterProfile;
 					if(cMatrix.m_classPM.GetData(structNodeParameterNum, out classParameterProfile)){
-						CMatrix.ClassTransfer.EnumDataType enumDataType = classParameterProfile.M_enDataTyp;
+						CMatrix.ClassTransfer.ClassParameterProfile.EnumDataTyp enumDataType = classParameterProfile.M_enDataTyp;
 						UInt32 uParMag = classParameterCoding_ParameterData.M_uParMag;
 						string strUnit = structCurrentParameterValue.M_strUnit;
 						switch(strUnit.Trim(' ')){

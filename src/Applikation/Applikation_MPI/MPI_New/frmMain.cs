@@ -377,7 +377,7 @@ namespace MPI
             }
             else
             {
-                var enUserControlReset1 = EnumUserControl.AllBufferAndDisplayAndTreeView & ~EnumUserControl.Reset;
+                var enUserControlReset1 = EnumUserControl.AllBufferAndDisplayAndTreeView & ~EnumUserControl.ResetBuffer;
                 reset("getNodes().m_bUserLevelChange (3)", enUserControlReset1);
 
                 m_bUserLevelChange = false;
@@ -409,7 +409,7 @@ namespace MPI
             int par_count = ClassDllApi.DllPrHApplnGetParameterDataMag(m_StructDataBaseValues.PRM_NUM_PC_PARAMETER_COUNT) + 1;
             int val_count = ClassDllApi.DllPrHApplnGetParameterDataMag(m_StructDataBaseValues.PRM_NUM_PC_VALUE_COUNT) + 1;
             int conf = ClassDllApi.DllPrHApplnGetParameterDataMag(m_StructDataBaseValues.PRM_NUM_CONF);
-            EnumConfirm enConfirm = ClassDllApi.DllPrHApplnGetParameterDataMag(m_StructDataBaseValues.PRM_NUM_CONF) == 0 ? EnumConfirm.ON : EnumConfirm.OFF;
+            EnumConfirm enConfirm = ClassDllApi.DllPrHApplnGetParameterDataMag(m_StructDataBaseValues.PRM_NUM_CONF) == 0 ? EnumConfirm.Yes : EnumConfirm.No;
 
             var PC_SELF_TIMED_CYCLE_PARAMETER = new { PRM_COM_NUM, PC_LANG, TEXT_SELECTION, PRM_FTDI_NO, PRM_MPI_POWER, pc_node_num, pc_node_number, pc_node_type, par_count, val_count, conf, enConfirm, selftimed = ClassDllApi.DllPrHApplnGetParameterDataMag(m_StructDataBaseValues.PRM_NUM_SELF_TIMED_PERIOD) };
 

@@ -29,7 +29,7 @@ namespace MPI
             DataSet dsNode = null;
             Dictionary<StructNodeParameterNum, ClassTransfer.ClassParameterCoding_ParameterData> dicPrmData;
             FormDataInfo2.EnumScanOption scanOption = FormDataInfo2.EnumScanOption.ScanPrmDataList | FormDataInfo2.EnumScanOption.ScanDefPrnData;
-            CMatrix.CMatrix cMatrix;
+            CMatrix cMatrix;
 
             string strFilename = "";
             if (!m_classCmdLine.m_classExportCmdLine.IsEmpty)

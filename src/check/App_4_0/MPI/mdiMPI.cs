@@ -103,7 +103,7 @@ namespace MPI
                 this.m_formDataInfo2 = new FormDataInfo2(
                     strCaption,
                     enScanOption,
-                    frm.M_enNodeID, clCMatrix, myDataSet, this.m_enLanguage, this.m_enModusLevel
+                    frm.M_enNodeID, clCMatrix, myDataSet, m_enLanguage, this.m_enModusLevel
                     , null);
 
                 m_formDataInfo2.OnScanValueNum += new FormDataInfo2.OnScanValueNumHandler(formDataInfo_OnScanValueNum);
@@ -148,7 +148,7 @@ namespace MPI
                         {
                             strHelp = s[0] + ": " + s;
 
-                            if ((int)this.m_enLanguage.M_enLanguageCode == 0)
+                            if ((int)m_enLanguage.M_enLanguageCode == 0)
                             {
                                 msg.AppendFormat("{0}\r\n", strHelp);
                             }
@@ -253,7 +253,7 @@ namespace MPI
                                 val,
                                 structNodeValueNumM = val.Field<StructNodeValueNum>(EnumTabValuePrfName.StructNodeValueNumID.ToString())
                             }).Where(e => 
-                                e.structNodeValueNumM.IsValueNodeID
+                                e.structNodeValueNumM.IsValueNum
                             );
                             var v2 = v1.Select(e => new
                             {

@@ -28,6 +28,7 @@ namespace MPI
         {
             m_bData = true;
             m_enNodeID = enNodeID;
+            M_uNodeNum = M_uValueNum = M_uParameterNum = cnEmpty;
         }
 
         //---------------------------------------------------------------------

@@ -8,6 +8,7 @@ using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using System.Windows.Forms.DataVisualization.Charting;
+using MPI.Versuch;
 using Microsoft.Win32;
 using CALDAZA;
 
