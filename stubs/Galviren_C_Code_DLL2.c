@@ -5,8 +5,8 @@
  *
  * The PC node: node 0 (parameter 0), device "PC", module "MPI PC node", values
  *   1 Simulator value, 2 Sim. self-timed (follows value 1), 3 Signaling test (source: parameter 23);
- * magnitude 0..65535 = 0..100.0 % (DP 1, unit range 1000), status code 0 ok, 1 out of
- * specification, 2 no media, 3 fail (sent as code << 5). Parameters, default in brackets:
+ * magnitude 0..65535 = 0..100.0 % (DP 1, unit range 1000), status byte 0x00 ok, 0x20 out of
+ * specification, 0x40 no media, 0x60 fail (code << 5, as in DATA_VAL). Parameters, default in brackets:
  *   0 Node number [0]        1 Value count [3]         2 Parameter count [25]   3 Protocol version [2.0]
  *   4 Buffer size [263]      5 Node type [PC node]     6 Reserved [0]           7 Broadcast nodes [254]
  *   8 COM port [3]           9 FTDI number [0 = auto]  10 Language [English]    11 Confirm [Yes]
@@ -222,7 +222,8 @@ EXPORT void PrHApplnInitPrmAry(uint16_t *ary)
 	leave();
 }
 
-/* the PC node's own value; values whose source is this value follow it */
+/* the PC node's own value, st the status byte as in DATA_VAL (code in bits 7..5, EnumSliderStatus);
+ * values whose source is this value follow it */
 EXPORT void PrHApplnWriteValue(uint8_t apln, uint8_t val, int32_t d, uint8_t st)
 {
 	int v;
@@ -231,7 +232,7 @@ EXPORT void PrHApplnWriteValue(uint8_t apln, uint8_t val, int32_t d, uint8_t st)
 	enter();
 	if (val > 0 && val < V_COUNT) {
 		mag[val] = (uint16_t)(d < 0 ? 0 : d > 0xFFFF ? 0xFFFF : d);
-		status[val] = st & 7;
+		status[val] = st >> 5;
 		for (v = 1; v < V_COUNT; v++)
 			if (v != val && gv_src_val(&pc, (uint8_t)v) == val) {
 				mag[v] = mag[val];

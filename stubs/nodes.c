@@ -132,7 +132,7 @@ static double now(void)
 	struct timespec ts;
 
 	clock_gettime(CLOCK_MONOTONIC, &ts);
-	return ts.tv_sec + ts.tv_nsec / 1e9;
+	return (double)ts.tv_sec + (double)ts.tv_nsec / 1e9;
 }
 
 static const char *cmd_name(uint8_t cmd)
@@ -305,7 +305,7 @@ static int open_tty(const char *path)
 		cfsetispeed(&tio, B19200);
 		cfsetospeed(&tio, B19200);
 		tio.c_cflag |= PARENB | CLOCAL | CREAD;
-		tio.c_cflag &= ~(PARODD | CSTOPB);
+		tio.c_cflag &= ~(tcflag_t)(PARODD | CSTOPB);
 		tcsetattr(f, TCSANOW, &tio);
 	}
 	return f;

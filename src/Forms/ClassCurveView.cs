@@ -89,8 +89,10 @@ namespace MPI
             if (rcPlot.Width < 20 || rcPlot.Height < 20)
                 return;
 
-            float fMinX, fMaxX, fMinY, fMaxY;
+            float fMinX, fMaxX, fMinY, fMaxY, fStepX, fStepY;
             GetRange(out fMinX, out fMaxX, out fMinY, out fMaxY);
+            NiceRange(ref fMinX, ref fMaxX, out fStepX);
+            NiceRange(ref fMinY, ref fMaxY, out fStepY);
             Func<float, float> toX = x => rcPlot.Left + (x - fMinX) * rcPlot.Width / (fMaxX - fMinX);
             Func<float, float> toY = y => rcPlot.Bottom - (y - fMinY) * rcPlot.Height / (fMaxY - fMinY);
 
@@ -98,18 +100,22 @@ namespace MPI
             using (Pen penGrid = new Pen(Color.Gainsboro))
             using (Brush brText = new SolidBrush(ForeColor))
             {
-                for (int i = 0; i <= cnGridCount; i++)
+                for (int i = 0; fMinX + i * fStepX <= fMaxX + fStepX / 2; i++)
                 {
-                    float fX = fMinX + (fMaxX - fMinX) * i / cnGridCount;
-                    float fY = fMinY + (fMaxY - fMinY) * i / cnGridCount;
-                    float xs = toX(fX), ys = toY(fY);
+                    float fX = fMinX + i * fStepX;
+                    float xs = toX(fX);
                     g.DrawLine(penGrid, xs, rcPlot.Top, xs, rcPlot.Bottom);
-                    g.DrawLine(penGrid, rcPlot.Left, ys, rcPlot.Right, ys);
-                    string strX = fX.ToString("G4", CultureInfo.InvariantCulture);
-                    string strY = fY.ToString("G4", CultureInfo.InvariantCulture);
+                    string strX = fX.ToString("G6", CultureInfo.InvariantCulture);
                     SizeF szX = g.MeasureString(strX, Font);
-                    SizeF szY = g.MeasureString(strY, Font);
                     g.DrawString(strX, Font, brText, xs - szX.Width / 2, rcPlot.Bottom + 2);
+                }
+                for (int i = 0; fMinY + i * fStepY <= fMaxY + fStepY / 2; i++)
+                {
+                    float fY = fMinY + i * fStepY;
+                    float ys = toY(fY);
+                    g.DrawLine(penGrid, rcPlot.Left, ys, rcPlot.Right, ys);
+                    string strY = fY.ToString("G6", CultureInfo.InvariantCulture);
+                    SizeF szY = g.MeasureString(strY, Font);
                     g.DrawString(strY, Font, brText, rcPlot.Left - szY.Width - 2, ys - szY.Height / 2);
                 }
                 g.DrawRectangle(Pens.Black, rcPlot);
@@ -212,6 +218,17 @@ namespace MPI
             if (fMinY > fMaxY) { fMinY = 0; fMaxY = 1; }
             if (fMaxX - fMinX < 1e-6f) { fMinX -= 1; fMaxX += 1; }
             if (fMaxY - fMinY < 1e-6f) { fMinY -= 1; fMaxY += 1; }
+        }
+
+        /// <summary>Bereich auf runde Schritte (1, 2, 5 * 10^n) erweitern, etwa cnGridCount Schritte</summary>
+        private static void NiceRange(ref float fMin, ref float fMax, out float fStep)
+        {
+            double dbStep = Math.Pow(10, Math.Floor(Math.Log10((fMax - fMin) / cnGridCount)));
+            double dbFactor = (fMax - fMin) / cnGridCount / dbStep;
+            dbStep *= (dbFactor <= 1) ? 1 : (dbFactor <= 2) ? 2 : (dbFactor <= 5) ? 5 : 10;
+            fMin = (float)(Math.Floor(fMin / dbStep) * dbStep);
+            fMax = (float)(Math.Ceiling(fMax / dbStep) * dbStep);
+            fStep = (float)dbStep;
         }
         #endregion
     }

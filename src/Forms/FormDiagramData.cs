@@ -247,11 +247,6 @@ namespace MPI
         {
             m_curveView.M_listCurves.Clear();
             m_curveView.M_listMarkers.Clear();
-            foreach (ClassDataSetCurve classCurve in m_dicDataSet.Values)
-            {
-                AddCurve(classCurve, string.Format("Data Set {0}", classCurve.M_nIndex),
-                    FormDiagrammColor.ClassDiagramColor.GetColorData(classCurve.M_nIndex), false);
-            }
             if (IsReferenceDiagram)
             {
                 for (int i = 0; i < m_listReference.Count; i++)
@@ -259,6 +254,11 @@ namespace MPI
                     AddCurve(m_listReference[i], string.Format("Reference {0}", i),
                         FormDiagrammColor.ClassDiagramColor.GetColorRefData(i), true);
                 }
+            }
+            foreach (ClassDataSetCurve classCurve in m_dicDataSet.Values)
+            {
+                AddCurve(classCurve, string.Format("Data Set {0}", classCurve.M_nIndex),
+                    FormDiagrammColor.ClassDiagramColor.GetColorData(classCurve.M_nIndex), false);
             }
             m_curveView.M_strTitleY = "";
             foreach (ClassDataSetCurve classCurve in m_dicDataSet.Values)

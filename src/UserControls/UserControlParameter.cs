@@ -143,6 +143,10 @@ namespace MPI
             groupBoxParameter.Name = "groupBoxParameter";
             groupBoxParameter.Text = "Parameter";
             groupBoxParameter.Dock = DockStyle.Fill;
+            // erst die Größe des Panels, dann die Kinder: die Anker beziehen sich auf diese Größe
+            Name = "UserControlParameter";
+            Size = new Size(402, 250);
+            Controls.Add(groupBoxParameter);
 
             lblParameterName = new Label();
             lblParameterName.Name = "lblParameterName";
@@ -214,10 +218,6 @@ namespace MPI
                 lblParameterName, lblParameterCurrentValue, lblParameterMin, lblParameterMax,
                 trackBarSlider, txtParameterUserInput,
                 btnEdit, btnUp, btnDown, btnSelectDefault, btnSelectSource, btnSave, btnUndo });
-
-            Name = "UserControlParameter";
-            Size = new Size(402, 250);
-            Controls.Add(groupBoxParameter);
 
             ApplyButtonEnabled();
         }
@@ -420,7 +420,8 @@ namespace MPI
             trackBarSlider.LargeChange = Math.Max(nStep, (nMax - nMin) / 10);
             trackBarSlider.TickFrequency = Math.Max(nStep, (nMax - nMin) / 20);
             // solange der Benutzer den Schieber bewegt (noch nicht übernommen), bleibt seine Stellung
-            if (!m_bSliderChanged) trackBarSlider.Value = Math.Max(nMin, Math.Min(nMax, nValue));
+            if (m_bSliderChanged) nValue = trackBarSlider.Value;
+            trackBarSlider.Value = Math.Max(nMin, Math.Min(nMax, nValue));
         }
 
         /// <summary>Zeigt den Wert, den die Schieberstellung ergibt, im Eingabefeld</summary>
@@ -440,6 +441,7 @@ namespace MPI
             lblParameterMax.Text = "";
             txtParameterUserInput.Text = "";
             trackBarSlider.SetRange(0, 0);
+            trackBarSlider.Value = 0;
             m_bSliderChanged = false;
             m_enSliderDataType = EnumSliderDataType.PrnData;
             M_enButtonEnabled3 = 0;

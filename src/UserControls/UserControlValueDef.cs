@@ -57,6 +57,10 @@ namespace MPI
             groupBoxValue = new GroupBox();
             groupBoxValue.Name = "groupBoxValue";
             groupBoxValue.Dock = DockStyle.Fill;
+            // erst die Größe des Panels, dann die Kinder: die Anker beziehen sich auf diese Größe
+            Name = "UserControlValueDef";
+            Size = new Size(402, 96);
+            Controls.Add(groupBoxValue);
 
             lblName = new Label();
             lblName.Name = "lblName";
@@ -92,10 +96,6 @@ namespace MPI
             lblValueStatus.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
 
             groupBoxValue.Controls.AddRange(new Control[] { lblName, lblValue, lblUnit, lblValueStatus });
-
-            Name = "UserControlValueDef";
-            Size = new Size(402, 96);
-            Controls.Add(groupBoxValue);
         }
         #endregion
 

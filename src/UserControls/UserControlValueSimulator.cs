@@ -81,6 +81,10 @@ namespace MPI
             groupBoxValueSimulator.Name = "groupBoxValueSimulator";
             groupBoxValueSimulator.Text = "Value Simulator";
             groupBoxValueSimulator.Dock = DockStyle.Fill;
+            // erst die Größe des Panels, dann die Kinder: die Anker beziehen sich auf diese Größe
+            Name = "UserControlValueSimulator";
+            Size = new Size(211, 354);
+            Controls.Add(groupBoxValueSimulator);
 
             numericUpDownValue = new NumericUpDown();
             numericUpDownValue.Name = "numericUpDownValue";
@@ -88,7 +92,6 @@ namespace MPI
             numericUpDownValue.Size = new Size(195, 20);
             numericUpDownValue.Minimum = int.MinValue;
             numericUpDownValue.Maximum = int.MaxValue;
-            numericUpDownValue.TextAlign = HorizontalAlignment.Right;
             numericUpDownValue.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
             numericUpDownValue.ValueChanged += new EventHandler(numericUpDownValue_ValueChanged);
 
@@ -138,10 +141,6 @@ namespace MPI
             btnTransmit.Click += new EventHandler(btnTransmit_Click);
 
             groupBoxValueSimulator.Controls.AddRange(new Control[] { numericUpDownValue, trackBarValue, lblMax, lblMin, grbStatus, btnTransmit });
-
-            Name = "UserControlValueSimulator";
-            Size = new Size(211, 354);
-            Controls.Add(groupBoxValueSimulator);
 
             ShowStatus();
         }

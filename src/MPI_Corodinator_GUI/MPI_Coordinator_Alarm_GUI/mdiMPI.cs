@@ -79,9 +79,9 @@ namespace MPI
                     {
                         UInt16[,] turPrmData = new UInt16[1, cnNUM_PRM_ROW];
                         int nMax = cnNUM_PRM_ROW;
-                        if (nMax > strLines.Length)
+                        if (nMax > strLines.Length - nId)
                         {
-                            nMax = strLines.Length;
+                            nMax = strLines.Length - nId;
                         }
                         for (Int32 nRow = 0; nRow < nMax; nRow++)
                         {

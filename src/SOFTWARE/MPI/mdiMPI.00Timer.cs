@@ -101,7 +101,7 @@ namespace MPI
             var wx01 = m_classWaiting2.Node[node].GetTimeoutStatus;
             m_classWaiting2.Node[node].Increment();
 
-            if ((wx01 & (EnumTimeoutStatus.Timeout3 | EnumTimeoutStatus.Timeout9)) > 0)
+            if ((wx01 & (ClassWaiting.EnumTimeoutStatus.Timeout3 | ClassWaiting.EnumTimeoutStatus.Timeout9)) > 0)
                 {
                 m_classTrace1.Add("frmMain.tm_Value_Tick()", string.Format("ScanValueData({0});{1};{2}"
                     , struScanDataAddress, m_classWaiting2.Node[node].M_enCounterStatus, m_classWaiting2.Node[node].M_nAliveCounter));
@@ -111,7 +111,7 @@ namespace MPI
 
                 m_classTrace1.AddInData("tm_Value_Tick(" + bSendFrame.ToString() + ")", struScanDataAddress);
 
-                if (((wx01 & EnumTimeoutStatus.Timeout9) > 0) && m_bTimeOut)
+                if (((wx01 & ClassWaiting.EnumTimeoutStatus.Timeout9) > 0) && m_bTimeOut)
                     {
                     System.Console.WriteLine("CMatrix(e): {0}; {1} -> RemoveTree()", m_cMatrix.m_classVM.M_uVCounter, m_bTimeOut);
 
@@ -145,7 +145,8 @@ namespace MPI
 
         private void tm_SelfTransmit_Tick(object sender, System.EventArgs e)
             {
-            tm_SelfTransmit.Enabled = false;
+            tm_SelfTransmit.Enabled = (m_nSELF_TIMED != 0);
+            if (tm_SelfTransmit.Enabled) Value_Sim_SelfTimed(userControlValueSimulator1.M_classSimulatorValue);
             }
 
 
@@ -612,7 +613,7 @@ namespace MPI
                 m_classUartLog.Save();
 
             // Edit-Modus noch aktiv
-            if ((userControlParameter1.M_enButtonEnabled3 & UserControlParameter.EnumButtonEnabled3.Edit) > 0)
+            if (userControlParameter1.IsEditMode)
                 {
                 ClassMessageBox.Show4(this, rm.GetString("Please close edit mode!"), rm.GetString("Edit Mode is active"));
                 e.Cancel = true;

@@ -65,7 +65,7 @@ namespace MPI
                             m_objTest.Add("vor der Verarbeitung (1)");
                             m_objTest.Add(classParameterCoding_Frame.HashCode);
 
-                            if (m_cMatrix.m_classPM.GetData(classParameterCoding_Frame.M_structNodeParameterNum, out var classParameterProfile_Frame))
+                            if (m_cMatrix.m_classPM.GetData(classParameterCoding_Frame.M_structNodeParameterNum, out CMatrix.ClassTransfer.ClassParameterProfile classParameterProfile_Frame))
                             {
                                 if (classParameterProfile_Frame.M_structNodeParameterNum.CompareTo(structParameterNodes_CurrentTag.M_structNodeParameterNum) == 0)
                                 {

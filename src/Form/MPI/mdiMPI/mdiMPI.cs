@@ -89,8 +89,8 @@ namespace MPI
                             xw.WriteStartElement("Anleitung");
                             xw.WriteComment("GalvirenXmlVersion: 1.0");
                             xw.WriteComment(string.Format("DateTime: {0} {1}", dt.ToShortDateString(), dt.ToShortTimeString()));
-                            xw.WriteComment(string.Format("LanguageID: {0}", (byte)(m_enLanguage.M_enLanguage)));
-                            xw.WriteComment("Language: " + m_enLanguage.ToString());
+                            xw.WriteComment(string.Format("LanguageID: {0}", (byte)(enLanguageXmlExport.M_enLanguage)));
+                            xw.WriteComment("Language: " + enLanguageXmlExport.ToString());
                             xw.WriteComment("UserLevel: " + m_enModusLevel.ToString());
                             xw.WriteComment("SerienNo: " + structExportHeader.M_strSerienNo);
                             xw.WriteComment("MeasuringPoint: " + structExportHeader.M_strMeasuringPoint);
@@ -128,8 +128,7 @@ namespace MPI
                                         var structEnumerableValPrfVs = from valPrf in tabVal.AsEnumerable()
                                                                        let strctNodePathV = valPrf.Field<StructNodePath>(EnumTabValuePrfName.StructNodePath.ToString())
                                                                        let classValueProfileV = valPrf.Field<ClassTransfer.ClassValueProfile>(EnumTabValuePrfName.Data.ToString())
-                                                                       where strctNodePathV.M_uValueNum == structNode.M_uValNum
-                                                                          && strctNodePathV.M_uNodeNum == structNode.M_uNodeNum
+                                                                       where strctNodePathV.M_uNodeNum == structNode.M_uNode
                                                                        select new
                                                                        {
                                                                            structNodePath = strctNodePathV,

@@ -281,7 +281,7 @@ namespace MPI
                                                let structNodeValueNumP = prmPrf.Field<StructNodeValueNum>(EnumTabParameterPrfName.StructNodeValueNumID.ToString())
                                                let NameP = prmPrf.Field<string>(EnumTabParameterPrfName.Name.ToString())
                                                let classParameterProfileP = prmPrf.Field<CMatrix.ClassTransfer.ClassParameterProfile>(EnumTabParameterPrfName.Data.ToString())
-                                               where structNodeValueNumP == structNodeValueNum0
+                                               where structNodeValueNumP.CompareTo(structNodeValueNum0) == 0
                                                orderby classParameterProfileP
                                                select new
                                                {
@@ -357,7 +357,7 @@ namespace MPI
                                                        let structNodeParameterNumP = prmPrf.Field<StructNodeParameterNum>(EnumTabParameterPrfName.StructNodeParameterNumID.ToString())
                                                        let structNodeValueNumP = prmPrf.Field<StructNodeValueNum>(EnumTabParameterPrfName.StructNodeValueNumID.ToString())
                                                        let classParameterProfileP = prmPrf.Field<CMatrix.ClassTransfer.ClassParameterProfile>(EnumTabParameterPrfName.Data.ToString())
-                                                       where valPfl2Row.structNodeValueNum == structNodeValueNumP
+                                                       where valPfl2Row.structNodeValueNum.CompareTo(structNodeValueNumP) == 0
                                                        orderby classParameterProfileP
                                                        select new
                                                        {
@@ -382,7 +382,7 @@ namespace MPI
                                             let showPrnDataP = dtRSel.Field<StructShowData?>(EnumTabPrmDataListName.ShowPrnData.ToString())
                                             let showDefPrnDataP = dtRSel.Field<StructShowData?>(EnumTabPrmDataListName.ShowDefPrnData.ToString())
                                             let showListPrnDataP = dtRSel.Field<StructShowData[]>(EnumTabPrmDataListName.ShowListPrnData.ToString())
-                                            where prmPrf2Row.structNodeParameterNum == structNodeParameterNumDL
+                                            where prmPrf2Row.structNodeParameterNum.CompareTo(structNodeParameterNumDL) == 0
                                                 select new
                                                 {
                                                     m_showPrnData = showPrnDataP,
