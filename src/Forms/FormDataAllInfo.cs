@@ -12,7 +12,7 @@ namespace MPI
     /// <summary>
     /// Show Data Table: die Tabellen der Matrix (Device, Module, ValuePrf, ParameterPrf) bei der aktuellen
     /// Benutzerebene. Die aktuellen Wert- und Parameterdaten werden nacheinander angefragt und in der
-    /// Spalte "Data" eingetragen; die Antworten kommen vom Hauptfenster über SetData().
+    /// Spalte "Actual" eingetragen; die Antworten kommen vom Hauptfenster über SetData().
     /// </summary>
     public class FormDataAllInfo : Form
     {
@@ -40,7 +40,7 @@ namespace MPI
         #endregion
 
         #region Declaration
-        private const string cnstrColumnData = "Data";
+        private const string cnstrColumnData = "Actual";
 
         private readonly CMatrix m_cMatrix;
         private readonly StructLanguage m_enLanguage;
@@ -158,7 +158,7 @@ namespace MPI
 
         #region Tables
         /// <summary>
-        /// Anzeige-Tabellen: jede Zelle als Text, dazu bei Werten und Parametern die Spalte "Data"
+        /// Anzeige-Tabellen: jede Zelle als Text, dazu bei Werten und Parametern die Spalte "Actual"
         /// </summary>
         private void CreateTables()
         {

@@ -34,9 +34,9 @@ namespace MPI
             public StructNodeValueNum M_structNodeValueNum { get { return new StructNodeValueNum(M_structNode, M_uNum); } }
             public StructNodeParameterNum M_structNodeParameterNum { get { return new StructNodeParameterNum(M_structNode, M_uNum); } }
 
-            /// <summary>Listen-Scan: der Wert, der im Edit-Modus gesendet wird</summary>
+            /// <summary>Listen-Scan und Rücksetzen: der Wert, der im Edit-Modus gesendet wird</summary>
             public UInt32 m_uPrmData;
-            /// <summary>Listen-Scan: letzter Auftrag, setzt den aktuellen Wert zurück</summary>
+            /// <summary>nach Standardwert bzw. Liste: setzt den Edit-Puffer auf den aktuellen Wert zurück</summary>
             public bool m_bRestore;
 
             public override string ToString()
@@ -198,7 +198,7 @@ namespace MPI
         public event OnScanValueDataHandler OnScanValueData;
         /// <summary>Parameterdaten anfragen (REQ_PRM)</summary>
         public event OnScanParameterDataHandler OnScanParameterData;
-        /// <summary>Standardwert eines Parameters anfragen (REQ_RST_DFLT)</summary>
+        /// <summary>Standardwert eines Parameters anfragen (EDIT_RST_DFLT, die Antwort trägt den Standardwert)</summary>
         public event OnScanDefaultParameterNumHandler OnScanDefaultParameterNum;
         #endregion
 
@@ -509,6 +509,7 @@ namespace MPI
                             foreach (StructNodeParameterNum structNodeParameterNum in GetChangeableParameters(false))
                             {
                                 m_classScanQueue.Add(new ClassScanQueue.ClassScanJob(EnumIdentifierID.DATA_PRM, structNodeParameterNum.M_structNode, structNodeParameterNum.M_uParNum));
+                                AddRestoreJob(structNodeParameterNum);
                             }
                         }
                         break;
@@ -572,6 +573,14 @@ namespace MPI
                 classScanJob.m_uPrmData = uData;
                 m_classScanQueue.Add(classScanJob);
             }
+            AddRestoreJob(structNodeParameterNum);
+        }
+
+        /// <summary>
+        /// der Standardwert und die Listeneinträge kommen über den Edit-Modus: danach den aktuellen Wert wieder senden
+        /// </summary>
+        private void AddRestoreJob(StructNodeParameterNum structNodeParameterNum)
+        {
             ClassScanQueue.ClassScanJob classScanJobRestore = new ClassScanQueue.ClassScanJob(EnumIdentifierID.DATA_PRM, structNodeParameterNum.M_structNode, structNodeParameterNum.M_uParNum);
             classScanJobRestore.m_uPrmData = m_dicPrmData[structNodeParameterNum].M_uParData;
             classScanJobRestore.m_bRestore = true;
@@ -596,12 +605,17 @@ namespace MPI
                     if (onScanParameterNum != null) onScanParameterNum(this, classScanJob.M_structNodeParameterNum);
                     break;
                 case EnumScanStep.DefaultData:
-                    OnScanDefaultParameterNumHandler onScanDefaultParameterNum = OnScanDefaultParameterNum;
-                    if (onScanDefaultParameterNum != null) onScanDefaultParameterNum(this, classScanJob.M_structNodeParameterNum);
-                    break;
                 case EnumScanStep.ListData:
-                    OnScanEditParameterDataHandler onScanEditParameterData = OnScanEditParameterData;
-                    if (onScanEditParameterData != null) onScanEditParameterData(this, classScanJob.M_structNodeParameterNum, classScanJob.m_uPrmData);
+                    if (m_enScanStep == EnumScanStep.DefaultData && !classScanJob.m_bRestore)
+                    {
+                        OnScanDefaultParameterNumHandler onScanDefaultParameterNum = OnScanDefaultParameterNum;
+                        if (onScanDefaultParameterNum != null) onScanDefaultParameterNum(this, classScanJob.M_structNodeParameterNum);
+                    }
+                    else
+                    {
+                        OnScanEditParameterDataHandler onScanEditParameterData = OnScanEditParameterData;
+                        if (onScanEditParameterData != null) onScanEditParameterData(this, classScanJob.M_structNodeParameterNum, classScanJob.m_uPrmData);
+                    }
                     break;
             }
         }
@@ -626,7 +640,10 @@ namespace MPI
                     m_dicPrmData[structNodeParameterNum] = classPrmData;
                     break;
                 case EnumScanStep.DefaultData:
-                    m_dicDefPrmData[structNodeParameterNum] = classPrmData;
+                    if (!classScanJob.m_bRestore)
+                    {
+                        m_dicDefPrmData[structNodeParameterNum] = classPrmData;
+                    }
                     break;
                 case EnumScanStep.ListData:
                     List<StructShowData> listShowData;

@@ -1,3 +1,5 @@
+// FormSlider steht in MPI.Slider; Form/MPI/mdiMPI/mdiMPI.cs und Test/.../mdiMPI.cs nutzen es ohne using
+global using MPI.Slider;
 using System;
 using System.Drawing;
 using System.Windows.Forms;

@@ -146,22 +146,16 @@ namespace MPI
         }
 
         /// <summary>
-        /// Standardwert anfragen (REQ_RST_DFLT), wie btnSelectSource_Click
+        /// Standardwert anfragen: EDIT_RST_DFLT wie setToDefault(), die Antwort (DATA_PRM) trägt den Standardwert
         /// </summary>
         private void formDataInfo_OnScanDefaultParameterNum(object sender, StructNodeParameterNum structNodeParameterNum)
         {
             byte[,] abMsgOut = new byte[1, CMatrix.cnSendBuffSize];
-            byte[,] abMsgIn = new byte[1, CMatrix.cnRcvBuffSize];
-            ClassDllApi.DllPrHApplnTrnsReqRstDflt((byte)structNodeParameterNum.M_enNodeID, structNodeParameterNum.M_uParNum, abMsgOut);
-            ClassGlobalFunction.PcPrepareFrame(ref abMsgOut);
-            if (!m_SrcNodeNum.IsEmpty && (structNodeParameterNum.M_enNodeID & m_SrcNodeNum.M_enNodeID) != 0)
+            byte[,] abMsgIn;
+            ClassDllApi.DllPrHApplnTrnsEdtDflt(structNodeParameterNum, abMsgOut);
+            if (SendFrame("formDataInfo_OnScanDefaultParameterNum()", abMsgOut, out abMsgIn, EnumQueueType.Direct))
             {
-                ClassDllApi.DllPrHandlerReqRstDflt(new MyCallback(GetPushSetVal), abMsgOut, abMsgIn);
                 SetScanFrame(abMsgIn);
-            }
-            else
-            {
-                PcRouter("formDataInfo_OnScanDefaultParameterNum()", ref abMsgOut, ref abMsgIn, EnumQueueType.Direct);
             }
         }
 

@@ -81,7 +81,7 @@ namespace MPI
                         int nMax = cnNUM_PRM_ROW;
                         if (nMax > strLines.Length - nId)
                         {
-                            nMax = strLines.Length - nId;
+                            throw new Exception(rm.GetString("The pcc-file is not correct!"));
                         }
                         for (Int32 nRow = 0; nRow < nMax; nRow++)
                         {
