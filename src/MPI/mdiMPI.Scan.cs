@@ -111,9 +111,16 @@ namespace MPI
             else del.DynamicInvoke(args);
         }
 
+        /// <summary>
+        /// Geräteprofil eines Nodes ist da: Gerät und Modul im Baum anlegen
+        /// </summary>
         private void OnCreateTreeNodes(object sender, byte[,] DATA_FRAME)
         {
-            OnEventUpdateTree(sender, new ChangeValue0EventArgs(StructNode.GetNodeID(DATA_FRAME[0, 3])));
+            CMatrix.ClassTransfer.ClassValueProfile classValueProfile;
+            if (m_cMatrix.m_classVM.GetData(new StructNodeValueNum(StructNode.GetNodeID(DATA_FRAME[0, 3]), 0), out classValueProfile))
+            {
+                OnCreateTree(sender, new List<object> { classValueProfile });
+            }
         }
         private void OnChangeUnitName(object sender, byte[,] DATA_FRAME) { OnInvoke(new DelUpdateTreePrms2(ChangeUnitName), sender, DATA_FRAME); }
         private void OnShowValueData(object sender, byte[,] DATA_FRAME) { OnInvoke(new DelShowValueData2(ShowValueData), sender, DATA_FRAME); }

@@ -194,6 +194,7 @@ namespace MPI
             // Mono löst DataReceived nie aus: dort ruft ein Timer die Empfänger auf, sobald Daten anstehen
             private SerialDataReceivedEventHandler m_dataReceived;
             private readonly System.Threading.Timer m_timerPoll;
+            public new int ReceivedBytesThreshold { get; set; } = 1;   // Mono: SerialPort.ReceivedBytesThreshold ist nicht implementiert
             public new event SerialDataReceivedEventHandler DataReceived
             {
                 add { m_dataReceived += value; base.DataReceived += value; }

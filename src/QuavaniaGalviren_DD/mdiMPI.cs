@@ -67,6 +67,7 @@ namespace MPI{
         public mdiMPI()
         {
             InitializeComponent();
+            CreateHandle();     // Mono legt das Handle erst nach Load an; ohne Handle meldet InvokeRequired false
             string strSourcePath = System.IO.Path.GetDirectoryName(GetType().Assembly.Location);
             string strFilenameFtd2xx = Path.Combine(strSourcePath, "FTD2XX.DLL");
 
