@@ -37,7 +37,7 @@ namespace MPI
 			if (m_classUartLog != null) m_classUartLog.Add((object)"updateTree()", (byte[,])DataFromSc.Clone());
 			try
 			{
-				System.Windows.Forms.Application.DoEvents();
+				if (Type.GetType("Mono.Runtime") == null) System.Windows.Forms.Application.DoEvents();	// Mono: DoEvents verschluckt das WM_QUIT eines darin geschlossenen Hauptfensters
 				if (m_classSerial.IsAbort) return;
 				m_ulSerialInCounter++;
 				if (m_classSimulatorFlag.IsClassVersuch) m_classVersuch.Write((object)"updateTree()", (object)DataFromSc);
