@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -14,20 +15,28 @@ namespace MPI.Tests
     /// </summary>
     public sealed class ProgramFixture : IDisposable
     {
-        private readonly Process m_socat, m_nodes;
-        private readonly Thread m_uiThread;
+        private readonly Process m_socat;
+        private Process m_nodes;
+        private Thread m_uiThread;
+        private readonly StringBuilder m_nodesLog = new StringBuilder();
         public readonly string Dir = AppDomain.CurrentDomain.BaseDirectory;
+        /// <summary>The device end of the serial pair, where galviren-nodes answers as nodes 1 and 2.</summary>
+        public readonly string NodesTty = Path.Combine(Path.GetTempPath(), "mpi-tests-nodes-" + Process.GetCurrentProcess().Id);
         public mdiMPI Form { get; private set; }
 
         public ProgramFixture()
         {
             Directory.SetCurrentDirectory(Dir);
-            string tty = Path.Combine(Path.GetTempPath(), "mpi-tests-nodes-" + Process.GetCurrentProcess().Id);
-            m_socat = Start("socat", string.Format("pty,raw,echo=0,link={0} pty,raw,echo=0,link={1}", Path.Combine(Dir, "COM3"), tty));
-            for (int i = 0; i < 100 && !(File.Exists(Path.Combine(Dir, "COM3")) && File.Exists(tty)); i++) Thread.Sleep(50);
-            m_nodes = Start(Path.Combine(Dir, "galviren-nodes"), tty);
+            m_socat = Start("socat", string.Format("pty,raw,echo=0,link={0} pty,raw,echo=0,link={1}", Path.Combine(Dir, "COM3"), NodesTty));
+            for (int i = 0; i < 100 && !(File.Exists(Path.Combine(Dir, "COM3")) && File.Exists(NodesTty)); i++) Thread.Sleep(50);
+            StartNodes();
             File.WriteAllText(mdiMPI.GetMPIWorkPath() + "PortName.txt", "COM3");
+            Start();
+        }
 
+        /// <summary>Starts the program (again, after a test has ended it).</summary>
+        public void Start()
+        {
             var ready = new ManualResetEvent(false);
             Exception error = null;
             m_uiThread = new Thread(() =>
@@ -46,6 +55,19 @@ namespace MPI.Tests
             Assert.True(ready.WaitOne(60000), "the main window did not open");
             Assert.Null(error);
         }
+
+        /// <summary>Waits until the program has ended (Application.Run returned).</summary>
+        public bool WaitForExit(int ms) { return m_uiThread.Join(ms); }
+
+        /// <summary>The stand-in nodes: stop them, start them again; NodesLog holds every frame they saw (-v).</summary>
+        public void StopNodes() { m_nodes.Kill(); m_nodes.WaitForExit(); }
+        public void StartNodes()
+        {
+            m_nodes = Start(Path.Combine(Dir, "galviren-nodes"), "-v " + NodesTty);
+            m_nodes.ErrorDataReceived += (s, e) => { lock (m_nodesLog) m_nodesLog.AppendLine(e.Data); };
+            m_nodes.BeginErrorReadLine();
+        }
+        public string NodesLog { get { lock (m_nodesLog) return m_nodesLog.ToString(); } }
 
         private static Process Start(string file, string args)
         {
