@@ -14,6 +14,11 @@ namespace CALDAZA
     {
         private ClassPrinting() {}
 
+        /// <summary>
+        /// Druck-Steuerung aller Ausdrucke (null: an den Drucker), z.B. PreviewPrintController für die Seiten als Bilder
+        /// </summary>
+        public static PrintController M_printController { get; set; }
+
         public static void Printing(string strLineData, PrinterSettings printerSettings, string strSerialNo = null)
         {
             ClassPrintText classPrint = new ClassPrintText();
@@ -55,6 +60,7 @@ namespace CALDAZA
                     PrintDocument pd = new PrintDocument();
                     pd.PrintPage += new PrintPageEventHandler(this.pd_PrintPage);
                     pd.PrinterSettings = printerSettings;
+                    if (M_printController != null) pd.PrintController = M_printController;
 
                     pd.DocumentName = "CALDAZA";
                     if (!string.IsNullOrEmpty(strSerialNo)) {
@@ -83,10 +89,25 @@ namespace CALDAZA
             }
 
             /// <summary>
+            /// Mono (libgdiplus) setzt Text auf dem Drucker (nicht in der Vorschau) in Punkt statt in der
+            /// Seiteneinheit: in Punkt auf 1/100 Zoll skaliert stimmen Text, Linien und MarginBounds überein
+            /// </summary>
+            protected static void SetPageUnit(object sender, Graphics gr)
+            {
+                if (Type.GetType("Mono.Runtime") != null && !((PrintDocument)sender).PrintController.IsPreview)
+                {
+                    gr.PageUnit = GraphicsUnit.Point;
+                    gr.ResetTransform();  // Mono: dieselbe Graphics für alle Seiten
+                    gr.ScaleTransform(0.72f, 0.72f);
+                }
+            }
+
+            /// <summary>
             /// Print content for current page.
             /// </summary>
             protected void pd_PrintPage(object sender, PrintPageEventArgs ev)
             {
+                SetPageUnit(sender, ev.Graphics);
                 float linesPerPage = 0;
                 float yPos = 0;
                 int count = 0;
@@ -96,7 +117,7 @@ namespace CALDAZA
 
                 // Calculate the number of lines per page.
                 linesPerPage = ev.MarginBounds.Height /
-                   m_printFont.GetHeight(ev.Graphics);
+                   m_printFont.GetHeight(100);  // 1/100 Zoll wie MarginBounds
 
                 // Print each line of the file.
                 StringFormat format = new StringFormat();
@@ -110,7 +131,7 @@ namespace CALDAZA
                     {
                         break;
                     }
-                    yPos = topMargin + (count * m_printFont.GetHeight(ev.Graphics));
+                    yPos = topMargin + (count * m_printFont.GetHeight(100));
 
                     switch (m_nAbschnitt) {
                         case 0:
@@ -336,6 +357,7 @@ namespace CALDAZA
                     pd.PrintPage += new PrintPageEventHandler(this.pd_PrintPage);
                     pd.BeginPrint += new PrintEventHandler(this.pd_BeginPrint);
                     pd.PrinterSettings = printerSettings;
+                    if (M_printController != null) pd.PrintController = M_printController;
 
                     pd.DocumentName = "CALDAZA";
                     if (!string.IsNullOrEmpty(strSerialNo)) {
@@ -421,6 +443,7 @@ namespace CALDAZA
             /// </summary>
             protected new void pd_PrintPage(object sender, PrintPageEventArgs ev)
             {
+                SetPageUnit(sender, ev.Graphics);
                 int leftMargin = ev.MarginBounds.Left;
                 int topMargin = ev.MarginBounds.Top;
                 bool bMorePages = false;
