@@ -253,7 +253,7 @@ namespace MPI
                                 val,
                                 structNodeValueNumM = val.Field<StructNodeValueNum>(EnumTabValuePrfName.StructNodeValueNumID.ToString())
                             }).Where(e => 
-                                e.structNodeValueNumM.IsValueNum
+                                e.structNodeValueNumM.IsValueNum && e.structNodeValueNumM.M_uNode == moduleRow.structNode.M_uNode
                             );
                             var v2 = v1.Select(e => new
                             {
