@@ -33,8 +33,6 @@ namespace CALDAZA
             MinimizeBox = false;
             MaximizeBox = false;
             ShowInTaskbar = false;
-            AutoSize = true;
-            AutoSizeMode = AutoSizeMode.GrowAndShrink;
             Padding = new Padding(10);
 
             m_lblText.Text = text ?? "";
@@ -71,6 +69,9 @@ namespace CALDAZA
 
             Controls.Add(m_panelButtons);
             Controls.Add(m_lblText);
+            // Größe selbst setzen: Monos AutoSize übergeht die Breite angedockter Controls
+            ClientSize = new Size(Math.Max(m_lblText.PreferredSize.Width, m_panelButtons.PreferredSize.Width + 1) + Padding.Horizontal,
+                m_lblText.PreferredSize.Height + m_panelButtons.PreferredSize.Height + Padding.Vertical);
         }
         #endregion
 
