@@ -365,6 +365,8 @@ namespace NamespaceUserCtrlTreeView
             if (treeNodeModule == null) return;
             TreeNode treeNodeDevice = treeNodeModule.Parent;
             treeNodeModule.Remove();
+            // Mono behält einen entfernten Knoten als Auswahl
+            if (m_treeView.SelectedNode != null && m_treeView.SelectedNode.TreeView == null) m_treeView.SelectedNode = null;
             if (treeNodeDevice != null && treeNodeDevice.Nodes.Count == 0)
             {
                 treeNodeDevice.Remove();
