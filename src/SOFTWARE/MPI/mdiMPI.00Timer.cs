@@ -339,6 +339,8 @@ namespace MPI
         private void timerStatusBar_Tick(object sender, System.EventArgs e)
             {
             toolStripStatusLabelTime.Text = ClassGlobalFunction.GetTimeDiff(m_dtStart);
+            pbWaiting.Visible = treeViewNew.IsWaiting;   // Warte-Bild über dem Baum, solange ein Node gescannt wird
+            pbWaiting.BringToFront();
             }
 
         private void SerialClose()
