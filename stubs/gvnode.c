@@ -304,6 +304,8 @@ int gv_answer(gv_node *n, const uint8_t *req, uint8_t *r, gv_live_fn live)
 			edit_prm(n, k, n->prm[k].dflt);
 		else if (cmd == GV_REQ_RST_DFLT && (n->prm[k].access & GV_A_PUSH))
 			edit_prm(n, k, live_value(n, k, live));
+		else if (cmd == GV_REQ_PRM)
+			n->editing[k] = 0;	/* a plain request ends the edit mode (Undo): the stored data */
 		head(n, req, r, GV_DATA_PRM);
 		prm_data(n, k, r);
 		return 1;
