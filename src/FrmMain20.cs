@@ -365,9 +365,10 @@ namespace MPI
 			{
 				var aData = (byte[,])null;
 				StructNodeValueNum structValueNum = structNodeValueNum.Value;
-				if ((!structValueNum.IsEmpty) && (!m_cMatrix.m_classVM.IsSelfTimed(structValueNum)))
+				if ((!structValueNum.IsEmpty) && (!m_cMatrix.m_classVM.IsSelfTimed(structValueNum)) &&
+					ScanValueData(structValueNum, out aData))
 				{
-					ScanValueData(structValueNum, out aData);
+					ShowValueData("tmGalviren_Tick()", aData);	// Antwort des PC-Nodes
 				}
 			}
 		}

@@ -71,6 +71,8 @@ namespace MPI
             classSourceValue.m_structSrcNodeValueNum = structNodeValueNumSrc;
 
             CMatrix.ClassTransfer.ClassValueProfile classVPSrc = null;
+            if (!structNodeValueNumSrc.IsEmpty && !m_cMatrix.m_classVM.IsData(structNodeValueNumSrc))
+                ScanValueProfile("GetProcessValueAndSourceValue()", structNodeValueNumSrc, EnumQueueType.WithCache);   // z.B. der PC-Node: sofort da
             if (!structNodeValueNumSrc.IsEmpty && m_cMatrix.m_classVM.GetData(structNodeValueNumSrc, out classVPSrc))
             {
                 string strUnitSrc = classVPSrc.M_strUnitName;
