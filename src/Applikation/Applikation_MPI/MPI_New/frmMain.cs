@@ -533,7 +533,7 @@ namespace MPI
             if (objTreeNodeValueNumNullable.Count > 0)
             {
                 treeViewNew.AddTree(sender.ToString() + "->CreateTree(List<object>)", objTreeNodeValueNumNullable.ToArray());
-                treeViewNew.SelectedNode = m_trNodeSelect;
+                if (userControlParameter1.IsEditMode) treeViewNew.SelectedNode = m_trNodeSelect;    // nur der Parameter im Edit-Modus
             }
         }
 
