@@ -33,8 +33,6 @@ namespace CALDAZA
             MinimizeBox = false;
             MaximizeBox = false;
             ShowInTaskbar = false;
-            AutoSize = true;
-            AutoSizeMode = AutoSizeMode.GrowAndShrink;
             Padding = new Padding(10);
 
             m_lblText.Text = text ?? "";
@@ -45,8 +43,6 @@ namespace CALDAZA
             m_lblText.Dock = DockStyle.Top;
 
             m_panelButtons.FlowDirection = FlowDirection.RightToLeft;
-            m_panelButtons.AutoSize = true;
-            m_panelButtons.AutoSizeMode = AutoSizeMode.GrowAndShrink;
             m_panelButtons.Dock = DockStyle.Bottom;
             m_panelButtons.Padding = new Padding(0, 10, 0, 0);
 
@@ -71,6 +67,11 @@ namespace CALDAZA
 
             Controls.Add(m_panelButtons);
             Controls.Add(m_lblText);
+
+            // Größe aus den Wunschgrößen: ein AutoSize-Fenster mit angedockten Kindern misst Mono zu klein
+            Size sizeText = m_lblText.PreferredSize, sizeButtons = m_panelButtons.PreferredSize;
+            m_panelButtons.Height = sizeButtons.Height;
+            ClientSize = new Size(Math.Max(sizeText.Width, sizeButtons.Width) + Padding.Horizontal, sizeText.Height + sizeButtons.Height + Padding.Vertical);
         }
         #endregion
 
