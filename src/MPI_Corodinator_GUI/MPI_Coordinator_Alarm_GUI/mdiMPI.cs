@@ -41,7 +41,7 @@ namespace MPI
 
                 strb.AppendFormat("{0}\r\n", uPrmPlain);
             }
-            string strHeader = "";
+            string strHeader = cnstrKENN_HEADER;
 
             string strContent = strHeader.Trim(' ') + "\r\n";
             strContent += cnstrPccVersion + "\r\n";
@@ -69,6 +69,7 @@ namespace MPI
                                          + cnstrKENN_HEADER.Trim(' ');
                         ClassLogFile.WriteFunctionData("frmMain.LoadSettingPccFile(" + strFilname + ")",
                                      rm.GetString("The pcc-file is not correct!") + "\r\n" + strResult);
+                        throw new Exception(rm.GetString("The pcc-file is not correct!"));
                     }
 
                     nId++;
