@@ -326,6 +326,9 @@ namespace MPI
                 catch (Exception ex)
                 {
                     ClassLogFile.TraceException("frmMain.importXmlFileToolStriplMenuItem_Click()", ex);
+                    formSlider.SetBarGraph(FormSlider.EnumProgressBarValue.Error);
+                    MessageBox.Show(ClassLanguageString.GetLanguageString(m_enLanguage, "The XML-file can't not import!") + "\r\n" + ex.Message,
+                        ClassLanguageString.GetLanguageString(m_enLanguage, "Import Error"));
                 }
             }
             SetEnabledRemoveNode(true);
