@@ -313,6 +313,7 @@ namespace MPI
                                     StructShowData structShowData;
 
                                     m_cMatrix.CalculatedData(cl, out structShowData);
+                                    iClassPrint.AddParameterPrfAndData(new ClassPrint.StructParameterPrfAndData { structNodePath = prmPrf3Row.structNodePath, strFullPathName = strFullPathName, classParameterProfile = prmPrf3Row.classParameterProfile, classParameterCoding_ParameterData = cl, structShowData = structShowData });
 
                                     msg.AppendFormat(" -> {0}\r\n", myParameterList[prmPrf3Row.structNodeParameterNum]);
                                 }
