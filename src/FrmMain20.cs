@@ -508,7 +508,7 @@ namespace MPI
 			changeText(enLang);
 			getNodes();
 			SetSelfTimed();
-			SetUserLevelIcon(ScanUserLevel());
+			SetUserLevelIcon(m_classCmdLine.IsDebug ? EnumModeLevel.Setup : ScanUserLevel());
 			this.tm_SendFramesInQueue.Enabled = true;
 			this.treeViewNew.Focus();
 			GC.Collect();
