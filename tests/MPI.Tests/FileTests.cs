@@ -190,11 +190,11 @@ namespace MPI.Tests
         {
             string strA = BaseExport();
             string strB = Edit(strA, "changed.xml", new Dictionary<string, string> { { "Thickness max", "40.0" }, { "Filter", "Fast" }, { "Ramp time", "3.5" } });
-            Assert.Empty(Import(strB).Where(p => !IsCounter(p)));
+            Assert.DoesNotContain(Import(strB), p => !IsCounter(p));
             var dicC = Parameters(Export(Path.Combine(s_strDir, "C.xml")));
             Assert.Equal(Parameters(strB).Where(p => !IsCounter(p.Key)), dicC.Where(p => !IsCounter(p.Key)));
 
-            Assert.Empty(Import(strA).Where(p => !IsCounter(p)));
+            Assert.DoesNotContain(Import(strA), p => !IsCounter(p));
             var dicD = Parameters(Export(Path.Combine(s_strDir, "D.xml")));
             Assert.Equal(Parameters(strA).Where(p => !IsCounter(p.Key)), dicD.Where(p => !IsCounter(p.Key)));
         }
