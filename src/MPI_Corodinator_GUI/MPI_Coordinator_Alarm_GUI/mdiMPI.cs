@@ -365,9 +365,9 @@ namespace MPI
                 = ClassDllApi.DllPrHApplnGetParameterDataMag(
                     m_StructDataBaseValues.PRM_NUM_VALUE_SIM_UNDERFLOW);
 
-            int nValSim
-                = ClassDllApi.DllPrHApplnGetParameterDataMag(
-                    m_StructDataBaseValues.VAL_NUM_VALUE_SIM);
+            byte[,] frValSim = new byte[1, 263];
+            ClassDllApi.PrHApplnGetValue(0, m_StructDataBaseValues.VAL_NUM_VALUE_SIM, frValSim);     // ein Wert des PC-Nodes, kein Parameter
+            int nValSim = (int)new CMatrix.ClassTransfer.ClassValueCoding(frValSim).M_uValueMag;
 
             Int32 M_nValSignalingTest
                 = ClassDllApi.DllPrHApplnGetParameterDataMag(
