@@ -622,6 +622,7 @@ namespace MPI
 			exportXmlfileToolStripMenuItem.Text = RmGetString("Export Data File") + " (*.xml)";
 			importXmlfileToolStripMenuItem.Text = RmGetString("Import Data File") + " (*.xml)";
 			diagramFileToolStripMenuItem.Text = RmGetString("Load Diagram Reference");
+			SetMenuFilename(diagramFileToolStripMenuItem, Path.GetFileName(m_structReferenceFile.M_strFilename));
 			exportDiagramFileToolStripMenuItem.Text = RmGetString("Export Diagram File");
 			removeDiagramFileToolStripMenuItem.Text = RmGetString("Remove Diagram File");
 			detailsPrintToolStripMenuItem.Text = RmGetString("Details Print");

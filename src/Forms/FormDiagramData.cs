@@ -103,7 +103,7 @@ namespace MPI
             StartPosition = FormStartPosition.CenterParent;
             ShowInTaskbar = false;
 
-            Panel panelTop = new Panel { Dock = DockStyle.Top, Height = 30 };
+            Panel panelTop = new Panel { Dock = DockStyle.Top, Size = new Size(ClientSize.Width, 30) };   // Breite vor den Ankern
             labelInfo.Name = "labelInfo";
             labelInfo.Location = new Point(6, 8);
             labelInfo.Size = new Size(400, 18);
@@ -113,6 +113,9 @@ namespace MPI
             checkBoxReference.Location = new Point(412, 5);
             checkBoxReference.Size = new Size(110, 22);
             checkBoxReference.Anchor = AnchorStyles.Top | AnchorStyles.Right;
+            bool bReferenceEnabled = true;
+            mdiMPI.ClassRegistry.GetRegData<bool>(mdiMPI.ClassRegistry.EnumKeyID.ReferenceFileEnabled, ref bReferenceEnabled);
+            checkBoxReference.Checked = bReferenceEnabled;          // beim Beenden wieder in die Registry
             checkBoxReference.CheckedChanged += (sender, e) => Redraw();
             buttonColor.Name = "buttonColor";
             buttonColor.Text = "Colors...";
