@@ -13,7 +13,8 @@
  *   the PC talks on the bus),
  *   2 Bath voltage (V).
  * Parameters 0..2 (node number, value count, parameter count) as on every node, then numbers
- * and text lists at the levels Monitoring, Adjust, Setup, Calibration and Factory (tables below).
+ * and text lists at the levels Monitoring, Adjust, Setup, Calibration and Factory (tables below);
+ * the gauge's parameter 6 is its serial number, which mdiMPI asks for the diagram.
  * Requests to node numbers not served here get no answer.
  */
 #include <errno.h>
@@ -38,8 +39,8 @@ static int fd;
 
 enum { G_DEVICE, G_THICKNESS, G_TEMP, G_PROFILE, G_NVAL };
 enum {
-	G_P_NODE, G_P_VALS, G_P_PRMS, G_P_TH_MIN, G_P_TH_MAX, G_P_FILTER, G_P_TEMP_ALARM, G_P_SENSOR,
-	G_P_POINTS, G_P_MARKER, G_P_SERIAL, G_P_HOURS, G_NPRM
+	G_P_NODE, G_P_VALS, G_P_PRMS, G_P_TH_MIN, G_P_TH_MAX, G_P_FILTER, G_P_SERIAL, G_P_SENSOR,
+	G_P_POINTS, G_P_MARKER, G_P_TEMP_ALARM, G_P_HOURS, G_NPRM
 };
 
 static const char *const l_filter[] = { "Off", "Slow", "Medium", "Fast", NULL };
@@ -62,11 +63,11 @@ static const gv_param g_prm[G_NPRM] = {
 	{ "Thickness min", "um", G_THICKNESS, GV_ACC(GV_ADJUST, GV_RW | GV_A_PUSH), 0, 1000, 150, 1, 0, 0, 1013, NULL, -1 },
 	{ "Thickness max", "um", G_THICKNESS, GV_ACC(GV_ADJUST, GV_RW | GV_A_PUSH), 0, 1000, 350, 1, 0, 0, 1014, NULL, -1 },
 	{ "Filter", "", G_THICKNESS, GV_ACC(GV_SETUP, GV_RW), 0, 0, 2, 0, 0, 0, 1015, l_filter, -1 },
-	{ "Temp. alarm", "\xB0" "C", G_TEMP, GV_ACC(GV_CALIBRATION, GV_RW | GV_A_PUSH), 0, 1000, 640, 1, 0, 0, 1016, NULL, -1 },
+	{ "Serial number", "", 0, GV_ACC(GV_FACTORY, GV_RO), 0, 65535, 1001, 0, 0, 0, 1020, NULL, -1 },
 	{ "Temp. sensor", "", G_TEMP, GV_ACC(GV_CALIBRATION, GV_RW), 0, 0, 0, 0, 0, 0, 1017, l_sensor, -1 },
 	{ "Profile points", "", G_PROFILE, GV_ACC(GV_SETUP, GV_RW), 10, 200, 100, 0, 0, 0, 1018, NULL, -1 },
 	{ "Profile marker", "", G_PROFILE, GV_ACC(GV_SETUP, GV_RW), 0, 0, 1, 0, 0, 0, 1019, l_marker, -1 },
-	{ "Serial number", "", 0, GV_ACC(GV_FACTORY, GV_RO), 0, 65535, 1001, 0, 0, 0, 1020, NULL, -1 },
+	{ "Temp. alarm", "\xB0" "C", G_TEMP, GV_ACC(GV_CALIBRATION, GV_RW | GV_A_PUSH), 0, 1000, 640, 1, 0, 0, 1016, NULL, -1 },
 	{ "Operating time", "h", 0, GV_ACC(GV_MONITORING, GV_RO), 0, 65535, 0, 1, 0, 0, 1021, NULL, -1 },
 };
 
