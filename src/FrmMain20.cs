@@ -219,7 +219,7 @@ namespace MPI
 				{
 					while (true)
 					{
-						System.Windows.Forms.Application.DoEvents();
+						if (Type.GetType("Mono.Runtime") == null) System.Windows.Forms.Application.DoEvents();	// Mono: DoEvents im Empfangs-Thread greift in die X11-Schleife des UI-Threads ein
 						if (m_classSerialFlags.IsAbort || m_classSerial.IsAbort) { return false; }
 
 						if (m_classSerial.ReceivedBytesThreshold != 0)
