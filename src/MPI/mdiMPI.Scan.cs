@@ -177,6 +177,7 @@ namespace MPI
         /// </summary>
         private bool SetEnabledRemoveNode(bool bEnabled)
         {
+            if (InvokeRequired) return (bool)Invoke(new Func<bool, bool>(SetEnabledRemoveNode), bEnabled);   // auch aus dem Import-Thread
             bool bEnabledOld = removeEntryToolStripMenuItem.Enabled;
             removeEntryToolStripMenuItem.Enabled = bEnabled;
             return bEnabledOld;

@@ -310,6 +310,7 @@ namespace MPI.Tests
                 catch (InvalidOperationException) { }   // a form of the import thread came or went
                 return form != null;
             }, 180000), "the dialog did not open");
+            Assert.False(m_program.Ui(() => form.InvokeRequired), "the dialog runs on a thread other than the main window's");
             return form;
         }
 

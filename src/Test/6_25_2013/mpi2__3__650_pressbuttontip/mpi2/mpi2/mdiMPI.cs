@@ -50,8 +50,8 @@ namespace MPI
                     var enNodeID = m_classWaiting2.M_enNodeID2;
                     formSlider.M_strInfo2 = ClassLanguageString.GetLanguageString(m_enLanguage, "Scan Matrix");
                     StructNode[] arrStructNode = ClassNodeID.GetStructNodeIDs(enNodeID);
-                    UseWaitCursor = true;
-                    Application.DoEvents();
+                    Invoke(new Action(() => UseWaitCursor = true));     // Steuerelemente und Dialoge nur im UI-Thread (Mono: sonst zwei Threads in X11 und libgdiplus)
+                    if (Type.GetType("Mono.Runtime") == null) Application.DoEvents();   // Mono: DoEvents im Import-Thread greift in die X11-Schleife des UI-Threads ein
                     scanAllDataMatrix(arrStructNode);
                     ScanDesignatorNode(enNodeID, out classDesignatorNode);
                     System.Console.WriteLine("CMatrix(b): {0}", m_cMatrix.m_classVM.M_uVCounter);
@@ -187,7 +187,7 @@ namespace MPI
 
                         var strFehlermeldung = ClassLanguageString.GetLanguageString(m_enLanguage, "The XML-file can't not import!");
                         var strFehler = ClassLanguageString.GetLanguageString(m_enLanguage, "Import Error");
-                        MessageBox.Show(strFehlermeldung, strFehler);
+                        Invoke(new Func<DialogResult>(() => MessageBox.Show(strFehlermeldung, strFehler)));
                     }
                     else if (formSlider.DialogResult != DialogResult.Cancel)
                     {
@@ -197,11 +197,11 @@ namespace MPI
                         sb.AppendLine(" --- uNewPrnData ---");
                         File.WriteAllText(GetMPIWorkPath() + "TestImportData.txt", sb.ToString(), Encoding.Default);
                         var sb1 = new StringBuilder(10240);
-                        var dlgGetNodeID = new FormGetNodeID();
-                        UseWaitCursor = true;
+                        var dlgGetNodeID = (FormGetNodeID)Invoke(new Func<Form>(() => new FormGetNodeID()));
+                        Invoke(new Action(() => UseWaitCursor = true));
                         byte[,] bufUsbTxCmdTelegram = new byte[1, 0x107];
                         var arrByTelegram = new byte[1, 0x107];
-                        dlgGetNodeID.GetAllNode();
+                        Invoke(new Func<EnumNodeID>(dlgGetNodeID.GetAllNode));
                         ClassSetPrmData.StructPrmData[] arrSetPrmData;
                         classSetPrmData.GetData(out arrSetPrmData);
                         m_classProfileData = new ClassProfileData();
@@ -228,7 +228,7 @@ namespace MPI
                                             PcRouter("threadImport()", ref arrByTelegram, ref bufUsbTxCmdTelegram, EnumQueueType.Direct);
                                         }
                                         Thread.Sleep(cnNUM_PRM_ROW);
-                                        Application.DoEvents();
+                                        if (Type.GetType("Mono.Runtime") == null) Application.DoEvents();
                                     }
                                 }
                                 if (k == 0)
@@ -236,14 +236,14 @@ namespace MPI
                                     break;
                                 }
                                 Thread.Sleep(WRITE_TIMEOUT);
-                                Application.DoEvents();
+                                if (Type.GetType("Mono.Runtime") == null) Application.DoEvents();
                             }
                             Thread.Sleep(WRITE_TIMEOUT);
-                            Application.DoEvents();
+                            if (Type.GetType("Mono.Runtime") == null) Application.DoEvents();
                             boolUserSetting = true;
                         }
 
-                        UseWaitCursor = false;
+                        Invoke(new Action(() => UseWaitCursor = false));
                         if (formSlider.DialogResult != DialogResult.Cancel)
                         {
                             formSlider.SetBarGraph(FormSlider.EnumProgressBarValue.p80);
@@ -251,7 +251,7 @@ namespace MPI
                             bool failInfo = true;
                             var sbTrace = new StringBuilder(1024);
                             var structSetPrmDataTempFail = classSetPrmData.GetFailData();
-                            var formResultSetPrmData = new FormResultSetPrmData();
+                            var formResultSetPrmData = (FormResultSetPrmData)Invoke(new Func<Form>(() => new FormResultSetPrmData()));
                             var classTableImportMsgBox = new ClassTableImportMsgBox();
                             for (int i = 0; i < structSetPrmDataTempFail.Length; i++)
                             {
@@ -298,21 +298,21 @@ namespace MPI
                                     classTableImportMsgBox.AddRow(temp);
                                 }
                             }
-                            formResultSetPrmData.dataGridView1.DataSource = classTableImportMsgBox.M_dataTable;
+                            Invoke(new Action(() => formResultSetPrmData.dataGridView1.DataSource = classTableImportMsgBox.M_dataTable));
 
                             int u8CountOfMax = classSetPrmData.M_PrmData_Fail_Length + classSetPrmData.M_PrmData_Length;
-                            formResultSetPrmData.toolStripStatusLabelInfo.Text = string.Format("{0} von {1} ({2})", classSetPrmData.M_PrmData_Length,
-                                                                                                u8CountOfMax, u8CountFailSetPrm);
+                            Invoke(new Action(() => formResultSetPrmData.toolStripStatusLabelInfo.Text = string.Format("{0} von {1} ({2})", classSetPrmData.M_PrmData_Length,
+                                                                                                u8CountOfMax, u8CountFailSetPrm)));
                             formSlider.SetBarGraph(FormSlider.EnumProgressBarValue.p100);
                             formSlider.M_strInfo2 = "";
                             if ((classSetPrmData.M_PrmData_Fail_Length > 0) || (u8CountFailSetPrm > 0))
                             {
                                 failInfo = false;
-                                formResultSetPrmData.ShowDialog();
+                                Invoke(new Func<DialogResult>(formResultSetPrmData.ShowDialog));
                             }
                             if (failInfo)
                             {
-                                MessageBox.Show("Es wurden alle Daten übernommen!", "Info");
+                                Invoke(new Func<DialogResult>(() => MessageBox.Show("Es wurden alle Daten übernommen!", "Info")));
                             }
                             formSlider.SetBarGraph(FormSlider.EnumProgressBarValue.pEnd);
                             formSlider.M_strInfo2 = ClassLanguageString.GetLanguageString(m_enLanguage, "");
@@ -327,8 +327,8 @@ namespace MPI
                 {
                     ClassLogFile.TraceException("frmMain.importXmlFileToolStriplMenuItem_Click()", ex);
                     formSlider.SetBarGraph(FormSlider.EnumProgressBarValue.Error);
-                    MessageBox.Show(ClassLanguageString.GetLanguageString(m_enLanguage, "The XML-file can't not import!") + "\r\n" + ex.Message,
-                        ClassLanguageString.GetLanguageString(m_enLanguage, "Import Error"));
+                    Invoke(new Func<DialogResult>(() => MessageBox.Show(ClassLanguageString.GetLanguageString(m_enLanguage, "The XML-file can't not import!") + "\r\n" + ex.Message,
+                        ClassLanguageString.GetLanguageString(m_enLanguage, "Import Error"))));
                 }
             }
             SetEnabledRemoveNode(true);
