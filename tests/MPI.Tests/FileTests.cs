@@ -304,12 +304,8 @@ namespace MPI.Tests
         private Form WaitForm(Func<Form, bool> match)
         {
             Form form = null;
-            Assert.True(m_program.WaitFor(() =>
-            {
-                try { form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && match(f)); }
-                catch (InvalidOperationException) { }   // a form of the import thread came or went
-                return form != null;
-            }, 180000), "the dialog did not open");
+            Assert.True(m_program.WaitFor(() => (form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && match(f))) != null, 180000),
+                "the dialog did not open");
             Assert.False(m_program.Ui(() => form.InvokeRequired), "the dialog runs on a thread other than the main window's");
             return form;
         }
