@@ -704,7 +704,9 @@ namespace MPI
         private void btnDown(object sender, EventArgs e)
         {
             var classParameterCoding =
-                (ClassParameterCoding_ParameterData)userControlParameter1.Tag;
+                userControlParameter1.Tag as ClassParameterCoding_ParameterData;
+            if (classParameterCoding == null)
+                return;
 
             var bProtokol = false;
 

@@ -177,7 +177,7 @@ namespace MPI
                 if (IsPasswordRequired(enLevel))
                 {
                     int nPassword;
-                    if (!int.TryParse(textBoxPassword.Text.Trim(), out nPassword) || nPassword != GetPassword(enLevel))
+                    if (m_structUserLevelId.IsEmpty || !int.TryParse(textBoxPassword.Text.Trim(), out nPassword) || nPassword != GetPassword(enLevel))
                     {
                         ClassLogFile.WriteFunctionData("FormModusLevel.buttonOk_Click()", "wrong password: " + enLevel);
                         labelInfo.Text = GetText("Wrong password!");

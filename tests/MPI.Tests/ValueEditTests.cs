@@ -113,6 +113,14 @@ namespace MPI.Tests
         }
 
         [Fact]
+        public void UpAndDownWithoutAParameterDoNothing()
+        {
+            m_program.Ui(() => Parameter.Clear("test"));     // Tag null
+            m_program.Call("btnUp", Parameter, EventArgs.Empty);
+            m_program.Call("btnDown", Parameter, EventArgs.Empty);
+        }
+
+        [Fact]
         public void TypedValueAndSliderSetTheValue()
         {
             SetLevel(EnumModeLevel.Setup, "2222");
@@ -296,6 +304,13 @@ namespace MPI.Tests
         public void WrongPasswordKeepsTheLevel()
         {
             Assert.Equal("Wrong password!", SetLevel(EnumModeLevel.Setup, "1111"));
+            Assert.Equal(EnumModeLevel.Monitoring, m_program.Get("m_enModusLevel"));
+            // without password parameter numbers every higher level stays locked, also for the lock value -2
+            FieldInfo ids = typeof(mdiMPI).GetField("m_structUserLevelId", BindingFlags.Static | BindingFlags.NonPublic);
+            object old = ids.GetValue(null);
+            m_program.Ui(() => ids.SetValue(null, new mdiMPI.FormModusLevel.StructUserLevelId()));
+            try { Assert.Equal("Wrong password!", SetLevel(EnumModeLevel.Setup, "-2")); }
+            finally { m_program.Ui(() => ids.SetValue(null, old)); }
             Assert.Equal(EnumModeLevel.Monitoring, m_program.Get("m_enModusLevel"));
         }
 
