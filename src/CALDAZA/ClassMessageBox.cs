@@ -108,8 +108,8 @@ namespace CALDAZA
         /// <param name="caption">Caption of the message box</param>
         public static DialogResult Show4(String text, String caption)
         {
-            FormMessageBox wDialog = new FormMessageBox(mdiMPI.M_enLanguage, text, caption, MessageBoxButtons.OK);
-            return wDialog.ShowDialog();
+            using (FormMessageBox wDialog = new FormMessageBox(mdiMPI.M_enLanguage, text, caption, MessageBoxButtons.OK))
+                return wDialog.ShowDialog();
         }
         
         /// <summary>
@@ -130,8 +130,8 @@ namespace CALDAZA
         /// <param name="BackTextColor">Color of the background of the text label in the message box</param>
         public static DialogResult Show4(String text, String caption, Color BackTextColor)
         {
-            FormMessageBox wDialog = new FormMessageBox(mdiMPI.M_enLanguage, text, caption,BackTextColor, MessageBoxButtons.OK);
-            return wDialog.ShowDialog();
+            using (FormMessageBox wDialog = new FormMessageBox(mdiMPI.M_enLanguage, text, caption,BackTextColor, MessageBoxButtons.OK))
+                return wDialog.ShowDialog();
         }
 
         /// <summary>
@@ -152,8 +152,8 @@ namespace CALDAZA
         /// <param name="caption">Caption of the message box</param>
         public static DialogResult Show3(IWin32Window owner, String text, String caption)
         {
-            FormMessageBox wDialog = new FormMessageBox(mdiMPI.M_enLanguage, text, caption, MessageBoxButtons.OK);
-            return wDialog.ShowDialog();
+            using (FormMessageBox wDialog = new FormMessageBox(mdiMPI.M_enLanguage, text, caption, MessageBoxButtons.OK))
+                return wDialog.ShowDialog();
         }
 
         /// <summary>
@@ -163,8 +163,8 @@ namespace CALDAZA
         /// <param name="caption">Caption of the message box</param>
         public static DialogResult Show3(String text, String caption)
         {
-            FormMessageBox wDialog = new FormMessageBox(mdiMPI.M_enLanguage, text, caption, MessageBoxButtons.OK);
-            return wDialog.ShowDialog();
+            using (FormMessageBox wDialog = new FormMessageBox(mdiMPI.M_enLanguage, text, caption, MessageBoxButtons.OK))
+                return wDialog.ShowDialog();
         }
 
         /// <summary>
@@ -176,9 +176,9 @@ namespace CALDAZA
         /// <param name="button">Buttons in the message box</param>
         public static DialogResult Show4(IWin32Window owner, String text, String caption, MessageBoxButtons button)
         {
-            FormMessageBox wDialog = new FormMessageBox(mdiMPI.M_enLanguage, text, caption, button);
+            using (FormMessageBox wDialog = new FormMessageBox(mdiMPI.M_enLanguage, text, caption, button))
 
-            return wDialog.ShowDialog();
+                return wDialog.ShowDialog();
 
 
         }

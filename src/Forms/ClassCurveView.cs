@@ -170,6 +170,7 @@ namespace MPI
                 }
             }
             g.Clip = regionOld;
+            regionOld.Dispose();
 
             // Legende über der Zeichenfläche
             float fLegendX = rcPlot.Left;

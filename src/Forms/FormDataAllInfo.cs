@@ -151,8 +151,10 @@ namespace MPI
             saveFileDialog.RestoreDirectory = true;
             if (saveFileDialog.ShowDialog(this) == DialogResult.OK)
             {
-                FormShowTable.SaveTable(saveFileDialog.FileName, m_dataSetShow);
+                if (!FormShowTable.SaveTable(saveFileDialog.FileName, m_dataSetShow))
+                    MessageBox.Show(this, saveFileDialog.FileName, "Save failed", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
+            saveFileDialog.Dispose();
         }
         #endregion
 

@@ -187,8 +187,10 @@ namespace MPI
             saveFileDialog.RestoreDirectory = true;
             if (saveFileDialog.ShowDialog(this) == DialogResult.OK)
             {
-                SaveTable(saveFileDialog.FileName, m_dataTable);
+                if (!SaveTable(saveFileDialog.FileName, m_dataTable))
+                    MessageBox.Show(this, saveFileDialog.FileName, "Save failed", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
+            saveFileDialog.Dispose();
         }
         #endregion
     }

@@ -571,6 +571,7 @@ namespace MPI
                 reconnectToolStripMenuItem_Click(null, EventArgs.Empty);
                 treeViewNew.Focus();
                 }
+            dlg.Dispose();
             }
         #endregion
         #endregion
@@ -730,6 +731,7 @@ namespace MPI
             {
             AboutBox1 ab1 = new AboutBox1();
             ab1.ShowDialog();
+            ab1.Dispose();
             }
         #endregion
         #region Menu1.93 Tool
