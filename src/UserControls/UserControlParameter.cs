@@ -398,7 +398,7 @@ namespace MPI
             if (!bInput) txtParameterUserInput.Text = "";
 
             trackBarSlider.Visible = (en & EnumButtonEnabled3.Slider_Enable) != 0;
-            trackBarSlider.Enabled = bEditMode && trackBarSlider.Visible;
+            trackBarSlider.Enabled = bEditMode && (en & EnumButtonEnabled3.Slider_Enable) != 0;
 
             lblParameterCurrentValue.BackColor = bEditMode ? ClassColorMpi.cnColorActiveInput : ClassColorMpi.cnColorActiveDef;
         }

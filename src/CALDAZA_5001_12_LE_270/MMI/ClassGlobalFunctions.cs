@@ -239,8 +239,6 @@ namespace CALDAZA
                 {
                     structValueRet = new StructShowData(strValue, "");
                 }
-
-                bRet = true;
             }
             catch (Exception ex)
             {
@@ -401,9 +399,9 @@ namespace CALDAZA
 
                         double dbHalbStep = dbTmp % dbStep;
 
-                        if (dbHalbStep > dbStep / 2)
+                        if (Math.Abs(dbHalbStep) > dbStep / 2)
                         {
-                            dbTmp += dbStep - dbRest;
+                            dbTmp += Math.Sign(dbRest) * dbStep - dbRest;
                         }
                         else
                         {

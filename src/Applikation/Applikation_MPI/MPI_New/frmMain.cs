@@ -30,7 +30,7 @@ namespace MPI
 
                 if (IsFillData)
                 {
-                    listDebug.Add("fillData() Sender: " + sender.ToString());
+                    listDebug.Add("fillData() Sender: " + sender);
                     listDebug.Add("fillData().ParameterCoding");
                 }
 
@@ -240,7 +240,7 @@ namespace MPI
 
 
                                                 uint nValue = Convert.ToUInt32(classDP_Unit.M_uStep);
-                                                if (nValue >= 1)
+                                                if (nValue >= 1 && !StructFormatID1.IsNumberList)
                                                 {
                                                     nTicks = (int)nValue;
                                                 }
