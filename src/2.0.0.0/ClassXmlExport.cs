@@ -160,11 +160,14 @@ namespace MPI
                     dr[cnstrPrmNum] = arrStructXmlParameter[i].uPrmNum;
                     
                     dr[cnstrDataTyp] = arrStructXmlParameter[i].enDataTyp;
+                    dr[cnstrFullPath] = arrStructXmlParameter[i].strFullPath;
                     dr[cnstrEnumModeLevel] = arrStructXmlParameter[i].enModeLevel;
                     dr[cnstrModuleDesignator] = arrStructXmlParameter[i].nModuleDesignator;
                     dr[cnstrDesignator] = arrStructXmlParameter[i].nDesignator;
                   
-                    dr[cnstrStructFormatID] = arrStructXmlParameter[i].structFormatID;
+                    dr[cnstrStructFormatID] = (object)arrStructXmlParameter[i].structFormatID ?? DBNull.Value;
+                    dr[cnstrPrmData] = arrStructXmlParameter[i].uPrmData;
+                    dr[cnstrPrmMag] = arrStructXmlParameter[i].uPrmMag;
                     dr[cnstrClassDP2] = arrStructXmlParameter[i].classDP2;
                     dr[cnstrClassUnitRangeBase2] = arrStructXmlParameter[i].classUnitRangeBase2;
 
@@ -447,7 +450,7 @@ namespace MPI
                     if (startIdx != -1)
                     {
                         startIdx += "0x".Length;
-                        if (strData.Length > startIdx + 2)
+                        if (strData.Length >= startIdx + 2)
                         {
                             string strID = strData.Substring(startIdx, 2);
                             byte uData = Convert.ToByte(strID,16);
@@ -473,11 +476,11 @@ namespace MPI
         {
             if (m_nSaveData++ == 0)
             {
-                File.WriteAllText(m_strFilename, strData, UTF8Encoding.Default);
+                File.WriteAllText(m_strFilename, strData, Encoding.UTF8);
             }
             else
             {
-                File.AppendAllText(m_strFilename, strData, UTF8Encoding.Default);
+                File.AppendAllText(m_strFilename, strData, Encoding.UTF8);
             }
             return true;
         }
@@ -538,6 +541,7 @@ namespace MPI
                 double UnitRange = classUnitRangeBase.M_dbUnitRange;
                 double dbMult = classDP.Multiplicator_2;
                 double num = dbValue * dbMult;
+                if (UnitRange == 0) UnitRange = 65536;
                 result = (num - UnitBase) * 65536 / UnitRange;
                 uValue = Convert.ToUInt32(Math.Min(Math.Max(result, 0), UInt16.MaxValue));
                 if (uValue > UInt16.MaxValue) uValue = UInt16.MaxValue;
