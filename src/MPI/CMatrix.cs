@@ -133,31 +133,34 @@ namespace MPI
             bool bSucc = false;
             try
             {
-                StreamWriter writer = new StreamWriter("TestDataSet.dat");
+                using StreamWriter writer = new StreamWriter(Path.ChangeExtension(strFilename, "dat"));
                 XElement xDataSet = new XElement("DataSet");
                 foreach (DataTable dTab in ds.Tables)
                 {
-                    XElement xTable = new XElement("Table", xDataSet);
+                    XElement xTable = new XElement("Table");
+                    xDataSet.Add(xTable);
                     writer.WriteLine("DataTable: " + dTab.TableName);
-                    XElement xCol = new XElement("Col", xTable);
+                    XElement xCol = new XElement("Col");
+                    xTable.Add(xCol);
                     foreach (DataColumn dCol in dTab.Columns)
                     {
                         writer.WriteLine("Col:\t" + dCol.DataType.ToString() + "\t" + dCol.ColumnName);
-                        new XElement("Col2", xCol);
+                        xCol.Add(new XElement("Col2", dCol.ColumnName));
                     }
                     foreach (DataRow dRow in dTab.Rows)
                     {
-                        XElement xRow = new XElement("Row", xCol);
+                        XElement xRow = new XElement("Row");
+                        xCol.Add(xRow);
                         for (int nCol = 0; nCol < dTab.Columns.Count; nCol++)
                         {
-                            new XElement("Row2", xRow);
+                            xRow.Add(new XElement("Row2", dRow[nCol]));
                             writer.Write(dRow[nCol]);
                             writer.Write("\t");
                         }
                         writer.WriteLine();
                     }
                 }
-                xDataSet.Save("Test.xml");
+                xDataSet.Save(strFilename);
                 writer.Flush();
                 writer.Close();
                 bSucc = true;
