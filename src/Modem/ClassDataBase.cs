@@ -250,8 +250,8 @@ namespace MPI
 
             try
             {
-                FileStream fs = new FileStream(strFilename, FileMode.Create, FileAccess.Write);
-                BinaryWriter bw = new BinaryWriter(fs);
+                using FileStream fs = new FileStream(strFilename, FileMode.Create, FileAccess.Write);
+                using BinaryWriter bw = new BinaryWriter(fs);
 
                 CMatrix.ClassTransfer.ClassValueProfile[] classValueProfileArr;
                 m_cMatrix.m_classVM.GetAllData(out classValueProfileArr);
@@ -323,7 +323,7 @@ namespace MPI
 
             try
             {
-                FileStream fs = new FileStream(strFilename, FileMode.Create, FileAccess.Write, FileShare.None);
+                using FileStream fs = new FileStream(strFilename, FileMode.Create, FileAccess.Write, FileShare.None);
 
                 BinaryFormatter binForm = new BinaryFormatter();
 
@@ -414,7 +414,7 @@ namespace MPI
                 M_enFormatID = enFormatID;
                 M_strArrParList = new string[]{};
                 M_nOffset = -1;
-                M_uOffsParDat = 0;
+                M_uOffsParDat = uOffsParDat;
 
                 if (strParList != null)
                 {
@@ -474,7 +474,7 @@ namespace MPI
                     }
 
                     ushort valcalc;
-                    Calculated(M_classDP, M_classUnitRangeBase, M_objParShowData.ToString(), out valcalc);
+                    Calculated(M_classDP, M_classUnitRangeBase, Convert.ToString(M_objParShowData), out valcalc);
 
                     if (((int)enFormatID & (int)EnumFormatID.IsOffset) > 0 && M_nOffset != -1)
                     {
