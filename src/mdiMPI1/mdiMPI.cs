@@ -75,7 +75,7 @@ namespace MPI
 
             if (formExportParameterData.ShowDialog() == DialogResult.OK)
             {
-                System.Windows.Forms.SaveFileDialog saveFileDialog = new System.Windows.Forms.SaveFileDialog();
+                using System.Windows.Forms.SaveFileDialog saveFileDialog = new System.Windows.Forms.SaveFileDialog();
                 if (string.IsNullOrEmpty(strFilename))
                 {
                     strFilename = formExportParameterData.M_structExportHeader.GetXmlFilename();
@@ -151,6 +151,7 @@ namespace MPI
                     //Sprache wieder zurupsetzten
                     m_enLanguage = enLanguageSave;
 
+                    m_formDataInfo2.Dispose();
                     m_formDataInfo2 = null;
                     GC.Collect(); GC.WaitForPendingFinalizers();
 
@@ -168,6 +169,7 @@ namespace MPI
             {
                 strFilename = "";
             }
+            formExportParameterData.Dispose();
             return bRet;
 
         }

@@ -286,7 +286,7 @@ namespace MPI
                 ClassSetPrmData classSetPrmData = new ClassSetPrmData();
                 ClassDesignatorNode classDesignatorNode = new ClassDesignatorNode();
 
-                OpenFileDialog openFileDialog1 = new OpenFileDialog();
+                using OpenFileDialog openFileDialog1 = new OpenFileDialog();
                 openFileDialog1.DefaultExt = "xml";
                 openFileDialog1.FileName = (!m_classCmdLine.m_classImportCmdLine.IsEmpty) ? m_classCmdLine.m_classImportCmdLine.M_strFilename : "GalvirenData.xml";
                 openFileDialog1.Filter = ClassLanguageString.GetLanguageString(M_enLanguage, "GalvirenData (*.xml)|*.xml|All Files (*.*)|*.*");
@@ -336,6 +336,7 @@ namespace MPI
             finally
             {
                 slider.Close();
+                slider.Dispose();
                 if (UseWaitCursor)
                 {
                     UseWaitCursor = false;

@@ -513,6 +513,7 @@ namespace MPI
                 }
                 m_enLanguage = enLanguage;
 
+                m_formDataInfo2.Dispose();
                 m_formDataInfo2 = null;
 
                 GC.Collect();
@@ -520,6 +521,7 @@ namespace MPI
 
                 SetEnabledRemoveNode(true);
             }
+            frm.Dispose();
             return bRc;
         }
     }

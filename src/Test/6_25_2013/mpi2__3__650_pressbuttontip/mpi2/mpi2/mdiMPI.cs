@@ -314,6 +314,7 @@ namespace MPI
                             {
                                 Invoke(new Func<DialogResult>(() => MessageBox.Show("Es wurden alle Daten übernommen!", "Info")));
                             }
+                            Invoke(new Action(formResultSetPrmData.Dispose));
                             formSlider.SetBarGraph(FormSlider.EnumProgressBarValue.pEnd);
                             formSlider.M_strInfo2 = ClassLanguageString.GetLanguageString(m_enLanguage, "");
                         }
