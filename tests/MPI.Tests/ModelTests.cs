@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Xml;
+using System.Xml.Linq;
 using CALDAZA;
 using Xunit;
 using static MPI.CMatrix.ClassTransfer;
@@ -177,6 +178,51 @@ namespace MPI.Tests
             finally
             {
                 File.Delete(strFile);
+            }
+        }
+
+        [Fact]
+        public void ParameterTableOfAnImportHoldsEveryField()
+        {
+            var arr = new[] {
+                new ClassXmlExport.StructXmlParameter { uNodeNum = 1, uValNum = 1, uPrmNum = 3, strFullPath = @"Gauge\Coat\Thickness layer1\Offset",
+                    structFormatID = new StructFormatID(0), uPrmData = 7, uPrmMag = 4048 },
+                new ClassXmlExport.StructXmlParameter { uNodeNum = 1, uValNum = 1, uPrmNum = 4, strFullPath = @"Gauge\Coat\Thickness layer1\Mode" } };  // Format element empty
+            DataTable dataTable = ClassXmlExport.StructXmlParameter.GetTable(arr);
+            Assert.Equal(new object[] { arr[0].strFullPath, 7u, 4048u }, new[] { "FullPath", "PrmData", "PrmMag" }.Select(c => dataTable.Rows[0][c]));
+            Assert.Equal(DBNull.Value, dataTable.Rows[1]["FormatID"]);
+        }
+
+        [Fact]
+        public void DataBaseEntryWithoutDisplayValueKeepsItsChoiceList()
+        {
+            Type typeInData = typeof(ClassDataBase).GetNestedType("ClassInData", BindingFlags.NonPublic);
+            object inData = Activator.CreateInstance(typeInData, new object[] {
+                new StructNodeParameterNum(1, 4), (byte)1, 0u, cnURB, "", cnDP, EnumFormatID.IsTextList, null, "Off;On" });
+            Assert.Equal(new[] { "Off", "On" }, typeInData.GetProperty("M_strArrParList").GetValue(inData));
+            Assert.Equal(-1, typeInData.GetProperty("M_nOffset").GetValue(inData));
+        }
+
+        [Fact]
+        public void DataSetIsSavedAsTablesWithColumnsAndRows()
+        {
+            var ds = new DataSet();
+            DataTable dataTable = ds.Tables.Add("Device");
+            dataTable.Columns.Add("Name", typeof(string));
+            dataTable.Columns.Add("HelpID", typeof(int));
+            dataTable.Rows.Add("Gauge", 4660);
+            string strFile = Path.GetTempFileName();
+            try
+            {
+                Assert.True(new CMatrix().Save1(strFile, ds));
+                XElement xCol = XElement.Load(strFile).Element("Table").Element("Col");
+                Assert.Equal(new[] { "Name", "HelpID" }, xCol.Elements("Col2").Select(x => x.Value));
+                Assert.Equal(new[] { "Gauge", "4660" }, xCol.Element("Row").Elements("Row2").Select(x => x.Value));
+            }
+            finally
+            {
+                File.Delete(strFile);
+                File.Delete(Path.ChangeExtension(strFile, "dat"));
             }
         }
 
