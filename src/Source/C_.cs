@@ -250,14 +250,15 @@ namespace CALDAZA
                             int nStringsLen = strs.Length;
                             for (int i = 0; i < nStringsLen; i++)
                             {
-                                if (i <= nIndex2Array)
+                                if (nIndex2Array < arrStructRowData.Length)
                                 {
                                     arrStructRowData[nIndex2Array++].M_strText = strs[i];
                                     listStructRowData.Add(arrStructRowData[nIndex2Array - 1]);
                                 }
                                 else
                                 {
-                                    arrStructRowData[nIndex2Array++].M_strText += " " + strs[i];
+                                    arrStructRowData[nIndex2Array - 1].M_strText += " " + strs[i];
+                                    listStructRowData[nIndex2Array - 1] = arrStructRowData[nIndex2Array - 1];
                                 }
                             }
                         }
@@ -419,7 +420,7 @@ namespace CALDAZA
                 for (int i = 0; i < m_dtab.Rows.Count; i++) {
 
                     DataRow dr = m_dtab.Rows[i];
-                    if (dr[ClassPrint3.EnumTabName.Name.ToString()] == null) {
+                    if (dr.IsNull(ClassPrint3.EnumTabName.Name.ToString())) {
                         continue;
                     }
 
@@ -447,7 +448,7 @@ namespace CALDAZA
                 int leftMargin = ev.MarginBounds.Left;
                 int topMargin = ev.MarginBounds.Top;
                 bool bMorePages = false;
-                Brush brush = new SolidBrush(Color.Black);
+                Brush brush = Brushes.Black;
                 Pen pen = new Pen(brush);
                 int nHalfWidth = ev.MarginBounds.Width / 2;
                 Graphics gr = ev.Graphics;
@@ -533,7 +534,7 @@ namespace CALDAZA
                             Rectangle rectOutLine = new Rectangle();
                             DataRow dr = m_dtab.Rows[m_nRowIndex];
                             xPos = leftMargin;
-                            if (dr[ClassPrint3.EnumTabName.Name.ToString()] != null) {
+                            if (!dr.IsNull(ClassPrint3.EnumTabName.Name.ToString())) {
                                 if (yPos >= ev.MarginBounds.Bottom) {
                                     break;
                                 }
@@ -671,7 +672,9 @@ namespace CALDAZA
                     GetData(dr[ClassPrint3.EnumTabName.Mode.ToString()], out classShowData.m_chMode);
                     GetData(dr[ClassPrint3.EnumTabName.Name.ToString()], out classShowData.m_strName);
 
-                    GetData(dr[ClassPrint3.EnumTabName.Designator.ToString()], out classShowData.m_nDesignator);
+                    if (!GetData(dr[ClassPrint3.EnumTabName.Designator.ToString()], out classShowData.m_nDesignator)) {
+                        classShowData.m_nDesignator = int.MinValue;
+                    }
                     int enTreeLvl = 0;
                     if (GetData(dr[ClassPrint3.EnumTabName.Ebende.ToString()], out enTreeLvl)) {
                         classShowData.M_enTreeLvl = (EnumPrintTreeLvl)enTreeLvl;
@@ -771,7 +774,7 @@ namespace CALDAZA
                 }
 
                 string strOut = null;
-                Brush brush = new SolidBrush(Color.Black);
+                Brush brush = Brushes.Black;
 
                 ClassRectangle rects = new ClassRectangle(6);
                 {
@@ -1018,7 +1021,7 @@ namespace CALDAZA
                             rectAll[3].Left, rectAll[3].Top, format2);
                     }
                     // ParameterContainer
-                    strOut = string.Format("{0}; {1:00000}", // Designator
+                    strOut = string.Format(classShowData.IsDesignator ? "{0}; {1:00000}" : "{0};", // Designator
                         classShowData.m_chMode, classShowData.m_nDesignator);
                     Size size2 = Size.Ceiling(gr.MeasureString(strOut, printFont));
                     DrawString(gr, printFont, strOut,
@@ -1045,7 +1048,7 @@ namespace CALDAZA
                     }
                     if (bEditHelp) {
                         strOut = classShowData.m_strHelp;
-                        Brush brush2 = new SolidBrush(Color.Black);
+                        Brush brush2 = Brushes.Black;
                         gr.DrawString(classShowData.m_strHelp, helpFont, brush2, rectAll[5], format);
                     }
                     yPos += rectAll[1].Height;
@@ -1188,7 +1191,7 @@ namespace CALDAZA
                             rectAll[3].Left, rectAll[3].Top, format);
                     }
                     // ParameterContainer
-                    strOut = string.Format("{0}; {1:00000}", // Designator
+                    strOut = string.Format(classShowData.IsDesignator ? "{0}; {1:00000}" : "{0};", // Designator
                         classShowData.m_chMode, classShowData.m_nDesignator);
                     Size size2 = Size.Ceiling(gr.MeasureString(strOut, printFont));
 
@@ -1225,7 +1228,7 @@ namespace CALDAZA
                     }
                     if (bEditHelp) {
                         strOut = classShowData.m_strHelp;
-                        Brush brush = new SolidBrush(Color.Black);
+                        Brush brush = Brushes.Black;
                         gr.DrawString(classShowData.m_strHelp, helpFont, brush, rectAll[5], format);
                     }
                     yPos += rectAll[1].Height;
@@ -1251,7 +1254,7 @@ namespace CALDAZA
 
                 gr.RotateTransform(nWinkel, System.Drawing.Drawing2D.MatrixOrder.Prepend);
                 gr.DrawString(strText + strLine, m_printFont,
-                    new SolidBrush(Color.Black), xPos, yPos);
+                    Brushes.Black, xPos, yPos);
             }
             private static void DrawString(Graphics gr, Font printFont, string strText,
                 PointF ptrF, StringFormat format)
@@ -1262,7 +1265,7 @@ namespace CALDAZA
                 float xPos, float yPos, StringFormat format)
             {
                 gr.DrawString(strText, printFont,
-                    new SolidBrush(Color.Black), xPos, yPos, format);
+                    Brushes.Black, xPos, yPos, format);
             }
 
             private static SizeF printTabHeader(Graphics gr, Font printFont,
@@ -1344,8 +1347,8 @@ namespace CALDAZA
 
                 public void SetData(Rectangle[] rectF, string strInfo)
                 {
-                    DataRow dr = m_dtRectangle.Rows.Add();
                     for (int i = 0; i < rectF.Length; i++) {
+                        DataRow dr = m_dtRectangle.Rows.Add();
                         dr[cnstrTabCounter] = string.Format("{0:000}.{1:000}", 
                             m_nCounter, i);
                         dr[cnstrTabType] = EnumDataType.RectFArray;
@@ -1365,8 +1368,8 @@ namespace CALDAZA
 
                 public void SetData(Point[] ptF, string strInfo)
                 {
-                    DataRow dr = m_dtRectangle.Rows.Add();
                     for (int i = 0; i < ptF.Length; i++) {
+                        DataRow dr = m_dtRectangle.Rows.Add();
                         dr[cnstrTabCounter] = string.Format("{0:000}.{1:000}",
                             m_nCounter, i);
                         dr[cnstrTabType] = EnumDataType.LineFArray;

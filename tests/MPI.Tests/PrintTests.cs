@@ -99,6 +99,23 @@ namespace MPI.Tests
             Assert.True(box[0] >= 71 && box[1] >= 71 && box[2] <= 524 && box[3] <= 771, bbox);
         }
 
+        [Fact]
+        public void RowsWithoutDesignatorPrintNone()
+        {
+            var print = new ClassPrint3((StructLanguage)m_program.Get("m_enLanguage"));
+            DataTable table = print.M_dataTable;
+            table.Rows.Add(null, 1, null, null, "Gauge");
+            table.Rows.Add('S', 4, null, null, "Current limit", new StructShowData("50.0", "A"));
+            bool[,] dark = Dark(Print(print, table)[0]);
+
+            // a designator stands at the right margin, after the mode letter: there only the boxes' lines
+            for (int y = cnMargins.Top; y < cnMargins.Bottom; y++)
+            {
+                int n = Enumerable.Range(cnMargins.Right - 60, 35).Count(x => dark[x, y]);
+                Assert.True(n == 0 || n == 35, "ink at y " + y);
+            }
+        }
+
         #region helpers
         /// <summary>Print as the menu does: the export dialog answered (no serial number: Cancel), the pages caught</summary>
         private PreviewPageInfo[] PrintFromMenu(string strSerialNo, bool bExtended)
