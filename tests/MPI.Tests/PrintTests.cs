@@ -1,5 +1,7 @@
 using System;
+using System.ComponentModel;
 using System.Data;
+using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Drawing.Printing;
@@ -7,6 +9,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using CALDAZA;
 using Xunit;
@@ -113,6 +116,31 @@ namespace MPI.Tests
             {
                 int n = Enumerable.Range(cnMargins.Right - 60, 35).Count(x => dark[x, y]);
                 Assert.True(n == 0 || n == 35, "ink at y " + y);
+            }
+        }
+
+        [Fact]
+        public void FileToPrintEndsAStalledLpAfterItsTimeout()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "mpi-tests-lp-" + Process.GetCurrentProcess().Id);
+            string file = Path.GetTempFileName();
+            string path = Environment.GetEnvironmentVariable("PATH");
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "lp"), "#!/bin/sh\nexec sleep 50\n");
+            Process.Start("chmod", "+x " + Path.Combine(dir, "lp")).WaitForExit();
+            Environment.SetEnvironmentVariable("PATH", dir + ":" + path);
+            try
+            {
+                // a print server that does not answer: lp hangs; FileToPrint waits 30 s, then ends it
+                Task<Exception> print = Task.Run(() => Record.Exception(() => new ClassPrinter().FileToPrint(file, "PDF")));
+                Assert.True(print.Wait(45000), "FileToPrint still waits for lp");
+                Assert.Equal(1460, Assert.IsType<Win32Exception>(print.Result).NativeErrorCode);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+                Directory.Delete(dir, true);
+                File.Delete(file);
             }
         }
 
