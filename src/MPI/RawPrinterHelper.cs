@@ -51,6 +51,7 @@ namespace MPI
             }
 
             bool bSuccess = false;
+            int nError = 0;
             IntPtr hPrinter;
             DOCINFOA di = new DOCINFOA { pDocName = "MPI Document", pDataType = "RAW" };
             if (OpenPrinter(szPrinterName.Normalize(), out hPrinter, IntPtr.Zero))
@@ -63,16 +64,30 @@ namespace MPI
                         Marshal.Copy(uArrData, 0, pBytes, uArrData.Length);
                         int dwWritten;
                         bSuccess = WritePrinter(hPrinter, pBytes, uArrData.Length, out dwWritten);
+                        nError = Marshal.GetLastWin32Error();
                         Marshal.FreeCoTaskMem(pBytes);
                         EndPagePrinter(hPrinter);
                     }
+                    else
+                    {
+                        nError = Marshal.GetLastWin32Error();
+                    }
                     EndDocPrinter(hPrinter);
+                }
+                else
+                {
+                    nError = Marshal.GetLastWin32Error();
                 }
                 ClosePrinter(hPrinter);
             }
+            else
+            {
+                nError = Marshal.GetLastWin32Error();
+            }
             if (!bSuccess)
             {
-                ClassLogFile.WriteFunctionData("RawPrinterHelper.SendStringToPrinter()", string.Format("{0}: Error {1}", szPrinterName, Marshal.GetLastWin32Error()));
+                // Fehler des gescheiterten Aufrufs, nicht der späteren End-/Close-Aufrufe
+                ClassLogFile.WriteFunctionData("RawPrinterHelper.SendStringToPrinter()", string.Format("{0}: Error {1}", szPrinterName, nError));
             }
             return bSuccess;
         }
@@ -105,6 +120,10 @@ namespace MPI
             {
                 ClassLogFile.TraceException("RawPrinterHelper.SendStringToPrinter()", exc);
                 return false;
+            }
+            finally
+            {
+                process.Dispose();
             }
         }
     }

@@ -129,30 +129,32 @@ namespace MPI
 		// sends a string unchanged to the printer chosen in a print dialog
 		public void printdoc2_wrong(IWin32Window owner, string documentData)
 		{
-            PrintDialog printdlg1 = new PrintDialog();
-            printdlg1.PrinterSettings = new PrinterSettings();
-            if (DialogResult.OK == printdlg1.ShowDialog(owner))
+            using (PrintDialog printdlg1 = new PrintDialog())
             {
-                RawPrinterHelper.SendStringToPrinter(printdlg1.PrinterSettings.PrinterName, documentData);
+                printdlg1.PrinterSettings = new PrinterSettings();
+                if (DialogResult.OK == printdlg1.ShowDialog(owner))
+                {
+                    RawPrinterHelper.SendStringToPrinter(printdlg1.PrinterSettings.PrinterName, documentData);
+                }
             }
 		}
 		
 		public virtual void printdoc(string document, string strPrinterName = null)
 		{
-			Process p = new Process();
-			
-			p.StartInfo.FileName = document;
-			p.StartInfo.UseShellExecute = true;
-			p.StartInfo.Verb = "printto";
-			p.StartInfo.CreateNoWindow = true;
-			p.StartInfo.WindowStyle = ProcessWindowStyle.Normal;
-			
-			if (strPrinterName != null) {
-				p.StartInfo.Arguments = strPrinterName;
+			using (Process p = new Process()) {
+				p.StartInfo.FileName = document;
+				p.StartInfo.UseShellExecute = true;
+				p.StartInfo.Verb = "printto";
+				p.StartInfo.CreateNoWindow = true;
+				p.StartInfo.WindowStyle = ProcessWindowStyle.Normal;
+				
+				if (strPrinterName != null) {
+					p.StartInfo.Arguments = "\"" + strPrinterName + "\"";
+				}
+				
+				p.StartInfo.ErrorDialog = true;
+				p.Start();
 			}
-			
-			p.StartInfo.ErrorDialog = true;
-			p.Start();
 		}
 
 
