@@ -256,6 +256,10 @@ namespace MPI
                         {
                             MessageBox.Show(this, ex.Message + ". You do not have permission to print this file.", "Exception");
                         }
+                        else
+                        {
+                            MessageBox.Show(this, ex.Message, "Exception");
+                        }
                     }
                     catch (System.Exception ex)
                     {
