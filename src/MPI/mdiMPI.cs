@@ -106,8 +106,7 @@ namespace MPI
 
             ~ClassSerialLog()
             {
-                m_sWriter.Flush();
-                m_sWriter.Close();
+                // m_sWriter gehört allen Instanzen: er bleibt offen, jede Zeile ist mit Write() schon geschrieben
             }
             #endregion
 
@@ -147,8 +146,7 @@ namespace MPI
 
             public void Dispose()
             {
-                m_sWriter.Flush();
-                m_sWriter.Dispose();
+                m_sWriter.Flush();   // nicht schließen: m_sWriter gehört allen Instanzen
             }
         }
         #endregion ... class ClassSerialLogger
@@ -209,6 +207,11 @@ namespace MPI
                 }
                 catch (Exception) { }
                 finally { Monitor.Exit(m_timerPoll); }
+            }
+            protected override void Dispose(bool disposing)
+            {
+                if (disposing && m_timerPoll != null) m_timerPoll.Dispose();
+                base.Dispose(disposing);
             }
             #endregion
 
@@ -464,7 +467,7 @@ namespace MPI
                         strA = string.Format("ClassSerial.Write({0})", sender);
                         m_classVersuch.Write(strA, buffer, count);
                     }
-                    if (m_classUartLog != null) m_classUartLog.Add("ClassSerial.Write(" + sender.ToString() + ")", buffer);
+                    if (m_classUartLog != null) m_classUartLog.Add("ClassSerial.Write(" + sender + ")", buffer);
 
                     if (IsOpen == true)
                     {
@@ -729,7 +732,7 @@ namespace MPI
                     }
                     else
                     {
-                        nNameLength = (int)((DATA_FRAME[0, cnTextFormat] & 0x7F) * 2);
+                        nNameLength = (int)(((DATA_FRAME[0, cnTextFormat] & 0x7F) - 1) * 2);
                     }
                     strText = GetString2(DATA_FRAME, cnParameterName, (int)nNameLength).Trim();
                     return true;

@@ -69,6 +69,34 @@ namespace MPI.Tests
             Assert.True(ClassGlobalFunction.GetSrcNodeNum(frame, out enNode));
             Assert.Equal(EnumNodeID.Node2, enNode);
             Assert.False(ClassGlobalFunction.GetSrcNodeNum(new byte[CMatrix.cnRcvBuffSize], out enNode));
+
+            Assert.Equal(EnumCMD.REQ_PRM, new ClassCmd(frame).M_enCMD);
+            Assert.False(ClassCmd.GetCmd(new byte[,] { { 0x5A, 0x5E, 2 } }, out EnumCMD enCmd));   // cut before the identifier: no command
+        }
+
+        [Fact]
+        public void InputCacheKeepsTheLastFramesAfterACutFrame()
+        {
+            var cache = new mdiMPI.ClassInputCache();
+            // a frame cut short (5 payload bytes announced), then 40 frames with their number as payload: the ring keeps the last 20
+            cache.Add(new byte[] { 0x5A, 0x5E, 5, 0x92, 1, 2 });
+            for (byte i = 1; i <= 40; i++) cache.Add(new byte[] { 0x5A, 0x5E, 1, 0x92, i, 0, 0, 0xA5, 0xA1 });
+            cache.Add(new byte[] { 0x5A, 0x5E });   // the next frame's start closes the last one
+            var listNum = new List<int>();
+            while (cache.GetDataFrom(out byte[,] frame)) listNum.Add(frame[0, 4]);
+            Assert.Equal(Enumerable.Range(21, 20), listNum);
+        }
+
+        [Fact]
+        public void SerialLogWritesOnWhenAnotherLoggerIsCollectedOrDisposed()
+        {
+            var log = new mdiMPI.ClassSerialLog();
+            new Action(() => new mdiMPI.ClassSerialLog())();   // a logger nobody holds: its finalizer runs
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            log.Write("Collected", new byte[] { 0x5A });
+            new mdiMPI.ClassSerialLog().Dispose();
+            log.Write("Disposed", new byte[] { 0xA5 });
         }
 
         [Theory]
@@ -90,9 +118,11 @@ namespace MPI.Tests
         [Fact]
         public void NodeValueAndParameterNumbersSortAsTheTreeShowsThem()
         {
-            var listVal = new List<StructNodeValueNum> { new(1, 10), new(2, 1), new(1, 2), new(1, 0) };
-            listVal.Sort();   // nodes descending, values ascending
-            Assert.Equal(new[] { "[2.1]", "[1.0]", "[1.2]", "[1.10]" }, listVal.Select(v => v.ToString()));
+            var listVal = new List<StructNodeValueNum> { new(1, 10), new(2, 1), new(), new(1, 2), new(1, 0) };
+            listVal.Sort();   // empty first, nodes descending, values ascending
+            Assert.Equal(new[] { "[Empty,Empty]", "[2.1]", "[1.0]", "[1.2]", "[1.10]" }, listVal.Select(v => v.ToString()));
+            // node paths: an empty path after a filled one, asked either way
+            Assert.True(new StructNodePath().CompareTo(new StructNodePath(1, 2)) > 0 && new StructNodePath(1, 2).CompareTo(new StructNodePath()) < 0);
 
             var listPrm = new List<StructNodeParameterNum> { new(2, 1), new(1, 200), new(1, 3) };
             listPrm.Sort();   // nodes ascending, then parameter number

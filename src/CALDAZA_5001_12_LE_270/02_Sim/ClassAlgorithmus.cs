@@ -128,7 +128,7 @@ namespace CALDAZA
         #region IComparable<StructNodeValueNum> Member
         public int CompareTo(StructNodeValueNum structValNum)
         {
-            return HashCode.CompareTo(structValNum.HashCode);
+            return String.Compare(HashCode, structValNum.HashCode);
         }
         #endregion
 

@@ -37,7 +37,7 @@ namespace MPI
 				}
 				public bool IsFrame{
 					get{
-						if(Length > 5 && m_uDataCache[0] == 0x5A){
+						if(Length > 5 && m_uDataCache[0] == 0x5A && Length > 6 + m_uDataCache[2]){
 							int l = m_uDataCache[2];
 							Console.WriteLine("[{0}] 0x{1:X2}", 6 + l, this[6 + l]);
 							if(this[6 + l] == 0xA5){
@@ -97,10 +97,10 @@ namespace MPI
 						else if(m_uData1 == 0x5A){
 							if(m_classDataCache.IsFrame){
 								if(m_structFrameHeader.m_nFrameLen >= cnFramesSize){
-									m_structFrameHeader.m_nFrameIndex++;
+									m_structFrameHeader.m_nFrameIndex = (m_structFrameHeader.m_nFrameIndex + 1)%cnFramesSize;
 									m_structFrameHeader.m_nFrameLen--;
 								}
-								int ind = m_structFrameHeader.m_nFrameIndex + m_structFrameHeader.m_nFrameLen;
+								int ind = (m_structFrameHeader.m_nFrameIndex + m_structFrameHeader.m_nFrameLen)%cnFramesSize;
 								if(ind < cnFramesSize){
 									int si = ind%cnFramesSize;
 									if(m_classDataCache.GetData(ref m_DataFromSc, si)){
@@ -109,6 +109,8 @@ namespace MPI
 									m_classDataCache.Empty();
 								}
 							}
+							else m_classDataCache.Empty();	// kein ganzer Frame vor diesem SOF: verwerfen
+							m_classDataCache.Add(0x5A);	// SOF des neuen Frames
 						}
 						if(m_uData1 == 0xA5 && arrData[i] == 0xA5){
 							m_uData1 = 0;
@@ -348,7 +350,7 @@ namespace MPI
 							case cnstrChangeUnitVNNum5:
 							case cnstrChangeUnitVNNum6:
 							case cnstrChangeUnitVNNum7:{
-									byte uNode = System.Convert.ToByte(strUnit[3] - '0');
+									byte uNode = System.Convert.ToByte(strUnit.Trim(' ')[3] - '0');
 									byte uMsg = 0;
 									if(byte.TryParse(structCurrentParameterValue.M_strData, out uMsg)){
 										StructNodeValueNum structValueNode = new StructNodeValueNum(uNode, uMsg);
@@ -422,7 +424,7 @@ namespace MPI
 							case cnstrChangeUnitVNNum5:
 							case cnstrChangeUnitVNNum6:
 							case cnstrChangeUnitVNNum7:{
-									byte uNode = System.Convert.ToByte(strUnit[3] - '0');
+									byte uNode = System.Convert.ToByte(strUnit.Trim(' ')[3] - '0');
 									byte uMsg = (byte)(0xFF&uParMag);
 									StructNodeValueNum structValueNode = new StructNodeValueNum(uNode, uMsg);
 									string strDescription = "";

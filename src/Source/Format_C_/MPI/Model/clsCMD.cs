@@ -16,7 +16,7 @@ namespace MPI
         }      
 
         //---------------------------------------------------------------------
-        public ClassCmd(byte[,] Data)
+        public ClassCmd(byte[,] Data) : this()
         //---------------------------------------------------------------------
         {
             if (IsFrame(Data))
@@ -45,7 +45,7 @@ namespace MPI
         private static bool IsFrame(byte[,] Data)
         //---------------------------------------------------------------------
         {
-            if (Data != null && Data.GetLength(0) == 1 && Data.GetLength(1) > 2 && (Data[0, 1] != 0x00))
+            if (Data != null && Data.GetLength(0) == 1 && Data.GetLength(1) > 3 && (Data[0, 1] != 0x00))
             {
                 return true;
             }

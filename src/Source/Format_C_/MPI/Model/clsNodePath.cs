@@ -203,7 +203,7 @@ namespace MPI
             }
 
             //--------------------------------------------
-            return iResult;          
+            return structNodePath1.IsEmpty ? iResult : 1;   // dieser ist leer: nach den nicht leeren
         }
 
         //---------------------------------------------------------------------
