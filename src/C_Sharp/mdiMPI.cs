@@ -289,7 +289,7 @@ namespace MPI
                       , out byArrFrameData, EnumQueueType.Direct) != 0)
                         SetFrameData("GetNextNodeInfo(40)", byArrFrameData);
                     bScan = true;
-                    return string.Format("ValNum-Empty: {0} ({1})", structNodeValueNumArr, structNodeValueNumArr.Length);
+                    return string.Format("ValNum-Empty: {0} ({1})", string.Join(", ", structNodeValueNumArr), structNodeValueNumArr.Length);
                 }
                 else
                 {
@@ -300,7 +300,7 @@ namespace MPI
                         enEbene = EnumScanEbene.VMParameterNumEmpty;
                         ScanParameterProfile(structNodeParameterNumArr[0], EnumQueueType.Direct);
                         bScan = true;
-                        return string.Format("ParNum-Empty: {0} ({1})", structNodeParameterNumArr, structNodeParameterNumArr.Length);
+                        return string.Format("ParNum-Empty: {0} ({1})", string.Join(", ", structNodeParameterNumArr), structNodeParameterNumArr.Length);
                     }
                 }
                 enEbene = EnumScanEbene.AllFound;
@@ -339,7 +339,7 @@ namespace MPI
                 if (structNodeValueNumArr.Length > 0)
                 {
                     enScanEbene = EnumScanEbene.VMValueNumEmpty;
-                    return string.Format("ValNum-Empty: {0} ({1})", structNodeValueNumArr, structNodeValueNumArr.Length);
+                    return string.Format("ValNum-Empty: {0} ({1})", string.Join(", ", structNodeValueNumArr), structNodeValueNumArr.Length);
                 }
                 else
                 {
@@ -349,7 +349,7 @@ namespace MPI
                     if (structNodeParameterNumArr.Length > 0)
                     {
                         enScanEbene = EnumScanEbene.VMParameterNumEmpty;
-                        return string.Format("ParNum-Empty: {0} ({1})", structNodeParameterNumArr, structNodeParameterNumArr.Length);
+                        return string.Format("ParNum-Empty: {0} ({1})", string.Join(", ", structNodeParameterNumArr), structNodeParameterNumArr.Length);
                     }
                 }
                 enScanEbene = EnumScanEbene.AllFound;

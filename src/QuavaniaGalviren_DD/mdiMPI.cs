@@ -365,7 +365,7 @@ namespace MPI{
             strText += String.Format("Log-File: {0}({1}) -> {2}\r\n\r\n", File.Exists(ClassLogFile.m_strFilenameLog), m_classCmdLine.IsDebug, ClassLogFile.m_strFilenameLog);
             strText += System.IO.Directory.GetCurrentDirectory() + "\r\n";
             strText += String.Format("File.Exist: {0}\r\n", File.Exists(strFile));
-            byte[] bData = File.ReadAllBytes(strFile);
+            byte[] bData = File.Exists(strFile) ? File.ReadAllBytes(strFile) : new byte[0];
             strText += String.Format("File.M_uLength: {0}\r\n", bData.Length);
             ClassMessageBox.Show4(this, strText, "Dir-Info (803)");
         }
@@ -555,8 +555,9 @@ namespace MPI{
                     updateTree("updateTreeUart()->Uart()", ucArray);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                ClassLogFile.TraceException("frmMain.updateTreeUart()", ex);
             }
             mdiMPI.m_classTrace1.Add("updateTreeUart(A2)", "End\r\n");
         }

@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using CALDAZA;
@@ -62,6 +63,23 @@ namespace MPI.Tests
 
             Assert.Contains("Quavania-Galviren-MPI", texts);
             Assert.Contains("Version " + typeof(mdiMPI).Assembly.GetName().Version, texts);
+        }
+
+        [Fact]
+        public void DirInfoOfTheInfoStartTellsOfAMissingLibrary()
+        {
+            string dir = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(Path.GetTempPath());   // /INFO started where Galviren_C_Code_DLL2.dll is not
+            Form box = null;
+            try
+            {
+                m_program.Form.BeginInvoke(new Action(() => m_program.Call("TestCurrentDirectory")));
+                Assert.True(m_program.WaitFor(() => (box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.Text == "Dir-Info (803)")) != null));
+            }
+            finally { Directory.SetCurrentDirectory(dir); }
+            string text = m_program.Ui(() => ((Label)box.GetType().GetField("m_lblText", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box)).Text);
+            m_program.Ui(() => box.Close());
+            Assert.Contains("File.Exist: False\r\n", text);
         }
 
         [Fact]
