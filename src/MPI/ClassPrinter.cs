@@ -28,48 +28,46 @@ namespace MPI
                 throw new Win32Exception(2, "File not found: " + strFilename);
             }
 
-            using (Process process = new Process())
+            using Process process = new Process();
+            if (Environment.OSVersion.Platform == PlatformID.Unix || Environment.OSVersion.Platform == PlatformID.MacOSX)
             {
-                if (Environment.OSVersion.Platform == PlatformID.Unix || Environment.OSVersion.Platform == PlatformID.MacOSX)
+                process.StartInfo.FileName = "lp";
+                process.StartInfo.Arguments = string.IsNullOrEmpty(strPrintername)
+                    ? Quote(strFilename)
+                    : string.Format("-d {0} {1}", Quote(strPrintername), Quote(strFilename));
+                process.StartInfo.UseShellExecute = false;
+                process.StartInfo.RedirectStandardError = true;
+                process.StartInfo.RedirectStandardOutput = true;
+            }
+            else
+            {
+                process.StartInfo.FileName = strFilename;
+                process.StartInfo.Verb = string.IsNullOrEmpty(strPrintername) ? "print" : "printto";
+                if (!string.IsNullOrEmpty(strPrintername))
                 {
-                    process.StartInfo.FileName = "lp";
-                    process.StartInfo.Arguments = string.IsNullOrEmpty(strPrintername)
-                        ? Quote(strFilename)
-                        : string.Format("-d {0} {1}", Quote(strPrintername), Quote(strFilename));
-                    process.StartInfo.UseShellExecute = false;
-                    process.StartInfo.RedirectStandardError = true;
-                    process.StartInfo.RedirectStandardOutput = true;
+                    process.StartInfo.Arguments = Quote(strPrintername);
                 }
-                else
+                process.StartInfo.UseShellExecute = true;
+                process.StartInfo.CreateNoWindow = true;
+                process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+            }
+
+            // Process.Start wirft selbst Win32Exception (z.B. 2, wenn lp fehlt)
+            process.Start();
+
+            if (!process.StartInfo.UseShellExecute)
+            {
+                // Ausgaben nebenher lesen, damit die Wartezeit auch bei hängendem lp greift
+                Task<string> taskError = process.StandardError.ReadToEndAsync();
+                process.StandardOutput.ReadToEndAsync();
+                if (!process.WaitForExit(cnTimeout_ms))
                 {
-                    process.StartInfo.FileName = strFilename;
-                    process.StartInfo.Verb = string.IsNullOrEmpty(strPrintername) ? "print" : "printto";
-                    if (!string.IsNullOrEmpty(strPrintername))
-                    {
-                        process.StartInfo.Arguments = Quote(strPrintername);
-                    }
-                    process.StartInfo.UseShellExecute = true;
-                    process.StartInfo.CreateNoWindow = true;
-                    process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                    process.Kill();
+                    throw new Win32Exception(1460, "Timeout: lp " + process.StartInfo.Arguments);
                 }
-
-                // Process.Start wirft selbst Win32Exception (z.B. 2, wenn lp fehlt)
-                process.Start();
-
-                if (!process.StartInfo.UseShellExecute)
+                if (process.ExitCode != 0)
                 {
-                    // Ausgaben nebenher lesen, damit die Wartezeit auch bei hängendem lp greift
-                    Task<string> taskError = process.StandardError.ReadToEndAsync();
-                    process.StandardOutput.ReadToEndAsync();
-                    if (!process.WaitForExit(cnTimeout_ms))
-                    {
-                        process.Kill();
-                        throw new Win32Exception(1460, "Timeout: lp " + process.StartInfo.Arguments);
-                    }
-                    if (process.ExitCode != 0)
-                    {
-                        throw new Win32Exception(process.ExitCode, string.Format("lp {0}: {1}", process.StartInfo.Arguments, taskError.Result.Trim()));
-                    }
+                    throw new Win32Exception(process.ExitCode, string.Format("lp {0}: {1}", process.StartInfo.Arguments, taskError.Result.Trim()));
                 }
             }
             ClassLogFile.WriteFunctionData("ClassPrinter.FileToPrint()", string.Format("{0} -> {1}", strFilename, strPrintername));

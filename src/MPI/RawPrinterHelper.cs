@@ -94,7 +94,7 @@ namespace MPI
 
         private static bool SendBytesToLp(string szPrinterName, byte[] uArrData)
         {
-            Process process = new Process();
+            using Process process = new Process();
             process.StartInfo.FileName = "lp";
             process.StartInfo.Arguments = string.IsNullOrEmpty(szPrinterName) ? "-o raw" : string.Format("-d \"{0}\" -o raw", szPrinterName);
             process.StartInfo.UseShellExecute = false;
@@ -120,10 +120,6 @@ namespace MPI
             {
                 ClassLogFile.TraceException("RawPrinterHelper.SendStringToPrinter()", exc);
                 return false;
-            }
-            finally
-            {
-                process.Dispose();
             }
         }
     }

@@ -129,32 +129,30 @@ namespace MPI
 		// sends a string unchanged to the printer chosen in a print dialog
 		public void printdoc2_wrong(IWin32Window owner, string documentData)
 		{
-            using (PrintDialog printdlg1 = new PrintDialog())
+            using PrintDialog printdlg1 = new PrintDialog();
+            printdlg1.PrinterSettings = new PrinterSettings();
+            if (DialogResult.OK == printdlg1.ShowDialog(owner))
             {
-                printdlg1.PrinterSettings = new PrinterSettings();
-                if (DialogResult.OK == printdlg1.ShowDialog(owner))
-                {
-                    RawPrinterHelper.SendStringToPrinter(printdlg1.PrinterSettings.PrinterName, documentData);
-                }
+                RawPrinterHelper.SendStringToPrinter(printdlg1.PrinterSettings.PrinterName, documentData);
             }
 		}
 		
 		public virtual void printdoc(string document, string strPrinterName = null)
 		{
-			using (Process p = new Process()) {
-				p.StartInfo.FileName = document;
-				p.StartInfo.UseShellExecute = true;
-				p.StartInfo.Verb = "printto";
-				p.StartInfo.CreateNoWindow = true;
-				p.StartInfo.WindowStyle = ProcessWindowStyle.Normal;
-				
-				if (strPrinterName != null) {
-					p.StartInfo.Arguments = "\"" + strPrinterName + "\"";
-				}
-				
-				p.StartInfo.ErrorDialog = true;
-				p.Start();
+			using Process p = new Process();
+			
+			p.StartInfo.FileName = document;
+			p.StartInfo.UseShellExecute = true;
+			p.StartInfo.Verb = "printto";
+			p.StartInfo.CreateNoWindow = true;
+			p.StartInfo.WindowStyle = ProcessWindowStyle.Normal;
+			
+			if (strPrinterName != null) {
+				p.StartInfo.Arguments = "\"" + strPrinterName + "\"";
 			}
+			
+			p.StartInfo.ErrorDialog = true;
+			p.Start();
 		}
 
 
