@@ -103,11 +103,6 @@ namespace MPI
                 m_sWriter.WriteLine();
                 Write("Constructor", dt.ToString("----- dd.MM.yyyy -----"));
             }
-
-            ~ClassSerialLog()
-            {
-                // m_sWriter gehört allen Instanzen: er bleibt offen, jede Zeile ist mit Write() schon geschrieben
-            }
             #endregion
 
             #region Function

@@ -100,14 +100,12 @@ namespace MPI
 									m_structFrameHeader.m_nFrameIndex = (m_structFrameHeader.m_nFrameIndex + 1)%cnFramesSize;
 									m_structFrameHeader.m_nFrameLen--;
 								}
-								int ind = (m_structFrameHeader.m_nFrameIndex + m_structFrameHeader.m_nFrameLen)%cnFramesSize;
-								if(ind < cnFramesSize){
-									int si = ind%cnFramesSize;
-									if(m_classDataCache.GetData(ref m_DataFromSc, si)){
-										m_structFrameHeader.m_nFrameLen++;
-									}
-									m_classDataCache.Empty();
+								int ind = m_structFrameHeader.m_nFrameIndex + m_structFrameHeader.m_nFrameLen;
+								int si = ind%cnFramesSize;	// Ringpuffer
+								if(m_classDataCache.GetData(ref m_DataFromSc, si)){
+									m_structFrameHeader.m_nFrameLen++;
 								}
+								m_classDataCache.Empty();
 							}
 							else m_classDataCache.Empty();	// kein ganzer Frame vor diesem SOF: verwerfen
 							m_classDataCache.Add(0x5A);	// SOF des neuen Frames
