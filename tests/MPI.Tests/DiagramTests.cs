@@ -11,7 +11,7 @@ using Xunit;
 
 namespace MPI.Tests
 {
-    /// <summary>Issue 6: value simulator, diagrams and the value log.</summary>
+    /// <summary>Value simulator, diagrams and the value log.</summary>
     [Collection("Program")]
     public class DiagramTests
     {
@@ -401,7 +401,7 @@ namespace MPI.Tests
 
         private static string TempFile(string strExtension)
         {
-            return Path.Combine(Path.GetTempPath(), "mpi-h6-" + Guid.NewGuid().ToString("N") + strExtension);
+            return Path.Combine(Path.GetTempPath(), "mpi-diagram-" + Guid.NewGuid().ToString("N") + strExtension);
         }
 
         private static void RestoreRegistry<T>(MPI.mdiMPI.ClassRegistry.EnumKeyID enKey, bool bWasSet, T data)

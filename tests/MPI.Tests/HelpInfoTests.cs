@@ -11,7 +11,7 @@ using Xunit;
 namespace MPI.Tests
 {
     /// <summary>
-    /// Issue 9: help text, Info, Remove Entry, Test Data, the tree's context Info, status bar, Test FTDI, debug views.
+    /// Help text, Info, Remove Entry, Test Data, the tree's context Info, status bar, Test FTDI, debug views.
     /// </summary>
     [Collection("Program")]
     public class HelpInfoTests
