@@ -8,7 +8,7 @@ using Xunit;
 namespace MPI.Tests
 {
     /// <summary>
-    /// Live values, parameter editing, master reset and user level (issue 5), through the main window and its controls
+    /// Live values, parameter editing, master reset and user level, through the main window and its controls
     /// against the stand-in nodes: node 1 Gauge, node 2 Power (rectifier), node 0 the PC node.
     /// Every test leaves the program at Monitoring level with edit mode closed (Dispose).
     /// </summary>
