@@ -70,7 +70,7 @@ namespace MPI
         {
             try
             {
-                var enumIdentifierID = (EnumIdentifierID)(byte)(DATA_FRAME[0, 3] & 248);
+                var enumIdentifierID = (EnumIdentifierID)(byte)(DATA_FRAME[0, 3] & INST_SUB_BITS);
                 if (enumIdentifierID == EnumIdentifierID.DATA_FRAME)
                 {
                     var classValueCoding = new ClassValueCoding(DATA_FRAME);
@@ -202,7 +202,7 @@ namespace MPI
                     var response = new
                     {
                         IsReceieved = abMsgIn[0, 1] != DATA_FRAME,
-                        enIdentifierID = (EnumIdentifierID)(byte)(abMsgIn[0, 3] & 248),
+                        enIdentifierID = (EnumIdentifierID)(byte)(abMsgIn[0, 3] & INST_SUB_BITS),
                         PrmData = Convert.ToUInt32(65535u & (abMsgIn[0, 5] * 256u + abMsgIn[0, 6])),
                         editPrmStatus = (EnumParStatus)abMsgIn[0, 9]
                     };

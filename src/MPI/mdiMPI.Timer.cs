@@ -188,8 +188,8 @@ namespace MPI
 
                                 byte uSndRcv = dataSC[0, 1];
                                 byte uNode = dataSC[0, 3];              // Src-Node
-                                byte uAdressComand = (byte)(dataSC[0, 3] & 0xf8); // Adress is Komando
-                                byte uAdressNum = (byte)(dataSC[0, 3] & 0x07);   // Adress Node-Number
+                                byte uAdressComand = (byte)(dataSC[0, 3] & INST_SUB_BITS); // Adress is Komando
+                                byte uAdressNum = (byte)(dataSC[0, 3] & GET_TRNS_ND);   // Adress Node-Number
 
                                 var frameId = new { Snd_Rcv = uSndRcv, Node = uNode, uAdress = (EnumIdentifierID)uAdressComand, Timer1 = System.Convert.ToBoolean(0) };
 
@@ -301,7 +301,7 @@ namespace MPI
 
                 if (ii > 1 && ii < nLength - 1)
                     {
-                    if ((outQueue[0, ii] == 0x5A) || (outQueue[0, ii] == 0xA5))
+                    if ((outQueue[0, ii] == SOFRM) || (outQueue[0, ii] == EOFRM))
                         {
                         arrDataSc.Add(outQueue[0, ii]);
                         }
