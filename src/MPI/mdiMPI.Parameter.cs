@@ -24,7 +24,7 @@ namespace MPI
         /// <returns></returns>
         private DataSet GetData()
         {
-            var intSelectCols = 0;
+            var intRowCount = 0;
             var dataSetHilfe = new DataSet();
             DataTable tableHelpData = dataSetHilfe.Tables.Add("HelpData");
             var strColName = "HelpCode";
@@ -39,16 +39,16 @@ namespace MPI
                 if (File.Exists(cnstrFileHelpHTD_H))
                 {
                     ClassGalvirenHelpFile.StructHelpData[] structHelpData = ClassGalvirenHelpFile.GetData(cnstrFileHelpHTD_H);
-                    for (var intCol = 0; intCol < structHelpData.Length; intCol++)
-                        if (!structHelpData[intCol].IsEmpty)
+                    for (var intEntry = 0; intEntry < structHelpData.Length; intEntry++)
+                        if (!structHelpData[intEntry].IsEmpty)
                         {
                             DataRow dataRowNew = tableHelpData.NewRow();
                             var intCellIndex = 0;
-                            dataRowNew[intCellIndex++] = structHelpData[intCol].M_nHelpID.ToString();
-                            dataRowNew[intCellIndex++] = structHelpData[intCol].M_strLangID;
-                            dataRowNew[intCellIndex++] = structHelpData[intCol].M_strHelpText.Trim();
+                            dataRowNew[intCellIndex++] = structHelpData[intEntry].M_nHelpID.ToString();
+                            dataRowNew[intCellIndex++] = structHelpData[intEntry].M_strLangID;
+                            dataRowNew[intCellIndex++] = structHelpData[intEntry].M_strHelpText.Trim();
                             tableHelpData.Rows.Add(dataRowNew);
-                            intSelectCols++;
+                            intRowCount++;
                         }
                 }
                 else
@@ -59,7 +59,7 @@ namespace MPI
             }
             catch (Exception exception)
             {
-                var strMessage = string.Format(@"Exception: Line {0}; {1}", intSelectCols, exception.Message);
+                var strMessage = string.Format(@"Exception: Line {0}; {1}", intRowCount, exception.Message);
                 ClassLogFile.WriteFunctionData("GetRowData()->Help.txt", strMessage);
             }
             return dataSetHilfe;
@@ -201,12 +201,12 @@ namespace MPI
                 {
                     var response = new
                     {
-                        IsReceieved = abMsgIn[0, 1] != DATA_FRAME,
+                        IsReceived = abMsgIn[0, 1] != DATA_FRAME,
                         enIdentifierID = (EnumIdentifierID)(byte)(abMsgIn[0, 3] & INST_SUB_BITS),
                         PrmData = Convert.ToUInt32(65535u & (abMsgIn[0, 5] * 256u + abMsgIn[0, 6])),
                         editPrmStatus = (EnumParStatus)abMsgIn[0, 9]
                     };
-                    if (response.IsReceieved && response.enIdentifierID == EnumIdentifierID.REQ_VAL)
+                    if (response.IsReceived && response.enIdentifierID == EnumIdentifierID.REQ_VAL)
                     {
                         m_editPrmStatus = response.editPrmStatus;
                         EditTimeOut_NodeNumber1 = new StructNodeParameterNum(m_NodeNumber, EDIT_PRM_NUMx);
@@ -347,7 +347,7 @@ namespace MPI
         #region GetUSBPort()
         public int GetUSBPort()
         {
-            var getUsbPort = 0;
+            var nUsbPort = 0;
 
             try
             {
@@ -356,8 +356,8 @@ namespace MPI
                 {
                     if (m_classSerial.PortName.Equals(portnames[intPort]))
                     {
-                        int.TryParse(portnames[intPort].Substring(3), out getUsbPort);
-                        return getUsbPort;
+                        int.TryParse(portnames[intPort].Substring(3), out nUsbPort);
+                        return nUsbPort;
                     }
                     m_classSerial.M_strDefaultPortName = portnames[intPort];
                 }
@@ -404,11 +404,6 @@ namespace MPI
         {
             var bSaved = false;
 
-            if (sender != null)
-            {
-                sender.ToString();
-            }
-
             tm_EditTimeout.Enabled = false;
 
             m_classSerialFlags.ClearCheckFrame();
@@ -438,14 +433,14 @@ namespace MPI
                                     : EnumConfirm.Yes
                 };
                 var uParData = classParameterCoding.M_uParData;
-                DialogResult yes = enumConfirm.enConfirm == EnumConfirm.No
+                DialogResult dialogResult = enumConfirm.enConfirm == EnumConfirm.No
                             ? ClassMessageBox.Show4(this,
                                                                      rm.GetString("Do you want to save the changes?"),
                                                                      msgBoxTitle + " (11)",
                                                                      MessageBoxButtons.YesNo)
                             : DialogResult.Yes;
 
-                if (yes == DialogResult.Yes)
+                if (dialogResult == DialogResult.Yes)
                 {
                     var enReconnect = EnumReconnect.NoReconnect;
                     m_editPrmStatus = 0;
@@ -472,15 +467,14 @@ namespace MPI
                         }
                     }
                     m_classSerialFlags.ClearCheckFrame();
-                    var classStructParameterNodeNumAndData = new StructParameterNodeNumAndData(classParameterCoding);
-                    m_classSerialFlags.SetCheckFrame(classStructParameterNodeNumAndData);
+                    var structParameterNodeNumAndData = new StructParameterNodeNumAndData(classParameterCoding);
+                    m_classSerialFlags.SetCheckFrame(structParameterNodeNumAndData);
                     EventSaveParameterNumAndData += OnSaveParameterNumAndData;
 
-                    var objTagSelectedNodeTag = treeViewNew.GetSelectedNode_Tag();
-                    Object objInterface = objTagSelectedNodeTag;
-                    if (objInterface is NamespaceUserCtrlTreeView.UserControlTreeView.StructParameterNodes)
+                    Object objTag = treeViewNew.GetSelectedNode_Tag();
+                    if (objTag is NamespaceUserCtrlTreeView.UserControlTreeView.StructParameterNodes)
                     {
-                        var structParameterNodes = (NamespaceUserCtrlTreeView.UserControlTreeView.StructParameterNodes)objInterface;
+                        var structParameterNodes = (NamespaceUserCtrlTreeView.UserControlTreeView.StructParameterNodes)objTag;
                         var structNodeParameterNum = structParameterNodes.M_structNodeParameterNum;
 
                         var abMsgOut = new byte[1, 263];
@@ -524,10 +518,10 @@ namespace MPI
                     else
                     {
                         var strTagInfo = "objTag: ";
-                        if (objInterface != null)
+                        if (objTag != null)
                         {
-                            strTagInfo += objInterface.GetType().ToString() + "\r\n";
-                            strTagInfo += objInterface.ToString();
+                            strTagInfo += objTag.GetType().ToString() + "\r\n";
+                            strTagInfo += objTag.ToString();
                         }
                         else
                             strTagInfo += @"null";
