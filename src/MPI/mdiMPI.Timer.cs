@@ -98,10 +98,10 @@ namespace MPI
                 , node, m_classWaiting2.Node[node].GetAliveCounter(), m_classWaiting2.Node[node].GetTimeoutStatus));
 
             // Node Timer incrementieren im Multiplexing-Verfahren (nicht alle node, sondern jeweils der nächste in der Liste)
-            var wx01 = m_classWaiting2.Node[node].GetTimeoutStatus;
+            var enTimeoutStatus = m_classWaiting2.Node[node].GetTimeoutStatus;
             m_classWaiting2.Node[node].Increment();
 
-            if ((wx01 & (ClassWaiting.EnumTimeoutStatus.Timeout3 | ClassWaiting.EnumTimeoutStatus.Timeout9)) > 0)
+            if ((enTimeoutStatus & (ClassWaiting.EnumTimeoutStatus.Timeout3 | ClassWaiting.EnumTimeoutStatus.Timeout9)) > 0)
                 {
                 m_classTrace1.Add("frmMain.tm_Value_Tick()", string.Format("ScanValueData({0});{1};{2}"
                     , struScanDataAddress, m_classWaiting2.Node[node].M_enCounterStatus, m_classWaiting2.Node[node].M_nAliveCounter));
@@ -111,7 +111,7 @@ namespace MPI
 
                 m_classTrace1.AddInData("tm_Value_Tick(" + bSendFrame.ToString() + ")", struScanDataAddress);
 
-                if (((wx01 & ClassWaiting.EnumTimeoutStatus.Timeout9) > 0) && m_bTimeOut)
+                if (((enTimeoutStatus & ClassWaiting.EnumTimeoutStatus.Timeout9) > 0) && m_bTimeOut)
                     {
                     System.Console.WriteLine("CMatrix(e): {0}; {1} -> RemoveTree()", m_cMatrix.m_classVM.M_uVCounter, m_bTimeOut);
 
@@ -158,18 +158,17 @@ namespace MPI
             try
                 {
                 Monitor.Enter(objTimer, ref bLock);
-                bool bIsEditTimeout = true;
 
                 if (userControlParameter1.Tag is CMatrix.ClassTransfer.ClassParameterCoding_ParameterData)
                     {
                     // ist Panel1 im Edit-Modus
                     CMatrix.ClassTransfer.ClassParameterCoding_ParameterData cUserCtrlParData = (CMatrix.ClassTransfer.ClassParameterCoding_ParameterData)userControlParameter1.Tag;
 
-                    var x = new { IsEditMode = userControlParameter1.IsEditMode, M_structNodeParameterNum = cUserCtrlParData.M_structNodeParameterNum };
+                    var editState = new { IsEditMode = userControlParameter1.IsEditMode, M_structNodeParameterNum = cUserCtrlParData.M_structNodeParameterNum };
 
-                    if (x.IsEditMode)
+                    if (editState.IsEditMode)
                         {
-                        EditTimeOut_NodeNumber1 = x.M_structNodeParameterNum;
+                        EditTimeOut_NodeNumber1 = editState.M_structNodeParameterNum;
                         var outQueue = new byte[1, 263];
                         var dataSC = new byte[1, 263];
                         ClassDllApi.DllPrHApplnTrnsEdtPrm(EditTimeOut_NodeNumber1, m_uEditTimeOut_PrmData, outQueue);
@@ -178,10 +177,6 @@ namespace MPI
                         EnumNodeID enSrcNode = (EnumNodeID)0;
                         if (ClassGlobalFunction.GetSrcNodeNum(dataCopy, out enSrcNode))
                             {
-                            var frameInfo = new { src = outQueue[0, 3], fkt = outQueue[0, 4], dataDCP = outQueue[0, 5] };
-                            if (bIsEditTimeout)
-                                frameInfo.ToString();
-
                             if (System.Convert.ToBoolean(enSrcNode & m_SrcNodeNum.M_enNodeID))
                                 {
                                 ClassDllApi.DllPrHandler(dataCopy, dataSC);
@@ -352,8 +347,8 @@ namespace MPI
                 m_classSerial.IsAbort = true;
                 m_classSerialFlags.IsAbort = true;
                 Application.DoEvents();
-                var z1 = m_classSerialFlags.IsDataReceivedEvent;
-                if (false == z1)
+                var bIsDataReceivedEvent = m_classSerialFlags.IsDataReceivedEvent;
+                if (false == bIsDataReceivedEvent)
                     {
                     SetEventDataReceived(false);
                     break;
@@ -384,7 +379,7 @@ namespace MPI
                 var vSrlL8_valPrm_NUM_FTDI_NO = ClassDllApi.DllPrHApplnGetParameterDataMag(m_StructDataBaseValues.PRM_NUM_FTDI_NO);
                 var vSrlL8_valPrm_NUM_SELF_TIMED_PERIOD = ClassDllApi.DllPrHApplnGetParameterDataMag(m_StructDataBaseValues.PRM_NUM_SELF_TIMED_PERIOD);
 
-                var v = new
+                var pcNodeConfig = new
                     {
                     enLanguage = new StructLanguage((byte)(vSrlL0_PRM_NUM_PC_LANG | (vSrlL0_PRM_NUM_TEXT_SELECTION > 0 ? 0x80 : 0x00))),
                     bIsTextSelection = vSrlL0_PRM_NUM_TEXT_SELECTION > 0,
@@ -399,9 +394,9 @@ namespace MPI
                     iSelfTimedPeriod = vSrlL8_valPrm_NUM_SELF_TIMED_PERIOD,
                     };
 
-                int nNodeS = (v.pc_node_num & 0x07);
-                m_classWaiting2.Node[nNodeS].Values.M_uLength = v.val_count;
-                m_classWaiting2.Node[nNodeS].Parameters.M_uLength = v.par_count;
+                int nNodeS = (pcNodeConfig.pc_node_num & 0x07);
+                m_classWaiting2.Node[nNodeS].Values.M_uLength = pcNodeConfig.val_count;
+                m_classWaiting2.Node[nNodeS].Parameters.M_uLength = pcNodeConfig.par_count;
 
                 ClassSerialInit classSerialInitNew = GetComAndFtdiID();
                 m_strCurrentTree = "";
@@ -433,7 +428,7 @@ namespace MPI
                 SetUsbPower();
                 SetSelfTimed();
 
-                m_SrcNodeNum = new StructNode((byte)(v.node_num & 0x07));
+                m_SrcNodeNum = new StructNode((byte)(pcNodeConfig.node_num & 0x07));
 
                 m_classSerial.IsAbort = false;
                 m_classSerialFlags.IsAbort = false;
@@ -449,8 +444,8 @@ namespace MPI
                 SetEditModeSperre(sender != null ? sender.ToString() : "->reconnectToolStripMenuItem_Click(40)",true);
 
                 // language change?                
-                if (v.enLanguage.M_enLanguage != m_enLanguage.M_enLanguage)
-                    changeText(v.enLanguage);
+                if (pcNodeConfig.enLanguage.M_enLanguage != m_enLanguage.M_enLanguage)
+                    changeText(pcNodeConfig.enLanguage);
                 SetTooltipUserControlParameter(m_enLanguage);
 
                 getNodes();
@@ -745,8 +740,8 @@ namespace MPI
 
             m_classVersuch.Save("VersuchDaten.txt");
 
-            var dt2 = DateTime.Now;
-            strContent.AppendFormat("--- ;{0};---\r\n", dt2.ToString("dd.MM.yyyy HH:mm:ss"));
+            var dtNow = DateTime.Now;
+            strContent.AppendFormat("--- ;{0};---\r\n", dtNow.ToString("dd.MM.yyyy HH:mm:ss"));
 
             strContent.AppendFormat("---  m_classWaiting2 ---");
             strContent.Append(m_classWaiting2.ToString());
@@ -795,7 +790,7 @@ namespace MPI
             strContent.AppendLine(userControlParameter1.ToString());
             strContent.AppendLine("\r\n\r\n");
 
-            string p2 = "\r\n------------------------\r\n" + m_sBuilderFill.ToString();
+            string strFillLog = "\r\n------------------------\r\n" + m_sBuilderFill.ToString();
             m_sBuilderFill.Length = 0;
 
             if (false == m_bSnapshoot)
@@ -803,12 +798,12 @@ namespace MPI
                 m_bSnapshoot = true;
                 System.IO.File.WriteAllText(cnstrFilname1, strContent.ToString());
                 System.IO.File.WriteAllText(cnstrFilname2, m_sBuilderFill.ToString());
-                System.IO.File.WriteAllText(cnstrFilname2, p2);
+                System.IO.File.WriteAllText(cnstrFilname2, strFillLog);
                 }
             else
                 {
                 System.IO.File.AppendAllText(cnstrFilname1, strContent.ToString());
-                System.IO.File.AppendAllText(cnstrFilname2, p2);
+                System.IO.File.AppendAllText(cnstrFilname2, strFillLog);
                 }
 
             Console.Beep();
