@@ -569,8 +569,8 @@ namespace MPI
         }
         #endregion
 
-        #region CalulateData
-        private uint CalulateData(uint prmDATA, EnumUpDown enUpOrDown, ClassParameterCoding_ParameterData classParameterCoding)
+        #region CalculateData
+        private uint CalculateData(uint prmDATA, EnumUpDown enUpOrDown, ClassParameterCoding_ParameterData classParameterCoding)
         {
             uint uIncDec = 1;
             var prmDataNew = prmDATA;
@@ -678,7 +678,7 @@ namespace MPI
 
                     var prmDATA = classParameterCoding.M_uParData;
 
-                    prmDATA = CalulateData(prmDATA, EnumUpDown.Up, classParameterCoding);
+                    prmDATA = CalculateData(prmDATA, EnumUpDown.Up, classParameterCoding);
                     if (prmDATA > classMinMax.nMax)
                         prmDATA = Convert.ToUInt32(classMinMax.nMax & 65535);
 
@@ -715,7 +715,7 @@ namespace MPI
                      };
 
                 var prmDATA = classParameterCoding.M_uParData;
-                prmDATA = CalulateData(prmDATA, EnumUpDown.Down, classParameterCoding);
+                prmDATA = CalculateData(prmDATA, EnumUpDown.Down, classParameterCoding);
                 if (prmDATA > classMinMax.nMax)
                     prmDATA = Convert.ToUInt32(classMinMax.nMax & 65535);
 

@@ -47,7 +47,7 @@ namespace MPI.Tests
         [InlineData(65535u, true, 65535u)]  // top of the range: stays
         public void UpDownStepsSnapToTheStepGrid(uint uMag, bool bUp, uint uExpected)
         {
-            // the step as the parameter buttons give it (CalulateData): +-Multiplicator_1 of the DP
+            // the step as the parameter buttons give it (CalculateData): +-Multiplicator_1 of the DP
             int nStep = Convert.ToInt32(cnDP.Multiplicator_1) * (bUp ? 1 : -1);
             Assert.True(ClassGlobalFunction.CalculateValueDisplayToPrmData(uMag, nStep, cnDP, cnURB, out uint uPrmData));
             Assert.Equal(uExpected, uPrmData);
