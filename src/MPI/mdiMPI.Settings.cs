@@ -565,10 +565,10 @@ namespace MPI
                 switch (e.M_enParameterValueTyp)
                 {
                     case UserControlParameter.EventArgsUpdateParameterValue.EnumParameterValueTyp.PrmMag_Value:
-                        if (e.objPrameterValues is Int32)
+                        if (e.M_objParameterValues is Int32)
                         {
                             strValue += string.Format("SliderVal: {0}; {1}; ",
-                                 e.objPrameterValues, e.M_enSliderDataType);
+                                 e.M_objParameterValues, e.M_enSliderDataType);
                             if (e.M_enSliderDataType == UserControlParameter.EnumSliderDataType.ShowData)
                             {
                                 if (userControlParameter1.Tag is CMatrix.ClassTransfer.ClassParameterCoding_ParameterData)
@@ -586,7 +586,7 @@ namespace MPI
                                         m_cMatrix.ChangeCalculatedUnit(data, ref sUnitName, ref objUnitRangeDP, ref objUnitRangeBase);
 
 
-                                        Double dblValPrmData = Convert.ToDouble(e.objPrameterValues) / objUnitRangeDP.ConvertPow();
+                                        Double dblValPrmData = Convert.ToDouble(e.M_objParameterValues) / objUnitRangeDP.ConvertPow();
                                         strNewText = dblValPrmData.ToString(objUnitRangeDP.GetUnitString());
 
                                         strValue += string.Format("Show: {0};",
@@ -596,13 +596,13 @@ namespace MPI
                             }
                             else
                             {
-                                uNewPrmData = Convert.ToUInt32(((int)e.objPrameterValues & 0xffff));
+                                uNewPrmData = Convert.ToUInt32(((int)e.M_objParameterValues & 0xffff));
                             }
                         }
                         break;
 
                     case UserControlParameter.EventArgsUpdateParameterValue.EnumParameterValueTyp.ShowParamterValue:
-                        strNewText = (string)e.objPrameterValues;
+                        strNewText = (string)e.M_objParameterValues;
                         break;
                     default:
                         return;

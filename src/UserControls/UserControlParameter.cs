@@ -74,17 +74,17 @@ namespace MPI
             public EventArgsUpdateParameterValue(EnumParameterValueTyp enParameterValueTyp, object objParameterValues, EnumSliderDataType enSliderDataType)
             {
                 M_enParameterValueTyp = enParameterValueTyp;
-                objPrameterValues = objParameterValues;
+                M_objParameterValues = objParameterValues;
                 M_enSliderDataType = enSliderDataType;
             }
 
             public EnumParameterValueTyp M_enParameterValueTyp { get; private set; }
-            public object objPrameterValues { get; private set; }
+            public object M_objParameterValues { get; private set; }
             public EnumSliderDataType M_enSliderDataType { get; private set; }
 
             public override string ToString()
             {
-                return string.Format("{0}: {1} ({2}); ", M_enParameterValueTyp, objPrameterValues, M_enSliderDataType);
+                return string.Format("{0}: {1} ({2}); ", M_enParameterValueTyp, M_objParameterValues, M_enSliderDataType);
             }
         }
         #endregion
