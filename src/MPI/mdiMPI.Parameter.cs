@@ -482,7 +482,7 @@ namespace MPI
 
                         var builder = new StringBuilder();
                         builder.AppendFormat("{0}; {1}; {2}; ",
-                                             Convert.ToByte(0), // Note a DATA_FRAME
+                                             DATA_FRAME,
                                              m_NodeNumber.M_uNode,
                                              m_prmDATA);
                         if ((treeViewNew.SelectedNode != null) && (treeViewNew.SelectedNode.Tag != null))
