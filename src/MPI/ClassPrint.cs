@@ -6,7 +6,6 @@ using System.Drawing.Printing;
 using System.Data;
 using System.Diagnostics;
 using static MPI.CMatrix.ClassTransfer;
-using QuaroNex = MPI.CMatrix;
 using MPI;
 using System.Text;
 using CALDAZA;
@@ -194,7 +193,7 @@ namespace MPI
 		}
 
 
-		public virtual void AddDevice(EnumNodeID enNodeIdMask, string strDeviceName, QuaroNex.ClassTransfer.ClassValueProfile classValueProfileDevice, string strHelp=null)
+		public virtual void AddDevice(EnumNodeID enNodeIdMask, string strDeviceName, CMatrix.ClassTransfer.ClassValueProfile classValueProfileDevice, string strHelp=null)
 		{
 			string strValName = "";
 			int nDesignator = 0;
@@ -206,7 +205,7 @@ namespace MPI
 		}
 
 
-		public virtual void AddModule(EnumNodeID enNodeIdMask, string strFullPath, QuaroNex.ClassTransfer.ClassValueProfile classValueProfileModule, string strHelp = null)
+		public virtual void AddModule(EnumNodeID enNodeIdMask, string strFullPath, CMatrix.ClassTransfer.ClassValueProfile classValueProfileModule, string strHelp = null)
 		{
 			string strValName = "";
 			int nDesignator = 0;
@@ -217,7 +216,7 @@ namespace MPI
 		}
 
 
-		public virtual void AddValuePrf(StructNodeValueNum structNodeValueNum, string strFullPathVal, QuaroNex.ClassTransfer.ClassValueProfile classValueProfileModule, string strUnitName, string strHelp = null)
+		public virtual void AddValuePrf(StructNodeValueNum structNodeValueNum, string strFullPathVal, CMatrix.ClassTransfer.ClassValueProfile classValueProfileModule, string strUnitName, string strHelp = null)
 		{
 			if (!(classValueProfileModule.IsEmpty)) {
 				char chLevel = classValueProfileModule.M_structAccessID.M_enModusLevel.ToString().First();
@@ -275,8 +274,8 @@ namespace MPI
 		{
 			public StructNodePath structNodePath;
 			public string strFullPathName;
-			public QuaroNex.ClassTransfer.ClassParameterProfile classParameterProfile;
-			public QuaroNex.ClassTransfer.ClassParameterCoding_ParameterData classParameterCoding_ParameterData;
+			public CMatrix.ClassTransfer.ClassParameterProfile classParameterProfile;
+			public CMatrix.ClassTransfer.ClassParameterCoding_ParameterData classParameterCoding_ParameterData;
 			public StructShowData? structShowData;
 			public string strHelp;
 			public StructShowData? structShowDataDefault;
