@@ -18,13 +18,12 @@ namespace MPI
 		{
 
 			if (!string.IsNullOrEmpty(strSrc)) {
-                string strRet = strSrc;
 				nCharNum -= strSrc.Length;
 				if (nCharNum < 0) {
 					return strSrc;
 				}
 
-				return strRet + new String(' ', nCharNum);
+				return strSrc + new String(' ', nCharNum);
 			} else {
 				if (nCharNum < 0) {
 					return "";
@@ -109,13 +108,12 @@ namespace MPI
 		{
 
 			if (!string.IsNullOrEmpty(strSrc)) {
-                string strRet = strSrc;
 				nCharNum -= strSrc.Length;
 				if (nCharNum < 0) {
 					return strSrc;
 				}
 
-				return strRet + new String(' ', nCharNum);
+				return strSrc + new String(' ', nCharNum);
 			} else {
 				if (nCharNum < 0) {
 					return "";
@@ -158,16 +156,16 @@ namespace MPI
 		public virtual void AddHeader(StructExportHeader structExportHeader, EnumModeLevel enModusLevel)
 		{
 			string strItem = m_classLanguage.GetLanguageString("Date");
-			string strA = "";
-			string strB = "";
-		    int n0 = m_sBuilder.Length;
+			string strLabel = "";
+			string strData = "";
+		    int nHeaderStart = m_sBuilder.Length;
 		    m_sBuilder.AppendFormat("{0} {1}\r\n", ClassPrintFkt.SetSpace(cnCol1Len, strItem + ":"), m_dt.ToShortDateString());
 			for (int n = 0; n < ClassPrintFkt.cnstrArrPrnHeader2.Length; n++) {
 				strItem = m_classLanguage.GetLanguageString(ClassPrintFkt.cnstrArrPrnHeader2[n]);
 
-				strA = ClassPrintFkt.SetSpace(cnCol1Len, strItem + ":");
-				strB = structExportHeader.GetData((StructExportHeader.EnumDataID)n);
-				m_sBuilder.AppendFormat("{0} {1}\r\n", strA, strB);
+				strLabel = ClassPrintFkt.SetSpace(cnCol1Len, strItem + ":");
+				strData = structExportHeader.GetData((StructExportHeader.EnumDataID)n);
+				m_sBuilder.AppendFormat("{0} {1}\r\n", strLabel, strData);
 			}
 			strItem = m_classLanguage.GetLanguageString("Mode");
 			m_sBuilder.AppendFormat("{0} {1}\r\n", ClassPrintFkt.SetSpace(cnCol1Len, strItem + ":"), m_classLanguage.GetLanguageString(enModusLevel.ToString()));
@@ -183,13 +181,13 @@ namespace MPI
 					m_sBuilder.AppendFormat("{0} {1}\r\n", ClassPrintFkt.SetSpace(cnCol1Len, strItem), m_classLanguage.GetLanguageString(strMode));
 				}
 				
-				if (strMode.ToString() == enModusLevel.ToString()) {
+				if (strMode == enModusLevel.ToString()) {
 					break;
 				}
 			}
 			m_sBuilder.AppendFormat("\r\n{0}\r\n", new String('-', 70));
 			m_sBuilder.AppendLine();
-		    M_strHeader = m_sBuilder.ToString().Substring(n0);
+		    M_strHeader = m_sBuilder.ToString().Substring(nHeaderStart);
 		}
 
 
@@ -343,13 +341,13 @@ namespace MPI
 		public override void AddHeader(StructExportHeader structExportHeader, EnumModeLevel enModusLevel)
 		{
 			string strItem = m_classLanguage.GetLanguageString("Date");
-			string strA = "";
+			string strData = "";
 			System.Text.StringBuilder sB = new System.Text.StringBuilder();
 			sB.AppendFormat("{0}:\t{1}\r\n", strItem, m_dt.ToShortDateString());
 			for (int n = 0; n < ClassPrintFkt.cnstrArrPrnHeader2.Length; n++) {
 				strItem = m_classLanguage.GetLanguageString(ClassPrintFkt.cnstrArrPrnHeader2[n]);
-				strA = structExportHeader.GetData((StructExportHeader.EnumDataID)n);
-				sB.AppendFormat("{0}:\t{1}\r\n", strItem, strA);
+				strData = structExportHeader.GetData((StructExportHeader.EnumDataID)n);
+				sB.AppendFormat("{0}:\t{1}\r\n", strItem, strData);
 			}
 			strItem = m_classLanguage.GetLanguageString("Mode");
 			sB.AppendFormat("{0}:\t{1}\r\n", strItem, m_classLanguage.GetLanguageString(enModusLevel.ToString()));
@@ -364,7 +362,7 @@ namespace MPI
 				} else {
 					sB.AppendFormat("{0}:\t{1}\r\n", strItem, m_classLanguage.GetLanguageString(strMode));
 				}
-				if (strMode.ToString() == enModusLevel.ToString()) {
+				if (strMode == enModusLevel.ToString()) {
 					break;
 				}
 			}
