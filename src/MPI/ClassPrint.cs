@@ -387,7 +387,7 @@ namespace MPI
 			m_sBuilder.AppendFormat("\t{0:00000}\t{1}\r\n", nDesignator, strValName);
 			
 			DataRow rowNew = m_dtab.Rows.Add();
-			rowNew[EnumTabName.Ebende.ToString()] = 1;
+			rowNew[EnumTabName.Ebende.ToString()] = (int)EnumPrintTreeLvl.Device;
 			rowNew[EnumTabName.Designator.ToString()] = nDesignator;
 			rowNew[EnumTabName.Name.ToString()] = strValName;
 			rowNew[EnumTabName.FullPath.ToString()] = strValName;
@@ -406,7 +406,7 @@ namespace MPI
 			m_sBuilder.AppendFormat("{0}\t{1:00000}\t|\t{2}\r\n", chLevel, nDesignator, strValName);
 			
 			DataRow rowNew = m_dtab.Rows.Add();
-			rowNew[EnumTabName.Ebende.ToString()] = 2;
+			rowNew[EnumTabName.Ebende.ToString()] = (int)EnumPrintTreeLvl.Module;
 			rowNew[EnumTabName.Mode.ToString()] = chLevel;
 			rowNew[EnumTabName.Designator.ToString()] = nDesignator;
 			rowNew[EnumTabName.Name.ToString()] = strValName;
@@ -427,7 +427,7 @@ namespace MPI
 				
 				DataRow rowNew = m_dtab.Rows.Add();
 				rowNew[EnumTabName.Mode.ToString()] = chLevel;
-				rowNew[EnumTabName.Ebende.ToString()] = 3;
+				rowNew[EnumTabName.Ebende.ToString()] = (int)EnumPrintTreeLvl.ValuePrf;
 				rowNew[EnumTabName.Designator.ToString()] = nDesignator;
 				rowNew[EnumTabName.Name.ToString()] = strValName;
 				rowNew[EnumTabName.UnitName.ToString()] = strUnitName;
@@ -446,7 +446,7 @@ namespace MPI
 			m_sBuilder.AppendFormat("\t{0:00000}\t|\t|\t{1} {2}\r\n", 0, "(#)", ClassLanguageString.GetLanguageString(M_enLanguage, "Basic adjustment"));
 			
 			DataRow rowNew = m_dtab.Rows.Add();
-			rowNew[EnumTabName.Ebende.ToString()] = 3;
+			rowNew[EnumTabName.Ebende.ToString()] = (int)EnumPrintTreeLvl.ValuePrf;
 			rowNew[EnumTabName.Designator.ToString()] = 0;
 			rowNew[EnumTabName.Name.ToString()] = strValueName;
 			if (!string.IsNullOrEmpty(strHelp)) {
@@ -481,7 +481,7 @@ namespace MPI
 			
 			DataRow rowNew = m_dtab.Rows.Add();
 			rowNew[EnumTabName.Mode.ToString()] = strMode;
-			rowNew[EnumTabName.Ebende.ToString()] = 4;
+			rowNew[EnumTabName.Ebende.ToString()] = (int)EnumPrintTreeLvl.ParameterPrfData;
 			rowNew[EnumTabName.Designator.ToString()] = nDesignator;
 			rowNew[EnumTabName.Name.ToString()] = strName;
 			rowNew[EnumTabName.Data.ToString()] = structParameterPrfAndData.structShowData;
