@@ -303,7 +303,7 @@ namespace CALDAZA
 
         private class ClassPrintObject : ClassPrintText
         {
-            string cnTitle = "Parameter Table";
+            string m_strTitle = "Parameter Table";
 
             static readonly string[] cnHeader = new string[] {
                 "Modul im Sensor", "Prozesswert", "Parameter",
@@ -345,7 +345,7 @@ namespace CALDAZA
                 try
                 {
                     m_enLanguage = enLanguage;
-                    cnTitle = ClassLanguageString.GetLanguageString(m_enLanguage, "Parameter Table");
+                    m_strTitle = ClassLanguageString.GetLanguageString(m_enLanguage, "Parameter Table");
 
                     Empty();
                     m_strHeader = strHeader;
@@ -459,7 +459,7 @@ namespace CALDAZA
                 // Title with serial number and date
                 GraphicsUnit pageUnit = gr.PageUnit;
                 StringFormat formatTitle = new StringFormat();
-                string strTitle = cnTitle + ", " + m_strSerialNumber;
+                string strTitle = m_strTitle + ", " + m_strSerialNumber;
                 Rectangle rectTitle = ev.MarginBounds;
                 formatTitle.Alignment = StringAlignment.Center;
                 gr.PageUnit = GraphicsUnit.Display;
@@ -703,12 +703,12 @@ namespace CALDAZA
                         classShowData.m_strDataMax = data.ToString();
                     }
 
-                    StructShowData[] strData = null;
-                    if (GetData(dr[ClassPrint3.EnumTabName.DataList.ToString()], out strData)) {
-                        if (strData.Length > 0) {
-                            strDataList = new string[strData.Length];
-                            for (int n = 0; n < strData.Length; n++) {
-                                strDataList[n] = strData[n].ToString();
+                    StructShowData[] arrStructShowData = null;
+                    if (GetData(dr[ClassPrint3.EnumTabName.DataList.ToString()], out arrStructShowData)) {
+                        if (arrStructShowData.Length > 0) {
+                            strDataList = new string[arrStructShowData.Length];
+                            for (int n = 0; n < arrStructShowData.Length; n++) {
+                                strDataList[n] = arrStructShowData[n].ToString();
                             }
                             classShowData.m_strDataList = strDataList;
                         }
@@ -755,7 +755,7 @@ namespace CALDAZA
                 Pen pen,
                 Font nameFont, Font printFont, Font helpFont, 
                 ref int xPos, ref int yPos,
-                Rectangle rectMargine,
+                Rectangle rectMargin,
                 ClassShowData classShowData,
                 out float nX2,
                 out Rectangle rectAll
@@ -767,7 +767,7 @@ namespace CALDAZA
                 nX2 = 0;
                 rectAll = new Rectangle();
                 ClassPrnNameOffs CNameOffs = new ClassPrnNameOffs(gr, nameFont, classShowData);
-                if (yPos + CNameOffs.LineHeight >= rectMargine.Bottom) {
+                if (yPos + CNameOffs.LineHeight >= rectMargin.Bottom) {
                     enRes = EnumPrnStatus.PageEmpty;
                     rectAll = new Rectangle();
                     return enRes;
@@ -778,12 +778,12 @@ namespace CALDAZA
 
                 ClassRectangle rects = new ClassRectangle(6);
                 {
-                    rects.m_rectData[0] = rectMargine;
+                    rects.m_rectData[0] = rectMargin;
 
                     // Rect Name with chMode, name and Parameterwert
                     rects.m_rectData[1].X = xPos + CNameOffs.xPosParameter;
                     rects.m_rectData[1].Y = yPos;
-                    rects.m_rectData[1].Width = rectMargine.Right - rects.m_rectData[1].X;
+                    rects.m_rectData[1].Width = rectMargin.Right - rects.m_rectData[1].X;
                     rects.m_rectData[1].Height = 0;
 
                     // Parameter container
@@ -856,7 +856,7 @@ namespace CALDAZA
                     classShowData.m_strName);
                 rects.Save(strLineInfo);
 
-                if (rects.m_rectData[1].Bottom > rectMargine.Bottom)
+                if (rects.m_rectData[1].Bottom > rectMargin.Bottom)
                 {
                     return EnumPrnStatus.PageEmpty;
                 }
@@ -864,7 +864,7 @@ namespace CALDAZA
                 // Write Designator and chMode string
                 SizeF sizeF = gr.MeasureString(strText, printFont);
                 int nWidthText = Convert.ToInt32(sizeF.Width);
-                DrawString(gr, printFont, strText, rectMargine.Right - nWidthText, yPos, format);
+                DrawString(gr, printFont, strText, rectMargin.Right - nWidthText, yPos, format);
 
                 // Parametername
                 nX2 = xPos + CNameOffs.xPosParameter;
@@ -905,7 +905,7 @@ namespace CALDAZA
                 Pen pen, 
                 Font nameFont, Font printFont, Font helpFont,
                 ref int xPos, ref int yPos,
-                Rectangle rectMargine,
+                Rectangle rectMargin,
                 ClassShowData classShowData,
                 out Rectangle rectOutLine)
             {
@@ -921,7 +921,7 @@ namespace CALDAZA
                     StringFormat format = new StringFormat();
 
                     Size size = Size.Ceiling(gr.MeasureString(new string('W', 30), nameFont));
-                    int nWidth = rectMargine.Right - xPos;
+                    int nWidth = rectMargin.Right - xPos;
                     size.Width = Convert.ToInt32(
                         ClassGlobalFunction.max<float>(
                         Convert.ToSingle(nWidth) / 3.0f + 80.0f, //fixed width
@@ -934,10 +934,10 @@ namespace CALDAZA
                     int nWidthDef = sizeParam.Width;
 
                     int nWidth1Offs1 = nWidthDef + 20;  // Standardwert .'⌂'
-                    int nWidth2Offs1, nWidthOffs2;
+                    int nEditHelp, nNameHeight;
 
-                    nWidth2Offs1 = string.IsNullOrEmpty(classShowData.m_strHelp) ? 0 : 1;
-                    bool bEditHelp = nWidth2Offs1 != 0;
+                    nEditHelp = string.IsNullOrEmpty(classShowData.m_strHelp) ? 0 : 1;
+                    bool bEditHelp = nEditHelp != 0;
 
                     bool bName = classShowData.m_strName != null ? true : false;
 
@@ -947,7 +947,7 @@ namespace CALDAZA
                     for (int i = 0; i < rectAll.Length; i++) {
                         rectAll[i] = new Rectangle();
                     }
-                    rectAll[0] = rectMargine;
+                    rectAll[0] = rectMargin;
                     rectAll[1] = new Rectangle(nXPos, nYPos, nWidth, sizeParam.Height);
                     // ParameterContainer
                     rectAll[3] = new Rectangle(rectAll[1].Left, rectAll[1].Top, sizeParam.Width, sizeParam.Height);
@@ -964,8 +964,8 @@ namespace CALDAZA
                     if (bName)
                     {
                         SizeF sizeNew = gr.MeasureString(classShowData.m_strName, nameFont);
-                        nWidthOffs2 = Convert.ToInt32(sizeNew.Height);
-                        rectAll[3].Height = ClassGlobalFunction.max(nWidthOffs2, rectAll[2].Height);
+                        nNameHeight = Convert.ToInt32(sizeNew.Height);
+                        rectAll[3].Height = ClassGlobalFunction.max(nNameHeight, rectAll[2].Height);
                     }
                     strOut = string.Format("{0}; {1:00000}",    // Designator
                         classShowData.m_chMode, classShowData.m_nDesignator);
@@ -1009,7 +1009,7 @@ namespace CALDAZA
                     string strLineInfo = stringBuilder.ToString();
                     classRectangle.Save(strLineInfo);
 
-                    if (rectAll[1].Bottom > rectMargine.Bottom)
+                    if (rectAll[1].Bottom > rectMargin.Bottom)
                     {
                         return EnumPrnStatus.PageEmpty;
                     }
@@ -1071,7 +1071,7 @@ namespace CALDAZA
                     Pen pen, 
                     Font nameFont, Font printFont, Font helpFont, 
                     ref int xPos, ref int yPos,
-                    Rectangle rectMargine,
+                    Rectangle rectMargin,
                     ClassShowData classShowData,
                     out Rectangle rectOutLine
                     )
@@ -1089,7 +1089,7 @@ namespace CALDAZA
                     StringFormat format = new StringFormat();
 
                     Size size = Size.Ceiling(gr.MeasureString(new string('W', 30), nameFont));
-                    int nWidth = rectMargine.Right - xPos;
+                    int nWidth = rectMargin.Right - xPos;
                     size.Width = Convert.ToInt32(
                         ClassGlobalFunction.max<float>(
                         Convert.ToSingle(nWidth) / 3.0f + 80.0f, //fixed width
@@ -1101,9 +1101,9 @@ namespace CALDAZA
                     Size sizeParam = new Size(nParaWidth, size.Height);
                     int nWidthDef = sizeParam.Width;
 
-                    int nWidthOffs2;
-                    int nHelpWidthOffs2 = string.IsNullOrEmpty(classShowData.m_strHelp) ? 0 : 1;
-                    bool bEditHelp = nHelpWidthOffs2 != 0;
+                    int nNameHeight;
+                    int nEditHelp = string.IsNullOrEmpty(classShowData.m_strHelp) ? 0 : 1;
+                    bool bEditHelp = nEditHelp != 0;
 
                     bool bName = classShowData.m_strName != null ? true : false;
 
@@ -1113,7 +1113,7 @@ namespace CALDAZA
                     for (int i = 0; i < rectAll.Length; i++) {
                         rectAll[i] = new Rectangle();
                     }
-                    rectAll[0] = rectMargine;
+                    rectAll[0] = rectMargin;
                     rectAll[1] = new Rectangle(nXPos, nYPos, nWidth, sizeParam.Height);
                     // ParameterContainer
                     rectAll[3] = new Rectangle(rectAll[1].Left, rectAll[1].Top, sizeParam.Width, sizeParam.Height);
@@ -1141,8 +1141,8 @@ namespace CALDAZA
                     if (bName)
                     {
                         SizeF sizeNew = gr.MeasureString(classShowData.m_strName, nameFont);
-                        nWidthOffs2 = Convert.ToInt32(sizeNew.Height);
-                        rectAll[3].Height = ClassGlobalFunction.max(nWidthOffs2, rectAll[2].Height);
+                        nNameHeight = Convert.ToInt32(sizeNew.Height);
+                        rectAll[3].Height = ClassGlobalFunction.max(nNameHeight, rectAll[2].Height);
                     }
                     strOut = string.Format("{0}; {1:00000}",    // Designator
                         classShowData.m_chMode, classShowData.m_nDesignator);
@@ -1180,7 +1180,7 @@ namespace CALDAZA
                     string strLineInfo = stringBuilder.ToString();
                     classRectangle.Save(strLineInfo);
 
-                    if (rectAll[1].Bottom > rectMargine.Bottom)
+                    if (rectAll[1].Bottom > rectMargin.Bottom)
                     {
                         return EnumPrnStatus.PageEmpty;
                     }
@@ -1199,7 +1199,7 @@ namespace CALDAZA
                         rectAll[2].Right - size2.Width, rectAll[2].Top, format);
 
                     /// Standard, factoryvalue & List of strings
-                    for(int min = 0; min < strlists.Length; min++) {
+                    for(int i = 0; i < strlists.Length; i++) {
                         int nYPos2 = rectAll[4].Top;
                         Size sizeMode = Size.Ceiling(gr.MeasureString(chHome.ToString(), printFont));
                         Size sizeData = Size.Ceiling(gr.MeasureString(cnstrSeparator2, printFont));
