@@ -121,8 +121,6 @@ namespace CALDAZA
 
                 // Print each line of the file.
                 StringFormat format = new StringFormat();
-                Graphics g = ev.Graphics;
-                Font font = m_printFont;
                 ClassPrintRows classPrintRows = new ClassPrintRows();
 
                 while (count < linesPerPage && ((line = m_streamToPrint.ReadLine()) != null))
@@ -204,7 +202,6 @@ namespace CALDAZA
                             // Print the line.
                             ev.Graphics.DrawString(line, m_printFont,
                                 Brushes.Black, leftMargin, yPos, format);
-                            Size size = TextRenderer.MeasureText(g, line, font);
 
                             break;
                     }
@@ -925,7 +922,7 @@ namespace CALDAZA
                     size.Width = Convert.ToInt32(
                         ClassGlobalFunction.max<float>(
                         Convert.ToSingle(nWidth) / 3.0f + 80.0f, //fixed width
-                        getMeasurementMax(gr, printFont, '⌂' + cnstrSeparator1, classShowData.m_strDataList)
+                        getMeasurementMax(gr, printFont, chHome + cnstrSeparator1, classShowData.m_strDataList)
                         ));
 
                     int nParaWidth = nWidth - size.Width;
@@ -1093,7 +1090,7 @@ namespace CALDAZA
                     size.Width = Convert.ToInt32(
                         ClassGlobalFunction.max<float>(
                         Convert.ToSingle(nWidth) / 3.0f + 80.0f, //fixed width
-                        getMeasurementMax(gr, printFont, '⌂' + cnstrSeparator1, classShowData.m_strDataList)
+                        getMeasurementMax(gr, printFont, chHome + cnstrSeparator1, classShowData.m_strDataList)
                         ));
 
                     int nParaWidth = nWidth - size.Width;
