@@ -85,7 +85,6 @@ namespace MPI
                 saveFileDialog.Filter = ClassLanguageString.GetLanguageString(M_enLanguage, "GalvirenData (*.xml)|*.xml|All Files (*.*)|*.*");
                 saveFileDialog.RestoreDirectory = true;
                 saveFileDialog.CheckPathExists = true;
-                saveFileDialog.RestoreDirectory = true;
                 if (!m_classCmdLine.m_classExportCmdLine.IsEmpty)
                 {
                     string strPath = m_classCmdLine.m_classExportCmdLine.M_strPath;
@@ -192,8 +191,7 @@ namespace MPI
                 }
             }
 
-            ClassPrint3 pPrint = new ClassPrint3(m_enLanguage);
-            IClassPrint pClsPrint = pPrint;
+            IClassPrint pClsPrint = new ClassPrint3(m_enLanguage);
             string strWindowsText = ClassLanguageString.GetLanguageString(m_enLanguage, "Parameter Data") + " - " + ClassLanguageString.GetLanguageString(m_enLanguage, "Print");
             if (exportData("shortPrintToolStripMenuItem_Click()", strWindowsText, FormDataInfo2.EnumScanOption.Default, true, ref structExportHeader, ref pClsPrint))
             {
