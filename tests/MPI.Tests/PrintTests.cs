@@ -17,8 +17,8 @@ using Xunit;
 namespace MPI.Tests
 {
     /// <summary>
-    /// Issue 8: Print (plain and extended) through exportData and ClassPrinting; the pages are caught with a
-    /// PreviewPrintController (Mono still wants a configured printer, see the report).
+    /// Print (plain and extended) through exportData and ClassPrinting; the pages are caught with a
+    /// PreviewPrintController (Mono still wants a configured printer).
     /// </summary>
     [Collection("Program")]
     public class PrintTests
