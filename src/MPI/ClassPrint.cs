@@ -6,7 +6,6 @@ using System.Drawing.Printing;
 using System.Data;
 using System.Diagnostics;
 using static MPI.CMatrix.ClassTransfer;
-using QuaroNex = MPI.CMatrix;
 using MPI;
 using System.Text;
 using CALDAZA;
@@ -19,13 +18,12 @@ namespace MPI
 		{
 
 			if (!string.IsNullOrEmpty(strSrc)) {
-                string strRet = strSrc;
 				nCharNum -= strSrc.Length;
 				if (nCharNum < 0) {
 					return strSrc;
 				}
 
-				return strRet + new String(' ', nCharNum);
+				return strSrc + new String(' ', nCharNum);
 			} else {
 				if (nCharNum < 0) {
 					return "";
@@ -110,13 +108,12 @@ namespace MPI
 		{
 
 			if (!string.IsNullOrEmpty(strSrc)) {
-                string strRet = strSrc;
 				nCharNum -= strSrc.Length;
 				if (nCharNum < 0) {
 					return strSrc;
 				}
 
-				return strRet + new String(' ', nCharNum);
+				return strSrc + new String(' ', nCharNum);
 			} else {
 				if (nCharNum < 0) {
 					return "";
@@ -159,16 +156,16 @@ namespace MPI
 		public virtual void AddHeader(StructExportHeader structExportHeader, EnumModeLevel enModusLevel)
 		{
 			string strItem = m_classLanguage.GetLanguageString("Date");
-			string strA = "";
-			string strB = "";
-		    int n0 = m_sBuilder.Length;
+			string strLabel = "";
+			string strData = "";
+		    int nHeaderStart = m_sBuilder.Length;
 		    m_sBuilder.AppendFormat("{0} {1}\r\n", ClassPrintFkt.SetSpace(cnCol1Len, strItem + ":"), m_dt.ToShortDateString());
 			for (int n = 0; n < ClassPrintFkt.cnstrArrPrnHeader2.Length; n++) {
 				strItem = m_classLanguage.GetLanguageString(ClassPrintFkt.cnstrArrPrnHeader2[n]);
 
-				strA = ClassPrintFkt.SetSpace(cnCol1Len, strItem + ":");
-				strB = structExportHeader.GetData((StructExportHeader.EnumDataID)n);
-				m_sBuilder.AppendFormat("{0} {1}\r\n", strA, strB);
+				strLabel = ClassPrintFkt.SetSpace(cnCol1Len, strItem + ":");
+				strData = structExportHeader.GetData((StructExportHeader.EnumDataID)n);
+				m_sBuilder.AppendFormat("{0} {1}\r\n", strLabel, strData);
 			}
 			strItem = m_classLanguage.GetLanguageString("Mode");
 			m_sBuilder.AppendFormat("{0} {1}\r\n", ClassPrintFkt.SetSpace(cnCol1Len, strItem + ":"), m_classLanguage.GetLanguageString(enModusLevel.ToString()));
@@ -184,17 +181,17 @@ namespace MPI
 					m_sBuilder.AppendFormat("{0} {1}\r\n", ClassPrintFkt.SetSpace(cnCol1Len, strItem), m_classLanguage.GetLanguageString(strMode));
 				}
 				
-				if (strMode.ToString() == enModusLevel.ToString()) {
+				if (strMode == enModusLevel.ToString()) {
 					break;
 				}
 			}
 			m_sBuilder.AppendFormat("\r\n{0}\r\n", new String('-', 70));
 			m_sBuilder.AppendLine();
-		    M_strHeader = m_sBuilder.ToString().Substring(n0);
+		    M_strHeader = m_sBuilder.ToString().Substring(nHeaderStart);
 		}
 
 
-		public virtual void AddDevice(EnumNodeID enNodeIdMask, string strDeviceName, QuaroNex.ClassTransfer.ClassValueProfile classValueProfileDevice, string strHelp=null)
+		public virtual void AddDevice(EnumNodeID enNodeIdMask, string strDeviceName, CMatrix.ClassTransfer.ClassValueProfile classValueProfileDevice, string strHelp=null)
 		{
 			string strValName = "";
 			int nDesignator = 0;
@@ -206,7 +203,7 @@ namespace MPI
 		}
 
 
-		public virtual void AddModule(EnumNodeID enNodeIdMask, string strFullPath, QuaroNex.ClassTransfer.ClassValueProfile classValueProfileModule, string strHelp = null)
+		public virtual void AddModule(EnumNodeID enNodeIdMask, string strFullPath, CMatrix.ClassTransfer.ClassValueProfile classValueProfileModule, string strHelp = null)
 		{
 			string strValName = "";
 			int nDesignator = 0;
@@ -217,7 +214,7 @@ namespace MPI
 		}
 
 
-		public virtual void AddValuePrf(StructNodeValueNum structNodeValueNum, string strFullPathVal, QuaroNex.ClassTransfer.ClassValueProfile classValueProfileModule, string strUnitName, string strHelp = null)
+		public virtual void AddValuePrf(StructNodeValueNum structNodeValueNum, string strFullPathVal, CMatrix.ClassTransfer.ClassValueProfile classValueProfileModule, string strUnitName, string strHelp = null)
 		{
 			if (!(classValueProfileModule.IsEmpty)) {
 				char chLevel = classValueProfileModule.M_structAccessID.M_enModusLevel.ToString().First();
@@ -275,8 +272,8 @@ namespace MPI
 		{
 			public StructNodePath structNodePath;
 			public string strFullPathName;
-			public QuaroNex.ClassTransfer.ClassParameterProfile classParameterProfile;
-			public QuaroNex.ClassTransfer.ClassParameterCoding_ParameterData classParameterCoding_ParameterData;
+			public CMatrix.ClassTransfer.ClassParameterProfile classParameterProfile;
+			public CMatrix.ClassTransfer.ClassParameterCoding_ParameterData classParameterCoding_ParameterData;
 			public StructShowData? structShowData;
 			public string strHelp;
 			public StructShowData? structShowDataDefault;
@@ -344,13 +341,13 @@ namespace MPI
 		public override void AddHeader(StructExportHeader structExportHeader, EnumModeLevel enModusLevel)
 		{
 			string strItem = m_classLanguage.GetLanguageString("Date");
-			string strA = "";
+			string strData = "";
 			System.Text.StringBuilder sB = new System.Text.StringBuilder();
 			sB.AppendFormat("{0}:\t{1}\r\n", strItem, m_dt.ToShortDateString());
 			for (int n = 0; n < ClassPrintFkt.cnstrArrPrnHeader2.Length; n++) {
 				strItem = m_classLanguage.GetLanguageString(ClassPrintFkt.cnstrArrPrnHeader2[n]);
-				strA = structExportHeader.GetData((StructExportHeader.EnumDataID)n);
-				sB.AppendFormat("{0}:\t{1}\r\n", strItem, strA);
+				strData = structExportHeader.GetData((StructExportHeader.EnumDataID)n);
+				sB.AppendFormat("{0}:\t{1}\r\n", strItem, strData);
 			}
 			strItem = m_classLanguage.GetLanguageString("Mode");
 			sB.AppendFormat("{0}:\t{1}\r\n", strItem, m_classLanguage.GetLanguageString(enModusLevel.ToString()));
@@ -365,7 +362,7 @@ namespace MPI
 				} else {
 					sB.AppendFormat("{0}:\t{1}\r\n", strItem, m_classLanguage.GetLanguageString(strMode));
 				}
-				if (strMode.ToString() == enModusLevel.ToString()) {
+				if (strMode == enModusLevel.ToString()) {
 					break;
 				}
 			}
@@ -390,7 +387,7 @@ namespace MPI
 			m_sBuilder.AppendFormat("\t{0:00000}\t{1}\r\n", nDesignator, strValName);
 			
 			DataRow rowNew = m_dtab.Rows.Add();
-			rowNew[EnumTabName.Ebende.ToString()] = 1;
+			rowNew[EnumTabName.Ebende.ToString()] = (int)EnumPrintTreeLvl.Device;
 			rowNew[EnumTabName.Designator.ToString()] = nDesignator;
 			rowNew[EnumTabName.Name.ToString()] = strValName;
 			rowNew[EnumTabName.FullPath.ToString()] = strValName;
@@ -409,7 +406,7 @@ namespace MPI
 			m_sBuilder.AppendFormat("{0}\t{1:00000}\t|\t{2}\r\n", chLevel, nDesignator, strValName);
 			
 			DataRow rowNew = m_dtab.Rows.Add();
-			rowNew[EnumTabName.Ebende.ToString()] = 2;
+			rowNew[EnumTabName.Ebende.ToString()] = (int)EnumPrintTreeLvl.Module;
 			rowNew[EnumTabName.Mode.ToString()] = chLevel;
 			rowNew[EnumTabName.Designator.ToString()] = nDesignator;
 			rowNew[EnumTabName.Name.ToString()] = strValName;
@@ -430,7 +427,7 @@ namespace MPI
 				
 				DataRow rowNew = m_dtab.Rows.Add();
 				rowNew[EnumTabName.Mode.ToString()] = chLevel;
-				rowNew[EnumTabName.Ebende.ToString()] = 3;
+				rowNew[EnumTabName.Ebende.ToString()] = (int)EnumPrintTreeLvl.ValuePrf;
 				rowNew[EnumTabName.Designator.ToString()] = nDesignator;
 				rowNew[EnumTabName.Name.ToString()] = strValName;
 				rowNew[EnumTabName.UnitName.ToString()] = strUnitName;
@@ -449,7 +446,7 @@ namespace MPI
 			m_sBuilder.AppendFormat("\t{0:00000}\t|\t|\t{1} {2}\r\n", 0, "(#)", ClassLanguageString.GetLanguageString(M_enLanguage, "Basic adjustment"));
 			
 			DataRow rowNew = m_dtab.Rows.Add();
-			rowNew[EnumTabName.Ebende.ToString()] = 3;
+			rowNew[EnumTabName.Ebende.ToString()] = (int)EnumPrintTreeLvl.ValuePrf;
 			rowNew[EnumTabName.Designator.ToString()] = 0;
 			rowNew[EnumTabName.Name.ToString()] = strValueName;
 			if (!string.IsNullOrEmpty(strHelp)) {
@@ -484,7 +481,7 @@ namespace MPI
 			
 			DataRow rowNew = m_dtab.Rows.Add();
 			rowNew[EnumTabName.Mode.ToString()] = strMode;
-			rowNew[EnumTabName.Ebende.ToString()] = 4;
+			rowNew[EnumTabName.Ebende.ToString()] = (int)EnumPrintTreeLvl.ParameterPrfData;
 			rowNew[EnumTabName.Designator.ToString()] = nDesignator;
 			rowNew[EnumTabName.Name.ToString()] = strName;
 			rowNew[EnumTabName.Data.ToString()] = structParameterPrfAndData.structShowData;
