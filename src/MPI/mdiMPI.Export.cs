@@ -39,14 +39,14 @@ namespace MPI
             frm.checkBoxExtendedPrint.Enabled = bDruckerMenu;
             frm.checkBoxExtendedPrint.Visible = bDruckerMenu;
 
-            EnumNodeID iD = m_classCmdLine.m_classExportCmdLine.M_enNodeID;
+            EnumNodeID enAllowedNodeID = m_classCmdLine.m_classExportCmdLine.M_enNodeID;
 
             if (m_enModusLevel == EnumModeLevel.Factory)
             {
                 frm.M_strTextInfo = m_enLanguage.ToString();
             }
 
-            SetCheckBox(ref frm, m_cMatrix, m_SrcNodeNum, iD);
+            SetCheckBox(ref frm, m_cMatrix, m_SrcNodeNum, enAllowedNodeID);
 
             if (m_classSimulatorFlag.IsInfoFenster)
             {
@@ -115,12 +115,12 @@ namespace MPI
 
                 if (m_formDataInfo2.ShowDialog() == DialogResult.OK)
                 {
-                    ClassLanguageString excelString = new ClassLanguageString(M_enLanguage);
+                    ClassLanguageString languageString = new ClassLanguageString(M_enLanguage);
                     try
                     {
                         StringBuilder msg = new StringBuilder(1024);
 
-                        string strHelp = excelString.GetLanguageString("Date");
+                        string strHelp = languageString.GetLanguageString("Date");
 
                         msg.AppendFormat("{0} {1}\r\n", ClassPrintFkt.SetSpace(30, strHelp + ":"), time.ToShortDateString());
 
@@ -128,7 +128,7 @@ namespace MPI
 
                         for (int i = 0; i < ClassPrintFkt.cnstrArrPrnHeader2.Length; i++)
                         {
-                            arrStr[0] = excelString.GetLanguageString(ClassPrintFkt.cnstrArrPrnHeader2[i]);
+                            arrStr[0] = languageString.GetLanguageString(ClassPrintFkt.cnstrArrPrnHeader2[i]);
                             arrStr[1] = ClassPrintFkt.SetSpace(30, arrStr[0] + ":");
 
                             arrStr[2] = structExportHeaderP.GetData((StructExportHeader.EnumDataID)i);
@@ -136,28 +136,28 @@ namespace MPI
                             msg.AppendFormat("{0} {1}\r\n", arrStr[1], arrStr[2]);
                         }
 
-                        strHelp = excelString.GetLanguageString("Mode");
+                        strHelp = languageString.GetLanguageString("Mode");
 
-                        msg.AppendFormat("{0} {1}\r\n", ClassPrintFkt.SetSpace(30, strHelp + ":"), excelString.GetLanguageString(m_enModusLevel.ToString()));
+                        msg.AppendFormat("{0} {1}\r\n", ClassPrintFkt.SetSpace(30, strHelp + ":"), languageString.GetLanguageString(m_enModusLevel.ToString()));
 
                         msg.AppendLine();
 
-                        msg.AppendFormat("{0}:\r\n", excelString.GetLanguageString("Modes"));
+                        msg.AppendFormat("{0}:\r\n", languageString.GetLanguageString("Modes"));
 
                         foreach (String s in Enum.GetNames(typeof(EnumModeLevel)))
                         {
                             strHelp = s[0] + ": " + s;
 
-                            if ((int)m_enLanguage.M_enLanguageCode == 0)
+                            if (m_enLanguage.M_enLanguageCode == StructLanguage.EnumLanguageCode.English)
                             {
                                 msg.AppendFormat("{0}\r\n", strHelp);
                             }
                             else
                             {
-                                msg.AppendFormat("{0} {1}\r\n", ClassPrintFkt.SetSpace(30, strHelp), excelString.GetLanguageString(s));
+                                msg.AppendFormat("{0} {1}\r\n", ClassPrintFkt.SetSpace(30, strHelp), languageString.GetLanguageString(s));
                             }
 
-                            if (s.ToString() == m_enModusLevel.ToString())
+                            if (s == m_enModusLevel.ToString())
                             {
                                 break;
                             }
@@ -193,7 +193,7 @@ namespace MPI
 
                         var device = dtDevice.AsEnumerable();
 
-                        var query1 = from dev in device
+                        var moduleQuery = from dev in device
                                      from module in dtModule.AsEnumerable()
                                      where (dev.Field<Byte>(EnumTabDeviceName.DeviceMask.ToString()) & module.Field<Byte>(EnumTabModuleName.ModuleID.ToString())) > 0
                                      select new { device = dev.Field<String>(EnumTabDeviceName.Name.ToString())
@@ -206,14 +206,13 @@ namespace MPI
                                          , classValueProfileModule = module.Field<CMatrix.ClassTransfer.ClassValueProfile>(EnumTabModuleName.Data.ToString())
                                      };
 
-                        var moduleRows = query1.ToArray();
+                        var moduleRows = moduleQuery.ToArray();
 
-                        Dictionary<StructNodeParameterNum, CMatrix.ClassTransfer.ClassParameterCoding_ParameterData> myParameterList =
-                            new Dictionary<StructNodeParameterNum, CMatrix.ClassTransfer.ClassParameterCoding_ParameterData>();
+                        Dictionary<StructNodeParameterNum, CMatrix.ClassTransfer.ClassParameterCoding_ParameterData> dicPrmData;
 
-                        m_formDataInfo2.GetParameterData(out myParameterList);
+                        m_formDataInfo2.GetParameterData(out dicPrmData);
 
-                        String subStrH1 = @"\(#) " + excelString.GetLanguageString("Basic adjustment");
+                        String strSubPathBasic = @"\(#) " + languageString.GetLanguageString("Basic adjustment");
 
                         strDevice = "";
 
@@ -247,22 +246,22 @@ namespace MPI
                                 iClassPrint.AddModule((EnumNodeID)moduleRow.ModuleID, moduleRow.FullPath, moduleRow.classValueProfileModule, strDesignator);
                             }
 
-                            var v0 = dtValue.AsEnumerable();
-                            var v1 = v0.Select(val => new
+                            var valPflAll = dtValue.AsEnumerable();
+                            var valPflModule = valPflAll.Select(val => new
                             {
                                 val,
                                 structNodeValueNumM = val.Field<StructNodeValueNum>(EnumTabValuePrfName.StructNodeValueNumID.ToString())
                             }).Where(e => 
                                 e.structNodeValueNumM.IsValueNum && e.structNodeValueNumM.M_uNode == moduleRow.structNode.M_uNode
                             );
-                            var v2 = v1.Select(e => new
+                            var valPfl2 = valPflModule.Select(e => new
                             {
                                 structNodeValueNum = e.structNodeValueNumM,
                                 Name = e.val.Field<string>(EnumTabValuePrfName.Name.ToString()),
                                 classValueProfile = e.val.Field<CMatrix.ClassTransfer.ClassValueProfile>(EnumTabValuePrfName.Data.ToString())
                             });
 
-                            var valPfl2Rows = v2.ToArray();
+                            var valPfl2Rows = valPfl2.ToArray();
 
                             String moduleFullPathTmp = moduleRow.FullPath;
 
@@ -270,11 +269,11 @@ namespace MPI
 
                             structNodeValueNum0 = new StructNodeValueNum(moduleRow.structNode, 0);
 
-                            StringBuilder sb1 = new StringBuilder(512);
+                            StringBuilder sbBasicHeader = new StringBuilder(512);
 
-                            String subStrH1M = moduleFullPathTmp + subStrH1;
+                            String strFullPathBasic = moduleFullPathTmp + strSubPathBasic;
 
-                            sb1.AppendFormat("Val {0} {1}\r\n", structNodeValueNum0, subStrH1M);
+                            sbBasicHeader.AppendFormat("Val {0} {1}\r\n", structNodeValueNum0, strFullPathBasic);
 
                             var prmPrf3Rows = (from prmPrf in dtParam.AsEnumerable()
                                                let structNodeParameterNumP = prmPrf.Field<StructNodeParameterNum>(EnumTabParameterPrfName.StructNodeParameterNumID.ToString())
@@ -295,27 +294,27 @@ namespace MPI
                             // Eigentlicher Druck-Beginn
                             foreach (var prmPrf3Row in prmPrf3Rows)
                             {
-                                if (sb1.Length > 0)
+                                if (sbBasicHeader.Length > 0)
                                 {
-                                    iClassPrint.AddParenthesis(structNodeValueNum0, subStrH1M, null);
+                                    iClassPrint.AddParenthesis(structNodeValueNum0, strFullPathBasic, null);
 
-                                    msg.Append(sb1.ToString()); sb1.Length = 0;
+                                    msg.Append(sbBasicHeader.ToString()); sbBasicHeader.Length = 0;
                                 }
 
-                                var strFullPathName = subStrH1M + "\\" + prmPrf3Row.Name;
+                                var strFullPathName = strFullPathBasic + "\\" + prmPrf3Row.Name;
 
                                 msg.AppendFormat("Prm {0} {1}", prmPrf3Row.structNodePath, strFullPathName);
 
-                                if (myParameterList.ContainsKey(prmPrf3Row.structNodeParameterNum))
+                                if (dicPrmData.ContainsKey(prmPrf3Row.structNodeParameterNum))
                                 {
-                                    CMatrix.ClassTransfer.ClassParameterCoding_ParameterData cl = myParameterList[prmPrf3Row.structNodeParameterNum];
+                                    CMatrix.ClassTransfer.ClassParameterCoding_ParameterData classPrmData = dicPrmData[prmPrf3Row.structNodeParameterNum];
 
                                     StructShowData structShowData;
 
-                                    m_cMatrix.CalculatedData(cl, out structShowData);
-                                    iClassPrint.AddParameterPrfAndData(new ClassPrint.StructParameterPrfAndData { structNodePath = prmPrf3Row.structNodePath, strFullPathName = strFullPathName, classParameterProfile = prmPrf3Row.classParameterProfile, classParameterCoding_ParameterData = cl, structShowData = structShowData });
+                                    m_cMatrix.CalculatedData(classPrmData, out structShowData);
+                                    iClassPrint.AddParameterPrfAndData(new ClassPrint.StructParameterPrfAndData { structNodePath = prmPrf3Row.structNodePath, strFullPathName = strFullPathName, classParameterProfile = prmPrf3Row.classParameterProfile, classParameterCoding_ParameterData = classPrmData, structShowData = structShowData });
 
-                                    msg.AppendFormat(" -> {0}\r\n", myParameterList[prmPrf3Row.structNodeParameterNum]);
+                                    msg.AppendFormat(" -> {0}\r\n", dicPrmData[prmPrf3Row.structNodeParameterNum]);
                                 }
                                 else
                                 {
@@ -333,24 +332,24 @@ namespace MPI
                                     if (!valPfl2Row.classValueProfile.IsEmpty)
                                     {
                                         String designator = valPfl2Row.classValueProfile.M_Designator != 0 ? GetHelpText(valPfl2Row.classValueProfile.M_Designator, iClassPrint.M_enLanguage) : null;
-                                        String strUnitNameN = valPfl2Row.classValueProfile.M_strUnitName;
+                                        String strUnitName = valPfl2Row.classValueProfile.M_strUnitName;
 
-                                            if (strUnitNameN.IndexOf(cnstrChangeUnit) != -1)
+                                            if (strUnitName.IndexOf(cnstrChangeUnit) != -1)
                                             {
-                                                StructNodeValueNum structNodeValueNumTmp;
+                                                StructNodeValueNum structSourceNodeValNum;
 
-                                                structNodeValueNumTmp = valPfl2Row.classValueProfile.M_structSourceNodeValNum;
+                                                structSourceNodeValNum = valPfl2Row.classValueProfile.M_structSourceNodeValNum;
 
-                                                if (structNodeValueNumTmp.IsValueNum)
+                                                if (structSourceNodeValNum.IsValueNum)
                                                 {
-                                                    strUnitNameN = m_cMatrix.m_classVM.GetUnitName(structNodeValueNumTmp);
+                                                    strUnitName = m_cMatrix.m_classVM.GetUnitName(structSourceNodeValNum);
                                                 }
                                             }
 
                                             iClassPrint.AddValuePrf(
                                                 valPfl2Row.structNodeValueNum, strFullPathName,
                                             valPfl2Row.classValueProfile,
-                                                strUnitNameN,
+                                                strUnitName,
                                             designator);
                                     }
 
@@ -373,11 +372,11 @@ namespace MPI
                                         foreach (var prmPrf2Row in prmPrf2Rows)
                                         {
                                             var strFullPathName2 = string.Format("{0}\\{1}", strFullPathName, prmPrf2Row.Name);
-                                            String designatorH = prmPrf2Row.classParameterProfile.M_Designator != 0 ? GetHelpText(prmPrf2Row.classParameterProfile.M_Designator, iClassPrint.M_enLanguage) : null;
+                                            String designatorPrm = prmPrf2Row.classParameterProfile.M_Designator != 0 ? GetHelpText(prmPrf2Row.classParameterProfile.M_Designator, iClassPrint.M_enLanguage) : null;
 
                                             msg.AppendFormat("Prm {0} {1}", prmPrf2Row.structNodePath, strFullPathName2);
 
-                                            var v3 =
+                                            var prmDataQuery =
                                             from dtRSel in dtParamData.AsEnumerable()
                                             let structNodeParameterNumDL = dtRSel.Field<StructNodeParameterNum>(EnumTabPrmDataListName.StructNodeParameterNum.ToString())
                                             let showPrnDataP = dtRSel.Field<StructShowData?>(EnumTabPrmDataListName.ShowPrnData.ToString())
@@ -391,46 +390,46 @@ namespace MPI
                                                     m_showListPrnData = showListPrnDataP
                                                 };
 
-                                            var v3b = v3.ToArray();
+                                            var prmDataRows = prmDataQuery.ToArray();
 
                                             ClassPrint.StructParameterPrfAndData structPrmDataAndPrf = new ClassPrint.StructParameterPrfAndData();
 
-                                            StructShowData? structShowDataDefauttmp = null;
-                                            StructShowData[] arrStructShowData1 = null;
+                                            StructShowData? structShowDataDefault = null;
+                                            StructShowData[] arrShowListData = null;
 
-                                                if (v3b.Length > 0)
+                                                if (prmDataRows.Length > 0)
                                             {
-                                                if (v3b[0].m_showPrnData != null)
+                                                if (prmDataRows[0].m_showPrnData != null)
                                                 {
-                                                    if (!v3b[0].m_showPrnData.Value.IsEmpty)
+                                                    if (!prmDataRows[0].m_showPrnData.Value.IsEmpty)
                                                     {
-                                                        structPrmDataAndPrf.structShowData = v3b[0].m_showPrnData;
+                                                        structPrmDataAndPrf.structShowData = prmDataRows[0].m_showPrnData;
                                                     }
                                                 }
 
-                                                if (v3b[0].m_showDefPrnData != null)
+                                                if (prmDataRows[0].m_showDefPrnData != null)
                                                 {
-                                                    if (!v3b[0].m_showDefPrnData.Value.IsEmpty)
+                                                    if (!prmDataRows[0].m_showDefPrnData.Value.IsEmpty)
                                                     {
-                                                        structShowDataDefauttmp = v3b[0].m_showDefPrnData;
-                                                        structPrmDataAndPrf.structShowDataDefault = structShowDataDefauttmp;
+                                                        structShowDataDefault = prmDataRows[0].m_showDefPrnData;
+                                                        structPrmDataAndPrf.structShowDataDefault = structShowDataDefault;
                                                     }
                                                 }
 
-                                                if (v3b[0].m_showListPrnData != null)
+                                                if (prmDataRows[0].m_showListPrnData != null)
                                                 {
-                                                    if (v3b[0].m_showListPrnData.Length > 0)
+                                                    if (prmDataRows[0].m_showListPrnData.Length > 0)
                                                     {
-                                                        List<StructShowData> structShowData1 = new List<StructShowData>();
+                                                        List<StructShowData> listShowData = new List<StructShowData>();
 
-                                                        for (int i = 0; i < v3b[0].m_showListPrnData.Length; i++)
+                                                        for (int i = 0; i < prmDataRows[0].m_showListPrnData.Length; i++)
                                                         {
-                                                            structShowData1.Add(v3b[0].m_showListPrnData[i]);
+                                                            listShowData.Add(prmDataRows[0].m_showListPrnData[i]);
                                                         }
 
-                                                        arrStructShowData1 = structShowData1.ToArray();
+                                                        arrShowListData = listShowData.ToArray();
 
-                                                        structPrmDataAndPrf.arrStructShowDataList = arrStructShowData1;
+                                                        structPrmDataAndPrf.arrStructShowDataList = arrShowListData;
                                                     }
                                                 }
                                             }
@@ -438,48 +437,48 @@ namespace MPI
                                             structPrmDataAndPrf.structNodePath = prmPrf2Row.structNodePath;
                                             structPrmDataAndPrf.strFullPathName = strFullPathName2;
                                             structPrmDataAndPrf.classParameterProfile = prmPrf2Row.classParameterProfile;
-                                            structPrmDataAndPrf.strHelp = designatorH;
+                                            structPrmDataAndPrf.strHelp = designatorPrm;
 
-                                            StructShowData m_structShowDataMinN = new StructShowData(), m_structShowDataMaxNM = new StructShowData();
+                                            StructShowData structShowDataMin = new StructShowData(), structShowDataMax = new StructShowData();
 
                                             {
-                                                m_cMatrix.CalculatedData(prmPrf2Row.structNodeParameterNum, prmPrf2Row.classParameterProfile.M_PLBoarder, out m_structShowDataMinN);
-                                                m_cMatrix.CalculatedData(prmPrf2Row.structNodeParameterNum, prmPrf2Row.classParameterProfile.M_PUBoarder, out m_structShowDataMaxNM);
+                                                m_cMatrix.CalculatedData(prmPrf2Row.structNodeParameterNum, prmPrf2Row.classParameterProfile.M_PLBoarder, out structShowDataMin);
+                                                m_cMatrix.CalculatedData(prmPrf2Row.structNodeParameterNum, prmPrf2Row.classParameterProfile.M_PUBoarder, out structShowDataMax);
 
-                                                structPrmDataAndPrf.structShowDataMin = m_structShowDataMinN;
-                                                structPrmDataAndPrf.structShowDataMax = m_structShowDataMaxNM;
+                                                structPrmDataAndPrf.structShowDataMin = structShowDataMin;
+                                                structPrmDataAndPrf.structShowDataMax = structShowDataMax;
                                             }
 
-                                                if (myParameterList.ContainsKey(prmPrf2Row.structNodeParameterNum))
+                                                if (dicPrmData.ContainsKey(prmPrf2Row.structNodeParameterNum))
                                                 {
-                                                    CMatrix.ClassTransfer.ClassParameterCoding_ParameterData cl = myParameterList[prmPrf2Row.structNodeParameterNum];
+                                                    CMatrix.ClassTransfer.ClassParameterCoding_ParameterData classPrmData = dicPrmData[prmPrf2Row.structNodeParameterNum];
 
                                                     if (structPrmDataAndPrf.structShowData == null)
                                                     {
                                                         StructShowData structShowData; 
 
-                                                        m_cMatrix.CalculatedData(cl, out structShowData);
+                                                        m_cMatrix.CalculatedData(classPrmData, out structShowData);
 
                                                         if (ClassChangeUnitVNN.IsChangeUnitVNN(structShowData.M_strUnit))
                                                         {
-                                                            ClassChangeUnitVNN.ChangeUnitVNN(clCMatrix, cl, ref structShowData, true);
+                                                            ClassChangeUnitVNN.ChangeUnitVNN(clCMatrix, classPrmData, ref structShowData, true);
                                                         }
 
                                                         structPrmDataAndPrf.structShowData = structShowData;
                                                     }
 
-                                                    ChangeUnitVNN(m_cMatrix, ref structPrmDataAndPrf.structShowData, cl, true);
-                                                    ChangeUnitVNN(m_cMatrix, ref structPrmDataAndPrf.structShowDataDefault, cl, true);
+                                                    ChangeUnitVNN(m_cMatrix, ref structPrmDataAndPrf.structShowData, classPrmData, true);
+                                                    ChangeUnitVNN(m_cMatrix, ref structPrmDataAndPrf.structShowDataDefault, classPrmData, true);
 
                                                     if (structPrmDataAndPrf.arrStructShowDataList != null)
                                                     {
                                                         for (int i = 0; i < structPrmDataAndPrf.arrStructShowDataList.Length; i++)
                                                         {
-                                                            var arrStructShowDataList = new StructShowData?(structPrmDataAndPrf.arrStructShowDataList[i]);
+                                                            var structShowDataListEntry = new StructShowData?(structPrmDataAndPrf.arrStructShowDataList[i]);
 
-                                                            if (ChangeUnitVNN(m_cMatrix, ref arrStructShowDataList,
-                                                                cl, true))
-                                                                structPrmDataAndPrf.arrStructShowDataList[i] = arrStructShowDataList.Value;
+                                                            if (ChangeUnitVNN(m_cMatrix, ref structShowDataListEntry,
+                                                                classPrmData, true))
+                                                                structPrmDataAndPrf.arrStructShowDataList[i] = structShowDataListEntry.Value;
 
                                                         }
                                                     }
@@ -487,11 +486,11 @@ namespace MPI
                                                     ConvertUnitVNN(ref structPrmDataAndPrf.structShowDataMin);
                                                     ConvertUnitVNN(ref structPrmDataAndPrf.structShowDataMax);
 
-                                                    structPrmDataAndPrf.classParameterCoding_ParameterData = cl;
+                                                    structPrmDataAndPrf.classParameterCoding_ParameterData = classPrmData;
 
                                                     iClassPrint.AddParameterPrfAndData(structPrmDataAndPrf);
 
-                                                    msg.AppendFormat(" -> {0}\r\n", myParameterList[prmPrf2Row.structNodeParameterNum]);
+                                                    msg.AppendFormat(" -> {0}\r\n", dicPrmData[prmPrf2Row.structNodeParameterNum]);
                                                 }
                                                 else
                                                 {
