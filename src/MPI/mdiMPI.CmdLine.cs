@@ -67,7 +67,7 @@ namespace MPI
                     var sb = new StringBuilder();
                     for (int ii = 0; ii < nCountXmlLine; ii++)
                     {
-                        var cd = new
+                        var xmlParameter = new
                         {
                             structFormatID = arrStructXmlParameter[ii].structFormatID.Value,
                             structNodeParameterNumXML = new StructNodeParameterNum(arrStructXmlParameter[ii].uNodeNum, arrStructXmlParameter[ii].uPrmNum),
@@ -80,8 +80,8 @@ namespace MPI
                             classUnitRangeBase2 = arrStructXmlParameter[ii].classUnitRangeBase2,
                             uPrmMag = arrStructXmlParameter[ii].uPrmMag
                         };
-                        var structNodeParameterNum = cd.structNodeParameterNumXML;
-                        int numDesignatorModul = cd.nModuleDesignator;
+                        var structNodeParameterNum = xmlParameter.structNodeParameterNumXML;
+                        int numDesignatorModul = xmlParameter.nModuleDesignator;
                         if (numDesignatorModul != 0)
                         {
                             StructNode structNodeRes;
@@ -94,25 +94,25 @@ namespace MPI
                             }
                             else
                             {
-                                classSetPrmData.Add(ClassSetPrmData.EnumInfo.Err_NoFoundCurrentDesignator, structNodeParameterNum, cd.structShowPrmData);
+                                classSetPrmData.Add(ClassSetPrmData.EnumInfo.Err_NoFoundCurrentDesignator, structNodeParameterNum, xmlParameter.structShowPrmData);
                                 continue;
                             }
                             if (((byte)structNodeParameterNum.M_enNodeID & (byte)enNodeID) != 0)
                             {
-                                sb.AppendFormat("{0} {1}; {2}; {3};\r\n", ii, cd.M_structNodePath, cd.structFormatID, cd.strShowData);
+                                sb.AppendFormat("{0} {1}; {2}; {3};\r\n", ii, xmlParameter.M_structNodePath, xmlParameter.structFormatID, xmlParameter.strShowData);
                                 if (m_cMatrix.m_classPM.IsData(structNodeParameterNum))
                                 {
-                                    if (cd.structFormatID.IsList)
+                                    if (xmlParameter.structFormatID.IsList)
                                     {
                                         int nIndList = -1;
                                         string strFind = "Fail !!!";
-                                        var u32MiI = m_cMatrix.m_classPM.GetMinimum(structNodeParameterNum);
-                                        if (cd.structShowListPrmData != null)
+                                        var uMinimum = m_cMatrix.m_classPM.GetMinimum(structNodeParameterNum);
+                                        if (xmlParameter.structShowListPrmData != null)
                                         {
-                                            var arrShowListPrmData = cd.structShowListPrmData;
+                                            var arrShowListPrmData = xmlParameter.structShowListPrmData;
                                             for (int nIndex = 0; nIndex < arrShowListPrmData.Length; nIndex++)
                                             {
-                                                if (cd.strShowData == arrShowListPrmData[nIndex].M_strData)
+                                                if (xmlParameter.strShowData == arrShowListPrmData[nIndex].M_strData)
                                                 {
                                                     strFind = arrShowListPrmData[nIndex].M_strData;
                                                     nIndList = nIndex;
@@ -122,60 +122,60 @@ namespace MPI
                                         }
                                         if (nIndList != -1)
                                         {
-                                            var uData = u32MiI + Convert.ToUInt32(nIndList);
-                                            classSetPrmData.Add(ClassSetPrmData.EnumInfo.NoList, structNodeParameterNum, cd.structShowPrmData, uData);
+                                            var uData = uMinimum + Convert.ToUInt32(nIndList);
+                                            classSetPrmData.Add(ClassSetPrmData.EnumInfo.NoList, structNodeParameterNum, xmlParameter.structShowPrmData, uData);
                                         }
                                         else
                                         {
-                                            classSetPrmData.Add(ClassSetPrmData.EnumInfo.Err_ListCalculate, structNodeParameterNum, cd.structShowPrmData);
+                                            classSetPrmData.Add(ClassSetPrmData.EnumInfo.Err_ListCalculate, structNodeParameterNum, xmlParameter.structShowPrmData);
                                         }
-                                        sb.AppendFormat("  -> List [{0}]; {1} -> {2}\r\n", nIndList, cd.strShowData, strFind);
+                                        sb.AppendFormat("  -> List [{0}]; {1} -> {2}\r\n", nIndList, xmlParameter.strShowData, strFind);
                                     }
                                     else
                                     {
                                         double dbWert = 0;
                                         double dbValue = 0;
 
-                                        sb.AppendFormat("  -> Berechnung: {0}; {1}; \r\n", cd.classDP2, cd.classUnitRangeBase2);
-                                        uint uNewPrmData = ClassDataSetTrace.Calculate(cd.strShowData, cd.classDP2, cd.classUnitRangeBase2);
-                                        classSetPrmData.Add(ClassSetPrmData.EnumInfo.NoList, structNodeParameterNum, cd.structShowPrmData, uNewPrmData);
+                                        sb.AppendFormat("  -> Berechnung: {0}; {1}; \r\n", xmlParameter.classDP2, xmlParameter.classUnitRangeBase2);
+                                        uint uNewPrmData = ClassDataSetTrace.Calculate(xmlParameter.strShowData, xmlParameter.classDP2, xmlParameter.classUnitRangeBase2);
+                                        classSetPrmData.Add(ClassSetPrmData.EnumInfo.NoList, structNodeParameterNum, xmlParameter.structShowPrmData, uNewPrmData);
 
-                                        var xx = "";
-                                        ClassDataSetTrace.Calculate(cd.uPrmMag, cd.classDP2, cd.classUnitRangeBase2, out xx);
-                                        if (xx != cd.strShowData)
+                                        var strCalculated = "";
+                                        ClassDataSetTrace.Calculate(xmlParameter.uPrmMag, xmlParameter.classDP2, xmlParameter.classUnitRangeBase2, out strCalculated);
+                                        if (strCalculated != xmlParameter.strShowData)
                                         {
                                             Console.WriteLine("Test wrong");
                                         }
 
-                                        sb.AppendFormat("    Test1: {0}\r\n", ClassDataSetTrace.Calculate(cd.uPrmMag, cd.classDP2, cd.classUnitRangeBase2, out xx));
-                                        sb.AppendFormat("    Test2: {0} -> {1}\r\n", cd.uPrmMag, ClassDataSetTrace.Calculate(cd.strShowData, cd.classDP2, cd.classUnitRangeBase2));
-                                        StructShowData structShow01Temp;
-                                        ClassGlobalFunction.CalculateValuePrmDataToDisplay(cd.classDP2, cd.uPrmMag, cd.classUnitRangeBase2, out structShow01Temp, null);
-                                        sb.AppendFormat("    Test3: {0} -> {1}\r\n", cd.uPrmMag, structShow01Temp);
+                                        sb.AppendFormat("    Test1: {0}\r\n", ClassDataSetTrace.Calculate(xmlParameter.uPrmMag, xmlParameter.classDP2, xmlParameter.classUnitRangeBase2, out strCalculated));
+                                        sb.AppendFormat("    Test2: {0} -> {1}\r\n", xmlParameter.uPrmMag, ClassDataSetTrace.Calculate(xmlParameter.strShowData, xmlParameter.classDP2, xmlParameter.classUnitRangeBase2));
+                                        StructShowData structShowDataTest;
+                                        ClassGlobalFunction.CalculateValuePrmDataToDisplay(xmlParameter.classDP2, xmlParameter.uPrmMag, xmlParameter.classUnitRangeBase2, out structShowDataTest, null);
+                                        sb.AppendFormat("    Test3: {0} -> {1}\r\n", xmlParameter.uPrmMag, structShowDataTest);
 
-                                        if (double.TryParse(cd.strShowData, out dbWert))
+                                        if (double.TryParse(xmlParameter.strShowData, out dbWert))
                                         {
-                                            sb.AppendFormat("     ({0}) {1} -> \r\n", cd.strShowData, dbWert);
-                                            var dbZnFxg = cd.classUnitRangeBase2.M_dbUnitBase;
-                                            var dbZnXvgl = cd.classUnitRangeBase2.M_dbUnitRange;
-                                            var dbZH2 = dbWert * cd.classDP2.Multiplicator_2;
-                                            dbValue = (dbZH2 - dbZnFxg) * 65535d / (dbZnXvgl);
+                                            sb.AppendFormat("     ({0}) {1} -> \r\n", xmlParameter.strShowData, dbWert);
+                                            var dbUnitBase = xmlParameter.classUnitRangeBase2.M_dbUnitBase;
+                                            var dbUnitRange = xmlParameter.classUnitRangeBase2.M_dbUnitRange;
+                                            var dbWertScaled = dbWert * xmlParameter.classDP2.Multiplicator_2;
+                                            dbValue = (dbWertScaled - dbUnitBase) * 65535d / (dbUnitRange);
                                         }
                                         else
-                                            sb.AppendFormat("     Fehler: falsche Konvertierung !\r\n", cd.strShowData);
+                                            sb.AppendFormat("     Fehler: falsche Konvertierung !\r\n", xmlParameter.strShowData);
 
                                         sb.AppendFormat("  -> Ergebnis: {0};\r\n", dbValue);
                                     }
                                 }
                                 else
                                 {
-                                    classSetPrmData.Add(ClassSetPrmData.EnumInfo.Err_Calculate, structNodeParameterNum, cd.structShowPrmData);
+                                    classSetPrmData.Add(ClassSetPrmData.EnumInfo.Err_Calculate, structNodeParameterNum, xmlParameter.structShowPrmData);
                                     sb.AppendLine("  -> Fail");
                                 }
                             }
                             else
                             {
-                                classSetPrmData.Add(ClassSetPrmData.EnumInfo.Err_NoNode2, structNodeParameterNum, cd.structShowPrmData);
+                                classSetPrmData.Add(ClassSetPrmData.EnumInfo.Err_NoNode2, structNodeParameterNum, xmlParameter.structShowPrmData);
                             }
                         }
                     }
@@ -209,19 +209,19 @@ namespace MPI
                         {
                             for (int nRound = 0; nRound < 40; nRound++)
                             {
-                                int k = 0;
-                                foreach (var x in arrSetPrmData)
+                                int nSent = 0;
+                                foreach (var structPrmData in arrSetPrmData)
                                 {
-                                    var infoParameterData = m_classProfileData[x.structNodeParameterNum];
-                                    if (infoParameterData == null || infoParameterData.M_uParData != x.uPrmData)
+                                    var infoParameterData = m_classProfileData[structPrmData.structNodeParameterNum];
+                                    if (infoParameterData == null || infoParameterData.M_uParData != structPrmData.uPrmData)
                                     {
-                                        k++;
-                                        ClassDllApi.DllPrHApplnTrnsSetPrm(x.structNodeParameterNum, x.uPrmData, arrByTelegram);
+                                        nSent++;
+                                        ClassDllApi.DllPrHApplnTrnsSetPrm(structPrmData.structNodeParameterNum, structPrmData.uPrmData, arrByTelegram);
                                         ClassGlobalFunction.PcPrepareFrame(ref arrByTelegram);
-                                        var SrcNodeNum1 = EnumNodeID.NONE;
-                                        if (ClassGlobalFunction.GetSrcNodeNum(arrByTelegram, out SrcNodeNum1))
+                                        var enSrcNodeID = EnumNodeID.NONE;
+                                        if (ClassGlobalFunction.GetSrcNodeNum(arrByTelegram, out enSrcNodeID))
                                         {
-                                            if (Convert.ToBoolean((byte)SrcNodeNum1 & (byte)m_SrcNodeNum.M_enNodeID))
+                                            if (Convert.ToBoolean((byte)enSrcNodeID & (byte)m_SrcNodeNum.M_enNodeID))
                                             {
                                                 ClassDllApi.DllPrHandlerSetParam(arrByTelegram, bufUsbTxCmdTelegram);
                                             }
@@ -231,7 +231,7 @@ namespace MPI
                                         if (Type.GetType("Mono.Runtime") == null) Application.DoEvents();
                                     }
                                 }
-                                if (k == 0)
+                                if (nSent == 0)
                                 {
                                     break;
                                 }
@@ -248,7 +248,7 @@ namespace MPI
                         {
                             formSlider.SetBarGraph(FormSlider.EnumProgressBarValue.p80);
                             formSlider.M_strInfo2 = ClassLanguageString.GetLanguageString(m_enLanguage, "check result data");
-                            bool failInfo = true;
+                            bool bAllTaken = true;
                             var sbTrace = new StringBuilder(1024);
                             var structSetPrmDataTempFail = classSetPrmData.GetFailData();
                             var formResultSetPrmData = (FormResultSetPrmData)Invoke(new Func<Form>(() => new FormResultSetPrmData()));
@@ -256,61 +256,61 @@ namespace MPI
                             for (int i = 0; i < structSetPrmDataTempFail.Length; i++)
                             {
                                 sbTrace.AppendFormat("{0}\r\n", structSetPrmDataTempFail[i]);
-                                var temp = new ClassTableImportMsgBox.StructData();
+                                var structData = new ClassTableImportMsgBox.StructData();
                                 int nDesignator = 0;
                                 if (m_cMatrix.GetModuleDesignator(structSetPrmDataTempFail[i].structNodeParameterNum, out nDesignator))
                                 {
-                                    temp.nDesignatorID = nDesignator;
+                                    structData.nDesignatorID = nDesignator;
                                 }
-                                temp.structNodeParameterNum = structSetPrmDataTempFail[i].structNodeParameterNum;
-                                temp.strFullPath = m_cMatrix.GetFullPath(structSetPrmDataTempFail[i].structNodeParameterNum);
-                                temp.structSetShowData = structSetPrmDataTempFail[i].structShowData;
-                                temp.enErrInfo = structSetPrmDataTempFail[i].m_enErrInfo;
-                                classTableImportMsgBox.AddRow(temp);
+                                structData.structNodeParameterNum = structSetPrmDataTempFail[i].structNodeParameterNum;
+                                structData.strFullPath = m_cMatrix.GetFullPath(structSetPrmDataTempFail[i].structNodeParameterNum);
+                                structData.structSetShowData = structSetPrmDataTempFail[i].structShowData;
+                                structData.enErrInfo = structSetPrmDataTempFail[i].m_enErrInfo;
+                                classTableImportMsgBox.AddRow(structData);
                             }
 
                             ClassSetPrmData.StructPrmData[] arrSetPrmDataTemp = null;
                             classSetPrmData.GetData(out arrSetPrmDataTemp);
-                            int u8CountFailSetPrm = 0;
+                            int nCountFailSetPrm = 0;
                             for (int i = 0; i < arrSetPrmDataTemp.Length; i++)
                             {
                                 var infoParameterData = m_classProfileData[arrSetPrmDataTemp[i].structNodeParameterNum];
                                 if (infoParameterData == null || infoParameterData.M_uParData != arrSetPrmDataTemp[i].uPrmData)
                                 {
-                                    u8CountFailSetPrm++;
+                                    nCountFailSetPrm++;
                                     var structShowDataTemp = new StructShowData();
                                     if (infoParameterData != null)
                                     {
                                         m_cMatrix.CalculatedData(infoParameterData, out structShowDataTemp);
                                     }
-                                    var temp = new ClassTableImportMsgBox.StructData();
+                                    var structData = new ClassTableImportMsgBox.StructData();
                                     int nDesignator = 0;
                                     if (m_cMatrix.GetModuleDesignator(arrSetPrmDataTemp[i].structNodeParameterNum, out nDesignator))
                                     {
-                                        temp.nDesignatorID = nDesignator;
+                                        structData.nDesignatorID = nDesignator;
                                     }
 
-                                    temp.structNodeParameterNum = arrSetPrmDataTemp[i].structNodeParameterNum;
-                                    temp.strFullPath = m_cMatrix.GetFullPath(arrSetPrmDataTemp[i].structNodeParameterNum);
-                                    temp.structSetShowData = arrSetPrmDataTemp[i].structShowData;
-                                    temp.structIsShowData = structShowDataTemp;
-                                    temp.enErrInfo = ClassSetPrmData.EnumInfo.Err_NoSetPrmData;
-                                    classTableImportMsgBox.AddRow(temp);
+                                    structData.structNodeParameterNum = arrSetPrmDataTemp[i].structNodeParameterNum;
+                                    structData.strFullPath = m_cMatrix.GetFullPath(arrSetPrmDataTemp[i].structNodeParameterNum);
+                                    structData.structSetShowData = arrSetPrmDataTemp[i].structShowData;
+                                    structData.structIsShowData = structShowDataTemp;
+                                    structData.enErrInfo = ClassSetPrmData.EnumInfo.Err_NoSetPrmData;
+                                    classTableImportMsgBox.AddRow(structData);
                                 }
                             }
                             Invoke(new Action(() => formResultSetPrmData.dataGridView1.DataSource = classTableImportMsgBox.M_dataTable));
 
-                            int u8CountOfMax = classSetPrmData.M_PrmData_Fail_Length + classSetPrmData.M_PrmData_Length;
+                            int nCountOfMax = classSetPrmData.M_PrmData_Fail_Length + classSetPrmData.M_PrmData_Length;
                             Invoke(new Action(() => formResultSetPrmData.toolStripStatusLabelInfo.Text = string.Format("{0} von {1} ({2})", classSetPrmData.M_PrmData_Length,
-                                                                                                u8CountOfMax, u8CountFailSetPrm)));
+                                                                                                nCountOfMax, nCountFailSetPrm)));
                             formSlider.SetBarGraph(FormSlider.EnumProgressBarValue.p100);
                             formSlider.M_strInfo2 = "";
-                            if ((classSetPrmData.M_PrmData_Fail_Length > 0) || (u8CountFailSetPrm > 0))
+                            if ((classSetPrmData.M_PrmData_Fail_Length > 0) || (nCountFailSetPrm > 0))
                             {
-                                failInfo = false;
+                                bAllTaken = false;
                                 Invoke(new Func<DialogResult>(formResultSetPrmData.ShowDialog));
                             }
-                            if (failInfo)
+                            if (bAllTaken)
                             {
                                 Invoke(new Func<DialogResult>(() => MessageBox.Show("Es wurden alle Daten übernommen!", "Info")));
                             }
@@ -433,7 +433,7 @@ namespace MPI
             public class ClassExportCmdLine
             {
                 public const string cnstrCmd = "/EXPORT:";
-                private const string cnstrSereinNumber = "SNO";
+                private const string cnstrSerienNumber = "SNO";
                 private const string cnstrTag = "TAG";
                 private readonly string m_strCmd = "";
                 private readonly EnumNodeID m_enNodeID;
@@ -455,11 +455,11 @@ namespace MPI
                             if (!string.IsNullOrEmpty(arrStrTokens[i]))
                             {
                                 arrStrTokens[i] = arrStrTokens[i].Trim();
-                                if (arrStrTokens[i].IndexOf(cnstrSereinNumber) == 0)
+                                if (arrStrTokens[i].IndexOf(cnstrSerienNumber) == 0)
                                 {
-                                    if (arrStrTokens[i].Length > (cnstrSereinNumber.Length))
+                                    if (arrStrTokens[i].Length > (cnstrSerienNumber.Length))
                                     {
-                                        this.M_strSerienNumber = arrStrTokens[i].Substring(cnstrSereinNumber.Length);
+                                        this.M_strSerienNumber = arrStrTokens[i].Substring(cnstrSerienNumber.Length);
                                     }
                                 }
                                 else if (arrStrTokens[i].IndexOf(cnstrTag) == 0)
