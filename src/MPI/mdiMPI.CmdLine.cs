@@ -44,7 +44,7 @@ namespace MPI
                 try
                 {
                     var classSetPrmData = new ClassSetPrmData();
-                    var classDesignatorNode = new ClassDesignatorNode();
+                    ClassDesignatorNode classDesignatorNode;
                     m_classProfileData = new ClassProfileData();
 
                     var enNodeID = m_classWaiting2.M_enNodeID2;
@@ -196,7 +196,6 @@ namespace MPI
                         sb.AppendLine();
                         sb.AppendLine(" --- uNewPrnData ---");
                         File.WriteAllText(GetMPIWorkPath() + "TestImportData.txt", sb.ToString(), Encoding.Default);
-                        var sb1 = new StringBuilder(10240);
                         var dlgGetNodeID = (FormGetNodeID)Invoke(new Func<Form>(() => new FormGetNodeID()));
                         Invoke(new Action(() => UseWaitCursor = true));
                         byte[,] bufUsbTxCmdTelegram = new byte[1, 0x107];

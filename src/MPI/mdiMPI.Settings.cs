@@ -714,7 +714,6 @@ namespace MPI
         private void mnValueSimulator_Click(object sender, EventArgs e)
         {
             Size wFormSize = this.Size;
-            wFormSize = new Size(wFormSize.Width, this.Size.Height);
             if (e != EventArgs.Empty)
             {
                 m_bValueSimulator = !m_bValueSimulator;

@@ -22,7 +22,6 @@ namespace MPI
         #region Event Function
         private void exportXmlfileToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            ClassPrint classPrint = new ClassPrint(m_enLanguage);
             StructLanguage enLanguageXmlExport = m_enLanguage;
 
             StructExportHeader structExportHeader = StructExportHeader.ReadRegistry();
@@ -283,9 +282,6 @@ namespace MPI
 
             try
             {
-                ClassSetPrmData classSetPrmData = new ClassSetPrmData();
-                ClassDesignatorNode classDesignatorNode = new ClassDesignatorNode();
-
                 using OpenFileDialog openFileDialog1 = new OpenFileDialog();
                 openFileDialog1.DefaultExt = "xml";
                 openFileDialog1.FileName = (!m_classCmdLine.m_classImportCmdLine.IsEmpty) ? m_classCmdLine.m_classImportCmdLine.M_strFilename : "GalvirenData.xml";
