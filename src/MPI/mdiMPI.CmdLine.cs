@@ -198,8 +198,8 @@ namespace MPI
                         File.WriteAllText(GetMPIWorkPath() + "TestImportData.txt", sb.ToString(), Encoding.Default);
                         var dlgGetNodeID = (FormGetNodeID)Invoke(new Func<Form>(() => new FormGetNodeID()));
                         Invoke(new Action(() => UseWaitCursor = true));
-                        byte[,] bufUsbTxCmdTelegram = new byte[1, 0x107];
-                        var arrByTelegram = new byte[1, 0x107];
+                        byte[,] bufUsbTxCmdTelegram = new byte[1, CMatrix.cnRcvBuffSize];
+                        var arrByTelegram = new byte[1, CMatrix.cnSendBuffSize];
                         Invoke(new Func<EnumNodeID>(dlgGetNodeID.GetAllNode));
                         ClassSetPrmData.StructPrmData[] arrSetPrmData;
                         classSetPrmData.GetData(out arrSetPrmData);
@@ -697,7 +697,7 @@ namespace MPI
             private UInt64 m_ulDataCounter;
             private StructFrameHeader m_structFrameHeader = new StructFrameHeader();
             private ClassDataCache m_classDataCache = new ClassDataCache();
-            private Byte[,] m_DataFromSc = new byte[cnFramesSize, 263];
+            private Byte[,] m_DataFromSc = new byte[cnFramesSize, CMatrix.cnRcvBuffSize];
 
             public ClassInputCache()
             {

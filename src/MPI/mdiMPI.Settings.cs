@@ -365,7 +365,7 @@ namespace MPI
                 = ClassDllApi.DllPrHApplnGetParameterDataMag(
                     m_StructDataBaseValues.PRM_NUM_VALUE_SIM_UNDERFLOW);
 
-            byte[,] frValSim = new byte[1, 263];
+            byte[,] frValSim = new byte[1, CMatrix.cnRcvBuffSize];
             ClassDllApi.PrHApplnGetValue(0, m_StructDataBaseValues.VAL_NUM_VALUE_SIM, frValSim);     // ein Wert des PC-Nodes, kein Parameter
             int nValSim = (int)new CMatrix.ClassTransfer.ClassValueCoding(frValSim).M_uValueMag;
 
@@ -532,7 +532,7 @@ namespace MPI
 
             Console.WriteLine("ValueSimulator: {0}; {1}; {2};", nValSim, M_nValSignalingTest, M_nValSelfTimed);
 
-            int nLen = 263;
+            int nLen = CMatrix.cnSendBuffSize;
             byte[,] btarData = new byte[1, nLen];
             byte[,] btarSend = new byte[1, nLen];
 
