@@ -51,42 +51,42 @@ namespace MPI
 
         }
 
-        private bool LoadSettingPccFile(string strFilname)
+        private bool LoadSettingPccFile(string strFilename)
         {
             bool fRtn = false;
-            if (File.Exists(strFilname))
+            if (File.Exists(strFilename))
             {
-                string[] strLines = File.ReadAllLines(strFilname);
+                string[] strLines = File.ReadAllLines(strFilename);
                 ClassLogFile.WriteFunctionData("fmMain.LoadSettingPccFile()", strLines.Length);
                 if (strLines.Length > 3)
                 {
                     string strHead = strLines[0];
-                    Int32 nId = 0;
+                    Int32 nLine = 0;
                     if (strHead.Trim(' ') != cnstrKENN_HEADER.Trim(' '))
                     {
                         string strResult = strHead.Trim(' ')
                                          + " != "
                                          + cnstrKENN_HEADER.Trim(' ');
-                        ClassLogFile.WriteFunctionData("frmMain.LoadSettingPccFile(" + strFilname + ")",
+                        ClassLogFile.WriteFunctionData("frmMain.LoadSettingPccFile(" + strFilename + ")",
                                      rm.GetString("The pcc-file is not correct!") + "\r\n" + strResult);
                         throw new Exception(rm.GetString("The pcc-file is not correct!"));
                     }
 
-                    nId++;
-                    string strPccVersion = strLines[nId++];
+                    nLine++;
+                    string strPccVersion = strLines[nLine++];
 
-                    nId++;
+                    nLine++;
                     if (strPccVersion == cnstrPccVersion)
                     {
                         UInt16[,] turPrmData = new UInt16[1, cnNUM_PRM_ROW];
                         int nMax = cnNUM_PRM_ROW;
-                        if (nMax > strLines.Length - nId)
+                        if (nMax > strLines.Length - nLine)
                         {
                             throw new Exception(rm.GetString("The pcc-file is not correct!"));
                         }
                         for (Int32 nRow = 0; nRow < nMax; nRow++)
                         {
-                            turPrmData[0, nRow] = (UInt16)(Convert.ToUInt16(strLines[nId++])
+                            turPrmData[0, nRow] = (UInt16)(Convert.ToUInt16(strLines[nLine++])
                                                           ^ PASS_ENCONDE_KEY);
                         }
                         ClassDllApi.DllPrHApplnInitPrmAry(turPrmData);
@@ -109,11 +109,11 @@ namespace MPI
         private void mdiGalviren_FormClosed(object sender, FormClosedEventArgs e)
         {
 
-            var pp = ClassDllApi.DllPrHApplnGetParameterDataMag(
+            var nPrmConfirm = ClassDllApi.DllPrHApplnGetParameterDataMag(
                                                             m_StructDataBaseValues.PRM_NUM_CONF);
 
-            int v = (pp != 0 ? ((int)EnumConfirm.Ask | 0) : ((int)EnumConfirm.Ask | 1));
-            var struConf = new { enConfirm = (EnumConfirm)v };
+            int nConfirm = (nPrmConfirm != 0 ? ((int)EnumConfirm.Ask | 0) : ((int)EnumConfirm.Ask | 1));
+            var struConf = new { enConfirm = (EnumConfirm)nConfirm };
 
             IsEditMode();
 
@@ -206,12 +206,12 @@ namespace MPI
             try
             {
 
-                var pp = ClassDllApi.DllPrHApplnGetParameterDataMag(
+                var nPrmConfirm = ClassDllApi.DllPrHApplnGetParameterDataMag(
                                                     m_StructDataBaseValues.PRM_NUM_CONF);
 
-                var v = (pp != 0 ? ((int)EnumConfirm.Ask | 0)
+                var nConfirm = (nPrmConfirm != 0 ? ((int)EnumConfirm.Ask | 0)
                                  : ((int)EnumConfirm.Ask | 1));
-                var struConf = new { enConfirm = (EnumConfirm)v };
+                var struConf = new { enConfirm = (EnumConfirm)nConfirm };
 
                 SaveFileDialog saveFileDialog1 = new SaveFileDialog();
                 saveFileDialog1.Filter = ClassLanguageString.GetLanguageString(
@@ -369,15 +369,15 @@ namespace MPI
             ClassDllApi.PrHApplnGetValue(0, m_StructDataBaseValues.VAL_NUM_VALUE_SIM, frValSim);     // ein Wert des PC-Nodes, kein Parameter
             int nValSim = (int)new CMatrix.ClassTransfer.ClassValueCoding(frValSim).M_uValueMag;
 
-            Int32 M_nValSignalingTest
+            Int32 nValSignalingTest
                 = ClassDllApi.DllPrHApplnGetParameterDataMag(
                     m_StructDataBaseValues.VAL_NUM_VALUE_SIGNALING_TEST);
 
-            Int32 M_nValSelfTimed
+            Int32 nValSelfTimed
                 = ClassDllApi.DllPrHApplnGetParameterDataMag(
                     m_StructDataBaseValues.VAL_NUM_VALUE_SIM_SELF);
 
-            Console.WriteLine("ValueSimulator: {0}; {1}; {2};", nValSim, M_nValSignalingTest, M_nValSelfTimed);
+            Console.WriteLine("ValueSimulator: {0}; {1}; {2};", nValSim, nValSignalingTest, nValSelfTimed);
 
             UserControlValueSimulator.StructRange structRange = new UserControlValueSimulator.StructRange();
             structRange.OverRange = UserControlValueSimulator.ClassSimulatorValue.FromGalvirenValue(nValue_Sim_OverRange);
@@ -439,7 +439,7 @@ namespace MPI
 
             m_cMatrix.m_classVM.GetData(structValNum, out objURB);
 
-            dblValPrmData = ClassGlobalFunction.CalculateValuePrmDataToDisplay(objDP, (double)valMag, objURB, EnumRound.NoRound);
+            dblValPrmData = ClassGlobalFunction.CalculateValuePrmDataToDisplay(objDP, valMag, objURB, EnumRound.NoRound);
 
             //---Resize the Value
             Double dblUnitPow = objDP.ConvertPow();
@@ -490,7 +490,7 @@ namespace MPI
             }
         }
 
-        private void Value_Sim_SelfTimed(UserControlValueSimulator.ClassSimulatorValue classSimulaterValue)
+        private void Value_Sim_SelfTimed(UserControlValueSimulator.ClassSimulatorValue classSimulatorValue)
         {
             Int32 nValue_Sim_OverRange
                 = ClassDllApi.DllPrHApplnGetParameterDataMag(
@@ -511,26 +511,26 @@ namespace MPI
             structRange.OverFlow= UserControlValueSimulator.ClassSimulatorValue.FromGalvirenValue(nValue_Sim_OverFlow);
             structRange.UnderFlow= UserControlValueSimulator.ClassSimulatorValue.FromGalvirenValue(nValue_Sim_UnderFlow);
 
-            userControlValueSimulator1.SliderChange2(structRange, classSimulaterValue);
+            userControlValueSimulator1.SliderChange2(structRange, classSimulatorValue);
 
-            Int32 nValue = classSimulaterValue.M_nGalvirenValue; 
-            EnumSliderStatus newVal = userControlValueSimulator1.M_enSliderStatus ;
-            ClassDllApi.DllPrHApplnWriteValue(m_StructDataBaseValues.VAL_NUM_VALUE_SIM, nValue, newVal);
-            ClassDllApi.DllPrHApplnWriteValue(m_StructDataBaseValues.VAL_NUM_VALUE_SIGNALING_TEST, nValue, newVal);
+            Int32 nValue = classSimulatorValue.M_nGalvirenValue; 
+            EnumSliderStatus enSliderStatus = userControlValueSimulator1.M_enSliderStatus ;
+            ClassDllApi.DllPrHApplnWriteValue(m_StructDataBaseValues.VAL_NUM_VALUE_SIM, nValue, enSliderStatus);
+            ClassDllApi.DllPrHApplnWriteValue(m_StructDataBaseValues.VAL_NUM_VALUE_SIGNALING_TEST, nValue, enSliderStatus);
 
             Int32 nValSim 
                 = ClassDllApi.DllPrHApplnGetParameterDataMag(
                     m_StructDataBaseValues.VAL_NUM_VALUE_SIM);
 
-            Int32 M_nValSignalingTest 
+            Int32 nValSignalingTest 
                 = ClassDllApi.DllPrHApplnGetParameterDataMag(
                     m_StructDataBaseValues.VAL_NUM_VALUE_SIGNALING_TEST);
 
-            Int32 M_nValSelfTimed
+            Int32 nValSelfTimed
                 = ClassDllApi.DllPrHApplnGetParameterDataMag(
                     m_StructDataBaseValues.VAL_NUM_VALUE_SIM_SELF);
 
-            Console.WriteLine("ValueSimulator: {0}; {1}; {2};", nValSim, M_nValSignalingTest, M_nValSelfTimed);
+            Console.WriteLine("ValueSimulator: {0}; {1}; {2};", nValSim, nValSignalingTest, nValSelfTimed);
 
             int nLen = CMatrix.cnSendBuffSize;
             byte[,] btarData = new byte[1, nLen];
