@@ -1,4 +1,4 @@
-// FormSlider steht in MPI.Slider; Form/MPI/mdiMPI/mdiMPI.cs und Test/.../mdiMPI.cs nutzen es ohne using
+// FormSlider steht in MPI.Slider; die Teile von mdiMPI (Import) nutzen es ohne using
 global using MPI.Slider;
 using System;
 using System.Drawing;
