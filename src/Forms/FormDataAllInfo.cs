@@ -183,8 +183,8 @@ namespace MPI
                     DataRow dRowShow = dTabShow.Rows.Add();
                     foreach (DataColumn dColumn in dTabMatrix.Columns)
                     {
-                        object obj = dRowMatrix[dColumn];
-                        dRowShow[dColumn.ColumnName] = (obj == null || obj == DBNull.Value) ? "" : obj.ToString();
+                        object objCell = dRowMatrix[dColumn];
+                        dRowShow[dColumn.ColumnName] = (objCell == null || objCell == DBNull.Value) ? "" : objCell.ToString();
                     }
                     if (bValue)
                     {

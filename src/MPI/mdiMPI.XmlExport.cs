@@ -206,7 +206,7 @@ namespace MPI
                                                                              && prmData.structNodeParameterNum.M_uParNum == structEnumerablePrmPrfP.uPrmNum
                                                                           select new
                                                                           {
-                                                                              classParamaterData = prmData.prmData1.Field<ClassTransfer.ClassParameterCoding_ParameterData>(EnumTabPrmDataListName.ClassParameterCoding_ParameterData.ToString()),
+                                                                              classParameterData = prmData.prmData1.Field<ClassTransfer.ClassParameterCoding_ParameterData>(EnumTabPrmDataListName.ClassParameterCoding_ParameterData.ToString()),
                                                                               classDP2 = prmData.prmData1.Field<ClassDP>(EnumTabPrmDataListName.ClassDP2.ToString()),
                                                                               classUnitRangeBase2 = prmData.prmData1.Field<ClassUnitRangeBase>(EnumTabPrmDataListName.ClassUnitRangeBase2.ToString()),
                                                                               structShowPrmData = prmData.prmData1.Field<StructShowData>(EnumTabPrmDataListName.ShowPrnData.ToString()),
@@ -231,7 +231,7 @@ namespace MPI
                                                 structXmlParameter.strHelp = GetHelpText(structEnumerablePrmPrfP.classParameterProfile.M_Designator, languageString.M_enLanguage);
                                                 if (structTabPrmDatas1.Length >= 1)
                                                 {
-                                                    structXmlParameter.classParameterCoding_ParameterData = structTabPrmDatas1[0].classParamaterData;
+                                                    structXmlParameter.classParameterCoding_ParameterData = structTabPrmDatas1[0].classParameterData;
                                                     structXmlParameter.classDP2 = structTabPrmDatas1[0].classDP2;
                                                     structXmlParameter.classUnitRangeBase2 = structTabPrmDatas1[0].classUnitRangeBase2;
                                                     structXmlParameter.structShowPrmData = structTabPrmDatas1[0].structShowPrmData;
