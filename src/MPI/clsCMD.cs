@@ -27,10 +27,10 @@ namespace MPI
                     M_enCMD = enCmd;
                 }
 
-                byte uCmd;
-                if (GetAdress(Data, out uCmd))
+                byte uAdress;
+                if (GetAdress(Data, out uAdress))
 	            {		 
-                    M_uAdress = uCmd;
+                    M_uAdress = uAdress;
 	            }
             }
         }
@@ -61,7 +61,7 @@ namespace MPI
         {
             if (IsFrame(Data) && (Data[0, 1] != 0x00))
             {
-                enCMD = (EnumCMD)((Data[0, 3] & 0xF8 | 0x00));
+                enCMD = (EnumCMD)(Data[0, 3] & (byte)EnumIdentifierID.MASK_INST_SUB_BITS);
                 return true;
             }
             enCMD = EnumCMD.EMPTY;

@@ -44,7 +44,7 @@ namespace MPI
         public static EnumIdentifierID GetIdentifierID(byte uIdentifierData)
         //---------------------------------------------------------------------
         {
-            return (EnumIdentifierID)((uIdentifierData) & 0xF8);
+            return (EnumIdentifierID)((uIdentifierData) & (byte)EnumIdentifierID.MASK_INST_SUB_BITS);
         }
 
         //---------------------------------------------------------------------
