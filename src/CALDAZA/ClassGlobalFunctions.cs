@@ -761,7 +761,7 @@ namespace CALDAZA
                 String strRet = "";
 
 
-                switch ((int)((m_u8DP >> 4) & 0x03))
+                switch ((m_u8DP >> 4) & 0x03)
                 {
                     case 0: strRet = "1"; break;
                     case 1: strRet = "2"; break;
@@ -794,14 +794,14 @@ namespace CALDAZA
 
         public string GetUnitString(double dbVal)
         {
-            int i = (int)(m_u8DP & 0x07) - 1;
+            int i = (m_u8DP & 0x07) - 1;
             if (i >= 0 && i < cnstrArrFormat.Length)
             {
                 return String.Format(cnstrArrFormat[i], dbVal);
             }
             else
             {
-                return String.Format("{0}", dbVal); ;
+                return String.Format("{0}", dbVal);
             }
         }
 
@@ -842,7 +842,7 @@ namespace CALDAZA
         public static double GetMultiplicator_1(byte u8DP)
         {
             double d1 = 1f;
-            switch ((int)((u8DP >> 4) & 0x03))
+            switch ((u8DP >> 4) & 0x03)
             {
                 case 0: d1 = 1; break;
                 case 1: d1 = 2; break;
@@ -880,7 +880,7 @@ namespace CALDAZA
         }
         public static string GetUnitString(byte dp)
         {
-            int idx = (int)(dp & 0x07) - 1;
+            int idx = (dp & 0x07) - 1;
             if (idx >= 0 && idx < cnstrArrUnit.Length)
             {
                 return cnstrArrUnit[idx];

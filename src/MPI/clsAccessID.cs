@@ -43,7 +43,7 @@ namespace MPI
         {
             get
             {
-                return (EnumAccess)(m_uAccessID & (byte)cnMask);
+                return (EnumAccess)(m_uAccessID & cnMask);
             }
         }
 

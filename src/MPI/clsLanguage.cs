@@ -36,7 +36,7 @@ namespace MPI
         {
             m_bNotAdvanced = (Convert.ToBoolean(uLanguage & (byte)EnumLanguage.MaskAdv))? false : true;    
             IsProfileLengthFull = (Convert.ToBoolean(uLanguage & 0x40))? true : false;    
-            m_enLanguageCode = (EnumLanguageCode)((byte)EnumLanguage.MaskLanguageCode & (byte)uLanguage);
+            m_enLanguageCode = (EnumLanguageCode)((byte)EnumLanguage.MaskLanguageCode & uLanguage);
         }
 
         //---------------------------------------------------------------------
@@ -97,7 +97,7 @@ namespace MPI
 
                 if (IsProfileLengthFull)
                 {
-                    uData |= (byte)0x40;
+                    uData |= 0x40;
                 }
                 return uData;
             }
