@@ -264,23 +264,23 @@ namespace CALDAZA
             double dbVal;
             CalculateValuePrmDataToDisplay(classDP, uValMag, classUnitRangeBase, out dbVal);
             dbVal = dbVal * classDP.Multiplicator_2;
-            Int32 i32 = Convert.ToInt32(dbVal);
-            Int32 i32Mod = Math.Abs(i32 % nStep);
+            Int32 nValEditScaled = Convert.ToInt32(dbVal);
+            Int32 nRest = Math.Abs(nValEditScaled % nStep);
           
     
-            if (Math.Abs(nStep) == 1 || i32Mod == 0)
+            if (Math.Abs(nStep) == 1 || nRest == 0)
             {
-                i32 += nStep;
+                nValEditScaled += nStep;
             }else if(nStep>0)
             {
-                i32 += (i32 >= 0) ? nStep - i32Mod : i32Mod;
+                nValEditScaled += (nValEditScaled >= 0) ? nStep - nRest : nRest;
             }
             else 
             {
-                i32 -= (i32 >= 0) ? i32Mod : Math.Abs(nStep) - i32Mod;
+                nValEditScaled -= (nValEditScaled >= 0) ? nRest : Math.Abs(nStep) - nRest;
             }
 
-            double dbValEditScaled = Convert.ToDouble(i32);
+            double dbValEditScaled = Convert.ToDouble(nValEditScaled);
 
             if (classUnitRangeBase.M_dbUnitRange != 0 && dbFactor != 0)
             {
@@ -553,18 +553,18 @@ namespace CALDAZA
             // 2. einmaliger NOT von destAdr mit Vorzeichenlos = firstInvert! binNOT
 
 
-            UInt32 uNb = 0;
+            UInt32 uCheckSum = 0;
             int iLength = Convert.ToInt32(Frame[0, cnPROT_LENGTH]);
             Frame[0, cnPROT_ADRESS_INDEX] = Convert.ToByte(Frame[0, cnPROT_ADRESS_INDEX] ^ SOFRM); //PC-SenderAdr (Server Adresse)
             for (int i = 1; i <= (iLength + 3); i++)
             {
-                uNb = Convert.ToUInt16(uNb + Convert.ToUInt16(Frame[0, i]));
+                uCheckSum = Convert.ToUInt16(uCheckSum + Convert.ToUInt16(Frame[0, i]));
             }
 
-            uNb = (~(uNb) + 1);
-            Frame[0, iLength + 4] = Convert.ToByte(uNb & 0x0FF);
+            uCheckSum = (~(uCheckSum) + 1);
+            Frame[0, iLength + 4] = Convert.ToByte(uCheckSum & 0x0FF);
 
-            uint uFirstByte = uNb >> 8;
+            uint uFirstByte = uCheckSum >> 8;
             Frame[0, iLength + 5] = Convert.ToByte(uFirstByte & 0x0FF);
 
 
@@ -603,20 +603,20 @@ namespace CALDAZA
         /// <returns></returns>
         public static TreeNode[] Find(TreeNode trNode, string strName)
         {
-            List<TreeNode> Founded = new List<TreeNode>();
+            List<TreeNode> listFound = new List<TreeNode>();
 
             if (!string.IsNullOrEmpty(strName))
             {
                 for (int i = 0; i < trNode.Nodes.Count; ++i)
                 {
                     if (trNode.Nodes[i].Text == strName)
-                        Founded.Add(trNode.Nodes[i]);
+                        listFound.Add(trNode.Nodes[i]);
                     if (trNode.Nodes[i].Nodes.Count > 0)
-                        Founded.AddRange(ClassGlobalFunction.Find(trNode.Nodes[i], strName));
+                        listFound.AddRange(ClassGlobalFunction.Find(trNode.Nodes[i], strName));
                 }
             }
 
-            return Founded.ToArray();
+            return listFound.ToArray();
         }
 
         /// <summary>
@@ -627,20 +627,20 @@ namespace CALDAZA
         /// <returns></returns>
         public static TreeNode[] Find(TreeView trView, string strName)
         {
-            List<TreeNode> Founded = new List<TreeNode>();
+            List<TreeNode> listFound = new List<TreeNode>();
 
             if (!string.IsNullOrEmpty(strName))
             {
                 for (int i = 0; i < trView.Nodes.Count; ++i)
                 {
                     if (trView.Nodes[i].Text == strName)
-                        Founded.Add(trView.Nodes[i]);
+                        listFound.Add(trView.Nodes[i]);
                     if (trView.Nodes[i].Nodes.Count > 0)
-                        Founded.AddRange(ClassGlobalFunction.Find(trView.Nodes[i], strName));
+                        listFound.AddRange(ClassGlobalFunction.Find(trView.Nodes[i], strName));
                 }
             }
 
-            return Founded.ToArray();
+            return listFound.ToArray();
         }
         #endregion
     }
@@ -717,16 +717,16 @@ namespace CALDAZA
         {
             get
             {
-                int i1;
-                int i2;
+                int nIndexMult2;
+                int nIndexMult1;
 
-                i1 = ((m_u8DP >> 6) & 0x03);
-                int ix = cnnMult2[i1];
+                nIndexMult2 = ((m_u8DP >> 6) & 0x03);
+                int nStep = cnnMult2[nIndexMult2];
 
-                i2 = (m_u8DP >> 4) & 0x03;
-                ix *= cnnMult1[i2];
+                nIndexMult1 = (m_u8DP >> 4) & 0x03;
+                nStep *= cnnMult1[nIndexMult1];
 
-                return ix;
+                return nStep;
             }
         }
 
@@ -841,15 +841,15 @@ namespace CALDAZA
 
         public static double GetMultiplicator_1(byte u8DP)
         {
-            double d1 = 1f;
+            double dbMult1 = 1f;
             switch ((u8DP >> 4) & 0x03)
             {
-                case 0: d1 = 1; break;
-                case 1: d1 = 2; break;
-                case 2: d1 = 3; break;
-                default: d1 = 5; break;
+                case 0: dbMult1 = 1; break;
+                case 1: dbMult1 = 2; break;
+                case 2: dbMult1 = 3; break;
+                default: dbMult1 = 5; break;
             }
-            return d1;
+            return dbMult1;
         }
 
 
@@ -864,14 +864,14 @@ namespace CALDAZA
 
         public static double GetIncData(byte DP)
         {
-            double d1 = 0;
-            double d2 = 0;
+            double dbMult1 = 0;
+            double dbMult2 = 0;
 
-            d1 = GetMultiplicator_1(DP);
+            dbMult1 = GetMultiplicator_1(DP);
 
 
-            d2 = GetMultiplicator_2(DP);
-            return d1 * d2;
+            dbMult2 = GetMultiplicator_2(DP);
+            return dbMult1 * dbMult2;
         }
 
         public string GetUnitString()
