@@ -15,18 +15,18 @@ namespace MPI
             private enum EnumLangID
             {
                 English = 0,
-                Geman = 1,
+                German = 1,
             }
 
             public ClassLanguageData()
             {
-                int nCnt = cnstrLanguague.GetLength(0);
+                int nCnt = cnstrLanguage.GetLength(0);
                 for (int i = 0; i < nCnt; i++)
                 {
-                    string strKeyInCharArray = cnstrLanguague[i, 0];
-                    if ( ! m_dicLang.ContainsKey( strKeyInCharArray ) ) 
+                    string strKey = cnstrLanguage[i, 0];
+                    if ( ! m_dicLang.ContainsKey( strKey ) ) 
                     {
-                        m_dicLang[strKeyInCharArray] = i;
+                        m_dicLang[strKey] = i;
                     }
                 }
             }
@@ -39,10 +39,10 @@ namespace MPI
                     switch( enLanguage.M_enLanguageCode )
                     {
                       case StructLanguage.EnumLanguageCode.German:
-                        return cnstrLanguague[nIndex, 1];
+                        return cnstrLanguage[nIndex, 1];
                       case StructLanguage.EnumLanguageCode.English:
                       default:
-                        return cnstrLanguague[nIndex,0];
+                        return cnstrLanguage[nIndex,0];
                     }
                 }
                 return strLangString;
@@ -56,7 +56,7 @@ namespace MPI
         public const string cnstrFileFilterReference = "Reference diagram (*.ref)|*.ref|All Files (*.*)|*.*";
         #endregion
 
-        private readonly static string[,] cnstrLanguague =
+        private readonly static string[,] cnstrLanguage =
         {
              //English                             Geman
              { "Mode",                               "Modus"},

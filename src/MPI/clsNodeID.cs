@@ -89,8 +89,8 @@ namespace MPI
             for (byte uCntNode = 0; uCntNode < cnArrStructNode.Length; uCntNode++)
             {
 
-                EnumNodeID EnNodeIdbuff = cnArrStructNode[uCntNode].M_enNodeID;
-                if (((byte)EnNodeIdbuff & (byte)enNodeIDMask) > 0)
+                EnumNodeID enNodeID = cnArrStructNode[uCntNode].M_enNodeID;
+                if (((byte)enNodeID & (byte)enNodeIDMask) > 0)
                 {
                     // NodeID in der Liste notiert
                     listStructNode.Add(cnArrStructNode[uCntNode]);
@@ -111,8 +111,8 @@ namespace MPI
             for (byte uCntNode = 0; uCntNode < cnArrStructNode.Length; uCntNode++)
             {
 
-                EnumNodeID EnNodeIdbuff = cnArrStructNode[uCntNode].M_enNodeID;
-                if (((byte)EnNodeIdbuff & (byte)enNodeIDMask) > 0)
+                EnumNodeID enNodeID = cnArrStructNode[uCntNode].M_enNodeID;
+                if (((byte)enNodeID & (byte)enNodeIDMask) > 0)
                 {
                     // NodeID in der Liste notiert
                     listStructNodeValueNum.Add(new StructNodeValueNum(cnArrStructNode[uCntNode],0x00));
