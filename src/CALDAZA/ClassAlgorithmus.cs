@@ -278,8 +278,8 @@ namespace CALDAZA
             }
             else
             {
-                uNode = cnParameterNumberSize;
-                uParNum = cnParameterNumberSize;
+                uNode = cnNodeEmpty;
+                uParNum = cnParNumEmpty;
                 return false;
             }
         }
