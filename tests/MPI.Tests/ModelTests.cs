@@ -33,7 +33,7 @@ namespace MPI.Tests
             var classURB = new ClassUnitRangeBase(uRange, nBase);
             Assert.True(ClassGlobalFunction.CalculateValuePrmDataToDisplay(classDP, uMag, classURB, out StructShowData show, "mm"));
             Assert.Equal(strText + " mm", Invariant(show.ToString()));
-            // back, as a typed-in parameter value is sent (Coordinator)
+            // back, as a typed-in parameter value is sent
             Assert.Equal(uMag, ClassGlobalFunction.CalculateValueSliderToPrmData2(double.Parse(show.M_strData), classDP, classURB));
         }
 
@@ -288,7 +288,7 @@ namespace MPI.Tests
             Assert.Equal(new[] { "Off", "On" }, PrintedChoiceList(dataTable.Rows[4]));
         }
 
-        // the choice list of a table row as the table print (ClassPrinting, C_.cs GetClassShowData) reads it
+        // the choice list of a table row as the table print (ClassPrinting.ClassPrintObject.GetClassShowData) reads it
         private static string[] PrintedChoiceList(DataRow row)
         {
             Type typePrint = typeof(ClassPrinting).GetNestedType("ClassPrintObject", BindingFlags.NonPublic);
@@ -297,7 +297,7 @@ namespace MPI.Tests
             return (string[])arrArgs[1].GetType().GetField("m_strDataList").GetValue(arrArgs[1]);
         }
 
-        // Frames of node 1 as updateTree hands them to CMatrix (NOTES section 2): [0] = 0, [1] = address back from the wire
+        // Frames of node 1 as updateTree hands them to CMatrix: [0] = 0, [1] = address back from the wire
         private static byte[,] Device()
         {
             return ValPfl(0, 0x02, 0x1234, 0, "Gauge", 0x0101, "Coat");   // DP = device mask, UnitBase = device designator
