@@ -284,7 +284,7 @@ namespace MPI
             MarkerType marker = classCurve.M_structDiagramType.M_MarkerType;
             if (!marker.IsActive)
                 return;
-            string strText = string.Format("M{0}", marker.M_enMarkerNo);
+            string strText = string.Format("M{0}", marker.M_uMarkerNo);
             int nPos = marker.M_uMarkerPos;
             switch (marker.M_enType)
             {

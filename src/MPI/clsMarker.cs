@@ -25,7 +25,7 @@ namespace MPI
             M_uMarkerType = uMarkerType;
             M_uMarkerPos = uMarkerPos;
 
-            M_enMarkerNo = (byte)(((uMarkerType) >> 4) & 0x03);
+            M_uMarkerNo = (byte)(((uMarkerType) >> 4) & 0x03);
 
             M_enType = EnumType.Empty;
             switch ((((uMarkerType) >> 1) & 0x07))
@@ -47,7 +47,7 @@ namespace MPI
         //**********************************************************************
 
         //**********************************************************************
-        public byte M_enMarkerNo { get; private set; }
+        public byte M_uMarkerNo { get; private set; }
         //**********************************************************************
 
         //**********************************************************************
@@ -62,7 +62,7 @@ namespace MPI
         public override string ToString()
         //---------------------------------------------------------------------
         {
-            return string.Format("{0}: [{1}]->{2}; {3}; {4};", M_uMarkerType, M_enMarkerNo, M_uMarkerPos, M_enType, IsActive);
+            return string.Format("{0}: [{1}]->{2}; {3}; {4};", M_uMarkerType, M_uMarkerNo, M_uMarkerPos, M_enType, IsActive);
         }
     }
 }
