@@ -33,7 +33,7 @@ namespace MPI
             /// <summary>Y-Wert eines Rohwertes: Byte direkt, Ratio in % vom Endwert 255</summary>
             public double GetY(double dbRaw)
             {
-                if (M_structDiagramType.M_enDataType == StructDiagramType.EnumDataType.TypeRation)
+                if (M_structDiagramType.M_enDataType == StructDiagramType.EnumDataType.TypeRatio)
                     return dbRaw * 100.0 / 255.0;
                 return dbRaw;
             }
@@ -266,7 +266,7 @@ namespace MPI
             m_curveView.M_strTitleY = "";
             foreach (ClassDataSetCurve classCurve in m_dicDataSet.Values)
             {
-                if (classCurve.M_structDiagramType.M_enDataType == StructDiagramType.EnumDataType.TypeRation)
+                if (classCurve.M_structDiagramType.M_enDataType == StructDiagramType.EnumDataType.TypeRatio)
                     m_curveView.M_strTitleY = "%";
                 break;
             }

@@ -22,7 +22,7 @@ namespace MPI
         public enum EnumDataType : int
         {
             TypeByte = 0,
-            TypeRation = 1,
+            TypeRatio = 1,
             res2 = 2,
             res3 = 3,
             res4 = 4,
