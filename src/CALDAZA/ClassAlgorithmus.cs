@@ -176,7 +176,7 @@ namespace CALDAZA
         #region IComparable<StructNodeParameterNum> Member
         public int CompareTo(StructNodeParameterNum structParameterNum)
         {
-            Int32 iRes = this.HastCode - structParameterNum.HastCode;
+            Int32 iRes = this.HashCode - structParameterNum.HashCode;
             return iRes;
         }
         #endregion
@@ -191,9 +191,9 @@ namespace CALDAZA
         public StructNodeParameterNum(byte uNode, byte uParNum)
             : this()
         {
-            int iHaschCode = (0xFFFF & ((uNode * 256) + uParNum));
+            int iHashCode = (0xFFFF & ((uNode * 256) + uParNum));
 
-            HastCode = iHaschCode;
+            HashCode = iHashCode;
             M_structNode = new StructNode(uNode);
             M_uParNum = uParNum;
             m_bData = true;
@@ -237,7 +237,7 @@ namespace CALDAZA
         /// <summary>
         /// Wird für das Sortieren verwendet
         /// </summary>
-        public Int32 HastCode
+        public Int32 HashCode
         {
             get;
             private set;
