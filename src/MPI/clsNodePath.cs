@@ -74,8 +74,8 @@ namespace MPI
         }
 
         //---------------------------------------------------------------------
-        public StructNodePath(StructNodeParameterNum structNodeparameterNum, byte uValueNum) :
-            this(structNodeparameterNum.M_uNode, uValueNum, structNodeparameterNum.M_uParNum)
+        public StructNodePath(StructNodeParameterNum structNodeParameterNum, byte uValueNum) :
+            this(structNodeParameterNum.M_uNode, uValueNum, structNodeParameterNum.M_uParNum)
         //---------------------------------------------------------------------
         {
         }
