@@ -121,13 +121,11 @@ namespace MPI{
             }
 
 
-            string cnstrFileHTD_H = cnstrFileHelpHTD_H;
-
-            if (!File.Exists(cnstrFileHTD_H))
+            if (!File.Exists(cnstrFileHelpHTD_H))
             {
                 if (File.Exists("HTD.h"))
                 {
-                    File.Copy("HTD.h", cnstrFileHTD_H, false);
+                    File.Copy("HTD.h", cnstrFileHelpHTD_H, false);
                 }
             }
 
@@ -267,24 +265,24 @@ namespace MPI{
         private void treeViewNew_EventAfterSelect(object sender, TreeViewEventArgs e)
         {
             // Dies hier ist der Event für den Parameter-Tree. (Der mit den Servicedaten)
-            bool bInfoWintow = m_classSimulatorFlag.IsInfoFenster;
-            if (bInfoWintow == true)
+            bool bInfoWindow = m_classSimulatorFlag.IsInfoFenster;
+            if (bInfoWindow == true)
             {
                 TreeView trLevelNodes = sender as TreeView;
                 if (trLevelNodes != null)
                 {
-                    String strMassage = String.Format("{0}\r\n{1}\r\n", sender, e);
+                    String strMessage = String.Format("{0}\r\n{1}\r\n", sender, e);
                     if (trLevelNodes.SelectedNode != null)
                     {
-                        strMassage += String.Format("Mode:      {0}\r\n", m_enModusLevel);
-                        strMassage += String.Format("Test:      {0}\r\n", trLevelNodes.SelectedNode.Text);
-                        strMassage += String.Format("Name:      {0}\r\n", trLevelNodes.SelectedNode.Name);
+                        strMessage += String.Format("Mode:      {0}\r\n", m_enModusLevel);
+                        strMessage += String.Format("Test:      {0}\r\n", trLevelNodes.SelectedNode.Text);
+                        strMessage += String.Format("Name:      {0}\r\n", trLevelNodes.SelectedNode.Name);
                         if (trLevelNodes.SelectedNode.Tag != null)
                         {
-                            strMassage += String.Format("Type:   {0}\r\n", trLevelNodes.SelectedNode.Tag.GetType());
-                            strMassage += String.Format("Tag:    {0}\r\n", trLevelNodes.SelectedNode.Tag);
+                            strMessage += String.Format("Type:   {0}\r\n", trLevelNodes.SelectedNode.Tag.GetType());
+                            strMessage += String.Format("Tag:    {0}\r\n", trLevelNodes.SelectedNode.Tag);
                         }
-                        strMassage += String.Format("FColor: {0}\r\n", trLevelNodes.SelectedNode.ForeColor);
+                        strMessage += String.Format("FColor: {0}\r\n", trLevelNodes.SelectedNode.ForeColor);
                     };
                 };
 
@@ -342,15 +340,15 @@ namespace MPI{
 
         }
 
-        private void SetMenuDiagramFile(bool bEnanbled)
+        private void SetMenuDiagramFile(bool bEnabled)
         {
-            exportDiagramFileToolStripMenuItem.Enabled = bEnanbled;
-            removeDiagramFileToolStripMenuItem.Enabled = bEnanbled;
+            exportDiagramFileToolStripMenuItem.Enabled = bEnabled;
+            removeDiagramFileToolStripMenuItem.Enabled = bEnabled;
         }
-        private void SetMenuDiagramValueFile(bool bEnanbled)
+        private void SetMenuDiagramValueFile(bool bEnabled)
         {
-            exportLogFileDataToolStripMenuItem.Enabled = bEnanbled;
-            removeLogFileDataToolStripMenuItem.Enabled = bEnanbled;
+            exportLogFileDataToolStripMenuItem.Enabled = bEnabled;
+            removeLogFileDataToolStripMenuItem.Enabled = bEnabled;
         }
         //********************************************************
         private void TestCurrentDirectory()
