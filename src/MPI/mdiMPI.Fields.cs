@@ -279,13 +279,13 @@ namespace MPI
             }
             else
             {
-                int nLength = m_classWaiting2.Node[structNode.M_uNode].Values.M_uLength;
-                StructNodeValueNum[] structNodeValueNumArr = m_cMatrix.m_classVM.GetEmptyNodeNum(structNode, nLength);
+                int nValueLength = m_classWaiting2.Node[structNode.M_uNode].Values.M_uLength;
+                StructNodeValueNum[] structNodeValueNumArr = m_cMatrix.m_classVM.GetEmptyNodeNum(structNode, nValueLength);
                 if (structNodeValueNumArr.Length > 0)
                 {
                     enEbene = EnumScanEbene.VMValueNumEmpty;
                     byte[,] byArrFrameData = null;
-                    if ((byte)ScanValueProfile("GetNextNodeInfo(41)", structNodeValueNumArr[0]
+                    if (ScanValueProfile("GetNextNodeInfo(41)", structNodeValueNumArr[0]
                       , out byArrFrameData, EnumQueueType.Direct) != 0)
                         SetFrameData("GetNextNodeInfo(40)", byArrFrameData);
                     bScan = true;
@@ -293,8 +293,8 @@ namespace MPI
                 }
                 else
                 {
-                    int nLength2 = m_classWaiting2.Node[structNode.M_uNode].Parameters.M_uLength;
-                    StructNodeParameterNum[] structNodeParameterNumArr = m_cMatrix.m_classPM.GetEmptyNodeNum(structNode, nLength2);
+                    int nParameterLength = m_classWaiting2.Node[structNode.M_uNode].Parameters.M_uLength;
+                    StructNodeParameterNum[] structNodeParameterNumArr = m_cMatrix.m_classPM.GetEmptyNodeNum(structNode, nParameterLength);
                     if (structNodeParameterNumArr.Length > 0)
                     {
                         enEbene = EnumScanEbene.VMParameterNumEmpty;
@@ -334,8 +334,8 @@ namespace MPI
             }
             else
             {
-                int nLength = m_classWaiting2.Node[structNode.M_uNode].Values.M_uLength;
-                StructNodeValueNum[] structNodeValueNumArr = m_cMatrix.m_classVM.GetEmptyNodeNum(structNode, nLength);
+                int nValueLength = m_classWaiting2.Node[structNode.M_uNode].Values.M_uLength;
+                StructNodeValueNum[] structNodeValueNumArr = m_cMatrix.m_classVM.GetEmptyNodeNum(structNode, nValueLength);
                 if (structNodeValueNumArr.Length > 0)
                 {
                     enScanEbene = EnumScanEbene.VMValueNumEmpty;
@@ -343,9 +343,9 @@ namespace MPI
                 }
                 else
                 {
-                    int nLength2 = m_classWaiting2.Node[structNode.M_uNode].Parameters.M_uLength;
+                    int nParameterLength = m_classWaiting2.Node[structNode.M_uNode].Parameters.M_uLength;
                     StructNodeParameterNum[] structNodeParameterNumArr = m_cMatrix.m_classPM.GetEmptyNodeNum(structNode
-                      , nLength2);
+                      , nParameterLength);
                     if (structNodeParameterNumArr.Length > 0)
                     {
                         enScanEbene = EnumScanEbene.VMParameterNumEmpty;
