@@ -55,7 +55,7 @@ namespace MPI
         private const string cnstrAdd = "(+)";
         private const string cnstrSub1 = "(-)";
         private const string cnstrChangeUnit = "(%)";
-        private const string cnstrUnknowDeviceName = "???";
+        private const string cnstrUnknownDeviceName = "???";
 
         private const string cnstrMouseWheelDown = "-120";
         private const string cnstrMouseWheelUp = "120";

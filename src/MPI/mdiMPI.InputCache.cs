@@ -671,7 +671,7 @@ namespace MPI
 					builder.Length = 0;
 					ClassDevice classDevice = GetDevice(listSensor[i].M_uNodeMask);
 					builder.AppendFormat("{0};", listSensor[i].uNode);
-					builder.AppendFormat("{0};", classDevice != null ? classDevice.M_strDeviceName : cnstrUnknowDeviceName);
+					builder.AppendFormat("{0};", classDevice != null ? classDevice.M_strDeviceName : cnstrUnknownDeviceName);
 					builder.AppendFormat("{0};", listSensor[i].M_strName);
 
 					listDataInfo.Add(builder.ToString());
