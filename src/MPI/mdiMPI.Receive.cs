@@ -22,10 +22,10 @@ namespace MPI
 				return;
 			}
 			m_classTrace1.Add("updateTree()", "Start: ");
-			if (DataFromSc[0, 0] == (byte)'Z')
+			if (DataFromSc[0, 0] == SOFRM)
 			{
 				DataFromSc[0, 0] = 0x00;
-				DataFromSc[0, 1] ^= (byte)'Z';
+				DataFromSc[0, 1] ^= SOFRM;
 			}
 			
 			if (m_formDataInfo2 != null)
@@ -34,13 +34,13 @@ namespace MPI
 				return;
 			}
 			byte[,] XFRAME = new byte[1, 263];
-			if (m_classUartLog != null) m_classUartLog.Add((object)"updateTree()", (byte[,])DataFromSc.Clone());
+			if (m_classUartLog != null) m_classUartLog.Add("updateTree()", (byte[,])DataFromSc.Clone());
 			try
 			{
 				if (Type.GetType("Mono.Runtime") == null) System.Windows.Forms.Application.DoEvents();	// Mono: DoEvents verschluckt das WM_QUIT eines darin geschlossenen Hauptfensters
 				if (m_classSerial.IsAbort) return;
 				m_ulSerialInCounter++;
-				if (m_classSimulatorFlag.IsClassVersuch) m_classVersuch.Write((object)"updateTree()", (object)DataFromSc);
+				if (m_classSimulatorFlag.IsClassVersuch) m_classVersuch.Write("updateTree()", DataFromSc);
 				if (this.formDataInfo != null) this.formDataInfo.SetData(sender, DataFromSc);
 
 				EnumNodeID enNodeID;   // identifier for source node 
@@ -48,14 +48,14 @@ namespace MPI
 				{
 					var structResultPing = new
 					{
-						enNodeID                    = StructNode.GetIdentifierID(DataFromSc[0, 3]),
-						enNodeIdU                   = StructNode.GetNodeID(DataFromSc[0, 3]).M_uNode,
+						enIdentifierID              = StructNode.GetIdentifierID(DataFromSc[0, 3]),
+						uNode                       = StructNode.GetNodeID(DataFromSc[0, 3]).M_uNode,
 						structNodeDest              = StructNode.GetNodeID(DataFromSc[0, 3]),
 					};
-					bool dummy2 = m_classWaiting2.SetPing(structResultPing.structNodeDest);
-					Console.WriteLine("updateTree(34): {0} [{1}.{2}]", structResultPing.enNodeID, 
-						structResultPing.enNodeIdU, DataFromSc[0, 4]);
-					switch (structResultPing.enNodeID)
+					m_classWaiting2.SetPing(structResultPing.structNodeDest);
+					Console.WriteLine("updateTree(34): {0} [{1}.{2}]", structResultPing.enIdentifierID, 
+						structResultPing.uNode, DataFromSc[0, 4]);
+					switch (structResultPing.enIdentifierID)
 					{
 						case EnumIdentifierID.DATA_VAL_PFL:
 							{
@@ -94,8 +94,8 @@ namespace MPI
 								object objectOut = this.treeViewNew.GetSelectedNode_Tag();
 								if (objectOut is UserControlTreeView.IInterfaceTag_Level1_or_2_or_3)
 								{
-									var userControlTreeView2 = (UserControlTreeView.IInterfaceTag_Level1_or_2_or_3)objectOut;
-									if (userControlTreeView2.M_structNode.CompareTo(
+									var interfaceTag = (UserControlTreeView.IInterfaceTag_Level1_or_2_or_3)objectOut;
+									if (interfaceTag.M_structNode.CompareTo(
 										structNodeValueNumberPfl.StructNodeValueDest) == 0)
 									{
 										OnCreateTreeNodes("updateTree(7)", DataFromSc);
@@ -133,16 +133,16 @@ namespace MPI
 									// an dieser Stelle wird SerienNo und ProfilNo von einem Modul automatisch vom Master abgefragt.
 									OnFillDataModulSerienNo("updateTree(18)", DataFromSc);
 								}
-								CMatrix.ClassTransfer.ClassParameterCoding_ParameterData classProfileData =
+								CMatrix.ClassTransfer.ClassParameterCoding_ParameterData classParameterData =
 									new CMatrix.ClassTransfer.ClassParameterCoding_ParameterData(DataFromSc);
-								int frmIndexNodeID = classProfileData.M_structNodeParameterNum.M_uNode & 7;
-								if ((classProfileData.IsMaxValueCounter) && (m_classWaiting2.Node[frmIndexNodeID].Values.M_uLength == 0)) { m_classWaiting2.Node[frmIndexNodeID].Values.M_uLength = Convert.ToInt32(classProfileData.M_uParData + 1); }
-								if ((classProfileData.IsMaxParameterCounter) && (m_classWaiting2.Node[frmIndexNodeID].Parameters.M_uLength == 0)) { m_classWaiting2.Node[frmIndexNodeID].Parameters.M_uLength = Convert.ToInt32(classProfileData.M_uParData + 1); }
+								int frmIndexNodeID = classParameterData.M_structNodeParameterNum.M_uNode & cnNodeNumMask;
+								if ((classParameterData.IsMaxValueCounter) && (m_classWaiting2.Node[frmIndexNodeID].Values.M_uLength == 0)) { m_classWaiting2.Node[frmIndexNodeID].Values.M_uLength = Convert.ToInt32(classParameterData.M_uParData + 1); }
+								if ((classParameterData.IsMaxParameterCounter) && (m_classWaiting2.Node[frmIndexNodeID].Parameters.M_uLength == 0)) { m_classWaiting2.Node[frmIndexNodeID].Parameters.M_uLength = Convert.ToInt32(classParameterData.M_uParData + 1); }
 								if (EventSaveParameterNumAndData != null)
 								{
-									EventSaveParameterNumAndData("updateTree(55)", classProfileData);
+									EventSaveParameterNumAndData("updateTree(55)", classParameterData);
 								}
-								m_classProfileData.Add(classProfileData);
+								m_classProfileData.Add(classParameterData);
 								if ((this.treeViewNew.IsNodeLevel1) || (this.treeViewNew.IsNodeLevel2) || (this.treeViewNew.IsNodeLevel3))
 								{
 									if (ClassParameterCoding_ParameterData.ISMaxValueCounter(DataFromSc) ||
@@ -189,9 +189,9 @@ namespace MPI
 						EnumNodeID enSrcNodeID;
 						if (m_classQueue.GetLastFrame(out XFRAME_SEND) &&
 							ClassGlobalFunction.GetSrcNodeNum(DataFromSc, out enSrcNodeID) &&
-							(((1 << (DataFromSc[0, 3] & 0x07)) == (byte)enSrcNodeID) &&
-							(DataFromSc[0, 4] == XFRAME_SEND[0, 4]) && ((DataFromSc[0, 3] & 0x38) == (XFRAME_SEND[0, 3] & 0x38)) &&
-							((DataFromSc[0, 3] & 0xc0) == 0)))
+							(((1 << (DataFromSc[0, 3] & cnNodeNumMask)) == (byte)enSrcNodeID) &&
+							(DataFromSc[0, 4] == XFRAME_SEND[0, 4]) && ((DataFromSc[0, 3] & IDENTIFIER_SUBJECT_MASK) == (XFRAME_SEND[0, 3] & IDENTIFIER_SUBJECT_MASK)) &&
+							((DataFromSc[0, 3] & IDENTIFIER_MODE_MASK) == 0)))
 						{
 							m_enWaitForRespose = EnumWaitForRespose.RecOk;
 							M_bWaitForResponse = false;
@@ -225,13 +225,13 @@ namespace MPI
 						if (m_classSerial.ReceivedBytesThreshold != 0)
 						{
 							byte bResponse = Convert.ToByte(m_classSerial.ReadByte());
-							if (bResponse == (byte)'Z')
+							if (bResponse == SOFRM)
 							{
 								REQUEST[0, 0] = bResponse;
 								REQUEST[0, 1] = Convert.ToByte(m_classSerial.ReadByte());
-								if (REQUEST[0, 1] == (byte)'Z') break;
+								if (REQUEST[0, 1] == SOFRM) break;
 								REQUEST[0, 2] = Convert.ToByte(m_classSerial.ReadByte());
-								if ((REQUEST[0, 2] == (byte)'Z') || (REQUEST[0, 2] == 0xA5))
+								if ((REQUEST[0, 2] == SOFRM) || (REQUEST[0, 2] == EOFRM))
 								{
 									// Management-Zeichen wird nicht benötigt und gelöscht.
 									m_classSerial.ReadByte();
@@ -243,7 +243,7 @@ namespace MPI
 									// Management-Zeichen wird nicht benötigt und gelöscht.
 									if (i < REQUEST[0, 2] + 7 - 1)
 									{
-										if ((REQUEST[0, m] == (byte)'Z') || (REQUEST[0, m] == 0xA5))
+										if ((REQUEST[0, m] == SOFRM) || (REQUEST[0, m] == EOFRM))
 										{
 											m_classSerial.ReadByte();
 										}
@@ -304,11 +304,11 @@ namespace MPI
 				{
 					REQUEST = new byte[1, 263];
 					bResponse = RESPONSE[0, i++];
-					if (bResponse == (byte)'Z')
+					if (bResponse == SOFRM)
 					{
 						REQUEST[0, 0] = bResponse;
 						REQUEST[0, 1] = RESPONSE[0, i++];
-						if (REQUEST[0, 1] == 90) { REQUEST = null; return false; }
+						if (REQUEST[0, 1] == SOFRM) { REQUEST = null; return false; }
 						REQUEST[0, 2] = RESPONSE[0, i++];
 						m = 3;
 						for (int iTmp = 3; iTmp <= REQUEST[0, 2] + 7; iTmp++)
@@ -320,15 +320,15 @@ namespace MPI
 						{
 							int iEXTRA = Convert.ToInt32(REQUEST[0, 2]);
 							uint uChecksumme = 0;
-							for (uint i2 = 1; i2 <= iEXTRA + 3; i2++)
+							for (uint iSum = 1; iSum <= iEXTRA + 3; iSum++)
 							{
-								uChecksumme = Convert.ToUInt16(uChecksumme + Convert.ToUInt16(REQUEST[0, i2]));
+								uChecksumme = Convert.ToUInt16(uChecksumme + Convert.ToUInt16(REQUEST[0, iSum]));
 							}
 							uChecksumme = (~(uChecksumme)) + 1;
 							if (REQUEST[0, iEXTRA + 4] == Convert.ToByte(uChecksumme & 0xFF))
 							{
-								uint iChecksumme2 = (uChecksumme >> 8);
-								if (REQUEST[0, iEXTRA + 5] == Convert.ToByte(iChecksumme2 & 0xFF))
+								uint uChecksumme2 = (uChecksumme >> 8);
+								if (REQUEST[0, iEXTRA + 5] == Convert.ToByte(uChecksumme2 & 0xFF))
 								{
 									bResult = true;
 									return true;
@@ -363,7 +363,7 @@ namespace MPI
 			StructNodeParameterNum? structNodeParameterNum = m_classTmScan.M_structNodeParameterNum;
 			if (structNodeValueNum.HasValue)
 			{
-				var aData = (byte[,])null;
+				byte[,] aData = null;
 				StructNodeValueNum structValueNum = structNodeValueNum.Value;
 				if ((!structValueNum.IsEmpty) && (!m_cMatrix.m_classVM.IsSelfTimed(structValueNum)) &&
 					ScanValueData(structValueNum, out aData))
@@ -385,8 +385,6 @@ namespace MPI
 		}
 		private void ChangeUnitName(object sender, byte[,] DATA_FRAME)
 		{
-			byte bDatenZaehler = DATA_FRAME[0, 3];
-			byte bValNum = DATA_FRAME[0, 4];
 			m_cMatrix.m_classVM.Update(DATA_FRAME);
 		}
 		private void mnExit_Click(System.Object eventSender, System.EventArgs eventArgs)
@@ -407,7 +405,7 @@ namespace MPI
 			m_structUserLevelId.m_uSetup = m_StructDataBaseValues.PRM_NUM_PW_SETUP;
 			m_structUserLevelId.m_uCalibration = m_StructDataBaseValues.PRM_NUM_PW_CALIBRATION;
 			m_structUserLevelId.m_uSystem = m_StructDataBaseValues.PRM_NUM_PW_SYSTEM;
-			int pc_lang_num = ClassDllApi.DllPrHApplnGetParameterDataMag(m_StructDataBaseValues.PRM_NUM_COM_NUM);
+			int com_num = ClassDllApi.DllPrHApplnGetParameterDataMag(m_StructDataBaseValues.PRM_NUM_COM_NUM);
 			StructLanguage enLanguage = new StructLanguage(Convert.ToByte(ClassDllApi.DllPrHApplnGetParameterDataMag(m_StructDataBaseValues.PRM_NUM_PC_LANG) | ((ClassDllApi.DllPrHApplnGetParameterDataMag(m_StructDataBaseValues.PRM_NUM_TEXT_SELECTION) > 0) ? 128 : 0)));
 			byte text_sel_num = (ClassDllApi.DllPrHApplnGetParameterDataMag(m_StructDataBaseValues.PRM_NUM_TEXT_SELECTION) > 0) ? (byte)0x01 : (byte)0x00;
 			int ftdi_no = Convert.ToInt32(ClassDllApi.DllPrHApplnGetParameterDataMag(m_StructDataBaseValues.PRM_NUM_FTDI_NO));
@@ -422,7 +420,7 @@ namespace MPI
 							EnumConfirm.Yes : EnumConfirm.No;
 			var arg = new
 			{
-				ComNum          = pc_lang_num,
+				ComNum          = com_num,
 				enLanguage      = enLanguage,
 				mylangSel       = (text_sel_num != 0),
 				FtdiNo          = ftdi_no,
@@ -436,7 +434,7 @@ namespace MPI
 				confirm         = confirm,
 				selfTimed       = ClassDllApi.DllPrHApplnGetParameterDataMag(m_StructDataBaseValues.PRM_NUM_SELF_TIMED_PERIOD)
 			};
-			int uSrcNode = ((int)arg.pc_node_num & 7);
+			int uSrcNode = (arg.pc_node_num & cnNodeNumMask);
 			m_classWaiting2.Node[uSrcNode].Values.M_uLength = arg.val_count;
 			m_classWaiting2.Node[uSrcNode].Parameters.M_uLength = arg.par_count;
 
@@ -495,7 +493,7 @@ namespace MPI
 			StructLanguage enLang = new StructLanguage(Convert.ToByte(ClassDllApi.DllPrHApplnGetParameterDataMag(m_StructDataBaseValues.PRM_NUM_PC_LANG) | ((ClassDllApi.DllPrHApplnGetParameterDataMag(m_StructDataBaseValues.PRM_NUM_TEXT_SELECTION) > 0) ? 128 : 0)));
 			m_enLanguage = enLang;
 			SetTooltipUserControlParameter(m_enLanguage);
-			m_SrcNodeNum = new StructNode((byte)(arg.pc_node & 7));
+			m_SrcNodeNum = new StructNode((byte)(arg.pc_node & cnNodeNumMask));
 			m_classSerialInit = GetComAndFtdiID();
 			m_classSerial.ReOpen(m_classSerialInit);
 			this.m_classSerial.M_strDefaultPortName = "COM" + arg.ComNum;
@@ -683,7 +681,6 @@ namespace MPI
 			userControlValueSimulator1.M_lblGrbStatusText = RmGetString("Status");
 			strOut = RmGetString("Reconnect") + "!";
 			reconnectToolStripMenuItem.Text = strOut;
-			reconnectToolStripMenuItem.Text = strOut;
 			toolStripButtonReconnect.ToolTipText = strOut;
 			helpToolStripMenuItem.Text = RmGetString("Help");
 			this.userControlValueDef_ProcessValue.M_enShowStatus = EnumShowStatus.Empty;
@@ -704,14 +701,14 @@ namespace MPI
 				this.masterResetToolStripMenuItem.Enabled = true;
 				if (m_NodeNumber.M_uNode < 8)
 				{
-					var structNodeParameterNum = new StructNodeParameterNum(m_NodeNumber, (int)prmNum);
+					var structNodeParameterNum = new StructNodeParameterNum(m_NodeNumber, prmNum);
 					byte[,] aData = null;
 					ScanParameterData(structNodeParameterNum, out aData);
 					if (aData[0, 1] != 0x00)
 					{
 						if (treeViewNew.GetSelectedNode_Tag() is UserControlTreeView.StructParameterNodes)
 						{
-							fillData((object)"getParameterDatails()", aData);
+							fillData("getParameterDatails()", aData);
 							bIsset = true;
 						}
 						tm_EditTimeout.Enabled = false;
@@ -737,8 +734,8 @@ namespace MPI
 				var structTransfer = new
 				{
 					IsNotEmpty = (fillDataFrame[0, 1] != 0x00),
-					enIdentifierID  = (EnumIdentifierID)(byte)(fillDataFrame[0, 3] & 248),
-					structNodeParameterNum  = new StructNodeParameterNum((byte)(fillDataFrame[0, 3] & 7), fillDataFrame[0, 4]),
+					enIdentifierID  = (EnumIdentifierID)(fillDataFrame[0, 3] & INST_SUB_BITS),
+					structNodeParameterNum  = new StructNodeParameterNum((byte)(fillDataFrame[0, 3] & cnNodeNumMask), fillDataFrame[0, 4]),
 					ParameterValue          = fillDataFrame[0, 5]
 				};
 				if (structTransfer.enIdentifierID == EnumIdentifierID.DATA_PRM)
