@@ -144,7 +144,7 @@ namespace MPI
                 m_sWriter.Flush();   // nicht schließen: m_sWriter gehört allen Instanzen
             }
         }
-        #endregion ... class ClassSerialLogger
+        #endregion ... class ClassSerialLog
 
         #region class ClassSerial...
         /// <summary>
@@ -173,7 +173,7 @@ namespace MPI
                 BaudRate = BAUD_RATE;
                 Parity = System.IO.Ports.Parity.Even;
                 StopBits = System.IO.Ports.StopBits.One;
-                DataBits = 8;
+                DataBits = DATA_BITS;
                 DtrEnable = true;
                 ReadTimeout = READ_TIMEOUT;     // required only for read commands, that wait for response!
                 WriteTimeout = WRITE_TIMEOUT;  // required in case something goes wrong
@@ -623,13 +623,13 @@ namespace MPI
             #region ToString
             public override string ToString()
             {
-                StringBuilder strbTest = new StringBuilder(1024);
+                StringBuilder sBuilder = new StringBuilder(1024);
                 int i;
                 for (i = 0; i < objList.Count; i++)
                 {
-                    strbTest.AppendLine(objList[i].ToString());
+                    sBuilder.AppendLine(objList[i].ToString());
                 }
-                return strbTest.ToString();
+                return sBuilder.ToString();
             }
             #endregion
         }
@@ -643,13 +643,12 @@ namespace MPI
         {
             protected static int GetInt16(byte[,] DATA_FRAME, int nOffs)
             {
-                int nW = (int)(DATA_FRAME[0, nOffs] * 256 + DATA_FRAME[0, nOffs + 1]);
-                int n = nW;
-                return n;
+                int nW = DATA_FRAME[0, nOffs] * 256 + DATA_FRAME[0, nOffs + 1];
+                return nW;
             }
             protected static UInt16 GetUInt16(byte[,] DATA_FRAME, int nOffs)
             {
-                UInt16 u = Convert.ToUInt16((int)(DATA_FRAME[0, nOffs] * 256 + DATA_FRAME[0, nOffs + 1]));
+                UInt16 u = Convert.ToUInt16(DATA_FRAME[0, nOffs] * 256 + DATA_FRAME[0, nOffs + 1]);
                 return u;
             }
             protected ClassOffs()
@@ -723,13 +722,13 @@ namespace MPI
                     int nNameLength = 0;
                     if ((DATA_FRAME[0, cnTextFormat] & 0x80) == 0)
                     {
-                        nNameLength = (int)((DATA_FRAME[0, cnTextFormat] & 0x7F) - 1);
+                        nNameLength = (DATA_FRAME[0, cnTextFormat] & 0x7F) - 1;
                     }
                     else
                     {
-                        nNameLength = (int)(((DATA_FRAME[0, cnTextFormat] & 0x7F) - 1) * 2);
+                        nNameLength = ((DATA_FRAME[0, cnTextFormat] & 0x7F) - 1) * 2;
                     }
-                    strText = GetString2(DATA_FRAME, cnParameterName, (int)nNameLength).Trim();
+                    strText = GetString2(DATA_FRAME, cnParameterName, nNameLength).Trim();
                     return true;
                 }
                 else
@@ -779,9 +778,9 @@ namespace MPI
             }
             public static bool GetUnitName(byte[,] aData, out string strUnitName)
             {
-                if (aData[0, 1] != 0)
+                if (aData[0, cnAdressIndex] != 0)
                 {
-                    strUnitName = GetString2(aData, 14, 5).Trim();
+                    strUnitName = GetString2(aData, cnValueUnitNameStart, cnValueUnitNameLen).Trim();
                     return true;
                 }
                 else
@@ -803,11 +802,11 @@ namespace MPI
                     int nNameLength = 0;
                     if ((DATA_FRAME[0, cnTextFormat] & 0x80) == 0)
                     {
-                        nNameLength = (int)((DATA_FRAME[0, cnTextFormat] & 0x7F) - 1);
+                        nNameLength = (DATA_FRAME[0, cnTextFormat] & 0x7F) - 1;
                     }
                     else
                     {
-                        nNameLength = (int)(((DATA_FRAME[0, cnTextFormat] & 0x7F) - 1) * 2);
+                        nNameLength = ((DATA_FRAME[0, cnTextFormat] & 0x7F) - 1) * 2;
                     }
                     strValueName = GetString2(DATA_FRAME, cnValueName_Start, nNameLength).Trim();
                     return true;
@@ -854,11 +853,11 @@ namespace MPI
                     int nNameLength = 0;
                     if ((DATA_FRAME[0, cnTextFormat] & 0x80) == 0)
                     {
-                        nNameLength = (int)((DATA_FRAME[0, cnTextFormat] & 0x7F) - 1);
+                        nNameLength = (DATA_FRAME[0, cnTextFormat] & 0x7F) - 1;
                     }
                     else
                     {
-                        nNameLength = (int)(((DATA_FRAME[0, cnTextFormat] & 0x7F) - 1) * 2);
+                        nNameLength = ((DATA_FRAME[0, cnTextFormat] & 0x7F) - 1) * 2;
                     }
                     strText = GetString2(DATA_FRAME, cnLanguageName_Start, nNameLength).Trim();
                     return true;
@@ -919,7 +918,7 @@ namespace MPI
         }
         #endregion ... StructParameterCoding
 
-        #region StructWaiting ...
+        #region ClassWaiting ...
         /// <summary>
         /// Klasse zum verwaltet, der Aktenen- und InAktiven-Nodes.
         /// Speichert die verwendeten Nodes:
@@ -935,7 +934,7 @@ namespace MPI
                 {
                     get
                     {
-                        return (int)(m_Waiting - 1);
+                        return m_Waiting - 1;
                     }
                     set
                     {
@@ -951,7 +950,7 @@ namespace MPI
                     set
                     {
                         m_Length = value;
-                        Waiting = (int)(m_Length + 1);
+                        Waiting = m_Length + 1;
                         Requested = true;
                     }
                 }
@@ -992,7 +991,7 @@ namespace MPI
             /// </summary>
             public struct StructNodeWaiting
             {
-                const int cnTimeount3s = 1, cnTimeount9s = 3;
+                const int cnTimeout3s = 1, cnTimeout9s = 3;
                 /// <summary>
                 /// Request-Values
                 /// </summary>
@@ -1042,8 +1041,8 @@ namespace MPI
                     {
                         EnumTimeoutStatus uStatus = EnumTimeoutStatus.Empty;
                         if (M_nAliveCounter > -1) uStatus = uStatus | EnumTimeoutStatus.Connected;
-                        if (M_nAliveCounter > 1) uStatus = uStatus | EnumTimeoutStatus.Timeout3;
-                        if (M_nAliveCounter > 3) uStatus = uStatus | EnumTimeoutStatus.Timeout9;
+                        if (M_nAliveCounter > cnTimeout3s) uStatus = uStatus | EnumTimeoutStatus.Timeout3;
+                        if (M_nAliveCounter > cnTimeout9s) uStatus = uStatus | EnumTimeoutStatus.Timeout9;
                         return uStatus;
                     }
                 }
@@ -1132,38 +1131,38 @@ namespace MPI
                 }
             }
 
-            public int[] GetUnkowNodes()
+            public int[] GetUnknownNodes()
             {
-                List<int> li = new List<int>();
+                List<int> listNodes = new List<int>();
                 for(int n=0;n<8;n++)
                 {
                     if (Node[n].IsNodeNumber)
                     {
-                        if (Node[n].Values.M_uLength == 0 || Node[n].Parameters.M_uLength == 0) li.Add(n);
+                        if (Node[n].Values.M_uLength == 0 || Node[n].Parameters.M_uLength == 0) listNodes.Add(n);
                     }
                 }
-                return li.ToArray();
+                return listNodes.ToArray();
             }
 
             public byte GetNextNode()
             {
-                byte nh = ++m_NodeScanCurrentNode;
+                byte uNode = ++m_NodeScanCurrentNode;
                 if (m_NodeScanCurrentNode >= 8)
                 {
                     m_NodeScanCurrentNode = 0;
-                    nh = m_NodeScanCurrentNode;
+                    uNode = m_NodeScanCurrentNode;
                 }
-                return nh;
+                return uNode;
             }
 
             public override string ToString()
             {
-                StringBuilder strbTest = new StringBuilder();
+                StringBuilder sBuilder = new StringBuilder();
                 for (int i = 0; i < Node.Length; i++)
                 {
-                    strbTest.AppendFormat("Node[{0}]: {1}\r\n", i, Node[i]);
+                    sBuilder.AppendFormat("Node[{0}]: {1}\r\n", i, Node[i]);
                 }
-                return strbTest.ToString();
+                return sBuilder.ToString();
             }
         }
         #endregion ... ClassWaiting
