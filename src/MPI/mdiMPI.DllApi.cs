@@ -93,9 +93,9 @@ namespace MPI
 
 			#endregion
 
-			static internal Byte DllPrHApplnTrnsReqValPfl(StructNodeValueNum structValNum, StructLanguage enLang, Byte[,] str)
+			static internal Byte DllPrHApplnTrnsReqValPfl(StructNodeValueNum structValNum, StructLanguage enLang, Byte[,] frReq)
 			{
-				Byte uRetVal = PrHApplnTrnsReqValPfl(cnAPLN_NO, (byte)structValNum.M_enNodeID, structValNum.M_uValNum, enLang.M_uData, str);
+				Byte uRetVal = PrHApplnTrnsReqValPfl(cnAPLN_NO, (byte)structValNum.M_enNodeID, structValNum.M_uValNum, enLang.M_uData, frReq);
 				return uRetVal;
 			}
 
