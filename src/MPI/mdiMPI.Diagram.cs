@@ -554,7 +554,7 @@ namespace MPI
                 }
                 StructNodeValueNum structNodeValueNum = m_classGraph.M_structNodeValueNum;
                 byte[,] frReq = new byte[1, cnSendBuffSize];
-                ClassDllApi.DllPrHApplnTrnsDatSetReqbyte((byte)structNodeValueNum.M_enNodeID, structNodeValueNum.M_uValNum, m_classGraph.M_uDataCnt, frReq);
+                ClassDllApi.DllPrHApplnTrnsDatSetReq((byte)structNodeValueNum.M_enNodeID, structNodeValueNum.M_uValNum, m_classGraph.M_uDataCnt, frReq);
                 SendFrameDirect("timerGraph_Tick()", frReq);
 
                 if (m_formDiagram.M_nModulSerienNo == null && (m_classGraph.NextTick() % cnModulSerienNoRequestTicks) == 0)

@@ -161,7 +161,7 @@ namespace MPI
 				PrHApplnTrnsSetDflt(cnAPLN_NO, DestNdNum, AccLvl, frReq);
 			}
 
-			static internal void DllPrHApplnTrnsDatSetReqbyte(Byte DestNdNum, Byte ValNum, UInt32 DatCnt, Byte[,] frReq)
+			static internal void DllPrHApplnTrnsDatSetReq(Byte DestNdNum, Byte ValNum, UInt32 DatCnt, Byte[,] frReq)
 			{
 				PrHApplnTrnsDatSetReq(cnAPLN_NO, DestNdNum, ValNum, DatCnt, frReq);
 			}
