@@ -35,9 +35,9 @@ namespace MPI
         private void threadImport(object objPar)
         {
             bool boolUserSetting = false;
-            if (objPar is StructThreadImportParamerter)
+            if (objPar is StructThreadImportParameter)
             {
-                var structThreadImportParamerter = ((StructThreadImportParamerter)objPar);
+                var structThreadImportParamerter = ((StructThreadImportParameter)objPar);
                 FormSlider formSlider = structThreadImportParamerter.m_formSlider;
                 SetEnabledRemoveNode(false);
 

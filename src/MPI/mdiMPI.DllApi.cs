@@ -218,9 +218,9 @@ namespace MPI
 
 		public delegate void OnReconnected(object sender, EventArgs e);
 
-		struct StructThreadImportParamerter
+		struct StructThreadImportParameter
 		{
-			public StructThreadImportParamerter(FormSlider formSlider, String strFilename) : this()
+			public StructThreadImportParameter(FormSlider formSlider, String strFilename) : this()
 			{
 				m_formSlider = formSlider;
 				m_strFilename = strFilename;

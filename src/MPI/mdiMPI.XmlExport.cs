@@ -307,7 +307,7 @@ namespace MPI
                 {
                     Thread thread = new Thread(threadImport);
 
-                    StructThreadImportParamerter threadParameter = new StructThreadImportParamerter(slider, openFileDialog1.FileName);
+                    StructThreadImportParameter threadParameter = new StructThreadImportParameter(slider, openFileDialog1.FileName);
                     thread.Start(threadParameter);
 
                     slider.Text = ClassLanguageString.GetLanguageString(m_enLanguage, "Import Parameter Data");
