@@ -346,7 +346,7 @@ namespace MPI
 			AllBufferAndDisplayAndTreeView = 0xFFFF
 		}
 
-		private enum EnumWaitForRespose
+		private enum EnumWaitForResponse
 		{
 			Empty = 1,
 			TimeOut1 = 2,

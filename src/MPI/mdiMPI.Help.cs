@@ -70,7 +70,7 @@ namespace MPI
             if (!bStatus && !bInfo)
                 return;
 
-            string strTrace = string.Format("{0} {1}; {2}", strSender, m_nCounterTrace2, m_enWaitForRespose);
+            string strTrace = string.Format("{0} {1}; {2}", strSender, m_nCounterTrace2, m_enWaitForResponse);
             if (objInfo != null)
                 strTrace += "; " + objInfo.ToString();
 

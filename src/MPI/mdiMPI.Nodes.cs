@@ -594,7 +594,7 @@ namespace MPI
                         {
                             M_bWaitForResponse = true;
                             tm_SendFramesInQueue.Enabled = true;
-                            m_enWaitForRespose = EnumWaitForRespose.Send;
+                            m_enWaitForResponse = EnumWaitForResponse.Send;
 
                             ClassLogFile.WriteFunctionData("PCRouter()->ClassQueue()", enQueueType.ToString());
 

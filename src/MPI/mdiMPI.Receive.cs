@@ -193,7 +193,7 @@ namespace MPI
 							(DataFromSc[0, 4] == XFRAME_SEND[0, 4]) && ((DataFromSc[0, 3] & IDENTIFIER_SUBJECT_MASK) == (XFRAME_SEND[0, 3] & IDENTIFIER_SUBJECT_MASK)) &&
 							((DataFromSc[0, 3] & IDENTIFIER_MODE_MASK) == 0)))
 						{
-							m_enWaitForRespose = EnumWaitForRespose.RecOk;
+							m_enWaitForResponse = EnumWaitForResponse.RecOk;
 							M_bWaitForResponse = false;
 						}
 					}

@@ -399,7 +399,7 @@ namespace MPI{
         private ClassSerialFlags m_classSerialFlags = new ClassSerialFlags();
         private long m_currTime = DateTime.Now.Ticks / 10000L;
         private ClassWaiting m_classWaiting2 = new ClassWaiting();
-        private EnumWaitForRespose m_enWaitForRespose = EnumWaitForRespose.Empty;
+        private EnumWaitForResponse m_enWaitForResponse = EnumWaitForResponse.Empty;
         private ClassQueue m_classQueue = new ClassQueue();
         private EnumSliderStatus m_enSliderStatus = EnumSliderStatus.FAIL;
         private string usrLanguage = "";

@@ -255,7 +255,7 @@ namespace MPI
                 Monitor.Enter(objTimer, ref bLock);
 
                 M_bWaitForResponse = false;
-                m_enWaitForRespose = EnumWaitForRespose.TimeOut1;
+                m_enWaitForResponse = EnumWaitForResponse.TimeOut1;
                 }
             finally
                 {
