@@ -12,7 +12,7 @@ using Xunit;
 
 namespace MPI.Tests
 {
-    /// <summary>The main window (issue 4): start, scan, reconnect, exit, the PC node on the bus, the receive path.</summary>
+    /// <summary>The main window: start, scan, reconnect, exit, the PC node on the bus, the receive path.</summary>
     [Collection("Program")]
     public class MainWindowTests
     {
