@@ -554,7 +554,7 @@ namespace MPI
 
 		private static string GetString2(byte[,] aData, int frmIndex, int nLen)
 		{
-			int uEXTRA = 0;
+			int nRow = 0;
 			string strOut = "";
 			char c;
 			byte b;
@@ -566,7 +566,7 @@ namespace MPI
 			}
 			for (int i = frmIndex; i < iToIndexTo; i++)
 			{
-				b = aData[uEXTRA, i];
+				b = aData[nRow, i];
 				if (b == 0)
 				{
 					break;
