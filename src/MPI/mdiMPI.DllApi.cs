@@ -93,9 +93,9 @@ namespace MPI
 
 			#endregion
 
-			static internal Byte DllPrHApplnTrnsReqValPfl(StructNodeValueNum structValNum, StructLanguage enLang, Byte[,] str)
+			static internal Byte DllPrHApplnTrnsReqValPfl(StructNodeValueNum structValNum, StructLanguage enLang, Byte[,] frReq)
 			{
-				Byte uRetVal = PrHApplnTrnsReqValPfl(cnAPLN_NO, (byte)structValNum.M_enNodeID, structValNum.M_uValNum, enLang.M_uData, str);
+				Byte uRetVal = PrHApplnTrnsReqValPfl(cnAPLN_NO, (byte)structValNum.M_enNodeID, structValNum.M_uValNum, enLang.M_uData, frReq);
 				return uRetVal;
 			}
 
@@ -161,7 +161,7 @@ namespace MPI
 				PrHApplnTrnsSetDflt(cnAPLN_NO, DestNdNum, AccLvl, frReq);
 			}
 
-			static internal void DllPrHApplnTrnsDatSetReqbyte(Byte DestNdNum, Byte ValNum, UInt32 DatCnt, Byte[,] frReq)
+			static internal void DllPrHApplnTrnsDatSetReq(Byte DestNdNum, Byte ValNum, UInt32 DatCnt, Byte[,] frReq)
 			{
 				PrHApplnTrnsDatSetReq(cnAPLN_NO, DestNdNum, ValNum, DatCnt, frReq);
 			}
@@ -218,9 +218,9 @@ namespace MPI
 
 		public delegate void OnReconnected(object sender, EventArgs e);
 
-		struct StructThreadImportParamerter
+		struct StructThreadImportParameter
 		{
-			public StructThreadImportParamerter(FormSlider formSlider, String strFilename) : this()
+			public StructThreadImportParameter(FormSlider formSlider, String strFilename) : this()
 			{
 				m_formSlider = formSlider;
 				m_strFilename = strFilename;
@@ -346,7 +346,7 @@ namespace MPI
 			AllBufferAndDisplayAndTreeView = 0xFFFF
 		}
 
-		private enum EnumWaitForRespose
+		private enum EnumWaitForResponse
 		{
 			Empty = 1,
 			TimeOut1 = 2,
