@@ -49,7 +49,7 @@ namespace MPI
 
         private Dictionary<StructNodeValueNum, ClassValueCoding> m_dicClassValueCoding = new Dictionary<StructNodeValueNum, ClassValueCoding>();
 
-        private Dictionary<StructNodeParameterNum, ClassParameterCoding_ParameterData> m_dicClassParamterCoding = new Dictionary<StructNodeParameterNum, ClassParameterCoding_ParameterData>();
+        private Dictionary<StructNodeParameterNum, ClassParameterCoding_ParameterData> m_dicClassParameterCoding = new Dictionary<StructNodeParameterNum, ClassParameterCoding_ParameterData>();
 
         private List<ClassParameterCoding_SetData> m_listClassParameterCoding_SetData = new List<ClassParameterCoding_SetData>();
 
@@ -61,13 +61,13 @@ namespace MPI
         private void Empty()
         {
             m_dicClassValueCoding = new Dictionary<StructNodeValueNum, ClassValueCoding>();
-            m_dicClassParamterCoding = new Dictionary<StructNodeParameterNum, ClassParameterCoding_ParameterData>();
+            m_dicClassParameterCoding = new Dictionary<StructNodeParameterNum, ClassParameterCoding_ParameterData>();
             m_listClassParameterCoding_SetData = new List<ClassParameterCoding_SetData>();
         }
 
-        public void Add(CMatrix classVM)
+        public void Add(CMatrix cMatrix)
         {
-            m_cMatrix = classVM;
+            m_cMatrix = cMatrix;
         }
 
         public void Add(ClassValueCoding classValueCoding)
@@ -79,7 +79,7 @@ namespace MPI
         public void Add(ClassParameterCoding_ParameterData classParameterCoding)
         {
             StructNodeParameterNum key = classParameterCoding.M_structNodeParameterNum;
-            m_dicClassParamterCoding[key] = classParameterCoding;
+            m_dicClassParameterCoding[key] = classParameterCoding;
         }
 
         /// <summary>
@@ -87,9 +87,7 @@ namespace MPI
         /// </summary>
         public bool Load(string strFilename)
         {
-            CMatrix cMatrix = m_cMatrix;
-
-            return Load(strFilename, cMatrix);
+            return Load(strFilename, m_cMatrix);
         }
 
         private bool Load(string strFilename, CMatrix cMatrix)
@@ -123,42 +121,42 @@ namespace MPI
         /// <summary>
         /// limits output-parameters to the editable ones visible at the selected user_level
         /// </summary>
-        /// <param name="classArrParamterCoding"></param>
+        /// <param name="classArrParameterCoding"></param>
         /// <param name="enUserLevel"></param>
-        public int GetParameter(out ClassParameterCoding_ParameterData[] classArrParamterCoding, EnumModeLevel enUserLevel)
+        public int GetParameter(out ClassParameterCoding_ParameterData[] classArrParameterCoding, EnumModeLevel enUserLevel)
         {
             List<ClassParameterCoding_ParameterData> listClsPaDt = new List<ClassParameterCoding_ParameterData>();
 
             // GetParameter without limit on output-parameters
-            GetParameter(out classArrParamterCoding);
+            GetParameter(out classArrParameterCoding);
 
             ClassParameterProfile classParameterProfile;
-            foreach (ClassParameterCoding_ParameterData value in classArrParamterCoding)
+            foreach (ClassParameterCoding_ParameterData classParameterCoding in classArrParameterCoding)
             {
-                if (m_cMatrix.m_classPM.GetData(value.M_structNodeParameterNum, out classParameterProfile))
+                if (m_cMatrix.m_classPM.GetData(classParameterCoding.M_structNodeParameterNum, out classParameterProfile))
                 {
                     if (classParameterProfile.Check(enUserLevel))
                     {
                         if (classParameterProfile.M_structAccessID.IsEditable && !string.IsNullOrEmpty(classParameterProfile.M_strParameterName))
                         {
-                            listClsPaDt.Add(value);
+                            listClsPaDt.Add(classParameterCoding);
                         }
                     }
                 }
             }
 
-            classArrParamterCoding = listClsPaDt.ToArray();
-            return classArrParamterCoding.Length;
+            classArrParameterCoding = listClsPaDt.ToArray();
+            return classArrParameterCoding.Length;
         }
 
-        public int GetParameter(out ClassParameterCoding_ParameterData[] classArrParamterCoding)
+        public int GetParameter(out ClassParameterCoding_ParameterData[] classArrParameterCoding)
         {
             List<ClassParameterCoding_ParameterData> listClsPaDt = new List<ClassParameterCoding_ParameterData>();
-            foreach (var entry in m_dicClassParamterCoding)
+            foreach (var entry in m_dicClassParameterCoding)
             {
                 listClsPaDt.Add(entry.Value);
             }
-            classArrParamterCoding = listClsPaDt.ToArray();
+            classArrParameterCoding = listClsPaDt.ToArray();
 
             GC.Collect(0);
 
@@ -189,26 +187,26 @@ namespace MPI
         public string GetInfo(StructNodeParameterNum structNodeParameterNum)
         {
             string strInfo = "";
-            StructNodePath structNodePath2;
+            StructNodePath structNodePath;
 
-            m_cMatrix.GetData(structNodeParameterNum, out structNodePath2);
+            m_cMatrix.GetData(structNodeParameterNum, out structNodePath);
 
             string strFullPath = m_cMatrix.GetFullPath(structNodeParameterNum);
 
-            strInfo = string.Format("{0} {1}", structNodePath2, strFullPath);
+            strInfo = string.Format("{0} {1}", structNodePath, strFullPath);
 
             return strInfo;
         }
 
         public string GetPath(StructNodeValueNum structNodeValueNum)
         {
-            string vName = "";
+            string strValueName = "";
             if (m_cMatrix != null)
             {
-                int vIndex = 0;
-                m_cMatrix.m_classVM.GetValueName(structNodeValueNum, out vName, out vIndex);
+                int nHelpCode = 0;
+                m_cMatrix.m_classVM.GetValueName(structNodeValueNum, out strValueName, out nHelpCode);
             }
-            return vName;
+            return strValueName;
         }
 
         public bool GetData(out ClassParameterCoding_SetData[] classArrParameterCoding_SetData)
@@ -291,7 +289,7 @@ namespace MPI
                     bw.Write(uArrData, 0, uDataLen);
                 }
 
-                foreach (KeyValuePair<StructNodeParameterNum, ClassParameterCoding_ParameterData> pair in m_dicClassParamterCoding)
+                foreach (KeyValuePair<StructNodeParameterNum, ClassParameterCoding_ParameterData> pair in m_dicClassParameterCoding)
                 {
                     uArrData = GetData(pair.Value.M_uData);
 
@@ -338,7 +336,7 @@ namespace MPI
 
                 m_structInfo.M_nClassValueCodingLen = m_dicClassValueCoding.Count;
 
-                m_structInfo.M_nClassParameterCodingLen = m_dicClassParamterCoding.Count;
+                m_structInfo.M_nClassParameterCodingLen = m_dicClassParameterCoding.Count;
 
                 binForm.Serialize(fs, m_structInfo);
 
@@ -357,7 +355,7 @@ namespace MPI
 
                 if (m_structInfo.M_nClassParameterCodingLen != 0)
                 {
-                    foreach (var entry in m_dicClassParamterCoding)
+                    foreach (var entry in m_dicClassParameterCoding)
                     {
                         binForm.Serialize(fs, entry.Value);
                     }
@@ -382,7 +380,7 @@ namespace MPI
             StringBuilder sbInfo = new StringBuilder(1024);
 
             sbInfo.AppendFormat("Info: ClassValueCoding-Size: {0}; ClassParameterCoding_ParameterData-Info: {1}\r\n\r\n",
-                m_dicClassValueCoding.Count, m_dicClassParamterCoding.Count);
+                m_dicClassValueCoding.Count, m_dicClassParameterCoding.Count);
 
             foreach (KeyValuePair<StructNodeValueNum, ClassValueCoding> pair in m_dicClassValueCoding)
             {
@@ -390,7 +388,7 @@ namespace MPI
             }
             sbInfo.AppendLine();
 
-            foreach (KeyValuePair<StructNodeParameterNum, ClassParameterCoding_ParameterData> pair in m_dicClassParamterCoding)
+            foreach (KeyValuePair<StructNodeParameterNum, ClassParameterCoding_ParameterData> pair in m_dicClassParameterCoding)
             {
                 sbInfo.AppendFormat("ClassParamterCoding: {0}; {1}\r\n", pair.Key, pair.Value);
             }
