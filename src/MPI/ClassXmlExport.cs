@@ -285,14 +285,14 @@ namespace MPI
 
         public static StructXmlParameter[] Load(string strFilename)
         {
-            List<StructXmlParameter> myArray = new List<StructXmlParameter>();
+            List<StructXmlParameter> listStructXmlParameter = new List<StructXmlParameter>();
             XElement root = XElement.Load(strFilename);
-            IEnumerable<XElement> people =
+            IEnumerable<XElement> xElements =
                 from el in root.Elements()
                 select el;
 
             StringBuilder sBuilder = new StringBuilder();
-            foreach (XElement xElement in people)
+            foreach (XElement xElement in xElements)
             {
                 string strVersion = GetElementValue(xElement, EnumXmlDataName.Version);
 
@@ -308,8 +308,8 @@ namespace MPI
                         StructXmlParameter structXmlParameter = new StructXmlParameter();
                        
                         byte u8DP = 0;
-                        string Unit2, UnitRange, UnitBase;
-                        Unit2 = UnitRange = UnitBase = "";
+                        string strUnit2, strUnitRange, strUnitBase;
+                        strUnit2 = strUnitRange = strUnitBase = "";
                         string[] arrParListe = new string[0];
                         
                         ConvertData(ref structXmlParameter.nModuleDesignator, xElement, EnumXmlDataName.ModuleDesignator, ref sBuilder);
@@ -327,18 +327,18 @@ namespace MPI
                             structXmlParameter.classDP2 = new ClassDP(u8DP);
                         }
                         
-                        Unit2 = xElement.Element(EnumXmlDataName.Unit2.ToString()).Value;
-                        UnitRange = xElement.Element(EnumXmlDataName.UnitRange.ToString()).Value;
-                        UnitBase = xElement.Element(EnumXmlDataName.UnitBase.ToString()).Value;
+                        strUnit2 = xElement.Element(EnumXmlDataName.Unit2.ToString()).Value;
+                        strUnitRange = xElement.Element(EnumXmlDataName.UnitRange.ToString()).Value;
+                        strUnitBase = xElement.Element(EnumXmlDataName.UnitBase.ToString()).Value;
 
                         uint nUnitRange;
                         int nUnitBase;
-                        uint.TryParse(UnitRange, out nUnitRange);
-                        int.TryParse(UnitBase, out nUnitBase);
+                        uint.TryParse(strUnitRange, out nUnitRange);
+                        int.TryParse(strUnitBase, out nUnitBase);
                         structXmlParameter.classUnitRangeBase2 = new ClassUnitRangeBase(nUnitRange, nUnitBase);
                         
-                        ConvertData(ref structXmlParameter.structShowDefPrmData, Unit2, xElement, EnumXmlDataName.DefaultParameter, ref sBuilder);
-                        ConvertData(ref structXmlParameter.structShowPrmData, Unit2, xElement, EnumXmlDataName.Parameter, ref sBuilder);
+                        ConvertData(ref structXmlParameter.structShowDefPrmData, strUnit2, xElement, EnumXmlDataName.DefaultParameter, ref sBuilder);
+                        ConvertData(ref structXmlParameter.structShowPrmData, strUnit2, xElement, EnumXmlDataName.Parameter, ref sBuilder);
  
                         string strListe = xElement.Element(EnumXmlDataName.ParListe.ToString()).Value;
                         if (!string.IsNullOrEmpty(strListe))
@@ -347,10 +347,10 @@ namespace MPI
                             arrParListe = str.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
 
                             List<StructShowData> structShowListPrmData = new List<StructShowData>();
-                            foreach(string j in arrParListe)
+                            foreach(string strParListe in arrParListe)
                             {
-                                StructShowData st = new StructShowData(j.Trim(), Unit2);
-                                structShowListPrmData.Add(st);
+                                StructShowData structShowData = new StructShowData(strParListe.Trim(), strUnit2);
+                                structShowListPrmData.Add(structShowData);
                             }
                             structXmlParameter.structShowListPrmData = structShowListPrmData.ToArray();
                         }
@@ -359,12 +359,12 @@ namespace MPI
                         ConvertData(ref structXmlParameter.uPrmMag, xElement, EnumXmlDataName.PrmMag, ref sBuilder);
 
                         structXmlParameter.strHelp = xElement.Element(EnumXmlDataName.Help.ToString()).Value;
-                        myArray.Add(structXmlParameter);
+                        listStructXmlParameter.Add(structXmlParameter);
                     }
 
                 }
             }
-            return myArray.ToArray();
+            return listStructXmlParameter.ToArray();
         }
 
         static bool ConvertData(ref byte uData, XElement xElement, EnumXmlDataName enXmlDataName, ref StringBuilder sBuilder)
@@ -540,9 +540,9 @@ namespace MPI
                 double UnitBase = classUnitRangeBase.M_dbUnitBase;
                 double UnitRange = classUnitRangeBase.M_dbUnitRange;
                 double dbMult = classDP.Multiplicator_2;
-                double num = dbValue * dbMult;
+                double dbValueMult = dbValue * dbMult;
                 if (UnitRange == 0) UnitRange = 65536;
-                result = (num - UnitBase) * 65536 / UnitRange;
+                result = (dbValueMult - UnitBase) * 65536 / UnitRange;
                 uValue = Convert.ToUInt32(Math.Min(Math.Max(result, 0), UInt16.MaxValue));
                 if (uValue > UInt16.MaxValue) uValue = UInt16.MaxValue;
             }
@@ -557,13 +557,13 @@ namespace MPI
             double UnitRange = classUnitRangeBase.M_dbUnitRange;
 
             classDP.GetIncData();
-            double num = Convert.ToDouble(uPrmMag & 0xFFFF);
+            double dbPrmMag = Convert.ToDouble(uPrmMag & 0xFFFF);
             if (UnitRange == 0) UnitRange = 65536;
-            double val = (num / 65536 * UnitRange + UnitBase);
-            double realNum = val / classDP.Multiplicator_2;
-            realNum = Math.Round(realNum, (classDP.M_u8DP & 0x7));
-            strData = string.Format("{0} -> {1} -> {2}", val, realNum, classDP.GetUnitString(realNum));
-            strTest = classDP.GetUnitString(realNum);
+            double dbValueMult = (dbPrmMag / 65536 * UnitRange + UnitBase);
+            double dbValue = dbValueMult / classDP.Multiplicator_2;
+            dbValue = Math.Round(dbValue, (classDP.M_u8DP & 0x7));
+            strData = string.Format("{0} -> {1} -> {2}", dbValueMult, dbValue, classDP.GetUnitString(dbValue));
+            strTest = classDP.GetUnitString(dbValue);
             return strData;
         }
 
