@@ -897,8 +897,8 @@ namespace MPI
         public class ClassTransfer
         {
             #region Static
-            private const string cnException3001 = "Error 3009: not DATA_VAL_PFL";
-            private const string cnException3002 = "Error 3010: not DATA_PRM_PFL";
+            private const string cnException3009 = "Error 3009: not DATA_VAL_PFL";
+            private const string cnException3010 = "Error 3010: not DATA_PRM_PFL";
             private const int cnOffsAdress = 1;
             private const int cnOffsNumberOfFrame = 2;
             private const int cnOffsIdentifier = 3;
@@ -980,8 +980,8 @@ namespace MPI
                     EnumNodeID enSrcNodeID;
                     ClassGlobalFunction.GetSrcNodeNum(DATA_FRAME, out enSrcNodeID);
                     EnumIdentifierID enIdentifierID = (EnumIdentifierID)(byte)(DATA_FRAME[cnOffIdentifier] & 0xf8);
-                    byte nDestNodeCount = (byte)(DATA_FRAME[cnOffIdentifier] & 7);
-                    M_strInfo = string.Format("Identifier -> Zieladressen:{0}; CMD: {1}; Node: {2}", nDestNodeCount, enIdentifierID, DATA_FRAME[cnOffAdress]);
+                    byte nDestNodeNum = (byte)(DATA_FRAME[cnOffIdentifier] & 7);
+                    M_strInfo = string.Format("Identifier -> Zieladressen:{0}; CMD: {1}; Node: {2}", nDestNodeNum, enIdentifierID, DATA_FRAME[cnOffAdress]);
                 }
                 #endregion
 
@@ -1204,7 +1204,7 @@ namespace MPI
                     }
                     else
                     {
-                        throw new FormatException(cnException3001 + string.Format(" {0};", M_uIdentifier));
+                        throw new FormatException(cnException3009 + string.Format(" {0};", M_uIdentifier));
                     }
                 }
                 #endregion
@@ -1332,69 +1332,69 @@ namespace MPI
                 }
                 public static string ToHeaderString()
                 {
-                    StringBuilder strBulder = new StringBuilder(270);
-                    strBulder.AppendFormat("DATA_VAL_PFL: ");
-                    strBulder.AppendFormat("IsDevice; ");
-                    strBulder.AppendFormat("M_ValueNumber; ");
-                    strBulder.AppendFormat("M_Access; ");
-                    strBulder.AppendFormat("M_Format; ");
-                    strBulder.AppendFormat("M_SourceNodeNumber; ");
-                    strBulder.AppendFormat("{0}; ", "M_DP");
-                    strBulder.AppendFormat("{0}; ", "M_UnitBase");
-                    strBulder.AppendFormat("{0}; ", "M_UnitRange");
-                    strBulder.AppendFormat("{0}; ", "M_strUnitName");
-                    strBulder.AppendFormat("{0}; ", "M_Designator");
-                    strBulder.AppendFormat("{0}; ", "M_TextFormat");
-                    strBulder.AppendFormat("{0}; ", "M_ValueName");
-                    strBulder.AppendFormat("{0}; ", "M_strInfoUserLevel");
-                    strBulder.AppendFormat("IsDevice; ( Device: \"M_strUnitName\" Node: ");
+                    StringBuilder strBuilder = new StringBuilder(270);
+                    strBuilder.AppendFormat("DATA_VAL_PFL: ");
+                    strBuilder.AppendFormat("IsDevice; ");
+                    strBuilder.AppendFormat("M_ValueNumber; ");
+                    strBuilder.AppendFormat("M_Access; ");
+                    strBuilder.AppendFormat("M_Format; ");
+                    strBuilder.AppendFormat("M_SourceNodeNumber; ");
+                    strBuilder.AppendFormat("{0}; ", "M_DP");
+                    strBuilder.AppendFormat("{0}; ", "M_UnitBase");
+                    strBuilder.AppendFormat("{0}; ", "M_UnitRange");
+                    strBuilder.AppendFormat("{0}; ", "M_strUnitName");
+                    strBuilder.AppendFormat("{0}; ", "M_Designator");
+                    strBuilder.AppendFormat("{0}; ", "M_TextFormat");
+                    strBuilder.AppendFormat("{0}; ", "M_ValueName");
+                    strBuilder.AppendFormat("{0}; ", "M_strInfoUserLevel");
+                    strBuilder.AppendFormat("IsDevice; ( Device: \"M_strUnitName\" Node: ");
 
-                    strBulder.AppendFormat(" ); M_strUnitName; M_dstNodeNum; M_DP; ");
-                    return strBulder.ToString();
+                    strBuilder.AppendFormat(" ); M_strUnitName; M_dstNodeNum; M_DP; ");
+                    return strBuilder.ToString();
                 }
                 public override string ToString()
                 {
-                    StringBuilder strBulder = new StringBuilder(200);
-                    strBulder.AppendFormat("DATA_VAL_PFL: {0}; ", M_structNodePath);
-                    strBulder.AppendFormat("IsDevice = {0}; ", IsDevice);
-                    strBulder.AppendFormat("{0}; ", M_ValueNumber);
-                    strBulder.AppendFormat("{0:X2}; ", M_uAccess);
-                    strBulder.AppendFormat("{0}; ", M_uFormat);
-                    strBulder.AppendFormat("{0}; ", M_structSourceNodeValNum);
-                    strBulder.AppendFormat("{0}; ", M_DP);
-                    strBulder.AppendFormat("{0}; ", M_UnitBase);
-                    strBulder.AppendFormat("{0}; ", M_UnitRange);
-                    strBulder.AppendFormat("{0}; ", M_strUnitName);
-                    strBulder.AppendFormat("{0}; ", M_Designator);
-                    strBulder.AppendFormat("{0}; ", M_TextFormat);
-                    strBulder.AppendFormat("{0}; ", M_ValueName);
-                    strBulder.AppendFormat("{0}; ", M_structAccessID.M_strInfoUserLevel);
-                    strBulder.AppendFormat("{0}; ", M_structAccessID);
-                    strBulder.AppendFormat("{0}; ", M_structFormatID);
+                    StringBuilder strBuilder = new StringBuilder(200);
+                    strBuilder.AppendFormat("DATA_VAL_PFL: {0}; ", M_structNodePath);
+                    strBuilder.AppendFormat("IsDevice = {0}; ", IsDevice);
+                    strBuilder.AppendFormat("{0}; ", M_ValueNumber);
+                    strBuilder.AppendFormat("{0:X2}; ", M_uAccess);
+                    strBuilder.AppendFormat("{0}; ", M_uFormat);
+                    strBuilder.AppendFormat("{0}; ", M_structSourceNodeValNum);
+                    strBuilder.AppendFormat("{0}; ", M_DP);
+                    strBuilder.AppendFormat("{0}; ", M_UnitBase);
+                    strBuilder.AppendFormat("{0}; ", M_UnitRange);
+                    strBuilder.AppendFormat("{0}; ", M_strUnitName);
+                    strBuilder.AppendFormat("{0}; ", M_Designator);
+                    strBuilder.AppendFormat("{0}; ", M_TextFormat);
+                    strBuilder.AppendFormat("{0}; ", M_ValueName);
+                    strBuilder.AppendFormat("{0}; ", M_structAccessID.M_strInfoUserLevel);
+                    strBuilder.AppendFormat("{0}; ", M_structAccessID);
+                    strBuilder.AppendFormat("{0}; ", M_structFormatID);
                     int nCount;
                     if (IsDevice)
                     {
                         nCount = 0;
-                        strBulder.AppendFormat("IsDevice = {0}; ", new object[] { IsDevice });
-                        strBulder.AppendFormat("( Device: \"{0}\" Node: ", M_strUnitName);
+                        strBuilder.AppendFormat("IsDevice = {0}; ", new object[] { IsDevice });
+                        strBuilder.AppendFormat("( Device: \"{0}\" Node: ", M_strUnitName);
                         for (int n = 0; n < 8; n++)
                         {
                             if ((M_DP & (1 << n)) > 0)
                             {
                                 if (nCount++ != 0)
                                 {
-                                    strBulder.Append(".");
+                                    strBuilder.Append(".");
                                 }
-                                strBulder.AppendFormat("{0}", n);
+                                strBuilder.AppendFormat("{0}", n);
                             }
                         }
-                        strBulder.AppendFormat(" ); {0}; {1}; {2}; ", new object[] { M_strUnitName, M_dstNodeNum, M_DP });
+                        strBuilder.AppendFormat(" ); {0}; {1}; {2}; ", new object[] { M_strUnitName, M_dstNodeNum, M_DP });
                     }
                     else
                     {
-                        strBulder.AppendFormat("IsDevice = {0};;;; ", IsDevice);
+                        strBuilder.AppendFormat("IsDevice = {0};;;; ", IsDevice);
                     }
-                    return strBulder.ToString();
+                    return strBuilder.ToString();
                 }
             }
             #endregion
@@ -1437,8 +1437,8 @@ namespace MPI
                         M_structNodePath = new StructNodePath(M_structNodeParameterNum.M_uNode, M_structNodeValueNum.M_uValNum, M_structNodeParameterNum.M_uParNum);
 
                         /* beginning of unit name */
-                        int teilStrLen = (int)ParPfl.UnitName_Len;
-                        string strPrm = GetString3(DATA_FRAME, (byte)ParPfl.UnitName, teilStrLen);
+                        int nUnitNameLen = (int)ParPfl.UnitName_Len;
+                        string strPrm = GetString3(DATA_FRAME, (byte)ParPfl.UnitName, nUnitNameLen);
 
                         this.M_strUnitName = strPrm.Trim();
 
@@ -1453,13 +1453,13 @@ namespace MPI
                         }
                         if (M_TextFormat != 0)
                         {
-                            int teilStrLenness = (M_TextFormat & 0x7f);
+                            int nParameterNameLen = (M_TextFormat & 0x7f);
                             // bit 8 gesetzt?
                             if ((M_TextFormat & 0x80) != 0)
                             {
-                                teilStrLenness = 10;    //lange Pr.-Meldung
+                                nParameterNameLen = 10;    //lange Pr.-Meldung
                             }
-                            M_strParameterName = GetString3(DATA_FRAME, (byte)ParPfl.UnitName + (byte)ParPfl.UnitName_Len + 3, teilStrLenness).Trim();
+                            M_strParameterName = GetString3(DATA_FRAME, (byte)ParPfl.UnitName + (byte)ParPfl.UnitName_Len + 3, nParameterNameLen).Trim();
                         }
                         else
                         {
@@ -1489,7 +1489,7 @@ namespace MPI
                     }
                     else
                     {
-                        throw new FormatException(cnException3002 + string.Format(" {0};", M_uIdentifier));
+                        throw new FormatException(cnException3010 + string.Format(" {0};", M_uIdentifier));
                     }
                 }
                 #endregion
@@ -1610,43 +1610,43 @@ namespace MPI
 
                 public static string ToHeaderString()
                 {
-                    StringBuilder strBulder = new StringBuilder(70);
-                    strBulder.AppendFormat("DATA_PAR_PFL: ");
-                    strBulder.AppendFormat("{0}; ", "M_ParameterNumber");
-                    strBulder.AppendFormat("{0}; ", "M_ValueNumber");
-                    strBulder.AppendFormat("{0}; ", "M_Access");
-                    strBulder.AppendFormat("{0}; ", "M_Format");
-                    strBulder.AppendFormat("{0}; ", "M_PLBoarder");
-                    strBulder.AppendFormat("{0}; ", "M_PUBoarder");
-                    strBulder.AppendFormat("{0}; ", "M_DP");
-                    strBulder.AppendFormat("{0}; ", "M_UnitBase");
-                    strBulder.AppendFormat("{0}; ", "M_UnitRange");
-                    strBulder.AppendFormat("{0}; ", "M_strUnitName");
-                    strBulder.AppendFormat("{0}; ", "M_Designator");
-                    strBulder.AppendFormat("{0}; ", "M_TextFormat");
-                    strBulder.AppendFormat("{0}; ", "M_strParameterName");
+                    StringBuilder strBuilder = new StringBuilder(70);
+                    strBuilder.AppendFormat("DATA_PAR_PFL: ");
+                    strBuilder.AppendFormat("{0}; ", "M_ParameterNumber");
+                    strBuilder.AppendFormat("{0}; ", "M_ValueNumber");
+                    strBuilder.AppendFormat("{0}; ", "M_Access");
+                    strBuilder.AppendFormat("{0}; ", "M_Format");
+                    strBuilder.AppendFormat("{0}; ", "M_PLBoarder");
+                    strBuilder.AppendFormat("{0}; ", "M_PUBoarder");
+                    strBuilder.AppendFormat("{0}; ", "M_DP");
+                    strBuilder.AppendFormat("{0}; ", "M_UnitBase");
+                    strBuilder.AppendFormat("{0}; ", "M_UnitRange");
+                    strBuilder.AppendFormat("{0}; ", "M_strUnitName");
+                    strBuilder.AppendFormat("{0}; ", "M_Designator");
+                    strBuilder.AppendFormat("{0}; ", "M_TextFormat");
+                    strBuilder.AppendFormat("{0}; ", "M_strParameterName");
 
-                    return strBulder.ToString();
+                    return strBuilder.ToString();
                 }
                 public override string ToString()
                 {
-                    StringBuilder strBulder = new StringBuilder(128);
-                    strBulder.AppendFormat("DATA_PAR_PFL: {0}; ", M_structNodePath);
-                    strBulder.AppendFormat("{0}; ", M_ParameterNumber);
-                    strBulder.AppendFormat("{0}; ", M_ValueNumber);
-                    strBulder.AppendFormat("{0}; ", M_uAccess);
-                    strBulder.AppendFormat("{0}; ", M_uFormat);
-                    strBulder.AppendFormat("{0}; ", M_PLBoarder);
-                    strBulder.AppendFormat("{0}; ", M_PUBoarder);
-                    strBulder.AppendFormat("{0}; ", M_DP);
-                    strBulder.AppendFormat("{0}; ", M_UnitBase);
-                    strBulder.AppendFormat("{0}; ", M_UnitRange);
-                    strBulder.AppendFormat("{0}; ", M_strUnitName);
-                    strBulder.AppendFormat("{0}; ", M_Designator);
-                    strBulder.AppendFormat("{0}; ", M_TextFormat);
-                    strBulder.AppendFormat("{0}; ", M_strParameterName);
+                    StringBuilder strBuilder = new StringBuilder(128);
+                    strBuilder.AppendFormat("DATA_PAR_PFL: {0}; ", M_structNodePath);
+                    strBuilder.AppendFormat("{0}; ", M_ParameterNumber);
+                    strBuilder.AppendFormat("{0}; ", M_ValueNumber);
+                    strBuilder.AppendFormat("{0}; ", M_uAccess);
+                    strBuilder.AppendFormat("{0}; ", M_uFormat);
+                    strBuilder.AppendFormat("{0}; ", M_PLBoarder);
+                    strBuilder.AppendFormat("{0}; ", M_PUBoarder);
+                    strBuilder.AppendFormat("{0}; ", M_DP);
+                    strBuilder.AppendFormat("{0}; ", M_UnitBase);
+                    strBuilder.AppendFormat("{0}; ", M_UnitRange);
+                    strBuilder.AppendFormat("{0}; ", M_strUnitName);
+                    strBuilder.AppendFormat("{0}; ", M_Designator);
+                    strBuilder.AppendFormat("{0}; ", M_TextFormat);
+                    strBuilder.AppendFormat("{0}; ", M_strParameterName);
 
-                    return strBulder.ToString();
+                    return strBuilder.ToString();
                 }
                 #endregion
 
@@ -1747,16 +1747,16 @@ namespace MPI
                 #region Methodes
                 public override string ToString()
                 {
-                    StringBuilder strBulder = new StringBuilder();
-                    strBulder.AppendFormat("DATA_PAR: ");
-                    strBulder.AppendFormat("0x{0:X2}; ", M_uIdentifier);
-                    strBulder.AppendFormat("{0}; ", M_uParNum);
-                    strBulder.AppendFormat("{0}; ", M_uParData);
-                    strBulder.AppendFormat("{0}; ", M_uParMag);
-                    strBulder.AppendFormat("0x{0:X2}; ", M_uParStatus);
-                    strBulder.AppendFormat("0x{0:X2}; ", M_uTextFormat);
-                    strBulder.AppendFormat("{0}; ", M_strValueText);
-                    return strBulder.ToString();
+                    StringBuilder strBuilder = new StringBuilder();
+                    strBuilder.AppendFormat("DATA_PAR: ");
+                    strBuilder.AppendFormat("0x{0:X2}; ", M_uIdentifier);
+                    strBuilder.AppendFormat("{0}; ", M_uParNum);
+                    strBuilder.AppendFormat("{0}; ", M_uParData);
+                    strBuilder.AppendFormat("{0}; ", M_uParMag);
+                    strBuilder.AppendFormat("0x{0:X2}; ", M_uParStatus);
+                    strBuilder.AppendFormat("0x{0:X2}; ", M_uTextFormat);
+                    strBuilder.AppendFormat("{0}; ", M_strValueText);
+                    return strBuilder.ToString();
                 }
                 #endregion
             }
@@ -1833,13 +1833,13 @@ namespace MPI
                 #region Methodes
                 public override string ToString()
                 {
-                    StringBuilder strBulder = new StringBuilder();
-                    strBulder.AppendFormat("DATA_VAL: ");
-                    strBulder.AppendFormat("0x{0:X2}; ", M_uNode);
-                    strBulder.AppendFormat("{0}; ", M_nValNum);
-                    strBulder.AppendFormat("{0}; ", M_uValueMag);
-                    strBulder.AppendFormat("{0}; ", M_uValueStatus);
-                    return strBulder.ToString();
+                    StringBuilder strBuilder = new StringBuilder();
+                    strBuilder.AppendFormat("DATA_VAL: ");
+                    strBuilder.AppendFormat("0x{0:X2}; ", M_uNode);
+                    strBuilder.AppendFormat("{0}; ", M_nValNum);
+                    strBuilder.AppendFormat("{0}; ", M_uValueMag);
+                    strBuilder.AppendFormat("{0}; ", M_uValueStatus);
+                    return strBuilder.ToString();
                 }
                 #endregion
             }
@@ -1981,20 +1981,20 @@ namespace MPI
                 #region Methodes
                 public override string ToString()
                 {
-                    StringBuilder strBulder = new StringBuilder(128);
+                    StringBuilder strBuilder = new StringBuilder(128);
                     for (int i = 0; i < m_DATA_FRAME.Length; i++)
                     {
-                        strBulder.AppendFormat("{0};", m_DATA_FRAME[i]);
+                        strBuilder.AppendFormat("{0};", m_DATA_FRAME[i]);
                     }
-                    strBulder.AppendFormat(";;{0};", M_uValNum);
-                    strBulder.AppendFormat("M;{0};{1};", M_Marker.M_uMarkerPos, M_Marker.M_uMarkerType);
-                    strBulder.AppendFormat("vMag;{0};{1};", M_uValueMag, M_enValueStatus);
-                    strBulder.AppendFormat("sMag;{0};{1};", M_uSourceMag, M_enSourceStatus);
-                    strBulder.AppendFormat("DCnt;{0};DLen;{1};", M_nDataCnt, M_nDataLength);
-                    strBulder.AppendFormat("DataType;{0};", M_enDataType);
-                    strBulder.AppendFormat("DiagramDataType;{0};", M_enDiagramDataType);
+                    strBuilder.AppendFormat(";;{0};", M_uValNum);
+                    strBuilder.AppendFormat("M;{0};{1};", M_Marker.M_uMarkerPos, M_Marker.M_uMarkerType);
+                    strBuilder.AppendFormat("vMag;{0};{1};", M_uValueMag, M_enValueStatus);
+                    strBuilder.AppendFormat("sMag;{0};{1};", M_uSourceMag, M_enSourceStatus);
+                    strBuilder.AppendFormat("DCnt;{0};DLen;{1};", M_nDataCnt, M_nDataLength);
+                    strBuilder.AppendFormat("DataType;{0};", M_enDataType);
+                    strBuilder.AppendFormat("DiagramDataType;{0};", M_enDiagramDataType);
 
-                    return strBulder.ToString();
+                    return strBuilder.ToString();
                 }
                 #endregion
             }
@@ -2086,21 +2086,21 @@ namespace MPI
                 int mNode;
                 int mRow = 0;
                 int mCol = 0;
-                int mNodeLen = 0;
-                int mColLen = 1;
-                int mValLen = 2;
-                for (mNode = 0; mNode < u8DataBuffer.GetLength(mNodeLen); mNode++)
+                int nDimNode = 0;
+                int nDimRow = 1;
+                int nDimCol = 2;
+                for (mNode = 0; mNode < u8DataBuffer.GetLength(nDimNode); mNode++)
                 {
-                    for (mRow = 0; mRow < u8DataBuffer.GetLength(mColLen); mRow++)
+                    for (mRow = 0; mRow < u8DataBuffer.GetLength(nDimRow); mRow++)
                     {
-                        for (mCol = 0; mCol < u8DataBuffer.GetLength(mValLen); mCol++)
+                        for (mCol = 0; mCol < u8DataBuffer.GetLength(nDimCol); mCol++)
                         {
                             u8DataBuffer[mNode, mRow, mCol] = 0;
                         }
                     }
                 }
             }
-            protected string GetString2(byte[,,] METERATRIX, int NodeNumber, int rowIndex, int nStart, int nLen)
+            protected string GetString2(byte[,,] MATRIX, int NodeNumber, int rowIndex, int nStart, int nLen)
             {
                 StringBuilder builder = new StringBuilder(50);
                 byte u;
@@ -2110,7 +2110,7 @@ namespace MPI
                 int maxPos = nStart + nLen;
                 for (mCol = nStart; mCol < maxPos; mCol++)
                 {
-                    u = METERATRIX[NodeNumber, rowIndex, mCol];
+                    u = MATRIX[NodeNumber, rowIndex, mCol];
 
                     if (u == 0)
                     {
@@ -2129,13 +2129,13 @@ namespace MPI
             }
             protected static string CreateHashCode(byte[,] DATA_FRAME)
             {
-                StringBuilder strBulder = new StringBuilder(2 * 263);
+                StringBuilder strBuilder = new StringBuilder(2 * 263);
                 int nLen = DATA_FRAME.GetLength(1);
                 for (int i = 0; i < nLen; i++)
                 {
-                    strBulder.AppendFormat("{0:X2}", DATA_FRAME[0, i]);
+                    strBuilder.AppendFormat("{0:X2}", DATA_FRAME[0, i]);
                 }
-                return strBulder.ToString().TrimEnd(new char[] { '0' });
+                return strBuilder.ToString().TrimEnd(new char[] { '0' });
             }
             protected static string CreateHashCode(int nIndex1, int nIndex2, byte[,] DATA_FRAME)
             {
@@ -2143,24 +2143,24 @@ namespace MPI
             }
             protected static string CreateHashCode(int nIndex1, int nIndex2, byte[,,] MATRIX)
             {
-                StringBuilder strBulder = new StringBuilder(2 * 263 + 10);
+                StringBuilder strBuilder = new StringBuilder(2 * 263 + 10);
                 int nLen = 263;
-                strBulder.AppendFormat("[{0}.{1}]", nIndex1, nIndex2);
+                strBuilder.AppendFormat("[{0}.{1}]", nIndex1, nIndex2);
                 for (int i = 0; i < nLen; i++)
                 {
-                    strBulder.AppendFormat("{0:X2}", MATRIX[nIndex1, nIndex2, i]);
+                    strBuilder.AppendFormat("{0:X2}", MATRIX[nIndex1, nIndex2, i]);
                 }
-                return strBulder.ToString().TrimEnd(new char[] { '0' });
+                return strBuilder.ToString().TrimEnd(new char[] { '0' });
             }
             protected static string[] CreateHashCodeDevice(byte[,,] MATRIX)
             {
-                List<string> listD = new List<string>(8);
+                List<string> listHashDevice = new List<string>(8);
                 for (byte uNodeNr = 0; uNodeNr < 8; uNodeNr++)
                 {
-                    string strHashDevice = CreateHashCode((int)uNodeNr, 0, MATRIX);
-                    listD.Add(strHashDevice);
+                    string strHashDevice = CreateHashCode(uNodeNr, 0, MATRIX);
+                    listHashDevice.Add(strHashDevice);
                 }
-                return listD.ToArray();
+                return listHashDevice.ToArray();
             }
             #endregion
         }
@@ -2178,25 +2178,25 @@ namespace MPI
 
             public void Scan(CMatrix.ClassVM classVM)
             {
-                string strV;
-                EnumNodeID enN;
-                int nH = 0;
-                StructNodeValueNum v;
-                string strD;
-                for (byte i = 0; i < 8; i++)
+                string strDeviceName;
+                EnumNodeID enDeviceMask;
+                int nHelpCode = 0;
+                StructNodeValueNum structNodeValueNumDevice;
+                string strModuleName;
+                for (byte uNodeNumber = 0; uNodeNumber < 8; uNodeNumber++)
                 {
-                    v = new StructNodeValueNum(i, 0);
-                    if (classVM.GetDeviceName(v, out strV, out enN, out nH))
+                    structNodeValueNumDevice = new StructNodeValueNum(uNodeNumber, 0);
+                    if (classVM.GetDeviceName(structNodeValueNumDevice, out strDeviceName, out enDeviceMask, out nHelpCode))
                     {
-                        dicDevice[enN] = strV;
-                        if (classVM.GetValueName(v, out strD, out nH))
+                        dicDevice[enDeviceMask] = strDeviceName;
+                        if (classVM.GetValueName(structNodeValueNumDevice, out strModuleName, out nHelpCode))
                         {
-                            dicDeviceName[v] = strD;
+                            dicDeviceName[structNodeValueNumDevice] = strModuleName;
                         }
                     }
-                    else if (classVM.GetValueName(v, out strD, out nH))
+                    else if (classVM.GetValueName(structNodeValueNumDevice, out strModuleName, out nHelpCode))
                     {
-                        dicDeviceName[v] = strD;
+                        dicDeviceName[structNodeValueNumDevice] = strModuleName;
                     }
                 }
             }
@@ -2215,7 +2215,7 @@ namespace MPI
             #endregion
 
             #region Declarations
-            private byte[, ,] VALUMATRIX = new byte[cnNUM_OF_NODES, cnValueNumberSize, cnRcvBuffSize];
+            private byte[, ,] VALUEMATRIX = new byte[cnNUM_OF_NODES, cnValueNumberSize, cnRcvBuffSize];
             public static readonly byte[] cnArrNodeID = new byte[] { 7, 6, 5, 4, 3, 2, 1, 0 };
             private List<string> m_listHashCode = new List<string>();
             /// <summary>
@@ -2247,7 +2247,7 @@ namespace MPI
             {
                 get
                 {
-                    return CreateHashCodeDevice(VALUMATRIX);
+                    return CreateHashCodeDevice(VALUEMATRIX);
                 }
             }
 
@@ -2255,11 +2255,11 @@ namespace MPI
             #region Methodes
             public void Save()
             {
-                Save(mdiMPI.GetMPIWorkPath() + "VM_Arr.bin", "VM", VALUMATRIX);
+                Save(mdiMPI.GetMPIWorkPath() + "VM_Arr.bin", "VM", VALUEMATRIX);
             }
             public void ClearDataBuffer(object sender)
             {
-                ClearDataBuffer(ref VALUMATRIX);
+                ClearDataBuffer(ref VALUEMATRIX);
                 IsChange = true;
             }
             public void RemoveNode(StructNode uNodeNumber)
@@ -2270,7 +2270,7 @@ namespace MPI
                     {
                         for (int j = 0; j < 263; j++)
                         {
-                            VALUMATRIX[uNodeNumber.M_uNode, i, j] = 0;
+                            VALUEMATRIX[uNodeNumber.M_uNode, i, j] = 0;
                         }
                     }
                 }
@@ -2281,7 +2281,7 @@ namespace MPI
                 int nNodeNumber = uNodeNumber.M_uNode;
                 for (int i = 0; i < 255; i++)
                 {
-                    if (VALUMATRIX[nNodeNumber, i, 1] == 0)
+                    if (VALUEMATRIX[nNodeNumber, i, 1] == 0)
                     {
                         return i;
                     }
@@ -2295,7 +2295,7 @@ namespace MPI
                     nValueNum_Size = 255;
                 for (int n = 0; n < nValueNum_Size; n++)
                 {
-                    if (VALUMATRIX[structNodeNumber.M_uNode, n, 1] == 0)
+                    if (VALUEMATRIX[structNodeNumber.M_uNode, n, 1] == 0)
                     {
                         listValueNum.Add(new StructNodeValueNum(structNodeNumber, n));
                     }
@@ -2320,7 +2320,7 @@ namespace MPI
                 byte uValueNumber;
                 if (structNodeValueNum.GetData(out uNodeNumber, out uValueNumber))
                 {
-                    return VALUMATRIX[uNodeNumber, uValueNumber, 1];
+                    return VALUEMATRIX[uNodeNumber, uValueNumber, 1];
                 }
                 return 0;
             }
@@ -2331,8 +2331,8 @@ namespace MPI
                 {
                     byte uNodeNumber = structNodeValueNum.M_uNode;
                     byte uValueNumber = structNodeValueNum.M_uValNum;
-                    byte uSrcU = VALUMATRIX[uNodeNumber, uValueNumber, 7];
-                    byte uSrcV = VALUMATRIX[uNodeNumber, uValueNumber, 8];
+                    byte uSrcU = VALUEMATRIX[uNodeNumber, uValueNumber, 7];
+                    byte uSrcV = VALUEMATRIX[uNodeNumber, uValueNumber, 8];
                     structNodeValueNum_Src = new StructNodeValueNum(uSrcU, uSrcV);
                     return true;
                 }
@@ -2351,7 +2351,7 @@ namespace MPI
                         string strInfo = string.Format("Out of Array: {0}; {1}; ", uNodeNumber, uValueNumber);
                         ClassLogFile.WriteFunctionData("ClassVM.GetSelfTimed()", strInfo);
                     }
-                    bool bIsSelfTimed = (VALUMATRIX[uNodeNumber, uValueNumber, 6] & 0x80) > 0;
+                    bool bIsSelfTimed = (VALUEMATRIX[uNodeNumber, uValueNumber, 6] & 0x80) > 0;
                     return bIsSelfTimed;
                 }
                 return false;
@@ -2362,7 +2362,7 @@ namespace MPI
                 byte uValueNumber;
                 if (structNodeValueNum.GetData(out uNodeNumber, out uValueNumber))
                 {
-                    return VALUMATRIX[uNodeNumber, uValueNumber, 9];
+                    return VALUEMATRIX[uNodeNumber, uValueNumber, 9];
                 }
                 return 0;
             }
@@ -2372,7 +2372,7 @@ namespace MPI
                 byte uValueNumber;
                 if (structNodeValueNum.GetData(out uNodeNumber, out uValueNumber))
                 {
-                    return Convert.ToInt32(VALUMATRIX[uNodeNumber, uValueNumber, 11] + VALUMATRIX[uNodeNumber, uValueNumber, 10] * 0x100);
+                    return Convert.ToInt32(VALUEMATRIX[uNodeNumber, uValueNumber, 11] + VALUEMATRIX[uNodeNumber, uValueNumber, 10] * 0x100);
                 }
                 return 0;
             }
@@ -2382,7 +2382,7 @@ namespace MPI
                 byte uValueNumber = 0;
                 if (structNodeValueNum.GetData(out uNodeNumber, out uValueNumber))
                 {
-                    return GetString2(VALUMATRIX, uNodeNumber, uValueNumber, 14, 5).Trim();
+                    return GetString2(VALUEMATRIX, uNodeNumber, uValueNumber, 14, 5).Trim();
                 }
                 return "";
             }
@@ -2432,7 +2432,7 @@ namespace MPI
                 byte uValueNumber;
                 if (structNodeValueNum.GetData(out uNodeNumber, out uValueNumber))
                 {
-                    structValNumSourceNode = new StructNodeValueNum(VALUMATRIX[uNodeNumber, uValueNumber, 7], VALUMATRIX[uNodeNumber, uValueNumber, 8]);
+                    structValNumSourceNode = new StructNodeValueNum(VALUEMATRIX[uNodeNumber, uValueNumber, 7], VALUEMATRIX[uNodeNumber, uValueNumber, 8]);
                     return true;
                 }
                 structValNumSourceNode = new StructNodeValueNum();
@@ -2445,7 +2445,7 @@ namespace MPI
                 byte uValueNumber;
                 if (structNodeValueNum.GetData(out uNodeNumber, out uValueNumber))
                 {
-                    int nDeviceHelpCode = Convert.ToInt32(VALUMATRIX[uNodeNumber, uValueNumber, 20] + VALUMATRIX[uNodeNumber, uValueNumber, 19] * 0x100);
+                    int nDeviceHelpCode = Convert.ToInt32(VALUEMATRIX[uNodeNumber, uValueNumber, 20] + VALUEMATRIX[uNodeNumber, uValueNumber, 19] * 0x100);
                     return nDeviceHelpCode;
                 }
                 return 0;
@@ -2457,7 +2457,7 @@ namespace MPI
                 byte uValueNumber;
                 if (structNodeValueNum.GetData(out uNodeNumber, out uValueNumber))
                 {
-                    return VALUMATRIX[uNodeNumber, uValueNumber, 21];
+                    return VALUEMATRIX[uNodeNumber, uValueNumber, 21];
                 }
                 return 0;
             }
@@ -2469,16 +2469,16 @@ namespace MPI
                 byte uValueNumber;
                 if (structNodeValueNum.GetData(out uNodeNumber, out uValueNumber))
                 {
-                    if ((VALUMATRIX[uNodeNumber, uValueNumber, 21] & 128) == 0)
+                    if ((VALUEMATRIX[uNodeNumber, uValueNumber, 21] & 128) == 0)
                     {
-                        nCharAnzahl = (VALUMATRIX[uNodeNumber, uValueNumber, 21] & 127) - 1;
+                        nCharAnzahl = (VALUEMATRIX[uNodeNumber, uValueNumber, 21] & 127) - 1;
                     }
                     else
                     {
-                        nCharAnzahl = ((VALUMATRIX[uNodeNumber, uValueNumber, 21] & 127) - 1) * 2;
+                        nCharAnzahl = ((VALUEMATRIX[uNodeNumber, uValueNumber, 21] & 127) - 1) * 2;
                     }
                     nCharAnzahl = nCharAnzahl & 127; // langer oder kurzer Text
-                    return GetString2(VALUMATRIX, uNodeNumber, uValueNumber, 22, nCharAnzahl).Trim();
+                    return GetString2(VALUEMATRIX, uNodeNumber, uValueNumber, 22, nCharAnzahl).Trim();
                 }
                 return "";
             }
@@ -2518,7 +2518,7 @@ namespace MPI
                 byte uValueNumber;
                 if (structNodeValueNum.GetData(out uNodeNumber, out uValueNumber))
                 {
-                    return VALUMATRIX[uNodeNumber, uValueNumber, 5];
+                    return VALUEMATRIX[uNodeNumber, uValueNumber, 5];
                 }
                 return 0;
             }
@@ -2549,7 +2549,7 @@ namespace MPI
                 byte uValueNumber;
                 if (structNodeValueNum.GetData(out uNodeNumber, out uValueNumber))
                 {
-                    byte uLevel = (byte)((VALUMATRIX[uNodeNumber, uValueNumber, 5] >> 1) & 0x07);
+                    byte uLevel = (byte)((VALUEMATRIX[uNodeNumber, uValueNumber, 5] >> 1) & 0x07);
                     EnumModeLevel enlevel = (EnumModeLevel)uLevel;
                     if ((byte)enlevel > (byte)enCurrentAccessLevel)
                     {
@@ -2570,11 +2570,11 @@ namespace MPI
                 byte uValueNumber;
                 if (structNodeValueNum.GetData(out uNodeNumber, out uValueNumber))
                 {
-                    if (VALUMATRIX[uNodeNumber, uValueNumber, 11] + VALUMATRIX[uNodeNumber, uValueNumber, 10] * 0x100 != 0)
+                    if (VALUEMATRIX[uNodeNumber, uValueNumber, 11] + VALUEMATRIX[uNodeNumber, uValueNumber, 10] * 0x100 != 0)
                     {
-                        classUnitRangeBase.SetUnitBase(VALUMATRIX[uNodeNumber, uValueNumber, 11] + VALUMATRIX[uNodeNumber, uValueNumber, 10] * 0x100 - 0x10000);
+                        classUnitRangeBase.SetUnitBase(VALUEMATRIX[uNodeNumber, uValueNumber, 11] + VALUEMATRIX[uNodeNumber, uValueNumber, 10] * 0x100 - 0x10000);
                     }
-                    classUnitRangeBase.SetUnitRange(VALUMATRIX[uNodeNumber, uValueNumber, 13] + VALUMATRIX[uNodeNumber, uValueNumber, 12] * 0x100);
+                    classUnitRangeBase.SetUnitRange(VALUEMATRIX[uNodeNumber, uValueNumber, 13] + VALUEMATRIX[uNodeNumber, uValueNumber, 12] * 0x100);
                     return true;
                 }
                 return false;
@@ -2600,11 +2600,11 @@ namespace MPI
                 byte uValueNumber;
                 if (structValNum.GetData(out uNodeNumber, out uValueNumber))
                 {
-                    bool bValueIsData = VALUMATRIX[uNodeNumber, uValueNumber, 1] != 0 ? true : false;
+                    bool bValueIsData = VALUEMATRIX[uNodeNumber, uValueNumber, 1] != 0 ? true : false;
                     if (bValueIsData)
                     {
                         for (int n = 0; n < cnRcvBuffSize; n++)
-                        { VALUE_FRAME[0, n] = VALUMATRIX[uNodeNumber, uValueNumber, n]; }
+                        { VALUE_FRAME[0, n] = VALUEMATRIX[uNodeNumber, uValueNumber, n]; }
                     }
                     else
                     { for (int n = 0; n < cnRcvBuffSize; n++) { VALUE_FRAME[0, n] = 0; } }
@@ -2731,7 +2731,7 @@ namespace MPI
                     {
                         if (IsData(new StructNodeValueNum(uNodeNumber, uValueNumber)))
                         {
-                            string str = CreateHashCode(uNodeNumber, uValueNumber, VALUMATRIX);
+                            string str = CreateHashCode(uNodeNumber, uValueNumber, VALUEMATRIX);
                             m_listHashCode.Add(str);
                         }
                     }
@@ -2743,29 +2743,29 @@ namespace MPI
                 bool bUpdate = false;
                 byte uNodeNumer;
                 byte uValueNumber;
-                string tStr;
-                string valStr;
-                tStr = CreateHashCode(structNodeValueNum.M_uNode, structNodeValueNum.M_uValNum, DATA_FRAME);
+                string strHashFrame;
+                string strHashMatrix;
+                strHashFrame = CreateHashCode(structNodeValueNum.M_uNode, structNodeValueNum.M_uValNum, DATA_FRAME);
 
-                valStr = CreateHashCode(structNodeValueNum.M_uNode, structNodeValueNum.M_uValNum, VALUMATRIX);
-                string[] strF = valStr.Split(new char[] { ']' }, StringSplitOptions.RemoveEmptyEntries);
+                strHashMatrix = CreateHashCode(structNodeValueNum.M_uNode, structNodeValueNum.M_uValNum, VALUEMATRIX);
+                string[] strArrHashMatrix = strHashMatrix.Split(new char[] { ']' }, StringSplitOptions.RemoveEmptyEntries);
 
                 if ((byte)(DATA_FRAME[0, 3] & 0xf8) != 0x08 && DATA_FRAME[0, 1] != 0)
                 {
                     bUpdate = false;
                     throw new ArgumentException(string.Format("Error 997a wrong protocol (DATA_VAL_PRF != {0:X2})", DATA_FRAME[0, 3]));
                 }
-                if (DATA_FRAME[0, 0] != 0 && tStr.CompareTo(valStr) != 0 && (strF.Length > 1))
+                if (DATA_FRAME[0, 0] != 0 && strHashFrame.CompareTo(strHashMatrix) != 0 && (strArrHashMatrix.Length > 1))
                 {
                     bUpdate = false;
                     throw new ArgumentException(string.Format("Error 997b wrong protocol (DATA_FAL_PRF != {0:X2})", DATA_FRAME[0, 3]));
                 }
 
-                if (tStr.CompareTo(valStr) == 0)
+                if (strHashFrame.CompareTo(strHashMatrix) == 0)
                 {
                     return false;
                 }
-                if (strF.Length > 1)
+                if (strArrHashMatrix.Length > 1)
                 {
                     bUpdate = false;
                 }
@@ -2773,14 +2773,14 @@ namespace MPI
                 {
                     for (int i = 0; i < cnRcvBuffSize; i++)
                     {
-                        if (VALUMATRIX[uNodeNumer, uValueNumber, i] != DATA_FRAME[0, i])
+                        if (VALUEMATRIX[uNodeNumer, uValueNumber, i] != DATA_FRAME[0, i])
                         {
-                            VALUMATRIX[uNodeNumer, uValueNumber, i] = DATA_FRAME[0, i];
+                            VALUEMATRIX[uNodeNumer, uValueNumber, i] = DATA_FRAME[0, i];
                         }
                     }
                     bUpdate = true;
                     IsChange = true;
-                    valStr = CreateHashCode(structNodeValueNum.M_uNode, structNodeValueNum.M_uValNum, VALUMATRIX);
+                    strHashMatrix = CreateHashCode(structNodeValueNum.M_uNode, structNodeValueNum.M_uValNum, VALUEMATRIX);
                     CreateHashCode();
 
                     string strD;
@@ -2842,13 +2842,13 @@ namespace MPI
             }
             public bool Update(byte[] DATA_FRAME)
             {
-                byte[,] p = new byte[1, cnRcvBuffSize];
+                byte[,] u8Frame = new byte[1, cnRcvBuffSize];
                 int nLen = cnRcvBuffSize > DATA_FRAME.Length ? DATA_FRAME.Length : 263;
                 for (int i = 0; i < nLen; i++)
                 {
-                    p[0, i] = DATA_FRAME[i];
+                    u8Frame[0, i] = DATA_FRAME[i];
                 }
-                return this.Update(p);
+                return this.Update(u8Frame);
             }
             public static void GetInfo(byte[,] DATA_FRAME, out StructNodeValueNum structValNum)
             {
@@ -2876,7 +2876,7 @@ namespace MPI
             #endregion
 
             #region Declarations
-            private byte[, ,] PARAMETERATRIX = new byte[cnNUM_OF_NODES, cnParameterNumberSize, cnRcvBuffSize];// 263
+            private byte[, ,] PARAMETERMATRIX = new byte[cnNUM_OF_NODES, cnParameterNumberSize, cnRcvBuffSize];// 263
 
             /// <summary>
             /// Anzahl der Parameter
@@ -2907,7 +2907,7 @@ namespace MPI
             {
                 get
                 {
-                    return CreateHashCodeDevice(PARAMETERATRIX);
+                    return CreateHashCodeDevice(PARAMETERMATRIX);
                 }
             }
 
@@ -2916,7 +2916,7 @@ namespace MPI
             #region Mehtodes
             public void Save()
             {
-                Save(mdiMPI.GetMPIWorkPath() + "PM_Arr.bin", "PM", PARAMETERATRIX);
+                Save(mdiMPI.GetMPIWorkPath() + "PM_Arr.bin", "PM", PARAMETERMATRIX);
             }
             public void RemoveNode(StructNode uNodeNumber)
             {
@@ -2927,7 +2927,7 @@ namespace MPI
                     {
                         for (int j = 0; j < cnRcvBuffSize; j++)
                         {
-                            PARAMETERATRIX[uNodeNumber.M_uNode, i, j] = 0;
+                            PARAMETERMATRIX[uNodeNumber.M_uNode, i, j] = 0;
                         }
                     }
                 }
@@ -2938,7 +2938,7 @@ namespace MPI
                 int nNodeNumber = uNodeNumber.M_uNode;
                 for (int i = 0; i < cnParameterNumberSize; i++)
                 {
-                    if (PARAMETERATRIX[nNodeNumber, i, 1] == 0)
+                    if (PARAMETERMATRIX[nNodeNumber, i, 1] == 0)
                     {
                         return i;
                     }
@@ -2972,7 +2972,7 @@ namespace MPI
                     nParameterNum_Size = 255;
                 for (int n = 0; n < nParameterNum_Size; n++)
                 {
-                    if (PARAMETERATRIX[structNodeNumber.M_uNode, n, 1] == 0)
+                    if (PARAMETERMATRIX[structNodeNumber.M_uNode, n, 1] == 0)
                     {
                         listParamNum.Add(new StructNodeParameterNum(structNodeNumber, n));
                     }
@@ -2981,7 +2981,7 @@ namespace MPI
             }
             public void ClearDataBuffer(object sender)
             {
-                ClearDataBuffer(ref PARAMETERATRIX);
+                ClearDataBuffer(ref PARAMETERMATRIX);
             }
             public bool IsData(StructNodeParameterNum structParameterNum)
             {
@@ -2995,7 +2995,7 @@ namespace MPI
                 byte uParameterNumber = structParameterNum.M_uParNum;
                 if (structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
-                    return Convert.ToUInt32(0xffff & (PARAMETERATRIX[uNodeNumber, uParameterNumber, 8] * 0x100 + PARAMETERATRIX[uNodeNumber, uParameterNumber, 9]));
+                    return Convert.ToUInt32(0xffff & (PARAMETERMATRIX[uNodeNumber, uParameterNumber, 8] * 0x100 + PARAMETERMATRIX[uNodeNumber, uParameterNumber, 9]));
                 }
                 return 0;
             }
@@ -3005,7 +3005,7 @@ namespace MPI
                 byte uParameterNumber = structParameterNum.M_uParNum;
                 if (structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
-                    return Convert.ToUInt32(0xffff & (PARAMETERATRIX[uNodeNumber, uParameterNumber, 10] * 0x100 + PARAMETERATRIX[uNodeNumber, uParameterNumber, 11]));
+                    return Convert.ToUInt32(0xffff & (PARAMETERMATRIX[uNodeNumber, uParameterNumber, 10] * 0x100 + PARAMETERMATRIX[uNodeNumber, uParameterNumber, 11]));
                 }
                 return 0;
             }
@@ -3015,7 +3015,7 @@ namespace MPI
                 byte uParameterNumber = structParameterNum.M_uParNum;
                 if (structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
-                    return PARAMETERATRIX[uNodeNumber, uParameterNumber, 1];
+                    return PARAMETERMATRIX[uNodeNumber, uParameterNumber, 1];
                 }
                 return 0;
             }
@@ -3026,17 +3026,17 @@ namespace MPI
                 byte uParameterNumber;
                 if (structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
-                    return PARAMETERATRIX[uNodeNumber, uParameterNumber, 12];
+                    return PARAMETERMATRIX[uNodeNumber, uParameterNumber, 12];
                 }
                 return 0;
             }
-            public bool IsExteded(StructNodeParameterNum structParameterNum)
+            public bool IsExtended(StructNodeParameterNum structParameterNum)
             {
                 byte uNodeNumber;
                 byte uParameterNumber;
                 if (structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
-                    return Convert.ToBoolean(PARAMETERATRIX[uNodeNumber, uParameterNumber, 6] & 0x01);
+                    return Convert.ToBoolean(PARAMETERMATRIX[uNodeNumber, uParameterNumber, 6] & 0x01);
                 }
                 return false;
             }
@@ -3047,7 +3047,7 @@ namespace MPI
                 if (structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
                     /* get parameter access level */
-                    return PARAMETERATRIX[uNodeNumber, uParameterNumber, 6];
+                    return PARAMETERMATRIX[uNodeNumber, uParameterNumber, 6];
                 }
                 return 0;
             }
@@ -3057,17 +3057,17 @@ namespace MPI
                 byte uParameterNumber;
                 if (structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
-                    return Convert.ToBoolean(PARAMETERATRIX[uNodeNumber, uParameterNumber, 6] & 0x10);
+                    return Convert.ToBoolean(PARAMETERMATRIX[uNodeNumber, uParameterNumber, 6] & 0x10);
                 }
                 return false;
             }
-            public bool IsEdittable(StructNodeParameterNum structParameterNum)
+            public bool IsEditable(StructNodeParameterNum structParameterNum)
             {
                 byte uNodeNumber;
                 byte uParameterNumber;
                 if (structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
-                    return Convert.ToBoolean(PARAMETERATRIX[uNodeNumber, uParameterNumber, 6] & 0x20);
+                    return Convert.ToBoolean(PARAMETERMATRIX[uNodeNumber, uParameterNumber, 6] & 0x20);
                 }
                 return false;
             }
@@ -3077,7 +3077,7 @@ namespace MPI
                 byte uParameterNumber;
                 if (structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
-                    return Convert.ToBoolean(PARAMETERATRIX[uNodeNumber, uParameterNumber, 6] & 0x40);
+                    return Convert.ToBoolean(PARAMETERMATRIX[uNodeNumber, uParameterNumber, 6] & 0x40);
                 }
                 return false;
             }
@@ -3089,7 +3089,7 @@ namespace MPI
                 if (structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
                     /* get parameter format */
-                    return (EnumFormatID)PARAMETERATRIX[uNodeNumber, uParameterNumber, 7];
+                    return (EnumFormatID)PARAMETERMATRIX[uNodeNumber, uParameterNumber, 7];
                 }
                 return default(EnumFormatID);
             }
@@ -3102,7 +3102,7 @@ namespace MPI
                 if (structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
                     /* get parameter format */
-                    byte n = PARAMETERATRIX[uNodeNumber, uParameterNumber, 7];
+                    byte n = PARAMETERMATRIX[uNodeNumber, uParameterNumber, 7];
                     structFormatID = new StructFormatID(n);
                     return true;
                 }
@@ -3147,7 +3147,7 @@ namespace MPI
                 byte uParameterNumber;
                 if ( structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
-                    return PARAMETERATRIX[uNodeNumber, uParameterNumber, 5];
+                    return PARAMETERMATRIX[uNodeNumber, uParameterNumber, 5];
                 }
                 return 0;
             }
@@ -3157,7 +3157,7 @@ namespace MPI
                 byte uParameterNumber;
                 if (structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
-                    return GetString2(PARAMETERATRIX, uNodeNumber, uParameterNumber, 17, 5);
+                    return GetString2(PARAMETERMATRIX, uNodeNumber, uParameterNumber, 17, 5);
                 }
                 return "";
             }
@@ -3167,7 +3167,7 @@ namespace MPI
                 byte uParameterNumber;
                 if (structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
-                    return Convert.ToInt32((PARAMETERATRIX[uNodeNumber, uParameterNumber, 22] * 0x100) + PARAMETERATRIX[uNodeNumber, uParameterNumber, 23]);
+                    return Convert.ToInt32((PARAMETERMATRIX[uNodeNumber, uParameterNumber, 22] * 0x100) + PARAMETERMATRIX[uNodeNumber, uParameterNumber, 23]);
                 }
                 return 0;
             }
@@ -3177,7 +3177,7 @@ namespace MPI
                 byte uParameterNumber;
                 if (structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
-                    return PARAMETERATRIX[uNodeNumber, uParameterNumber, 24];
+                    return PARAMETERMATRIX[uNodeNumber, uParameterNumber, 24];
                 }
                 return 0;
             }
@@ -3188,15 +3188,15 @@ namespace MPI
                 byte uParameterNumber;
                 if (structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
-                    if ((PARAMETERATRIX[uNodeNumber, uParameterNumber, 24] & 128) == 0)
+                    if ((PARAMETERMATRIX[uNodeNumber, uParameterNumber, 24] & 128) == 0)
                     {
-                        nCharAnzahl = (PARAMETERATRIX[uNodeNumber, uParameterNumber, 24] & 127) - 1;
+                        nCharAnzahl = (PARAMETERMATRIX[uNodeNumber, uParameterNumber, 24] & 127) - 1;
                     }
                     else
                     {
-                        nCharAnzahl = ((PARAMETERATRIX[uNodeNumber, uParameterNumber, 24] & 127) - 1) * 2;
+                        nCharAnzahl = ((PARAMETERMATRIX[uNodeNumber, uParameterNumber, 24] & 127) - 1) * 2;
                     }
-                    return GetString2(PARAMETERATRIX, uNodeNumber, uParameterNumber, 25, nCharAnzahl);
+                    return GetString2(PARAMETERMATRIX, uNodeNumber, uParameterNumber, 25, nCharAnzahl);
                 }
                 return "";
             }
@@ -3224,7 +3224,7 @@ namespace MPI
                 byte uParameterNumber;
                 if (structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
-                    byte uLevel = (byte)((PARAMETERATRIX[uNodeNumber, uParameterNumber, 6] >> 1) & 0x07);
+                    byte uLevel = (byte)((PARAMETERMATRIX[uNodeNumber, uParameterNumber, 6] >> 1) & 0x07);
                     EnumModeLevel enlevel = (EnumModeLevel)uLevel;
                     if ((byte)enlevel > (byte)enCurrentAccessLevel)
                     {
@@ -3257,11 +3257,11 @@ namespace MPI
                 byte uParameterNumber;
                 if (structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
-                    if (PARAMETERATRIX[uNodeNumber, uParameterNumber, 14] + PARAMETERATRIX[uNodeNumber, uParameterNumber, 13] * 0x100 != 0)
+                    if (PARAMETERMATRIX[uNodeNumber, uParameterNumber, 14] + PARAMETERMATRIX[uNodeNumber, uParameterNumber, 13] * 0x100 != 0)
                     {
-                        classUnitRangeBase.SetUnitBase(PARAMETERATRIX[uNodeNumber, uParameterNumber, 14] + PARAMETERATRIX[uNodeNumber, uParameterNumber, 13] * 0x100 - 0x10000);
+                        classUnitRangeBase.SetUnitBase(PARAMETERMATRIX[uNodeNumber, uParameterNumber, 14] + PARAMETERMATRIX[uNodeNumber, uParameterNumber, 13] * 0x100 - 0x10000);
                     }
-                    classUnitRangeBase.SetUnitRange(PARAMETERATRIX[uNodeNumber, uParameterNumber, 16] + PARAMETERATRIX[uNodeNumber, uParameterNumber, 15] * 0x100);
+                    classUnitRangeBase.SetUnitRange(PARAMETERMATRIX[uNodeNumber, uParameterNumber, 16] + PARAMETERMATRIX[uNodeNumber, uParameterNumber, 15] * 0x100);
                     return true;
                 }
                 return false;
@@ -3274,7 +3274,7 @@ namespace MPI
                 byte uParameterNumber;
                 if (structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
-                    byte uLevel = (byte)((PARAMETERATRIX[uNodeNumber, uParameterNumber, 6] >> 1) & 0x07);
+                    byte uLevel = (byte)((PARAMETERMATRIX[uNodeNumber, uParameterNumber, 6] >> 1) & 0x07);
                     enUserLevel = (EnumModeLevel)uLevel;
                     return true; 
                 }
@@ -3296,7 +3296,7 @@ namespace MPI
                 {
                     if (AdressIndex(structParameterNum) != 0)
                     {
-                        for (int n = 0; n < cnRcvBuffSize; n++) { u8FRAME[0, n] = PARAMETERATRIX[uNodeNumber, uParameterNumber, n]; }
+                        for (int n = 0; n < cnRcvBuffSize; n++) { u8FRAME[0, n] = PARAMETERMATRIX[uNodeNumber, uParameterNumber, n]; }
                         classParameterProfile = new CMatrix.ClassTransfer.ClassParameterProfile(u8FRAME);
                         return true;
                     }
@@ -3307,33 +3307,33 @@ namespace MPI
             }
             public bool GetData(StructNodeParameterNum structParameterNum, out byte[,] DATA_FRAME)
             {
-                bool bparRF_isData = false;
+                bool bParameterIsData = false;
                 DATA_FRAME = new byte[1, cnRcvBuffSize];
                 byte uNodeNumber;
                 byte uParameterNumber;
                 if (structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
-                    bparRF_isData = PARAMETERATRIX[uNodeNumber, uParameterNumber, 1] == 0 ? false : true;
+                    bParameterIsData = PARAMETERMATRIX[uNodeNumber, uParameterNumber, 1] == 0 ? false : true;
 
-                    if (bparRF_isData)
+                    if (bParameterIsData)
                     {
                         for (int n = 0; n < cnRcvBuffSize; n++)
-                        { DATA_FRAME[0, n] = PARAMETERATRIX[uNodeNumber, uParameterNumber, n]; }
+                        { DATA_FRAME[0, n] = PARAMETERMATRIX[uNodeNumber, uParameterNumber, n]; }
                     }
                     else
                     {
                         for (int n = 0; n < cnRcvBuffSize; n++) { DATA_FRAME[0, n] = 0; }
                     }
                 }
-                return bparRF_isData;
+                return bParameterIsData;
             }
-            public void GetData(StructNode structNode, EnumModeLevel enUserLevel, int nMaxPrameterLen, out CMatrix.ClassTransfer.ClassParameterProfile[] classArrValueProfile)
+            public void GetData(StructNode structNode, EnumModeLevel enUserLevel, int nMaxParameterLen, out CMatrix.ClassTransfer.ClassParameterProfile[] classArrParameterProfile)
             {
                 List<CMatrix.ClassTransfer.ClassParameterProfile> list = new List<CMatrix.ClassTransfer.ClassParameterProfile>();
                 CMatrix.ClassTransfer.ClassParameterProfile classPP;
                 byte nNodeNumber = structNode.M_uNode;
 
-                int n = nMaxPrameterLen < 255 ? nMaxPrameterLen : 255;
+                int n = nMaxParameterLen < 255 ? nMaxParameterLen : 255;
                 for (int nNumber = 0; nNumber < n; nNumber++)
                 {
                     StructNodeParameterNum structNumber = new StructNodeParameterNum(nNodeNumber, (byte)nNumber);
@@ -3344,9 +3344,9 @@ namespace MPI
                         list.Add(classPP);
                     }
                 }
-                classArrValueProfile = list.ToArray();
+                classArrParameterProfile = list.ToArray();
             }
-            public void GetAllData(out CMatrix.ClassTransfer.ClassParameterProfile[] classArrValueProfile)
+            public void GetAllData(out CMatrix.ClassTransfer.ClassParameterProfile[] classArrParameterProfile)
             {
                 List<CMatrix.ClassTransfer.ClassParameterProfile> list = new List<CMatrix.ClassTransfer.ClassParameterProfile>();
                 CMatrix.ClassTransfer.ClassParameterProfile classPP;
@@ -3363,7 +3363,7 @@ namespace MPI
                     }
                 }
 
-                classArrValueProfile = list.ToArray();
+                classArrParameterProfile = list.ToArray();
             }
 
 
@@ -3372,11 +3372,11 @@ namespace MPI
                 bool bUpdate = false;
                 byte uNodeNumer;
                 byte uParameterNumber;
-                string tStr;
-                string valStr;
-                tStr = CreateHashCode(structParameterNum.M_uNode, structParameterNum.M_uParNum, DATA_FRAME);
+                string strHashFrame;
+                string strHashMatrix;
+                strHashFrame = CreateHashCode(structParameterNum.M_uNode, structParameterNum.M_uParNum, DATA_FRAME);
 
-                valStr = CreateHashCode(structParameterNum.M_uNode, structParameterNum.M_uParNum, PARAMETERATRIX);
+                strHashMatrix = CreateHashCode(structParameterNum.M_uNode, structParameterNum.M_uParNum, PARAMETERMATRIX);
 
                 if ((byte)(DATA_FRAME[0, 3] & 0xf8) != 0x18 && DATA_FRAME[0, 1] != 0)
                 {
@@ -3388,7 +3388,7 @@ namespace MPI
                     return false;
                 }
 
-                if (tStr.CompareTo(valStr) == 0)
+                if (strHashFrame.CompareTo(strHashMatrix) == 0)
                 {
                     return false;
                 }
@@ -3401,9 +3401,9 @@ namespace MPI
                     }
                     for (int i = 0; i < cnRcvBuffSize; i++)
                     {
-                        if (PARAMETERATRIX[uNodeNumer, uParameterNumber, i] != DATA_FRAME[0, i])
+                        if (PARAMETERMATRIX[uNodeNumer, uParameterNumber, i] != DATA_FRAME[0, i])
                         {
-                            PARAMETERATRIX[uNodeNumer, uParameterNumber, i] = DATA_FRAME[0, i];
+                            PARAMETERMATRIX[uNodeNumer, uParameterNumber, i] = DATA_FRAME[0, i];
                         }
                     }
                     bUpdate = true;
@@ -3422,13 +3422,13 @@ namespace MPI
             }
             public bool Update(byte[] DATA_FRAME)
             {
-                byte[,] p = new byte[1, cnRcvBuffSize];
+                byte[,] u8Frame = new byte[1, cnRcvBuffSize];
                 int nLen = cnRcvBuffSize > DATA_FRAME.Length ? DATA_FRAME.Length : 263;
                 for (int i = 0; i < nLen; i++)
                 {
-                    p[0, i] = DATA_FRAME[i];
+                    u8Frame[0, i] = DATA_FRAME[i];
                 }
-                return this.Update(p);
+                return this.Update(u8Frame);
             }
             public static void GetInfo(byte[,] DATA_FRAME, out StructNodeParameterNum structParameterNum)
             {
