@@ -237,7 +237,7 @@ namespace MPI
             EnumNodeID enLastNodeID = default(EnumNodeID);
             foreach (StructNode structNode in cnArrStructNode)
             {
-                for (int nValueNum = 0; nValueNum < 255; nValueNum++)
+                for (int nValueNum = 0; nValueNum < cnValueNumberSize; nValueNum++)
                 {
                     StructNodeValueNum structNodeValueNum = new StructNodeValueNum(structNode, nValueNum);
                     if (!m_classVM.GetData(structNodeValueNum, out classVP))
@@ -295,7 +295,7 @@ namespace MPI
                         }
                     }
                 }
-                for (int nParameterNum = 0; nParameterNum < 255; nParameterNum++)
+                for (int nParameterNum = 0; nParameterNum < cnParameterNumberSize; nParameterNum++)
                 {
                     StructNodeParameterNum structNodeParameterNum = new StructNodeParameterNum(structNode, nParameterNum);
                     if (!m_classPM.GetData(structNodeParameterNum, out classPP))
@@ -378,7 +378,7 @@ namespace MPI
             if (string.IsNullOrEmpty(strDeviceName))
             {
                 EnumNodeID enNodeID = structNodeValueNum.M_enNodeID;
-                for (byte uNodeNumber = 0; uNodeNumber < 8; uNodeNumber++)
+                for (byte uNodeNumber = 0; uNodeNumber < cnNUM_OF_NODES; uNodeNumber++)
                 {
                     StructNodeValueNum structNodeValueNumDevice = new StructNodeValueNum(uNodeNumber, 0);
                     if (m_classVM.IsData(structNodeValueNumDevice))
@@ -490,7 +490,7 @@ namespace MPI
             CMatrix.ClassVM classVM = m_classVM;
             Dictionary<StructNodeValueNum, CMatrix.StructDeviceInfo> dicDeviceInfo = new Dictionary<StructNodeValueNum, CMatrix.StructDeviceInfo>();
             List<CMatrix.StructDeviceInfo> listWithoutDevice = new List<CMatrix.StructDeviceInfo>();
-            for (byte uNodeNumber = 0; uNodeNumber < 8; uNodeNumber++)
+            for (byte uNodeNumber = 0; uNodeNumber < cnNUM_OF_NODES; uNodeNumber++)
             {
                 StructNodeValueNum structNodeValueNumDevice = new StructNodeValueNum(uNodeNumber, 0);
                 string strDeviceName;
@@ -1169,7 +1169,7 @@ namespace MPI
                             m_uDeviceDesignator = 0;
                         }
 
-                        string strTeil = GetString3(DATA_FRAME, (byte)ValPfl.UnitName, 5);
+                        string strTeil = GetString3(DATA_FRAME, (byte)ValPfl.UnitName, (byte)ValPfl.UnitName_Len);
                         M_strUnitName = strTeil.Trim();
                         M_Designator = unchecked(DATA_FRAME[(byte)ValPfl.Designator] * 0x100 + DATA_FRAME[(byte)ValPfl.Designator + 1]);
                         M_TextFormat = DATA_FRAME[(byte)ValPfl.TextFormat];
@@ -1377,7 +1377,7 @@ namespace MPI
                         nCount = 0;
                         strBuilder.AppendFormat("IsDevice = {0}; ", new object[] { IsDevice });
                         strBuilder.AppendFormat("( Device: \"{0}\" Node: ", M_strUnitName);
-                        for (int n = 0; n < 8; n++)
+                        for (int n = 0; n < cnNUM_OF_NODES; n++)
                         {
                             if ((M_DP & (1 << n)) > 0)
                             {
@@ -1677,7 +1677,7 @@ namespace MPI
                     m_DATA_FRAME = (byte[])DATA_FRAME.Clone();
 
                     M_uParNum = m_DATA_FRAME[(byte)ParData.ParNum];
-                    IsMaxValueCounter = Convert.ToBoolean(m_DATA_FRAME[(byte)ParData.ParNum] == 0x01);
+                    IsMaxValueCounter = m_DATA_FRAME[(byte)ParData.ParNum] == cnPRM_MAXVALUE_COUNT;
                     m_DestNodeNumber = (byte)(M_uIdentifier & 7);
                     M_uParData = Convert.ToUInt32(0xffff & (m_DATA_FRAME[(byte)ParData.ParData] * 0x100 + m_DATA_FRAME[(byte)ParData.ParData + 1]));
                     M_uParMag = Convert.ToUInt32(0xffff & (m_DATA_FRAME[(byte)ParData.ParMag] * 0x100 + m_DATA_FRAME[(byte)ParData.ParMag + 1]));
@@ -1693,7 +1693,7 @@ namespace MPI
                     }
 
 
-                    IsMaxParameterCounter = Convert.ToBoolean(m_DATA_FRAME[(byte)ParData.ParNum] == 0x02);
+                    IsMaxParameterCounter = m_DATA_FRAME[(byte)ParData.ParNum] == cnPRM_MAXPRMS_COUNT;
                 }
                 #endregion
 
@@ -1711,7 +1711,7 @@ namespace MPI
 
                 public static bool IsData(byte[,] uData)
                 {
-                    if ((byte)(uData[0, cnOffIdentifier] & 0xf8) == 0x10)
+                    if ((byte)(uData[0, cnOffIdentifier] & 0xf8) == (byte)EnumIdentifierID.DATA_PRM)
                     {
                         return true;
                     }
@@ -1740,8 +1740,8 @@ namespace MPI
                 public bool IsMaxValueCounter { get; private set; }
                 public bool IsMaxParameterCounter { get; private set; }
                 public bool IsEditModusActive { get; private set; }
-                static public bool ISMaxValueCounter(byte[,] DATA_FRAME) { return Convert.ToBoolean(DATA_FRAME[0, (byte)ParData.ParNum] == 0x01); }
-                static public bool ISMaxParameterCounter(byte[,] DATA_FRAME) { return Convert.ToBoolean(DATA_FRAME[0, (byte)ParData.ParNum] == 0x02); }
+                static public bool ISMaxValueCounter(byte[,] DATA_FRAME) { return DATA_FRAME[0, (byte)ParData.ParNum] == cnPRM_MAXVALUE_COUNT; }
+                static public bool ISMaxParameterCounter(byte[,] DATA_FRAME) { return DATA_FRAME[0, (byte)ParData.ParNum] == cnPRM_MAXPRMS_COUNT; }
                 #endregion
 
                 #region Methodes
@@ -1804,7 +1804,7 @@ namespace MPI
                 public ClassValueCoding(byte[] DATA_FRAME)
                     : base(DATA_FRAME)
                 {
-                    if ((byte)M_enIdentifierID != 0)
+                    if (M_enIdentifierID != EnumIdentifierID.DATA_VAL)
                     {
                         throw new ArgumentException(string.Format("Error 6042: wrong parameter! ({0})", (EnumIdentifierID)(byte)(M_uIdentifier & 0xf8)));
                     }
@@ -2129,7 +2129,7 @@ namespace MPI
             }
             protected static string CreateHashCode(byte[,] DATA_FRAME)
             {
-                StringBuilder strBuilder = new StringBuilder(2 * 263);
+                StringBuilder strBuilder = new StringBuilder(2 * cnRcvBuffSize);
                 int nLen = DATA_FRAME.GetLength(1);
                 for (int i = 0; i < nLen; i++)
                 {
@@ -2143,8 +2143,8 @@ namespace MPI
             }
             protected static string CreateHashCode(int nIndex1, int nIndex2, byte[,,] MATRIX)
             {
-                StringBuilder strBuilder = new StringBuilder(2 * 263 + 10);
-                int nLen = 263;
+                StringBuilder strBuilder = new StringBuilder(2 * cnRcvBuffSize + 10);
+                int nLen = cnRcvBuffSize;
                 strBuilder.AppendFormat("[{0}.{1}]", nIndex1, nIndex2);
                 for (int i = 0; i < nLen; i++)
                 {
@@ -2154,8 +2154,8 @@ namespace MPI
             }
             protected static string[] CreateHashCodeDevice(byte[,,] MATRIX)
             {
-                List<string> listHashDevice = new List<string>(8);
-                for (byte uNodeNr = 0; uNodeNr < 8; uNodeNr++)
+                List<string> listHashDevice = new List<string>(cnNUM_OF_NODES);
+                for (byte uNodeNr = 0; uNodeNr < cnNUM_OF_NODES; uNodeNr++)
                 {
                     string strHashDevice = CreateHashCode(uNodeNr, 0, MATRIX);
                     listHashDevice.Add(strHashDevice);
@@ -2183,7 +2183,7 @@ namespace MPI
                 int nHelpCode = 0;
                 StructNodeValueNum structNodeValueNumDevice;
                 string strModuleName;
-                for (byte uNodeNumber = 0; uNodeNumber < 8; uNodeNumber++)
+                for (byte uNodeNumber = 0; uNodeNumber < cnNUM_OF_NODES; uNodeNumber++)
                 {
                     structNodeValueNumDevice = new StructNodeValueNum(uNodeNumber, 0);
                     if (classVM.GetDeviceName(structNodeValueNumDevice, out strDeviceName, out enDeviceMask, out nHelpCode))
@@ -2266,9 +2266,9 @@ namespace MPI
             {
                 if (AdressIndex(new StructNodeValueNum(uNodeNumber, 0)) != 0)
                 {
-                    for (int i = 0; i < 255; i++)
+                    for (int i = 0; i < cnValueNumberSize; i++)
                     {
-                        for (int j = 0; j < 263; j++)
+                        for (int j = 0; j < cnRcvBuffSize; j++)
                         {
                             VALUEMATRIX[uNodeNumber.M_uNode, i, j] = 0;
                         }
@@ -2279,7 +2279,7 @@ namespace MPI
             {
                 int n = 0;
                 int nNodeNumber = uNodeNumber.M_uNode;
-                for (int i = 0; i < 255; i++)
+                for (int i = 0; i < cnValueNumberSize; i++)
                 {
                     if (VALUEMATRIX[nNodeNumber, i, 1] == 0)
                     {
@@ -2291,8 +2291,8 @@ namespace MPI
             public StructNodeValueNum[] GetEmptyNodeNum(StructNode structNodeNumber, int nValueNum_Size)
             {
                 List<StructNodeValueNum> listValueNum = new List<StructNodeValueNum>();
-                if (nValueNum_Size > 255)
-                    nValueNum_Size = 255;
+                if (nValueNum_Size > cnValueNumberSize)
+                    nValueNum_Size = cnValueNumberSize;
                 for (int n = 0; n < nValueNum_Size; n++)
                 {
                     if (VALUEMATRIX[structNodeNumber.M_uNode, n, 1] == 0)
@@ -2305,7 +2305,7 @@ namespace MPI
 
             public bool IsData(StructNodeValueNum structNodeValueNum)
             {
-                if (AdressIndex(structNodeValueNum) == (byte)0)
+                if (AdressIndex(structNodeValueNum) == 0)
                     return false;
                 return true;
             }
@@ -2664,7 +2664,7 @@ namespace MPI
                 List<CMatrix.ClassTransfer.ClassValueProfile> list = new List<CMatrix.ClassTransfer.ClassValueProfile>();
                 CMatrix.ClassTransfer.ClassValueProfile classVP;
                 byte nNodeNumber = structNode.M_uNode;
-                int n = nMaxValueLen < 255 ? nMaxValueLen : 255;
+                int n = nMaxValueLen < cnValueNumberSize ? nMaxValueLen : cnValueNumberSize;
                 for (int nNumber = 0; nNumber < n; nNumber++)
                 {
                     StructNodeValueNum structNumber = new StructNodeValueNum(nNodeNumber, (byte)nNumber);
@@ -2685,7 +2685,7 @@ namespace MPI
                 string strDevice;
                 int nHelpCode;
 
-                for (int nCnt = 0; nCnt < 8; nCnt++)
+                for (int nCnt = 0; nCnt < cnNUM_OF_NODES; nCnt++)
                 {//Gerät 7..0
                     structNodeValueNum = cnArrStructNodeValueNumDevice[nCnt];
                     if (IsData(structNodeValueNum))
@@ -2707,9 +2707,9 @@ namespace MPI
                 List<CMatrix.ClassTransfer.ClassValueProfile> list = new List<CMatrix.ClassTransfer.ClassValueProfile>();
                 CMatrix.ClassTransfer.ClassValueProfile classVP;
                 StructNodeValueNum structNumber;
-                for (byte nNode = 0; nNode < 8; nNode++)
+                for (byte nNode = 0; nNode < cnNUM_OF_NODES; nNode++)
                 {
-                    for (int nNumber = 0; nNumber < 255; nNumber++)
+                    for (int nNumber = 0; nNumber < cnValueNumberSize; nNumber++)
                     {
                         structNumber = new StructNodeValueNum(nNode, (byte)nNumber);
                         if (GetData(structNumber, out classVP))
@@ -2725,9 +2725,9 @@ namespace MPI
             private void CreateHashCode()
             {
                 m_listHashCode = new List<string>();
-                for (byte uNodeNumber = 0; uNodeNumber < 8; uNodeNumber++)
+                for (byte uNodeNumber = 0; uNodeNumber < cnNUM_OF_NODES; uNodeNumber++)
                 {
-                    for (byte uValueNumber = 0; uValueNumber < 255; uValueNumber++)
+                    for (byte uValueNumber = 0; uValueNumber < cnValueNumberSize; uValueNumber++)
                     {
                         if (IsData(new StructNodeValueNum(uNodeNumber, uValueNumber)))
                         {
@@ -2843,7 +2843,7 @@ namespace MPI
             public bool Update(byte[] DATA_FRAME)
             {
                 byte[,] u8Frame = new byte[1, cnRcvBuffSize];
-                int nLen = cnRcvBuffSize > DATA_FRAME.Length ? DATA_FRAME.Length : 263;
+                int nLen = cnRcvBuffSize > DATA_FRAME.Length ? DATA_FRAME.Length : cnRcvBuffSize;
                 for (int i = 0; i < nLen; i++)
                 {
                     u8Frame[0, i] = DATA_FRAME[i];
@@ -2886,9 +2886,9 @@ namespace MPI
                 get
                 {
                     int n = 0;
-                    for (byte nNodeNumber = 0; nNodeNumber < 8; nNodeNumber++)
+                    for (byte nNodeNumber = 0; nNodeNumber < cnNUM_OF_NODES; nNodeNumber++)
                     {
-                        for (byte nParNumber = 0; nParNumber < 255; nParNumber++)
+                        for (byte nParNumber = 0; nParNumber < cnParameterNumberSize; nParNumber++)
                         {
                             StructNodeParameterNum structNodeNumber =new StructNodeParameterNum(nNodeNumber, nParNumber);
                             if (IsData(structNodeNumber))
@@ -2951,9 +2951,9 @@ namespace MPI
             {
                 StringBuilder strBuilder = new StringBuilder(1024);
                 ClassTransfer.ClassParameterProfile classPP;
-                for (byte n = 0; n < 8; n++)
+                for (byte n = 0; n < cnNUM_OF_NODES; n++)
                 {
-                    for (int m = 0; m < 255; m++)
+                    for (int m = 0; m < cnParameterNumberSize; m++)
                     {
                         StructNodeParameterNum structNodeParameterNum = new StructNodeParameterNum(n, m);
                         if (IsData(structNodeParameterNum) && GetData(structNodeParameterNum, out classPP))
@@ -2968,8 +2968,8 @@ namespace MPI
             public StructNodeParameterNum[] GetEmptyNodeNum(StructNode structNodeNumber, int nParameterNum_Size)
             {
                 List<StructNodeParameterNum> listParamNum = new List<StructNodeParameterNum>();
-                if (nParameterNum_Size > 255)
-                    nParameterNum_Size = 255;
+                if (nParameterNum_Size > cnParameterNumberSize)
+                    nParameterNum_Size = cnParameterNumberSize;
                 for (int n = 0; n < nParameterNum_Size; n++)
                 {
                     if (PARAMETERMATRIX[structNodeNumber.M_uNode, n, 1] == 0)
@@ -2985,7 +2985,7 @@ namespace MPI
             }
             public bool IsData(StructNodeParameterNum structParameterNum)
             {
-                if (AdressIndex(structParameterNum) == (byte)0)
+                if (AdressIndex(structParameterNum) == 0)
                     return false;
                 return true;
             }
@@ -3333,7 +3333,7 @@ namespace MPI
                 CMatrix.ClassTransfer.ClassParameterProfile classPP;
                 byte nNodeNumber = structNode.M_uNode;
 
-                int n = nMaxParameterLen < 255 ? nMaxParameterLen : 255;
+                int n = nMaxParameterLen < cnParameterNumberSize ? nMaxParameterLen : cnParameterNumberSize;
                 for (int nNumber = 0; nNumber < n; nNumber++)
                 {
                     StructNodeParameterNum structNumber = new StructNodeParameterNum(nNodeNumber, (byte)nNumber);
@@ -3351,9 +3351,9 @@ namespace MPI
                 List<CMatrix.ClassTransfer.ClassParameterProfile> list = new List<CMatrix.ClassTransfer.ClassParameterProfile>();
                 CMatrix.ClassTransfer.ClassParameterProfile classPP;
                 StructNodeParameterNum structNumber;
-                for (byte nNode = 0; nNode < 8; nNode++)
+                for (byte nNode = 0; nNode < cnNUM_OF_NODES; nNode++)
                 {
-                    for (int nNumber = 0; nNumber < 255; nNumber++)
+                    for (int nNumber = 0; nNumber < cnParameterNumberSize; nNumber++)
                     {
                         structNumber = new StructNodeParameterNum(nNode, (byte)nNumber);
                         if (GetData(structNumber, out  classPP))
@@ -3423,7 +3423,7 @@ namespace MPI
             public bool Update(byte[] DATA_FRAME)
             {
                 byte[,] u8Frame = new byte[1, cnRcvBuffSize];
-                int nLen = cnRcvBuffSize > DATA_FRAME.Length ? DATA_FRAME.Length : 263;
+                int nLen = cnRcvBuffSize > DATA_FRAME.Length ? DATA_FRAME.Length : cnRcvBuffSize;
                 for (int i = 0; i < nLen; i++)
                 {
                     u8Frame[0, i] = DATA_FRAME[i];
