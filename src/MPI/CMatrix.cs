@@ -2281,7 +2281,7 @@ namespace MPI
                 int nNodeNumber = uNodeNumber.M_uNode;
                 for (int i = 0; i < cnValueNumberSize; i++)
                 {
-                    if (VALUEMATRIX[nNodeNumber, i, 1] == 0)
+                    if (VALUEMATRIX[nNodeNumber, i, cnOffAdress] == 0)
                     {
                         return i;
                     }
@@ -2295,7 +2295,7 @@ namespace MPI
                     nValueNum_Size = cnValueNumberSize;
                 for (int n = 0; n < nValueNum_Size; n++)
                 {
-                    if (VALUEMATRIX[structNodeNumber.M_uNode, n, 1] == 0)
+                    if (VALUEMATRIX[structNodeNumber.M_uNode, n, cnOffAdress] == 0)
                     {
                         listValueNum.Add(new StructNodeValueNum(structNodeNumber, n));
                     }
@@ -2320,7 +2320,7 @@ namespace MPI
                 byte uValueNumber;
                 if (structNodeValueNum.GetData(out uNodeNumber, out uValueNumber))
                 {
-                    return VALUEMATRIX[uNodeNumber, uValueNumber, 1];
+                    return VALUEMATRIX[uNodeNumber, uValueNumber, cnOffAdress];
                 }
                 return 0;
             }
@@ -2331,8 +2331,8 @@ namespace MPI
                 {
                     byte uNodeNumber = structNodeValueNum.M_uNode;
                     byte uValueNumber = structNodeValueNum.M_uValNum;
-                    byte uSrcU = VALUEMATRIX[uNodeNumber, uValueNumber, 7];
-                    byte uSrcV = VALUEMATRIX[uNodeNumber, uValueNumber, 8];
+                    byte uSrcU = VALUEMATRIX[uNodeNumber, uValueNumber, (byte)ValPfl.SourceNodeNum];
+                    byte uSrcV = VALUEMATRIX[uNodeNumber, uValueNumber, (byte)ValPfl.SourceValNum];
                     structNodeValueNum_Src = new StructNodeValueNum(uSrcU, uSrcV);
                     return true;
                 }
@@ -2351,7 +2351,7 @@ namespace MPI
                         string strInfo = string.Format("Out of Array: {0}; {1}; ", uNodeNumber, uValueNumber);
                         ClassLogFile.WriteFunctionData("ClassVM.GetSelfTimed()", strInfo);
                     }
-                    bool bIsSelfTimed = (VALUEMATRIX[uNodeNumber, uValueNumber, 6] & 0x80) > 0;
+                    bool bIsSelfTimed = (VALUEMATRIX[uNodeNumber, uValueNumber, (byte)ValPfl.Format] & 0x80) > 0;
                     return bIsSelfTimed;
                 }
                 return false;
@@ -2362,7 +2362,7 @@ namespace MPI
                 byte uValueNumber;
                 if (structNodeValueNum.GetData(out uNodeNumber, out uValueNumber))
                 {
-                    return VALUEMATRIX[uNodeNumber, uValueNumber, 9];
+                    return VALUEMATRIX[uNodeNumber, uValueNumber, (byte)ValPfl.DP];
                 }
                 return 0;
             }
@@ -2372,7 +2372,7 @@ namespace MPI
                 byte uValueNumber;
                 if (structNodeValueNum.GetData(out uNodeNumber, out uValueNumber))
                 {
-                    return Convert.ToInt32(VALUEMATRIX[uNodeNumber, uValueNumber, 11] + VALUEMATRIX[uNodeNumber, uValueNumber, 10] * 0x100);
+                    return Convert.ToInt32(VALUEMATRIX[uNodeNumber, uValueNumber, (byte)ValPfl.UnitBase + 1] + VALUEMATRIX[uNodeNumber, uValueNumber, (byte)ValPfl.UnitBase] * 0x100);
                 }
                 return 0;
             }
@@ -2382,7 +2382,7 @@ namespace MPI
                 byte uValueNumber = 0;
                 if (structNodeValueNum.GetData(out uNodeNumber, out uValueNumber))
                 {
-                    return GetString2(VALUEMATRIX, uNodeNumber, uValueNumber, 14, 5).Trim();
+                    return GetString2(VALUEMATRIX, uNodeNumber, uValueNumber, (byte)ValPfl.UnitName, (byte)ValPfl.UnitName_Len).Trim();
                 }
                 return "";
             }
@@ -2432,7 +2432,7 @@ namespace MPI
                 byte uValueNumber;
                 if (structNodeValueNum.GetData(out uNodeNumber, out uValueNumber))
                 {
-                    structValNumSourceNode = new StructNodeValueNum(VALUEMATRIX[uNodeNumber, uValueNumber, 7], VALUEMATRIX[uNodeNumber, uValueNumber, 8]);
+                    structValNumSourceNode = new StructNodeValueNum(VALUEMATRIX[uNodeNumber, uValueNumber, (byte)ValPfl.SourceNodeNum], VALUEMATRIX[uNodeNumber, uValueNumber, (byte)ValPfl.SourceValNum]);
                     return true;
                 }
                 structValNumSourceNode = new StructNodeValueNum();
@@ -2445,7 +2445,7 @@ namespace MPI
                 byte uValueNumber;
                 if (structNodeValueNum.GetData(out uNodeNumber, out uValueNumber))
                 {
-                    int nDeviceHelpCode = Convert.ToInt32(VALUEMATRIX[uNodeNumber, uValueNumber, 20] + VALUEMATRIX[uNodeNumber, uValueNumber, 19] * 0x100);
+                    int nDeviceHelpCode = Convert.ToInt32(VALUEMATRIX[uNodeNumber, uValueNumber, (byte)ValPfl.Designator + 1] + VALUEMATRIX[uNodeNumber, uValueNumber, (byte)ValPfl.Designator] * 0x100);
                     return nDeviceHelpCode;
                 }
                 return 0;
@@ -2457,7 +2457,7 @@ namespace MPI
                 byte uValueNumber;
                 if (structNodeValueNum.GetData(out uNodeNumber, out uValueNumber))
                 {
-                    return VALUEMATRIX[uNodeNumber, uValueNumber, 21];
+                    return VALUEMATRIX[uNodeNumber, uValueNumber, (byte)ValPfl.TextFormat];
                 }
                 return 0;
             }
@@ -2469,16 +2469,16 @@ namespace MPI
                 byte uValueNumber;
                 if (structNodeValueNum.GetData(out uNodeNumber, out uValueNumber))
                 {
-                    if ((VALUEMATRIX[uNodeNumber, uValueNumber, 21] & 128) == 0)
+                    if ((VALUEMATRIX[uNodeNumber, uValueNumber, (byte)ValPfl.TextFormat] & 128) == 0)
                     {
-                        nCharAnzahl = (VALUEMATRIX[uNodeNumber, uValueNumber, 21] & 127) - 1;
+                        nCharAnzahl = (VALUEMATRIX[uNodeNumber, uValueNumber, (byte)ValPfl.TextFormat] & 127) - 1;
                     }
                     else
                     {
-                        nCharAnzahl = ((VALUEMATRIX[uNodeNumber, uValueNumber, 21] & 127) - 1) * 2;
+                        nCharAnzahl = ((VALUEMATRIX[uNodeNumber, uValueNumber, (byte)ValPfl.TextFormat] & 127) - 1) * 2;
                     }
                     nCharAnzahl = nCharAnzahl & 127; // langer oder kurzer Text
-                    return GetString2(VALUEMATRIX, uNodeNumber, uValueNumber, 22, nCharAnzahl).Trim();
+                    return GetString2(VALUEMATRIX, uNodeNumber, uValueNumber, (byte)ValPfl.ValueName, nCharAnzahl).Trim();
                 }
                 return "";
             }
@@ -2518,7 +2518,7 @@ namespace MPI
                 byte uValueNumber;
                 if (structNodeValueNum.GetData(out uNodeNumber, out uValueNumber))
                 {
-                    return VALUEMATRIX[uNodeNumber, uValueNumber, 5];
+                    return VALUEMATRIX[uNodeNumber, uValueNumber, (byte)ValPfl.Access];
                 }
                 return 0;
             }
@@ -2549,7 +2549,7 @@ namespace MPI
                 byte uValueNumber;
                 if (structNodeValueNum.GetData(out uNodeNumber, out uValueNumber))
                 {
-                    byte uLevel = (byte)((VALUEMATRIX[uNodeNumber, uValueNumber, 5] >> 1) & 0x07);
+                    byte uLevel = (byte)((VALUEMATRIX[uNodeNumber, uValueNumber, (byte)ValPfl.Access] >> 1) & 0x07);
                     EnumModeLevel enlevel = (EnumModeLevel)uLevel;
                     if ((byte)enlevel > (byte)enCurrentAccessLevel)
                     {
@@ -2570,11 +2570,11 @@ namespace MPI
                 byte uValueNumber;
                 if (structNodeValueNum.GetData(out uNodeNumber, out uValueNumber))
                 {
-                    if (VALUEMATRIX[uNodeNumber, uValueNumber, 11] + VALUEMATRIX[uNodeNumber, uValueNumber, 10] * 0x100 != 0)
+                    if (VALUEMATRIX[uNodeNumber, uValueNumber, (byte)ValPfl.UnitBase + 1] + VALUEMATRIX[uNodeNumber, uValueNumber, (byte)ValPfl.UnitBase] * 0x100 != 0)
                     {
-                        classUnitRangeBase.SetUnitBase(VALUEMATRIX[uNodeNumber, uValueNumber, 11] + VALUEMATRIX[uNodeNumber, uValueNumber, 10] * 0x100 - 0x10000);
+                        classUnitRangeBase.SetUnitBase(VALUEMATRIX[uNodeNumber, uValueNumber, (byte)ValPfl.UnitBase + 1] + VALUEMATRIX[uNodeNumber, uValueNumber, (byte)ValPfl.UnitBase] * 0x100 - 0x10000);
                     }
-                    classUnitRangeBase.SetUnitRange(VALUEMATRIX[uNodeNumber, uValueNumber, 13] + VALUEMATRIX[uNodeNumber, uValueNumber, 12] * 0x100);
+                    classUnitRangeBase.SetUnitRange(VALUEMATRIX[uNodeNumber, uValueNumber, (byte)ValPfl.UnitRange + 1] + VALUEMATRIX[uNodeNumber, uValueNumber, (byte)ValPfl.UnitRange] * 0x100);
                     return true;
                 }
                 return false;
@@ -2600,7 +2600,7 @@ namespace MPI
                 byte uValueNumber;
                 if (structValNum.GetData(out uNodeNumber, out uValueNumber))
                 {
-                    bool bValueIsData = VALUEMATRIX[uNodeNumber, uValueNumber, 1] != 0 ? true : false;
+                    bool bValueIsData = VALUEMATRIX[uNodeNumber, uValueNumber, cnOffAdress] != 0 ? true : false;
                     if (bValueIsData)
                     {
                         for (int n = 0; n < cnRcvBuffSize; n++)
@@ -2750,15 +2750,15 @@ namespace MPI
                 strHashMatrix = CreateHashCode(structNodeValueNum.M_uNode, structNodeValueNum.M_uValNum, VALUEMATRIX);
                 string[] strArrHashMatrix = strHashMatrix.Split(new char[] { ']' }, StringSplitOptions.RemoveEmptyEntries);
 
-                if ((byte)(DATA_FRAME[0, 3] & 0xf8) != 0x08 && DATA_FRAME[0, 1] != 0)
+                if ((byte)(DATA_FRAME[0, cnOffIdentifier] & 0xf8) != (byte)EnumIdentifierID.DATA_VAL_PFL && DATA_FRAME[0, cnOffAdress] != 0)
                 {
                     bUpdate = false;
-                    throw new ArgumentException(string.Format("Error 997a wrong protocol (DATA_VAL_PRF != {0:X2})", DATA_FRAME[0, 3]));
+                    throw new ArgumentException(string.Format("Error 997a wrong protocol (DATA_VAL_PRF != {0:X2})", DATA_FRAME[0, cnOffIdentifier]));
                 }
-                if (DATA_FRAME[0, 0] != 0 && strHashFrame.CompareTo(strHashMatrix) != 0 && (strArrHashMatrix.Length > 1))
+                if (DATA_FRAME[0, cnOffSOF] != 0 && strHashFrame.CompareTo(strHashMatrix) != 0 && (strArrHashMatrix.Length > 1))
                 {
                     bUpdate = false;
-                    throw new ArgumentException(string.Format("Error 997b wrong protocol (DATA_FAL_PRF != {0:X2})", DATA_FRAME[0, 3]));
+                    throw new ArgumentException(string.Format("Error 997b wrong protocol (DATA_FAL_PRF != {0:X2})", DATA_FRAME[0, cnOffIdentifier]));
                 }
 
                 if (strHashFrame.CompareTo(strHashMatrix) == 0)
@@ -2784,28 +2784,28 @@ namespace MPI
                     CreateHashCode();
 
                     string strD;
-                    byte uNodeNumber= (byte)(DATA_FRAME [0,3] & 7);
-                    int uValueNum = DATA_FRAME[0, 4];
+                    byte uNodeNumber= (byte)(DATA_FRAME [0,cnOffIdentifier] & 7);
+                    int uValueNum = DATA_FRAME[0, (byte)ValPfl.ValNum];
                     if (uNodeNumber != uNodeNumer)
                     {
-                        strD = string.Format("0x{0:X2} 0x{1:X2} 0x{2:X2} 0x{3:X2}", uNodeNumer, (byte)(DATA_FRAME[0, 3] & 7), DATA_FRAME[0, 3], DATA_FRAME[0, 1]);
+                        strD = string.Format("0x{0:X2} 0x{1:X2} 0x{2:X2} 0x{3:X2}", uNodeNumer, (byte)(DATA_FRAME[0, cnOffIdentifier] & 7), DATA_FRAME[0, cnOffIdentifier], DATA_FRAME[0, cnOffAdress]);
                         throw new ArgumentException("Test 997 " + strD);
                     }
-                    if (uValueNumber != DATA_FRAME[0, 4])
+                    if (uValueNumber != DATA_FRAME[0, (byte)ValPfl.ValNum])
                     {
-                        throw new ArgumentException(string.Format("Test 998 -> {0} != {1} ", uValueNumber, DATA_FRAME[0, 4]));
+                        throw new ArgumentException(string.Format("Test 998 -> {0} != {1} ", uValueNumber, DATA_FRAME[0, (byte)ValPfl.ValNum]));
                     }
 
                     StructNodeValueNum structNodeValueNumDevice = new StructNodeValueNum(uNodeNumber, uValueNum);
                     strD = string.Format("[{0}, {1}, x] -> <<{2}>>; <<{3}>>; ", uNodeNumber, uValueNum, GetUnitName(structNodeValueNumDevice), GetValueName(structNodeValueNumDevice));
-                    if (DATA_FRAME[0, 1] == 0)
+                    if (DATA_FRAME[0, cnOffAdress] == 0)
                     {
-                        strD += string.Format(" -> ArgumentNullException(\"Error 3030: wrong frame \"); [0,3] => 0x{0:X2}", DATA_FRAME[0, 3]);
+                        strD += string.Format(" -> ArgumentNullException(\"Error 3030: wrong frame \"); [0,3] => 0x{0:X2}", DATA_FRAME[0, cnOffIdentifier]);
                     }
 
                     ClassLogFile.WriteFunctionData("frmMain2.Update()", strD);
 
-                    if (DATA_FRAME[0, 1] == 0)
+                    if (DATA_FRAME[0, cnOffAdress] == 0)
                     {
                         ClassLogFile.Flush();
                     }
@@ -2817,15 +2817,15 @@ namespace MPI
             }
             public bool Update(byte[,] DATA_FRAME)
             {
-                if (DATA_FRAME[0, 1] == 0)
+                if (DATA_FRAME[0, cnOffAdress] == 0)
                 {
                     return false;
                 }
 
                 bool bUpdate = false;
-                StructNodeValueNum structNodeValueNum = new StructNodeValueNum((byte)(DATA_FRAME[0, 3] & 7), DATA_FRAME[0, 4]);
+                StructNodeValueNum structNodeValueNum = new StructNodeValueNum((byte)(DATA_FRAME[0, cnOffIdentifier] & 7), DATA_FRAME[0, (byte)ValPfl.ValNum]);
 
-                if ((byte)(DATA_FRAME[0, 3] & 0xf8) != 0x08)
+                if ((byte)(DATA_FRAME[0, cnOffIdentifier] & 0xf8) != (byte)EnumIdentifierID.DATA_VAL_PFL)
                 {
                     throw new ArgumentNullException("Error 4020 (frmMain.classVM.Update())");
                 }
@@ -2852,7 +2852,7 @@ namespace MPI
             }
             public static void GetInfo(byte[,] DATA_FRAME, out StructNodeValueNum structValNum)
             {
-                structValNum = new StructNodeValueNum((byte)(DATA_FRAME[0, 3] & 7), DATA_FRAME[0, 4]);
+                structValNum = new StructNodeValueNum((byte)(DATA_FRAME[0, cnOffIdentifier] & 7), DATA_FRAME[0, (byte)ValPfl.ValNum]);
             }
 
             private void Dump()
@@ -2938,7 +2938,7 @@ namespace MPI
                 int nNodeNumber = uNodeNumber.M_uNode;
                 for (int i = 0; i < cnParameterNumberSize; i++)
                 {
-                    if (PARAMETERMATRIX[nNodeNumber, i, 1] == 0)
+                    if (PARAMETERMATRIX[nNodeNumber, i, cnOffAdress] == 0)
                     {
                         return i;
                     }
@@ -2972,7 +2972,7 @@ namespace MPI
                     nParameterNum_Size = cnParameterNumberSize;
                 for (int n = 0; n < nParameterNum_Size; n++)
                 {
-                    if (PARAMETERMATRIX[structNodeNumber.M_uNode, n, 1] == 0)
+                    if (PARAMETERMATRIX[structNodeNumber.M_uNode, n, cnOffAdress] == 0)
                     {
                         listParamNum.Add(new StructNodeParameterNum(structNodeNumber, n));
                     }
@@ -2995,7 +2995,7 @@ namespace MPI
                 byte uParameterNumber = structParameterNum.M_uParNum;
                 if (structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
-                    return Convert.ToUInt32(0xffff & (PARAMETERMATRIX[uNodeNumber, uParameterNumber, 8] * 0x100 + PARAMETERMATRIX[uNodeNumber, uParameterNumber, 9]));
+                    return Convert.ToUInt32(0xffff & (PARAMETERMATRIX[uNodeNumber, uParameterNumber, (byte)ParPfl.Border_PL] * 0x100 + PARAMETERMATRIX[uNodeNumber, uParameterNumber, (byte)ParPfl.Border_PL + 1]));
                 }
                 return 0;
             }
@@ -3005,7 +3005,7 @@ namespace MPI
                 byte uParameterNumber = structParameterNum.M_uParNum;
                 if (structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
-                    return Convert.ToUInt32(0xffff & (PARAMETERMATRIX[uNodeNumber, uParameterNumber, 10] * 0x100 + PARAMETERMATRIX[uNodeNumber, uParameterNumber, 11]));
+                    return Convert.ToUInt32(0xffff & (PARAMETERMATRIX[uNodeNumber, uParameterNumber, (byte)ParPfl.Border_PU] * 0x100 + PARAMETERMATRIX[uNodeNumber, uParameterNumber, (byte)ParPfl.Border_PU + 1]));
                 }
                 return 0;
             }
@@ -3015,7 +3015,7 @@ namespace MPI
                 byte uParameterNumber = structParameterNum.M_uParNum;
                 if (structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
-                    return PARAMETERMATRIX[uNodeNumber, uParameterNumber, 1];
+                    return PARAMETERMATRIX[uNodeNumber, uParameterNumber, cnOffAdress];
                 }
                 return 0;
             }
@@ -3026,7 +3026,7 @@ namespace MPI
                 byte uParameterNumber;
                 if (structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
-                    return PARAMETERMATRIX[uNodeNumber, uParameterNumber, 12];
+                    return PARAMETERMATRIX[uNodeNumber, uParameterNumber, (byte)ParPfl.DP];
                 }
                 return 0;
             }
@@ -3036,7 +3036,7 @@ namespace MPI
                 byte uParameterNumber;
                 if (structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
-                    return Convert.ToBoolean(PARAMETERMATRIX[uNodeNumber, uParameterNumber, 6] & 0x01);
+                    return Convert.ToBoolean(PARAMETERMATRIX[uNodeNumber, uParameterNumber, (byte)ParPfl.Access] & 0x01);
                 }
                 return false;
             }
@@ -3047,7 +3047,7 @@ namespace MPI
                 if (structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
                     /* get parameter access level */
-                    return PARAMETERMATRIX[uNodeNumber, uParameterNumber, 6];
+                    return PARAMETERMATRIX[uNodeNumber, uParameterNumber, (byte)ParPfl.Access];
                 }
                 return 0;
             }
@@ -3057,7 +3057,7 @@ namespace MPI
                 byte uParameterNumber;
                 if (structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
-                    return Convert.ToBoolean(PARAMETERMATRIX[uNodeNumber, uParameterNumber, 6] & 0x10);
+                    return Convert.ToBoolean(PARAMETERMATRIX[uNodeNumber, uParameterNumber, (byte)ParPfl.Access] & 0x10);
                 }
                 return false;
             }
@@ -3067,7 +3067,7 @@ namespace MPI
                 byte uParameterNumber;
                 if (structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
-                    return Convert.ToBoolean(PARAMETERMATRIX[uNodeNumber, uParameterNumber, 6] & 0x20);
+                    return Convert.ToBoolean(PARAMETERMATRIX[uNodeNumber, uParameterNumber, (byte)ParPfl.Access] & 0x20);
                 }
                 return false;
             }
@@ -3077,7 +3077,7 @@ namespace MPI
                 byte uParameterNumber;
                 if (structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
-                    return Convert.ToBoolean(PARAMETERMATRIX[uNodeNumber, uParameterNumber, 6] & 0x40);
+                    return Convert.ToBoolean(PARAMETERMATRIX[uNodeNumber, uParameterNumber, (byte)ParPfl.Access] & 0x40);
                 }
                 return false;
             }
@@ -3089,7 +3089,7 @@ namespace MPI
                 if (structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
                     /* get parameter format */
-                    return (EnumFormatID)PARAMETERMATRIX[uNodeNumber, uParameterNumber, 7];
+                    return (EnumFormatID)PARAMETERMATRIX[uNodeNumber, uParameterNumber, (byte)ParPfl.Format];
                 }
                 return default(EnumFormatID);
             }
@@ -3102,7 +3102,7 @@ namespace MPI
                 if (structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
                     /* get parameter format */
-                    byte n = PARAMETERMATRIX[uNodeNumber, uParameterNumber, 7];
+                    byte n = PARAMETERMATRIX[uNodeNumber, uParameterNumber, (byte)ParPfl.Format];
                     structFormatID = new StructFormatID(n);
                     return true;
                 }
@@ -3147,7 +3147,7 @@ namespace MPI
                 byte uParameterNumber;
                 if ( structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
-                    return PARAMETERMATRIX[uNodeNumber, uParameterNumber, 5];
+                    return PARAMETERMATRIX[uNodeNumber, uParameterNumber, (byte)ParPfl.ValNum];
                 }
                 return 0;
             }
@@ -3157,7 +3157,7 @@ namespace MPI
                 byte uParameterNumber;
                 if (structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
-                    return GetString2(PARAMETERMATRIX, uNodeNumber, uParameterNumber, 17, 5);
+                    return GetString2(PARAMETERMATRIX, uNodeNumber, uParameterNumber, (byte)ParPfl.UnitName, (byte)ParPfl.UnitName_Len);
                 }
                 return "";
             }
@@ -3167,7 +3167,7 @@ namespace MPI
                 byte uParameterNumber;
                 if (structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
-                    return Convert.ToInt32((PARAMETERMATRIX[uNodeNumber, uParameterNumber, 22] * 0x100) + PARAMETERMATRIX[uNodeNumber, uParameterNumber, 23]);
+                    return Convert.ToInt32((PARAMETERMATRIX[uNodeNumber, uParameterNumber, (byte)ParPfl.Designator] * 0x100) + PARAMETERMATRIX[uNodeNumber, uParameterNumber, (byte)ParPfl.Designator + 1]);
                 }
                 return 0;
             }
@@ -3177,7 +3177,7 @@ namespace MPI
                 byte uParameterNumber;
                 if (structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
-                    return PARAMETERMATRIX[uNodeNumber, uParameterNumber, 24];
+                    return PARAMETERMATRIX[uNodeNumber, uParameterNumber, (byte)ParPfl.TextFormat];
                 }
                 return 0;
             }
@@ -3188,15 +3188,15 @@ namespace MPI
                 byte uParameterNumber;
                 if (structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
-                    if ((PARAMETERMATRIX[uNodeNumber, uParameterNumber, 24] & 128) == 0)
+                    if ((PARAMETERMATRIX[uNodeNumber, uParameterNumber, (byte)ParPfl.TextFormat] & 128) == 0)
                     {
-                        nCharAnzahl = (PARAMETERMATRIX[uNodeNumber, uParameterNumber, 24] & 127) - 1;
+                        nCharAnzahl = (PARAMETERMATRIX[uNodeNumber, uParameterNumber, (byte)ParPfl.TextFormat] & 127) - 1;
                     }
                     else
                     {
-                        nCharAnzahl = ((PARAMETERMATRIX[uNodeNumber, uParameterNumber, 24] & 127) - 1) * 2;
+                        nCharAnzahl = ((PARAMETERMATRIX[uNodeNumber, uParameterNumber, (byte)ParPfl.TextFormat] & 127) - 1) * 2;
                     }
-                    return GetString2(PARAMETERMATRIX, uNodeNumber, uParameterNumber, 25, nCharAnzahl);
+                    return GetString2(PARAMETERMATRIX, uNodeNumber, uParameterNumber, (byte)ParPfl.ParName, nCharAnzahl);
                 }
                 return "";
             }
@@ -3224,7 +3224,7 @@ namespace MPI
                 byte uParameterNumber;
                 if (structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
-                    byte uLevel = (byte)((PARAMETERMATRIX[uNodeNumber, uParameterNumber, 6] >> 1) & 0x07);
+                    byte uLevel = (byte)((PARAMETERMATRIX[uNodeNumber, uParameterNumber, (byte)ParPfl.Access] >> 1) & 0x07);
                     EnumModeLevel enlevel = (EnumModeLevel)uLevel;
                     if ((byte)enlevel > (byte)enCurrentAccessLevel)
                     {
@@ -3257,11 +3257,11 @@ namespace MPI
                 byte uParameterNumber;
                 if (structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
-                    if (PARAMETERMATRIX[uNodeNumber, uParameterNumber, 14] + PARAMETERMATRIX[uNodeNumber, uParameterNumber, 13] * 0x100 != 0)
+                    if (PARAMETERMATRIX[uNodeNumber, uParameterNumber, (byte)ParPfl.UnitBase + 1] + PARAMETERMATRIX[uNodeNumber, uParameterNumber, (byte)ParPfl.UnitBase] * 0x100 != 0)
                     {
-                        classUnitRangeBase.SetUnitBase(PARAMETERMATRIX[uNodeNumber, uParameterNumber, 14] + PARAMETERMATRIX[uNodeNumber, uParameterNumber, 13] * 0x100 - 0x10000);
+                        classUnitRangeBase.SetUnitBase(PARAMETERMATRIX[uNodeNumber, uParameterNumber, (byte)ParPfl.UnitBase + 1] + PARAMETERMATRIX[uNodeNumber, uParameterNumber, (byte)ParPfl.UnitBase] * 0x100 - 0x10000);
                     }
-                    classUnitRangeBase.SetUnitRange(PARAMETERMATRIX[uNodeNumber, uParameterNumber, 16] + PARAMETERMATRIX[uNodeNumber, uParameterNumber, 15] * 0x100);
+                    classUnitRangeBase.SetUnitRange(PARAMETERMATRIX[uNodeNumber, uParameterNumber, (byte)ParPfl.UnitRange + 1] + PARAMETERMATRIX[uNodeNumber, uParameterNumber, (byte)ParPfl.UnitRange] * 0x100);
                     return true;
                 }
                 return false;
@@ -3274,7 +3274,7 @@ namespace MPI
                 byte uParameterNumber;
                 if (structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
-                    byte uLevel = (byte)((PARAMETERMATRIX[uNodeNumber, uParameterNumber, 6] >> 1) & 0x07);
+                    byte uLevel = (byte)((PARAMETERMATRIX[uNodeNumber, uParameterNumber, (byte)ParPfl.Access] >> 1) & 0x07);
                     enUserLevel = (EnumModeLevel)uLevel;
                     return true; 
                 }
@@ -3313,7 +3313,7 @@ namespace MPI
                 byte uParameterNumber;
                 if (structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
-                    bParameterIsData = PARAMETERMATRIX[uNodeNumber, uParameterNumber, 1] == 0 ? false : true;
+                    bParameterIsData = PARAMETERMATRIX[uNodeNumber, uParameterNumber, cnOffAdress] == 0 ? false : true;
 
                     if (bParameterIsData)
                     {
@@ -3378,12 +3378,12 @@ namespace MPI
 
                 strHashMatrix = CreateHashCode(structParameterNum.M_uNode, structParameterNum.M_uParNum, PARAMETERMATRIX);
 
-                if ((byte)(DATA_FRAME[0, 3] & 0xf8) != 0x18 && DATA_FRAME[0, 1] != 0)
+                if ((byte)(DATA_FRAME[0, cnOffIdentifier] & 0xf8) != (byte)EnumIdentifierID.DATA_PRM_PFL && DATA_FRAME[0, cnOffAdress] != 0)
                 {
                     bUpdate = false;
-                    throw new ArgumentException(string.Format("Error 4021a wrong protocol (DATA_PAR_PRF != {0:X2})", DATA_FRAME[0, 3]));
+                    throw new ArgumentException(string.Format("Error 4021a wrong protocol (DATA_PAR_PRF != {0:X2})", DATA_FRAME[0, cnOffIdentifier]));
                 }
-                if (DATA_FRAME[0, 0] != 0)
+                if (DATA_FRAME[0, cnOffSOF] != 0)
                 {
                     return false;
                 }
@@ -3393,9 +3393,9 @@ namespace MPI
                     return false;
                 }
                 if (structParameterNum.GetData(out uNodeNumer, out uParameterNumber)
-                 && DATA_FRAME[0, 1] != 0)
+                 && DATA_FRAME[0, cnOffAdress] != 0)
                 {
-                    if ((byte)(DATA_FRAME[0, 3] & 0xf8) != 0x18)
+                    if ((byte)(DATA_FRAME[0, cnOffIdentifier] & 0xf8) != (byte)EnumIdentifierID.DATA_PRM_PFL)
                     {
                         throw new ArgumentNullException("Error 4021 (frmMain.classPM.Update())");
                     }
@@ -3414,8 +3414,8 @@ namespace MPI
             }
             public bool Update(byte[,] DATA_FRAME)
             {
-                byte uParameterNumber = DATA_FRAME[0, 4];
-                byte uNodeNumber = (byte)(DATA_FRAME[0, 3] & 7);
+                byte uParameterNumber = DATA_FRAME[0, (byte)ParPfl.ParNum];
+                byte uNodeNumber = (byte)(DATA_FRAME[0, cnOffIdentifier] & 7);
                 StructNodeParameterNum structParameterNum = new StructNodeParameterNum(uNodeNumber, uParameterNumber);
                 bool bUpdate = Update(structParameterNum, DATA_FRAME);
                 return bUpdate;
@@ -3432,9 +3432,9 @@ namespace MPI
             }
             public static void GetInfo(byte[,] DATA_FRAME, out StructNodeParameterNum structParameterNum)
             {
-                byte nParNum = DATA_FRAME[0, 4];    // name of a magnitude value (parameter)
+                byte nParNum = DATA_FRAME[0, (byte)ParPfl.ParNum];    // name of a magnitude value (parameter)
 
-                byte uNodeNumber = (byte)(DATA_FRAME[0, 3] & 7);
+                byte uNodeNumber = (byte)(DATA_FRAME[0, cnOffIdentifier] & 7);
                 structParameterNum = new StructNodeParameterNum( uNodeNumber, nParNum);
             }
             private void Dump()
