@@ -487,7 +487,6 @@ namespace MPI
         {
             Dictionary<EnumNodeID, string> dicDevice = new Dictionary<EnumNodeID, string>();
             Dictionary<StructNodeValueNum, string> dicModule = new Dictionary<StructNodeValueNum, string>();
-            CMatrix.ClassVM classVM = m_classVM;
             Dictionary<StructNodeValueNum, CMatrix.StructDeviceInfo> dicDeviceInfo = new Dictionary<StructNodeValueNum, CMatrix.StructDeviceInfo>();
             List<CMatrix.StructDeviceInfo> listWithoutDevice = new List<CMatrix.StructDeviceInfo>();
             for (byte uNodeNumber = 0; uNodeNumber < cnNUM_OF_NODES; uNodeNumber++)
@@ -497,16 +496,16 @@ namespace MPI
                 EnumNodeID enDeviceMask;
                 int nHelpCode = 0;
                 string strModuleName;
-                if (classVM.GetDeviceName(structNodeValueNumDevice, out strDeviceName, out enDeviceMask, out nHelpCode))
+                if (m_classVM.GetDeviceName(structNodeValueNumDevice, out strDeviceName, out enDeviceMask, out nHelpCode))
                 {
                     dicDevice[enDeviceMask] = strDeviceName;
-                    if (classVM.GetValueName(structNodeValueNumDevice, out strModuleName, out nHelpCode))
+                    if (m_classVM.GetValueName(structNodeValueNumDevice, out strModuleName, out nHelpCode))
                     {
                         dicModule[structNodeValueNumDevice] = strModuleName;
                         dicDeviceInfo[structNodeValueNumDevice] = new CMatrix.StructDeviceInfo(structNodeValueNumDevice, strDeviceName, strModuleName);
                     }
                 }
-                else if (classVM.GetValueName(structNodeValueNumDevice, out strModuleName, out nHelpCode))
+                else if (m_classVM.GetValueName(structNodeValueNumDevice, out strModuleName, out nHelpCode))
                 {
                     strDeviceName = "???";
                     listWithoutDevice.Add(new CMatrix.StructDeviceInfo(structNodeValueNumDevice, strDeviceName, strModuleName));
@@ -1469,8 +1468,7 @@ namespace MPI
 
                         M_enDataTyp = EnumDataTyp.Empty;
                         IsCalculated = false;
-                        StructFormatID structFormatID = M_structFormatID;
-                        if (structFormatID.IsTextList)
+                        if (M_structFormatID.IsTextList)
                         {
                             M_enDataTyp = EnumDataTyp.TextList;
                         }
