@@ -820,7 +820,7 @@ namespace MPI
                     List<StructTabPrmData> listTabPrmData = new List<StructTabPrmData>();
                     if (dTab.TableName == cnstrTabPrmData)
                     {
-                        object obj;
+                        object objCell;
                         StructTabPrmData structTabPrmData;
                         foreach (DataRow dRow in dTab.Rows)
                         {
@@ -829,48 +829,48 @@ namespace MPI
                             structTabPrmData.m_structNodeParameterNum = (StructNodeParameterNum)dRow[cnstrRowStructNodeParameterNum];
                             structTabPrmData.m_classParameterCoding_ParameterData = (ClassTransfer.ClassParameterCoding_ParameterData)dRow[cnstrRowClassParameterCoding_ParameterData];
 
-                            obj = dRow[cnstrRowClassDP];
-                            if (obj is ClassDP)
+                            objCell = dRow[cnstrRowClassDP];
+                            if (objCell is ClassDP)
                             {
-                                structTabPrmData.m_classDP2 = (ClassDP)obj;
+                                structTabPrmData.m_classDP2 = (ClassDP)objCell;
                             }
                             else
                             {
                                 structTabPrmData.m_classDP2 = new ClassDP(0);
                             }
 
-                            obj = dRow[cnstrRowClassUnitRangeBase];
-                            if (obj is ClassUnitRangeBase)
+                            objCell = dRow[cnstrRowClassUnitRangeBase];
+                            if (objCell is ClassUnitRangeBase)
                             {
-                                structTabPrmData.m_classUnitRangeBase2 = (ClassUnitRangeBase)obj;
+                                structTabPrmData.m_classUnitRangeBase2 = (ClassUnitRangeBase)objCell;
                             }
                             else
                             {
                                 structTabPrmData.m_classUnitRangeBase2 = new ClassUnitRangeBase();
                             }
 
-                            obj = dRow[cnstrRowShowPrnData];
-                            if (obj is StructShowData)
+                            objCell = dRow[cnstrRowShowPrnData];
+                            if (objCell is StructShowData)
                             {
-                                structTabPrmData.m_showPrnData = (StructShowData)obj;
+                                structTabPrmData.m_showPrnData = (StructShowData)objCell;
                             }
                             else
                             {
                                 structTabPrmData.m_showPrnData = new StructShowData();
                             }
 
-                            obj = dRow[cnstrRowShowDefPrnData];
-                            if (obj is StructShowData)
+                            objCell = dRow[cnstrRowShowDefPrnData];
+                            if (objCell is StructShowData)
                             {
-                                structTabPrmData.m_showDefPrnData = (StructShowData)obj;
+                                structTabPrmData.m_showDefPrnData = (StructShowData)objCell;
                             }
                             else
                             {
                                 structTabPrmData.m_showDefPrnData = new StructShowData();
                             }
 
-                            obj = dRow[cnstrRowShowListPrnData];
-                            if (obj is StructShowData[])
+                            objCell = dRow[cnstrRowShowListPrnData];
+                            if (objCell is StructShowData[])
                             {
                                 structTabPrmData.m_showListPrnData = (StructShowData[])dRow[cnstrRowShowListPrnData];
                             }
