@@ -237,7 +237,7 @@ namespace MPI
             EnumNodeID enLastNodeID = default(EnumNodeID);
             foreach (StructNode structNode in cnArrStructNode)
             {
-                for (int nValueNum = 0; nValueNum < 255; nValueNum++)
+                for (int nValueNum = 0; nValueNum < cnValueNumberSize; nValueNum++)
                 {
                     StructNodeValueNum structNodeValueNum = new StructNodeValueNum(structNode, nValueNum);
                     if (!m_classVM.GetData(structNodeValueNum, out classVP))
@@ -295,7 +295,7 @@ namespace MPI
                         }
                     }
                 }
-                for (int nParameterNum = 0; nParameterNum < 255; nParameterNum++)
+                for (int nParameterNum = 0; nParameterNum < cnParameterNumberSize; nParameterNum++)
                 {
                     StructNodeParameterNum structNodeParameterNum = new StructNodeParameterNum(structNode, nParameterNum);
                     if (!m_classPM.GetData(structNodeParameterNum, out classPP))
@@ -378,7 +378,7 @@ namespace MPI
             if (string.IsNullOrEmpty(strDeviceName))
             {
                 EnumNodeID enNodeID = structNodeValueNum.M_enNodeID;
-                for (byte uNodeNumber = 0; uNodeNumber < 8; uNodeNumber++)
+                for (byte uNodeNumber = 0; uNodeNumber < cnNUM_OF_NODES; uNodeNumber++)
                 {
                     StructNodeValueNum structNodeValueNumDevice = new StructNodeValueNum(uNodeNumber, 0);
                     if (m_classVM.IsData(structNodeValueNumDevice))
@@ -487,26 +487,25 @@ namespace MPI
         {
             Dictionary<EnumNodeID, string> dicDevice = new Dictionary<EnumNodeID, string>();
             Dictionary<StructNodeValueNum, string> dicModule = new Dictionary<StructNodeValueNum, string>();
-            CMatrix.ClassVM classVM = m_classVM;
             Dictionary<StructNodeValueNum, CMatrix.StructDeviceInfo> dicDeviceInfo = new Dictionary<StructNodeValueNum, CMatrix.StructDeviceInfo>();
             List<CMatrix.StructDeviceInfo> listWithoutDevice = new List<CMatrix.StructDeviceInfo>();
-            for (byte uNodeNumber = 0; uNodeNumber < 8; uNodeNumber++)
+            for (byte uNodeNumber = 0; uNodeNumber < cnNUM_OF_NODES; uNodeNumber++)
             {
                 StructNodeValueNum structNodeValueNumDevice = new StructNodeValueNum(uNodeNumber, 0);
                 string strDeviceName;
                 EnumNodeID enDeviceMask;
                 int nHelpCode = 0;
                 string strModuleName;
-                if (classVM.GetDeviceName(structNodeValueNumDevice, out strDeviceName, out enDeviceMask, out nHelpCode))
+                if (m_classVM.GetDeviceName(structNodeValueNumDevice, out strDeviceName, out enDeviceMask, out nHelpCode))
                 {
                     dicDevice[enDeviceMask] = strDeviceName;
-                    if (classVM.GetValueName(structNodeValueNumDevice, out strModuleName, out nHelpCode))
+                    if (m_classVM.GetValueName(structNodeValueNumDevice, out strModuleName, out nHelpCode))
                     {
                         dicModule[structNodeValueNumDevice] = strModuleName;
                         dicDeviceInfo[structNodeValueNumDevice] = new CMatrix.StructDeviceInfo(structNodeValueNumDevice, strDeviceName, strModuleName);
                     }
                 }
-                else if (classVM.GetValueName(structNodeValueNumDevice, out strModuleName, out nHelpCode))
+                else if (m_classVM.GetValueName(structNodeValueNumDevice, out strModuleName, out nHelpCode))
                 {
                     strDeviceName = "???";
                     listWithoutDevice.Add(new CMatrix.StructDeviceInfo(structNodeValueNumDevice, strDeviceName, strModuleName));
@@ -821,7 +820,7 @@ namespace MPI
                     List<StructTabPrmData> listTabPrmData = new List<StructTabPrmData>();
                     if (dTab.TableName == cnstrTabPrmData)
                     {
-                        object obj;
+                        object objCell;
                         StructTabPrmData structTabPrmData;
                         foreach (DataRow dRow in dTab.Rows)
                         {
@@ -830,48 +829,48 @@ namespace MPI
                             structTabPrmData.m_structNodeParameterNum = (StructNodeParameterNum)dRow[cnstrRowStructNodeParameterNum];
                             structTabPrmData.m_classParameterCoding_ParameterData = (ClassTransfer.ClassParameterCoding_ParameterData)dRow[cnstrRowClassParameterCoding_ParameterData];
 
-                            obj = dRow[cnstrRowClassDP];
-                            if (obj is ClassDP)
+                            objCell = dRow[cnstrRowClassDP];
+                            if (objCell is ClassDP)
                             {
-                                structTabPrmData.m_classDP2 = (ClassDP)obj;
+                                structTabPrmData.m_classDP2 = (ClassDP)objCell;
                             }
                             else
                             {
                                 structTabPrmData.m_classDP2 = new ClassDP(0);
                             }
 
-                            obj = dRow[cnstrRowClassUnitRangeBase];
-                            if (obj is ClassUnitRangeBase)
+                            objCell = dRow[cnstrRowClassUnitRangeBase];
+                            if (objCell is ClassUnitRangeBase)
                             {
-                                structTabPrmData.m_classUnitRangeBase2 = (ClassUnitRangeBase)obj;
+                                structTabPrmData.m_classUnitRangeBase2 = (ClassUnitRangeBase)objCell;
                             }
                             else
                             {
                                 structTabPrmData.m_classUnitRangeBase2 = new ClassUnitRangeBase();
                             }
 
-                            obj = dRow[cnstrRowShowPrnData];
-                            if (obj is StructShowData)
+                            objCell = dRow[cnstrRowShowPrnData];
+                            if (objCell is StructShowData)
                             {
-                                structTabPrmData.m_showPrnData = (StructShowData)obj;
+                                structTabPrmData.m_showPrnData = (StructShowData)objCell;
                             }
                             else
                             {
                                 structTabPrmData.m_showPrnData = new StructShowData();
                             }
 
-                            obj = dRow[cnstrRowShowDefPrnData];
-                            if (obj is StructShowData)
+                            objCell = dRow[cnstrRowShowDefPrnData];
+                            if (objCell is StructShowData)
                             {
-                                structTabPrmData.m_showDefPrnData = (StructShowData)obj;
+                                structTabPrmData.m_showDefPrnData = (StructShowData)objCell;
                             }
                             else
                             {
                                 structTabPrmData.m_showDefPrnData = new StructShowData();
                             }
 
-                            obj = dRow[cnstrRowShowListPrnData];
-                            if (obj is StructShowData[])
+                            objCell = dRow[cnstrRowShowListPrnData];
+                            if (objCell is StructShowData[])
                             {
                                 structTabPrmData.m_showListPrnData = (StructShowData[])dRow[cnstrRowShowListPrnData];
                             }
@@ -897,8 +896,8 @@ namespace MPI
         public class ClassTransfer
         {
             #region Static
-            private const string cnException3001 = "Error 3009: not DATA_VAL_PFL";
-            private const string cnException3002 = "Error 3010: not DATA_PRM_PFL";
+            private const string cnException3009 = "Error 3009: not DATA_VAL_PFL";
+            private const string cnException3010 = "Error 3010: not DATA_PRM_PFL";
             private const int cnOffsAdress = 1;
             private const int cnOffsNumberOfFrame = 2;
             private const int cnOffsIdentifier = 3;
@@ -980,8 +979,8 @@ namespace MPI
                     EnumNodeID enSrcNodeID;
                     ClassGlobalFunction.GetSrcNodeNum(DATA_FRAME, out enSrcNodeID);
                     EnumIdentifierID enIdentifierID = (EnumIdentifierID)(byte)(DATA_FRAME[cnOffIdentifier] & 0xf8);
-                    byte nDestNodeCount = (byte)(DATA_FRAME[cnOffIdentifier] & 7);
-                    M_strInfo = string.Format("Identifier -> Zieladressen:{0}; CMD: {1}; Node: {2}", nDestNodeCount, enIdentifierID, DATA_FRAME[cnOffAdress]);
+                    byte nDestNodeNum = (byte)(DATA_FRAME[cnOffIdentifier] & 7);
+                    M_strInfo = string.Format("Identifier -> Zieladressen:{0}; CMD: {1}; Node: {2}", nDestNodeNum, enIdentifierID, DATA_FRAME[cnOffAdress]);
                 }
                 #endregion
 
@@ -1169,7 +1168,7 @@ namespace MPI
                             m_uDeviceDesignator = 0;
                         }
 
-                        string strTeil = GetString3(DATA_FRAME, (byte)ValPfl.UnitName, 5);
+                        string strTeil = GetString3(DATA_FRAME, (byte)ValPfl.UnitName, (byte)ValPfl.UnitName_Len);
                         M_strUnitName = strTeil.Trim();
                         M_Designator = unchecked(DATA_FRAME[(byte)ValPfl.Designator] * 0x100 + DATA_FRAME[(byte)ValPfl.Designator + 1]);
                         M_TextFormat = DATA_FRAME[(byte)ValPfl.TextFormat];
@@ -1204,7 +1203,7 @@ namespace MPI
                     }
                     else
                     {
-                        throw new FormatException(cnException3001 + string.Format(" {0};", M_uIdentifier));
+                        throw new FormatException(cnException3009 + string.Format(" {0};", M_uIdentifier));
                     }
                 }
                 #endregion
@@ -1332,69 +1331,69 @@ namespace MPI
                 }
                 public static string ToHeaderString()
                 {
-                    StringBuilder strBulder = new StringBuilder(270);
-                    strBulder.AppendFormat("DATA_VAL_PFL: ");
-                    strBulder.AppendFormat("IsDevice; ");
-                    strBulder.AppendFormat("M_ValueNumber; ");
-                    strBulder.AppendFormat("M_Access; ");
-                    strBulder.AppendFormat("M_Format; ");
-                    strBulder.AppendFormat("M_SourceNodeNumber; ");
-                    strBulder.AppendFormat("{0}; ", "M_DP");
-                    strBulder.AppendFormat("{0}; ", "M_UnitBase");
-                    strBulder.AppendFormat("{0}; ", "M_UnitRange");
-                    strBulder.AppendFormat("{0}; ", "M_strUnitName");
-                    strBulder.AppendFormat("{0}; ", "M_Designator");
-                    strBulder.AppendFormat("{0}; ", "M_TextFormat");
-                    strBulder.AppendFormat("{0}; ", "M_ValueName");
-                    strBulder.AppendFormat("{0}; ", "M_strInfoUserLevel");
-                    strBulder.AppendFormat("IsDevice; ( Device: \"M_strUnitName\" Node: ");
+                    StringBuilder strBuilder = new StringBuilder(270);
+                    strBuilder.AppendFormat("DATA_VAL_PFL: ");
+                    strBuilder.AppendFormat("IsDevice; ");
+                    strBuilder.AppendFormat("M_ValueNumber; ");
+                    strBuilder.AppendFormat("M_Access; ");
+                    strBuilder.AppendFormat("M_Format; ");
+                    strBuilder.AppendFormat("M_SourceNodeNumber; ");
+                    strBuilder.AppendFormat("{0}; ", "M_DP");
+                    strBuilder.AppendFormat("{0}; ", "M_UnitBase");
+                    strBuilder.AppendFormat("{0}; ", "M_UnitRange");
+                    strBuilder.AppendFormat("{0}; ", "M_strUnitName");
+                    strBuilder.AppendFormat("{0}; ", "M_Designator");
+                    strBuilder.AppendFormat("{0}; ", "M_TextFormat");
+                    strBuilder.AppendFormat("{0}; ", "M_ValueName");
+                    strBuilder.AppendFormat("{0}; ", "M_strInfoUserLevel");
+                    strBuilder.AppendFormat("IsDevice; ( Device: \"M_strUnitName\" Node: ");
 
-                    strBulder.AppendFormat(" ); M_strUnitName; M_dstNodeNum; M_DP; ");
-                    return strBulder.ToString();
+                    strBuilder.AppendFormat(" ); M_strUnitName; M_dstNodeNum; M_DP; ");
+                    return strBuilder.ToString();
                 }
                 public override string ToString()
                 {
-                    StringBuilder strBulder = new StringBuilder(200);
-                    strBulder.AppendFormat("DATA_VAL_PFL: {0}; ", M_structNodePath);
-                    strBulder.AppendFormat("IsDevice = {0}; ", IsDevice);
-                    strBulder.AppendFormat("{0}; ", M_ValueNumber);
-                    strBulder.AppendFormat("{0:X2}; ", M_uAccess);
-                    strBulder.AppendFormat("{0}; ", M_uFormat);
-                    strBulder.AppendFormat("{0}; ", M_structSourceNodeValNum);
-                    strBulder.AppendFormat("{0}; ", M_DP);
-                    strBulder.AppendFormat("{0}; ", M_UnitBase);
-                    strBulder.AppendFormat("{0}; ", M_UnitRange);
-                    strBulder.AppendFormat("{0}; ", M_strUnitName);
-                    strBulder.AppendFormat("{0}; ", M_Designator);
-                    strBulder.AppendFormat("{0}; ", M_TextFormat);
-                    strBulder.AppendFormat("{0}; ", M_ValueName);
-                    strBulder.AppendFormat("{0}; ", M_structAccessID.M_strInfoUserLevel);
-                    strBulder.AppendFormat("{0}; ", M_structAccessID);
-                    strBulder.AppendFormat("{0}; ", M_structFormatID);
+                    StringBuilder strBuilder = new StringBuilder(200);
+                    strBuilder.AppendFormat("DATA_VAL_PFL: {0}; ", M_structNodePath);
+                    strBuilder.AppendFormat("IsDevice = {0}; ", IsDevice);
+                    strBuilder.AppendFormat("{0}; ", M_ValueNumber);
+                    strBuilder.AppendFormat("{0:X2}; ", M_uAccess);
+                    strBuilder.AppendFormat("{0}; ", M_uFormat);
+                    strBuilder.AppendFormat("{0}; ", M_structSourceNodeValNum);
+                    strBuilder.AppendFormat("{0}; ", M_DP);
+                    strBuilder.AppendFormat("{0}; ", M_UnitBase);
+                    strBuilder.AppendFormat("{0}; ", M_UnitRange);
+                    strBuilder.AppendFormat("{0}; ", M_strUnitName);
+                    strBuilder.AppendFormat("{0}; ", M_Designator);
+                    strBuilder.AppendFormat("{0}; ", M_TextFormat);
+                    strBuilder.AppendFormat("{0}; ", M_ValueName);
+                    strBuilder.AppendFormat("{0}; ", M_structAccessID.M_strInfoUserLevel);
+                    strBuilder.AppendFormat("{0}; ", M_structAccessID);
+                    strBuilder.AppendFormat("{0}; ", M_structFormatID);
                     int nCount;
                     if (IsDevice)
                     {
                         nCount = 0;
-                        strBulder.AppendFormat("IsDevice = {0}; ", new object[] { IsDevice });
-                        strBulder.AppendFormat("( Device: \"{0}\" Node: ", M_strUnitName);
-                        for (int n = 0; n < 8; n++)
+                        strBuilder.AppendFormat("IsDevice = {0}; ", new object[] { IsDevice });
+                        strBuilder.AppendFormat("( Device: \"{0}\" Node: ", M_strUnitName);
+                        for (int n = 0; n < cnNUM_OF_NODES; n++)
                         {
                             if ((M_DP & (1 << n)) > 0)
                             {
                                 if (nCount++ != 0)
                                 {
-                                    strBulder.Append(".");
+                                    strBuilder.Append(".");
                                 }
-                                strBulder.AppendFormat("{0}", n);
+                                strBuilder.AppendFormat("{0}", n);
                             }
                         }
-                        strBulder.AppendFormat(" ); {0}; {1}; {2}; ", new object[] { M_strUnitName, M_dstNodeNum, M_DP });
+                        strBuilder.AppendFormat(" ); {0}; {1}; {2}; ", new object[] { M_strUnitName, M_dstNodeNum, M_DP });
                     }
                     else
                     {
-                        strBulder.AppendFormat("IsDevice = {0};;;; ", IsDevice);
+                        strBuilder.AppendFormat("IsDevice = {0};;;; ", IsDevice);
                     }
-                    return strBulder.ToString();
+                    return strBuilder.ToString();
                 }
             }
             #endregion
@@ -1437,8 +1436,8 @@ namespace MPI
                         M_structNodePath = new StructNodePath(M_structNodeParameterNum.M_uNode, M_structNodeValueNum.M_uValNum, M_structNodeParameterNum.M_uParNum);
 
                         /* beginning of unit name */
-                        int teilStrLen = (int)ParPfl.UnitName_Len;
-                        string strPrm = GetString3(DATA_FRAME, (byte)ParPfl.UnitName, teilStrLen);
+                        int nUnitNameLen = (int)ParPfl.UnitName_Len;
+                        string strPrm = GetString3(DATA_FRAME, (byte)ParPfl.UnitName, nUnitNameLen);
 
                         this.M_strUnitName = strPrm.Trim();
 
@@ -1453,13 +1452,13 @@ namespace MPI
                         }
                         if (M_TextFormat != 0)
                         {
-                            int teilStrLenness = (M_TextFormat & 0x7f);
+                            int nParameterNameLen = (M_TextFormat & 0x7f);
                             // bit 8 gesetzt?
                             if ((M_TextFormat & 0x80) != 0)
                             {
-                                teilStrLenness = 10;    //lange Pr.-Meldung
+                                nParameterNameLen = 10;    //lange Pr.-Meldung
                             }
-                            M_strParameterName = GetString3(DATA_FRAME, (byte)ParPfl.UnitName + (byte)ParPfl.UnitName_Len + 3, teilStrLenness).Trim();
+                            M_strParameterName = GetString3(DATA_FRAME, (byte)ParPfl.UnitName + (byte)ParPfl.UnitName_Len + 3, nParameterNameLen).Trim();
                         }
                         else
                         {
@@ -1469,8 +1468,7 @@ namespace MPI
 
                         M_enDataTyp = EnumDataTyp.Empty;
                         IsCalculated = false;
-                        StructFormatID structFormatID = M_structFormatID;
-                        if (structFormatID.IsTextList)
+                        if (M_structFormatID.IsTextList)
                         {
                             M_enDataTyp = EnumDataTyp.TextList;
                         }
@@ -1489,7 +1487,7 @@ namespace MPI
                     }
                     else
                     {
-                        throw new FormatException(cnException3002 + string.Format(" {0};", M_uIdentifier));
+                        throw new FormatException(cnException3010 + string.Format(" {0};", M_uIdentifier));
                     }
                 }
                 #endregion
@@ -1610,43 +1608,43 @@ namespace MPI
 
                 public static string ToHeaderString()
                 {
-                    StringBuilder strBulder = new StringBuilder(70);
-                    strBulder.AppendFormat("DATA_PAR_PFL: ");
-                    strBulder.AppendFormat("{0}; ", "M_ParameterNumber");
-                    strBulder.AppendFormat("{0}; ", "M_ValueNumber");
-                    strBulder.AppendFormat("{0}; ", "M_Access");
-                    strBulder.AppendFormat("{0}; ", "M_Format");
-                    strBulder.AppendFormat("{0}; ", "M_PLBoarder");
-                    strBulder.AppendFormat("{0}; ", "M_PUBoarder");
-                    strBulder.AppendFormat("{0}; ", "M_DP");
-                    strBulder.AppendFormat("{0}; ", "M_UnitBase");
-                    strBulder.AppendFormat("{0}; ", "M_UnitRange");
-                    strBulder.AppendFormat("{0}; ", "M_strUnitName");
-                    strBulder.AppendFormat("{0}; ", "M_Designator");
-                    strBulder.AppendFormat("{0}; ", "M_TextFormat");
-                    strBulder.AppendFormat("{0}; ", "M_strParameterName");
+                    StringBuilder strBuilder = new StringBuilder(70);
+                    strBuilder.AppendFormat("DATA_PAR_PFL: ");
+                    strBuilder.AppendFormat("{0}; ", "M_ParameterNumber");
+                    strBuilder.AppendFormat("{0}; ", "M_ValueNumber");
+                    strBuilder.AppendFormat("{0}; ", "M_Access");
+                    strBuilder.AppendFormat("{0}; ", "M_Format");
+                    strBuilder.AppendFormat("{0}; ", "M_PLBoarder");
+                    strBuilder.AppendFormat("{0}; ", "M_PUBoarder");
+                    strBuilder.AppendFormat("{0}; ", "M_DP");
+                    strBuilder.AppendFormat("{0}; ", "M_UnitBase");
+                    strBuilder.AppendFormat("{0}; ", "M_UnitRange");
+                    strBuilder.AppendFormat("{0}; ", "M_strUnitName");
+                    strBuilder.AppendFormat("{0}; ", "M_Designator");
+                    strBuilder.AppendFormat("{0}; ", "M_TextFormat");
+                    strBuilder.AppendFormat("{0}; ", "M_strParameterName");
 
-                    return strBulder.ToString();
+                    return strBuilder.ToString();
                 }
                 public override string ToString()
                 {
-                    StringBuilder strBulder = new StringBuilder(128);
-                    strBulder.AppendFormat("DATA_PAR_PFL: {0}; ", M_structNodePath);
-                    strBulder.AppendFormat("{0}; ", M_ParameterNumber);
-                    strBulder.AppendFormat("{0}; ", M_ValueNumber);
-                    strBulder.AppendFormat("{0}; ", M_uAccess);
-                    strBulder.AppendFormat("{0}; ", M_uFormat);
-                    strBulder.AppendFormat("{0}; ", M_PLBoarder);
-                    strBulder.AppendFormat("{0}; ", M_PUBoarder);
-                    strBulder.AppendFormat("{0}; ", M_DP);
-                    strBulder.AppendFormat("{0}; ", M_UnitBase);
-                    strBulder.AppendFormat("{0}; ", M_UnitRange);
-                    strBulder.AppendFormat("{0}; ", M_strUnitName);
-                    strBulder.AppendFormat("{0}; ", M_Designator);
-                    strBulder.AppendFormat("{0}; ", M_TextFormat);
-                    strBulder.AppendFormat("{0}; ", M_strParameterName);
+                    StringBuilder strBuilder = new StringBuilder(128);
+                    strBuilder.AppendFormat("DATA_PAR_PFL: {0}; ", M_structNodePath);
+                    strBuilder.AppendFormat("{0}; ", M_ParameterNumber);
+                    strBuilder.AppendFormat("{0}; ", M_ValueNumber);
+                    strBuilder.AppendFormat("{0}; ", M_uAccess);
+                    strBuilder.AppendFormat("{0}; ", M_uFormat);
+                    strBuilder.AppendFormat("{0}; ", M_PLBoarder);
+                    strBuilder.AppendFormat("{0}; ", M_PUBoarder);
+                    strBuilder.AppendFormat("{0}; ", M_DP);
+                    strBuilder.AppendFormat("{0}; ", M_UnitBase);
+                    strBuilder.AppendFormat("{0}; ", M_UnitRange);
+                    strBuilder.AppendFormat("{0}; ", M_strUnitName);
+                    strBuilder.AppendFormat("{0}; ", M_Designator);
+                    strBuilder.AppendFormat("{0}; ", M_TextFormat);
+                    strBuilder.AppendFormat("{0}; ", M_strParameterName);
 
-                    return strBulder.ToString();
+                    return strBuilder.ToString();
                 }
                 #endregion
 
@@ -1677,7 +1675,7 @@ namespace MPI
                     m_DATA_FRAME = (byte[])DATA_FRAME.Clone();
 
                     M_uParNum = m_DATA_FRAME[(byte)ParData.ParNum];
-                    IsMaxValueCounter = Convert.ToBoolean(m_DATA_FRAME[(byte)ParData.ParNum] == 0x01);
+                    IsMaxValueCounter = m_DATA_FRAME[(byte)ParData.ParNum] == cnPRM_MAXVALUE_COUNT;
                     m_DestNodeNumber = (byte)(M_uIdentifier & 7);
                     M_uParData = Convert.ToUInt32(0xffff & (m_DATA_FRAME[(byte)ParData.ParData] * 0x100 + m_DATA_FRAME[(byte)ParData.ParData + 1]));
                     M_uParMag = Convert.ToUInt32(0xffff & (m_DATA_FRAME[(byte)ParData.ParMag] * 0x100 + m_DATA_FRAME[(byte)ParData.ParMag + 1]));
@@ -1693,7 +1691,7 @@ namespace MPI
                     }
 
 
-                    IsMaxParameterCounter = Convert.ToBoolean(m_DATA_FRAME[(byte)ParData.ParNum] == 0x02);
+                    IsMaxParameterCounter = m_DATA_FRAME[(byte)ParData.ParNum] == cnPRM_MAXPRMS_COUNT;
                 }
                 #endregion
 
@@ -1711,7 +1709,7 @@ namespace MPI
 
                 public static bool IsData(byte[,] uData)
                 {
-                    if ((byte)(uData[0, cnOffIdentifier] & 0xf8) == 0x10)
+                    if ((byte)(uData[0, cnOffIdentifier] & 0xf8) == (byte)EnumIdentifierID.DATA_PRM)
                     {
                         return true;
                     }
@@ -1740,23 +1738,23 @@ namespace MPI
                 public bool IsMaxValueCounter { get; private set; }
                 public bool IsMaxParameterCounter { get; private set; }
                 public bool IsEditModusActive { get; private set; }
-                static public bool ISMaxValueCounter(byte[,] DATA_FRAME) { return Convert.ToBoolean(DATA_FRAME[0, (byte)ParData.ParNum] == 0x01); }
-                static public bool ISMaxParameterCounter(byte[,] DATA_FRAME) { return Convert.ToBoolean(DATA_FRAME[0, (byte)ParData.ParNum] == 0x02); }
+                static public bool ISMaxValueCounter(byte[,] DATA_FRAME) { return DATA_FRAME[0, (byte)ParData.ParNum] == cnPRM_MAXVALUE_COUNT; }
+                static public bool ISMaxParameterCounter(byte[,] DATA_FRAME) { return DATA_FRAME[0, (byte)ParData.ParNum] == cnPRM_MAXPRMS_COUNT; }
                 #endregion
 
                 #region Methodes
                 public override string ToString()
                 {
-                    StringBuilder strBulder = new StringBuilder();
-                    strBulder.AppendFormat("DATA_PAR: ");
-                    strBulder.AppendFormat("0x{0:X2}; ", M_uIdentifier);
-                    strBulder.AppendFormat("{0}; ", M_uParNum);
-                    strBulder.AppendFormat("{0}; ", M_uParData);
-                    strBulder.AppendFormat("{0}; ", M_uParMag);
-                    strBulder.AppendFormat("0x{0:X2}; ", M_uParStatus);
-                    strBulder.AppendFormat("0x{0:X2}; ", M_uTextFormat);
-                    strBulder.AppendFormat("{0}; ", M_strValueText);
-                    return strBulder.ToString();
+                    StringBuilder strBuilder = new StringBuilder();
+                    strBuilder.AppendFormat("DATA_PAR: ");
+                    strBuilder.AppendFormat("0x{0:X2}; ", M_uIdentifier);
+                    strBuilder.AppendFormat("{0}; ", M_uParNum);
+                    strBuilder.AppendFormat("{0}; ", M_uParData);
+                    strBuilder.AppendFormat("{0}; ", M_uParMag);
+                    strBuilder.AppendFormat("0x{0:X2}; ", M_uParStatus);
+                    strBuilder.AppendFormat("0x{0:X2}; ", M_uTextFormat);
+                    strBuilder.AppendFormat("{0}; ", M_strValueText);
+                    return strBuilder.ToString();
                 }
                 #endregion
             }
@@ -1804,7 +1802,7 @@ namespace MPI
                 public ClassValueCoding(byte[] DATA_FRAME)
                     : base(DATA_FRAME)
                 {
-                    if ((byte)M_enIdentifierID != 0)
+                    if (M_enIdentifierID != EnumIdentifierID.DATA_VAL)
                     {
                         throw new ArgumentException(string.Format("Error 6042: wrong parameter! ({0})", (EnumIdentifierID)(byte)(M_uIdentifier & 0xf8)));
                     }
@@ -1833,13 +1831,13 @@ namespace MPI
                 #region Methodes
                 public override string ToString()
                 {
-                    StringBuilder strBulder = new StringBuilder();
-                    strBulder.AppendFormat("DATA_VAL: ");
-                    strBulder.AppendFormat("0x{0:X2}; ", M_uNode);
-                    strBulder.AppendFormat("{0}; ", M_nValNum);
-                    strBulder.AppendFormat("{0}; ", M_uValueMag);
-                    strBulder.AppendFormat("{0}; ", M_uValueStatus);
-                    return strBulder.ToString();
+                    StringBuilder strBuilder = new StringBuilder();
+                    strBuilder.AppendFormat("DATA_VAL: ");
+                    strBuilder.AppendFormat("0x{0:X2}; ", M_uNode);
+                    strBuilder.AppendFormat("{0}; ", M_nValNum);
+                    strBuilder.AppendFormat("{0}; ", M_uValueMag);
+                    strBuilder.AppendFormat("{0}; ", M_uValueStatus);
+                    return strBuilder.ToString();
                 }
                 #endregion
             }
@@ -1981,20 +1979,20 @@ namespace MPI
                 #region Methodes
                 public override string ToString()
                 {
-                    StringBuilder strBulder = new StringBuilder(128);
+                    StringBuilder strBuilder = new StringBuilder(128);
                     for (int i = 0; i < m_DATA_FRAME.Length; i++)
                     {
-                        strBulder.AppendFormat("{0};", m_DATA_FRAME[i]);
+                        strBuilder.AppendFormat("{0};", m_DATA_FRAME[i]);
                     }
-                    strBulder.AppendFormat(";;{0};", M_uValNum);
-                    strBulder.AppendFormat("M;{0};{1};", M_Marker.M_uMarkerPos, M_Marker.M_uMarkerType);
-                    strBulder.AppendFormat("vMag;{0};{1};", M_uValueMag, M_enValueStatus);
-                    strBulder.AppendFormat("sMag;{0};{1};", M_uSourceMag, M_enSourceStatus);
-                    strBulder.AppendFormat("DCnt;{0};DLen;{1};", M_nDataCnt, M_nDataLength);
-                    strBulder.AppendFormat("DataType;{0};", M_enDataType);
-                    strBulder.AppendFormat("DiagramDataType;{0};", M_enDiagramDataType);
+                    strBuilder.AppendFormat(";;{0};", M_uValNum);
+                    strBuilder.AppendFormat("M;{0};{1};", M_Marker.M_uMarkerPos, M_Marker.M_uMarkerType);
+                    strBuilder.AppendFormat("vMag;{0};{1};", M_uValueMag, M_enValueStatus);
+                    strBuilder.AppendFormat("sMag;{0};{1};", M_uSourceMag, M_enSourceStatus);
+                    strBuilder.AppendFormat("DCnt;{0};DLen;{1};", M_nDataCnt, M_nDataLength);
+                    strBuilder.AppendFormat("DataType;{0};", M_enDataType);
+                    strBuilder.AppendFormat("DiagramDataType;{0};", M_enDiagramDataType);
 
-                    return strBulder.ToString();
+                    return strBuilder.ToString();
                 }
                 #endregion
             }
@@ -2086,21 +2084,21 @@ namespace MPI
                 int mNode;
                 int mRow = 0;
                 int mCol = 0;
-                int mNodeLen = 0;
-                int mColLen = 1;
-                int mValLen = 2;
-                for (mNode = 0; mNode < u8DataBuffer.GetLength(mNodeLen); mNode++)
+                int nDimNode = 0;
+                int nDimRow = 1;
+                int nDimCol = 2;
+                for (mNode = 0; mNode < u8DataBuffer.GetLength(nDimNode); mNode++)
                 {
-                    for (mRow = 0; mRow < u8DataBuffer.GetLength(mColLen); mRow++)
+                    for (mRow = 0; mRow < u8DataBuffer.GetLength(nDimRow); mRow++)
                     {
-                        for (mCol = 0; mCol < u8DataBuffer.GetLength(mValLen); mCol++)
+                        for (mCol = 0; mCol < u8DataBuffer.GetLength(nDimCol); mCol++)
                         {
                             u8DataBuffer[mNode, mRow, mCol] = 0;
                         }
                     }
                 }
             }
-            protected string GetString2(byte[,,] METERATRIX, int NodeNumber, int rowIndex, int nStart, int nLen)
+            protected string GetString2(byte[,,] MATRIX, int NodeNumber, int rowIndex, int nStart, int nLen)
             {
                 StringBuilder builder = new StringBuilder(50);
                 byte u;
@@ -2110,7 +2108,7 @@ namespace MPI
                 int maxPos = nStart + nLen;
                 for (mCol = nStart; mCol < maxPos; mCol++)
                 {
-                    u = METERATRIX[NodeNumber, rowIndex, mCol];
+                    u = MATRIX[NodeNumber, rowIndex, mCol];
 
                     if (u == 0)
                     {
@@ -2129,13 +2127,13 @@ namespace MPI
             }
             protected static string CreateHashCode(byte[,] DATA_FRAME)
             {
-                StringBuilder strBulder = new StringBuilder(2 * 263);
+                StringBuilder strBuilder = new StringBuilder(2 * cnRcvBuffSize);
                 int nLen = DATA_FRAME.GetLength(1);
                 for (int i = 0; i < nLen; i++)
                 {
-                    strBulder.AppendFormat("{0:X2}", DATA_FRAME[0, i]);
+                    strBuilder.AppendFormat("{0:X2}", DATA_FRAME[0, i]);
                 }
-                return strBulder.ToString().TrimEnd(new char[] { '0' });
+                return strBuilder.ToString().TrimEnd(new char[] { '0' });
             }
             protected static string CreateHashCode(int nIndex1, int nIndex2, byte[,] DATA_FRAME)
             {
@@ -2143,24 +2141,24 @@ namespace MPI
             }
             protected static string CreateHashCode(int nIndex1, int nIndex2, byte[,,] MATRIX)
             {
-                StringBuilder strBulder = new StringBuilder(2 * 263 + 10);
-                int nLen = 263;
-                strBulder.AppendFormat("[{0}.{1}]", nIndex1, nIndex2);
+                StringBuilder strBuilder = new StringBuilder(2 * cnRcvBuffSize + 10);
+                int nLen = cnRcvBuffSize;
+                strBuilder.AppendFormat("[{0}.{1}]", nIndex1, nIndex2);
                 for (int i = 0; i < nLen; i++)
                 {
-                    strBulder.AppendFormat("{0:X2}", MATRIX[nIndex1, nIndex2, i]);
+                    strBuilder.AppendFormat("{0:X2}", MATRIX[nIndex1, nIndex2, i]);
                 }
-                return strBulder.ToString().TrimEnd(new char[] { '0' });
+                return strBuilder.ToString().TrimEnd(new char[] { '0' });
             }
             protected static string[] CreateHashCodeDevice(byte[,,] MATRIX)
             {
-                List<string> listD = new List<string>(8);
-                for (byte uNodeNr = 0; uNodeNr < 8; uNodeNr++)
+                List<string> listHashDevice = new List<string>(cnNUM_OF_NODES);
+                for (byte uNodeNr = 0; uNodeNr < cnNUM_OF_NODES; uNodeNr++)
                 {
-                    string strHashDevice = CreateHashCode((int)uNodeNr, 0, MATRIX);
-                    listD.Add(strHashDevice);
+                    string strHashDevice = CreateHashCode(uNodeNr, 0, MATRIX);
+                    listHashDevice.Add(strHashDevice);
                 }
-                return listD.ToArray();
+                return listHashDevice.ToArray();
             }
             #endregion
         }
@@ -2178,25 +2176,25 @@ namespace MPI
 
             public void Scan(CMatrix.ClassVM classVM)
             {
-                string strV;
-                EnumNodeID enN;
-                int nH = 0;
-                StructNodeValueNum v;
-                string strD;
-                for (byte i = 0; i < 8; i++)
+                string strDeviceName;
+                EnumNodeID enDeviceMask;
+                int nHelpCode = 0;
+                StructNodeValueNum structNodeValueNumDevice;
+                string strModuleName;
+                for (byte uNodeNumber = 0; uNodeNumber < cnNUM_OF_NODES; uNodeNumber++)
                 {
-                    v = new StructNodeValueNum(i, 0);
-                    if (classVM.GetDeviceName(v, out strV, out enN, out nH))
+                    structNodeValueNumDevice = new StructNodeValueNum(uNodeNumber, 0);
+                    if (classVM.GetDeviceName(structNodeValueNumDevice, out strDeviceName, out enDeviceMask, out nHelpCode))
                     {
-                        dicDevice[enN] = strV;
-                        if (classVM.GetValueName(v, out strD, out nH))
+                        dicDevice[enDeviceMask] = strDeviceName;
+                        if (classVM.GetValueName(structNodeValueNumDevice, out strModuleName, out nHelpCode))
                         {
-                            dicDeviceName[v] = strD;
+                            dicDeviceName[structNodeValueNumDevice] = strModuleName;
                         }
                     }
-                    else if (classVM.GetValueName(v, out strD, out nH))
+                    else if (classVM.GetValueName(structNodeValueNumDevice, out strModuleName, out nHelpCode))
                     {
-                        dicDeviceName[v] = strD;
+                        dicDeviceName[structNodeValueNumDevice] = strModuleName;
                     }
                 }
             }
@@ -2215,7 +2213,7 @@ namespace MPI
             #endregion
 
             #region Declarations
-            private byte[, ,] VALUMATRIX = new byte[cnNUM_OF_NODES, cnValueNumberSize, cnRcvBuffSize];
+            private byte[, ,] VALUEMATRIX = new byte[cnNUM_OF_NODES, cnValueNumberSize, cnRcvBuffSize];
             public static readonly byte[] cnArrNodeID = new byte[] { 7, 6, 5, 4, 3, 2, 1, 0 };
             private List<string> m_listHashCode = new List<string>();
             /// <summary>
@@ -2247,7 +2245,7 @@ namespace MPI
             {
                 get
                 {
-                    return CreateHashCodeDevice(VALUMATRIX);
+                    return CreateHashCodeDevice(VALUEMATRIX);
                 }
             }
 
@@ -2255,22 +2253,22 @@ namespace MPI
             #region Methodes
             public void Save()
             {
-                Save(mdiMPI.GetMPIWorkPath() + "VM_Arr.bin", "VM", VALUMATRIX);
+                Save(mdiMPI.GetMPIWorkPath() + "VM_Arr.bin", "VM", VALUEMATRIX);
             }
             public void ClearDataBuffer(object sender)
             {
-                ClearDataBuffer(ref VALUMATRIX);
+                ClearDataBuffer(ref VALUEMATRIX);
                 IsChange = true;
             }
             public void RemoveNode(StructNode uNodeNumber)
             {
                 if (AdressIndex(new StructNodeValueNum(uNodeNumber, 0)) != 0)
                 {
-                    for (int i = 0; i < 255; i++)
+                    for (int i = 0; i < cnValueNumberSize; i++)
                     {
-                        for (int j = 0; j < 263; j++)
+                        for (int j = 0; j < cnRcvBuffSize; j++)
                         {
-                            VALUMATRIX[uNodeNumber.M_uNode, i, j] = 0;
+                            VALUEMATRIX[uNodeNumber.M_uNode, i, j] = 0;
                         }
                     }
                 }
@@ -2279,9 +2277,9 @@ namespace MPI
             {
                 int n = 0;
                 int nNodeNumber = uNodeNumber.M_uNode;
-                for (int i = 0; i < 255; i++)
+                for (int i = 0; i < cnValueNumberSize; i++)
                 {
-                    if (VALUMATRIX[nNodeNumber, i, 1] == 0)
+                    if (VALUEMATRIX[nNodeNumber, i, cnOffAdress] == 0)
                     {
                         return i;
                     }
@@ -2291,11 +2289,11 @@ namespace MPI
             public StructNodeValueNum[] GetEmptyNodeNum(StructNode structNodeNumber, int nValueNum_Size)
             {
                 List<StructNodeValueNum> listValueNum = new List<StructNodeValueNum>();
-                if (nValueNum_Size > 255)
-                    nValueNum_Size = 255;
+                if (nValueNum_Size > cnValueNumberSize)
+                    nValueNum_Size = cnValueNumberSize;
                 for (int n = 0; n < nValueNum_Size; n++)
                 {
-                    if (VALUMATRIX[structNodeNumber.M_uNode, n, 1] == 0)
+                    if (VALUEMATRIX[structNodeNumber.M_uNode, n, cnOffAdress] == 0)
                     {
                         listValueNum.Add(new StructNodeValueNum(structNodeNumber, n));
                     }
@@ -2305,7 +2303,7 @@ namespace MPI
 
             public bool IsData(StructNodeValueNum structNodeValueNum)
             {
-                if (AdressIndex(structNodeValueNum) == (byte)0)
+                if (AdressIndex(structNodeValueNum) == 0)
                     return false;
                 return true;
             }
@@ -2320,7 +2318,7 @@ namespace MPI
                 byte uValueNumber;
                 if (structNodeValueNum.GetData(out uNodeNumber, out uValueNumber))
                 {
-                    return VALUMATRIX[uNodeNumber, uValueNumber, 1];
+                    return VALUEMATRIX[uNodeNumber, uValueNumber, cnOffAdress];
                 }
                 return 0;
             }
@@ -2331,8 +2329,8 @@ namespace MPI
                 {
                     byte uNodeNumber = structNodeValueNum.M_uNode;
                     byte uValueNumber = structNodeValueNum.M_uValNum;
-                    byte uSrcU = VALUMATRIX[uNodeNumber, uValueNumber, 7];
-                    byte uSrcV = VALUMATRIX[uNodeNumber, uValueNumber, 8];
+                    byte uSrcU = VALUEMATRIX[uNodeNumber, uValueNumber, (byte)ValPfl.SourceNodeNum];
+                    byte uSrcV = VALUEMATRIX[uNodeNumber, uValueNumber, (byte)ValPfl.SourceValNum];
                     structNodeValueNum_Src = new StructNodeValueNum(uSrcU, uSrcV);
                     return true;
                 }
@@ -2351,7 +2349,7 @@ namespace MPI
                         string strInfo = string.Format("Out of Array: {0}; {1}; ", uNodeNumber, uValueNumber);
                         ClassLogFile.WriteFunctionData("ClassVM.GetSelfTimed()", strInfo);
                     }
-                    bool bIsSelfTimed = (VALUMATRIX[uNodeNumber, uValueNumber, 6] & 0x80) > 0;
+                    bool bIsSelfTimed = (VALUEMATRIX[uNodeNumber, uValueNumber, (byte)ValPfl.Format] & 0x80) > 0;
                     return bIsSelfTimed;
                 }
                 return false;
@@ -2362,7 +2360,7 @@ namespace MPI
                 byte uValueNumber;
                 if (structNodeValueNum.GetData(out uNodeNumber, out uValueNumber))
                 {
-                    return VALUMATRIX[uNodeNumber, uValueNumber, 9];
+                    return VALUEMATRIX[uNodeNumber, uValueNumber, (byte)ValPfl.DP];
                 }
                 return 0;
             }
@@ -2372,7 +2370,7 @@ namespace MPI
                 byte uValueNumber;
                 if (structNodeValueNum.GetData(out uNodeNumber, out uValueNumber))
                 {
-                    return Convert.ToInt32(VALUMATRIX[uNodeNumber, uValueNumber, 11] + VALUMATRIX[uNodeNumber, uValueNumber, 10] * 0x100);
+                    return Convert.ToInt32(VALUEMATRIX[uNodeNumber, uValueNumber, (byte)ValPfl.UnitBase + 1] + VALUEMATRIX[uNodeNumber, uValueNumber, (byte)ValPfl.UnitBase] * 0x100);
                 }
                 return 0;
             }
@@ -2382,7 +2380,7 @@ namespace MPI
                 byte uValueNumber = 0;
                 if (structNodeValueNum.GetData(out uNodeNumber, out uValueNumber))
                 {
-                    return GetString2(VALUMATRIX, uNodeNumber, uValueNumber, 14, 5).Trim();
+                    return GetString2(VALUEMATRIX, uNodeNumber, uValueNumber, (byte)ValPfl.UnitName, (byte)ValPfl.UnitName_Len).Trim();
                 }
                 return "";
             }
@@ -2432,7 +2430,7 @@ namespace MPI
                 byte uValueNumber;
                 if (structNodeValueNum.GetData(out uNodeNumber, out uValueNumber))
                 {
-                    structValNumSourceNode = new StructNodeValueNum(VALUMATRIX[uNodeNumber, uValueNumber, 7], VALUMATRIX[uNodeNumber, uValueNumber, 8]);
+                    structValNumSourceNode = new StructNodeValueNum(VALUEMATRIX[uNodeNumber, uValueNumber, (byte)ValPfl.SourceNodeNum], VALUEMATRIX[uNodeNumber, uValueNumber, (byte)ValPfl.SourceValNum]);
                     return true;
                 }
                 structValNumSourceNode = new StructNodeValueNum();
@@ -2445,7 +2443,7 @@ namespace MPI
                 byte uValueNumber;
                 if (structNodeValueNum.GetData(out uNodeNumber, out uValueNumber))
                 {
-                    int nDeviceHelpCode = Convert.ToInt32(VALUMATRIX[uNodeNumber, uValueNumber, 20] + VALUMATRIX[uNodeNumber, uValueNumber, 19] * 0x100);
+                    int nDeviceHelpCode = Convert.ToInt32(VALUEMATRIX[uNodeNumber, uValueNumber, (byte)ValPfl.Designator + 1] + VALUEMATRIX[uNodeNumber, uValueNumber, (byte)ValPfl.Designator] * 0x100);
                     return nDeviceHelpCode;
                 }
                 return 0;
@@ -2457,7 +2455,7 @@ namespace MPI
                 byte uValueNumber;
                 if (structNodeValueNum.GetData(out uNodeNumber, out uValueNumber))
                 {
-                    return VALUMATRIX[uNodeNumber, uValueNumber, 21];
+                    return VALUEMATRIX[uNodeNumber, uValueNumber, (byte)ValPfl.TextFormat];
                 }
                 return 0;
             }
@@ -2469,16 +2467,16 @@ namespace MPI
                 byte uValueNumber;
                 if (structNodeValueNum.GetData(out uNodeNumber, out uValueNumber))
                 {
-                    if ((VALUMATRIX[uNodeNumber, uValueNumber, 21] & 128) == 0)
+                    if ((VALUEMATRIX[uNodeNumber, uValueNumber, (byte)ValPfl.TextFormat] & 128) == 0)
                     {
-                        nCharAnzahl = (VALUMATRIX[uNodeNumber, uValueNumber, 21] & 127) - 1;
+                        nCharAnzahl = (VALUEMATRIX[uNodeNumber, uValueNumber, (byte)ValPfl.TextFormat] & 127) - 1;
                     }
                     else
                     {
-                        nCharAnzahl = ((VALUMATRIX[uNodeNumber, uValueNumber, 21] & 127) - 1) * 2;
+                        nCharAnzahl = ((VALUEMATRIX[uNodeNumber, uValueNumber, (byte)ValPfl.TextFormat] & 127) - 1) * 2;
                     }
                     nCharAnzahl = nCharAnzahl & 127; // langer oder kurzer Text
-                    return GetString2(VALUMATRIX, uNodeNumber, uValueNumber, 22, nCharAnzahl).Trim();
+                    return GetString2(VALUEMATRIX, uNodeNumber, uValueNumber, (byte)ValPfl.ValueName, nCharAnzahl).Trim();
                 }
                 return "";
             }
@@ -2518,7 +2516,7 @@ namespace MPI
                 byte uValueNumber;
                 if (structNodeValueNum.GetData(out uNodeNumber, out uValueNumber))
                 {
-                    return VALUMATRIX[uNodeNumber, uValueNumber, 5];
+                    return VALUEMATRIX[uNodeNumber, uValueNumber, (byte)ValPfl.Access];
                 }
                 return 0;
             }
@@ -2549,7 +2547,7 @@ namespace MPI
                 byte uValueNumber;
                 if (structNodeValueNum.GetData(out uNodeNumber, out uValueNumber))
                 {
-                    byte uLevel = (byte)((VALUMATRIX[uNodeNumber, uValueNumber, 5] >> 1) & 0x07);
+                    byte uLevel = (byte)((VALUEMATRIX[uNodeNumber, uValueNumber, (byte)ValPfl.Access] >> 1) & 0x07);
                     EnumModeLevel enlevel = (EnumModeLevel)uLevel;
                     if ((byte)enlevel > (byte)enCurrentAccessLevel)
                     {
@@ -2570,11 +2568,11 @@ namespace MPI
                 byte uValueNumber;
                 if (structNodeValueNum.GetData(out uNodeNumber, out uValueNumber))
                 {
-                    if (VALUMATRIX[uNodeNumber, uValueNumber, 11] + VALUMATRIX[uNodeNumber, uValueNumber, 10] * 0x100 != 0)
+                    if (VALUEMATRIX[uNodeNumber, uValueNumber, (byte)ValPfl.UnitBase + 1] + VALUEMATRIX[uNodeNumber, uValueNumber, (byte)ValPfl.UnitBase] * 0x100 != 0)
                     {
-                        classUnitRangeBase.SetUnitBase(VALUMATRIX[uNodeNumber, uValueNumber, 11] + VALUMATRIX[uNodeNumber, uValueNumber, 10] * 0x100 - 0x10000);
+                        classUnitRangeBase.SetUnitBase(VALUEMATRIX[uNodeNumber, uValueNumber, (byte)ValPfl.UnitBase + 1] + VALUEMATRIX[uNodeNumber, uValueNumber, (byte)ValPfl.UnitBase] * 0x100 - 0x10000);
                     }
-                    classUnitRangeBase.SetUnitRange(VALUMATRIX[uNodeNumber, uValueNumber, 13] + VALUMATRIX[uNodeNumber, uValueNumber, 12] * 0x100);
+                    classUnitRangeBase.SetUnitRange(VALUEMATRIX[uNodeNumber, uValueNumber, (byte)ValPfl.UnitRange + 1] + VALUEMATRIX[uNodeNumber, uValueNumber, (byte)ValPfl.UnitRange] * 0x100);
                     return true;
                 }
                 return false;
@@ -2600,11 +2598,11 @@ namespace MPI
                 byte uValueNumber;
                 if (structValNum.GetData(out uNodeNumber, out uValueNumber))
                 {
-                    bool bValueIsData = VALUMATRIX[uNodeNumber, uValueNumber, 1] != 0 ? true : false;
+                    bool bValueIsData = VALUEMATRIX[uNodeNumber, uValueNumber, cnOffAdress] != 0 ? true : false;
                     if (bValueIsData)
                     {
                         for (int n = 0; n < cnRcvBuffSize; n++)
-                        { VALUE_FRAME[0, n] = VALUMATRIX[uNodeNumber, uValueNumber, n]; }
+                        { VALUE_FRAME[0, n] = VALUEMATRIX[uNodeNumber, uValueNumber, n]; }
                     }
                     else
                     { for (int n = 0; n < cnRcvBuffSize; n++) { VALUE_FRAME[0, n] = 0; } }
@@ -2664,7 +2662,7 @@ namespace MPI
                 List<CMatrix.ClassTransfer.ClassValueProfile> list = new List<CMatrix.ClassTransfer.ClassValueProfile>();
                 CMatrix.ClassTransfer.ClassValueProfile classVP;
                 byte nNodeNumber = structNode.M_uNode;
-                int n = nMaxValueLen < 255 ? nMaxValueLen : 255;
+                int n = nMaxValueLen < cnValueNumberSize ? nMaxValueLen : cnValueNumberSize;
                 for (int nNumber = 0; nNumber < n; nNumber++)
                 {
                     StructNodeValueNum structNumber = new StructNodeValueNum(nNodeNumber, (byte)nNumber);
@@ -2685,7 +2683,7 @@ namespace MPI
                 string strDevice;
                 int nHelpCode;
 
-                for (int nCnt = 0; nCnt < 8; nCnt++)
+                for (int nCnt = 0; nCnt < cnNUM_OF_NODES; nCnt++)
                 {//Gerät 7..0
                     structNodeValueNum = cnArrStructNodeValueNumDevice[nCnt];
                     if (IsData(structNodeValueNum))
@@ -2707,9 +2705,9 @@ namespace MPI
                 List<CMatrix.ClassTransfer.ClassValueProfile> list = new List<CMatrix.ClassTransfer.ClassValueProfile>();
                 CMatrix.ClassTransfer.ClassValueProfile classVP;
                 StructNodeValueNum structNumber;
-                for (byte nNode = 0; nNode < 8; nNode++)
+                for (byte nNode = 0; nNode < cnNUM_OF_NODES; nNode++)
                 {
-                    for (int nNumber = 0; nNumber < 255; nNumber++)
+                    for (int nNumber = 0; nNumber < cnValueNumberSize; nNumber++)
                     {
                         structNumber = new StructNodeValueNum(nNode, (byte)nNumber);
                         if (GetData(structNumber, out classVP))
@@ -2725,13 +2723,13 @@ namespace MPI
             private void CreateHashCode()
             {
                 m_listHashCode = new List<string>();
-                for (byte uNodeNumber = 0; uNodeNumber < 8; uNodeNumber++)
+                for (byte uNodeNumber = 0; uNodeNumber < cnNUM_OF_NODES; uNodeNumber++)
                 {
-                    for (byte uValueNumber = 0; uValueNumber < 255; uValueNumber++)
+                    for (byte uValueNumber = 0; uValueNumber < cnValueNumberSize; uValueNumber++)
                     {
                         if (IsData(new StructNodeValueNum(uNodeNumber, uValueNumber)))
                         {
-                            string str = CreateHashCode(uNodeNumber, uValueNumber, VALUMATRIX);
+                            string str = CreateHashCode(uNodeNumber, uValueNumber, VALUEMATRIX);
                             m_listHashCode.Add(str);
                         }
                     }
@@ -2743,29 +2741,29 @@ namespace MPI
                 bool bUpdate = false;
                 byte uNodeNumer;
                 byte uValueNumber;
-                string tStr;
-                string valStr;
-                tStr = CreateHashCode(structNodeValueNum.M_uNode, structNodeValueNum.M_uValNum, DATA_FRAME);
+                string strHashFrame;
+                string strHashMatrix;
+                strHashFrame = CreateHashCode(structNodeValueNum.M_uNode, structNodeValueNum.M_uValNum, DATA_FRAME);
 
-                valStr = CreateHashCode(structNodeValueNum.M_uNode, structNodeValueNum.M_uValNum, VALUMATRIX);
-                string[] strF = valStr.Split(new char[] { ']' }, StringSplitOptions.RemoveEmptyEntries);
+                strHashMatrix = CreateHashCode(structNodeValueNum.M_uNode, structNodeValueNum.M_uValNum, VALUEMATRIX);
+                string[] strArrHashMatrix = strHashMatrix.Split(new char[] { ']' }, StringSplitOptions.RemoveEmptyEntries);
 
-                if ((byte)(DATA_FRAME[0, 3] & 0xf8) != 0x08 && DATA_FRAME[0, 1] != 0)
+                if ((byte)(DATA_FRAME[0, cnOffIdentifier] & 0xf8) != (byte)EnumIdentifierID.DATA_VAL_PFL && DATA_FRAME[0, cnOffAdress] != 0)
                 {
                     bUpdate = false;
-                    throw new ArgumentException(string.Format("Error 997a wrong protocol (DATA_VAL_PRF != {0:X2})", DATA_FRAME[0, 3]));
+                    throw new ArgumentException(string.Format("Error 997a wrong protocol (DATA_VAL_PRF != {0:X2})", DATA_FRAME[0, cnOffIdentifier]));
                 }
-                if (DATA_FRAME[0, 0] != 0 && tStr.CompareTo(valStr) != 0 && (strF.Length > 1))
+                if (DATA_FRAME[0, cnOffSOF] != 0 && strHashFrame.CompareTo(strHashMatrix) != 0 && (strArrHashMatrix.Length > 1))
                 {
                     bUpdate = false;
-                    throw new ArgumentException(string.Format("Error 997b wrong protocol (DATA_FAL_PRF != {0:X2})", DATA_FRAME[0, 3]));
+                    throw new ArgumentException(string.Format("Error 997b wrong protocol (DATA_FAL_PRF != {0:X2})", DATA_FRAME[0, cnOffIdentifier]));
                 }
 
-                if (tStr.CompareTo(valStr) == 0)
+                if (strHashFrame.CompareTo(strHashMatrix) == 0)
                 {
                     return false;
                 }
-                if (strF.Length > 1)
+                if (strArrHashMatrix.Length > 1)
                 {
                     bUpdate = false;
                 }
@@ -2773,39 +2771,39 @@ namespace MPI
                 {
                     for (int i = 0; i < cnRcvBuffSize; i++)
                     {
-                        if (VALUMATRIX[uNodeNumer, uValueNumber, i] != DATA_FRAME[0, i])
+                        if (VALUEMATRIX[uNodeNumer, uValueNumber, i] != DATA_FRAME[0, i])
                         {
-                            VALUMATRIX[uNodeNumer, uValueNumber, i] = DATA_FRAME[0, i];
+                            VALUEMATRIX[uNodeNumer, uValueNumber, i] = DATA_FRAME[0, i];
                         }
                     }
                     bUpdate = true;
                     IsChange = true;
-                    valStr = CreateHashCode(structNodeValueNum.M_uNode, structNodeValueNum.M_uValNum, VALUMATRIX);
+                    strHashMatrix = CreateHashCode(structNodeValueNum.M_uNode, structNodeValueNum.M_uValNum, VALUEMATRIX);
                     CreateHashCode();
 
                     string strD;
-                    byte uNodeNumber= (byte)(DATA_FRAME [0,3] & 7);
-                    int uValueNum = DATA_FRAME[0, 4];
+                    byte uNodeNumber= (byte)(DATA_FRAME [0,cnOffIdentifier] & 7);
+                    int uValueNum = DATA_FRAME[0, (byte)ValPfl.ValNum];
                     if (uNodeNumber != uNodeNumer)
                     {
-                        strD = string.Format("0x{0:X2} 0x{1:X2} 0x{2:X2} 0x{3:X2}", uNodeNumer, (byte)(DATA_FRAME[0, 3] & 7), DATA_FRAME[0, 3], DATA_FRAME[0, 1]);
+                        strD = string.Format("0x{0:X2} 0x{1:X2} 0x{2:X2} 0x{3:X2}", uNodeNumer, (byte)(DATA_FRAME[0, cnOffIdentifier] & 7), DATA_FRAME[0, cnOffIdentifier], DATA_FRAME[0, cnOffAdress]);
                         throw new ArgumentException("Test 997 " + strD);
                     }
-                    if (uValueNumber != DATA_FRAME[0, 4])
+                    if (uValueNumber != DATA_FRAME[0, (byte)ValPfl.ValNum])
                     {
-                        throw new ArgumentException(string.Format("Test 998 -> {0} != {1} ", uValueNumber, DATA_FRAME[0, 4]));
+                        throw new ArgumentException(string.Format("Test 998 -> {0} != {1} ", uValueNumber, DATA_FRAME[0, (byte)ValPfl.ValNum]));
                     }
 
                     StructNodeValueNum structNodeValueNumDevice = new StructNodeValueNum(uNodeNumber, uValueNum);
                     strD = string.Format("[{0}, {1}, x] -> <<{2}>>; <<{3}>>; ", uNodeNumber, uValueNum, GetUnitName(structNodeValueNumDevice), GetValueName(structNodeValueNumDevice));
-                    if (DATA_FRAME[0, 1] == 0)
+                    if (DATA_FRAME[0, cnOffAdress] == 0)
                     {
-                        strD += string.Format(" -> ArgumentNullException(\"Error 3030: wrong frame \"); [0,3] => 0x{0:X2}", DATA_FRAME[0, 3]);
+                        strD += string.Format(" -> ArgumentNullException(\"Error 3030: wrong frame \"); [0,3] => 0x{0:X2}", DATA_FRAME[0, cnOffIdentifier]);
                     }
 
                     ClassLogFile.WriteFunctionData("frmMain2.Update()", strD);
 
-                    if (DATA_FRAME[0, 1] == 0)
+                    if (DATA_FRAME[0, cnOffAdress] == 0)
                     {
                         ClassLogFile.Flush();
                     }
@@ -2817,15 +2815,15 @@ namespace MPI
             }
             public bool Update(byte[,] DATA_FRAME)
             {
-                if (DATA_FRAME[0, 1] == 0)
+                if (DATA_FRAME[0, cnOffAdress] == 0)
                 {
                     return false;
                 }
 
                 bool bUpdate = false;
-                StructNodeValueNum structNodeValueNum = new StructNodeValueNum((byte)(DATA_FRAME[0, 3] & 7), DATA_FRAME[0, 4]);
+                StructNodeValueNum structNodeValueNum = new StructNodeValueNum((byte)(DATA_FRAME[0, cnOffIdentifier] & 7), DATA_FRAME[0, (byte)ValPfl.ValNum]);
 
-                if ((byte)(DATA_FRAME[0, 3] & 0xf8) != 0x08)
+                if ((byte)(DATA_FRAME[0, cnOffIdentifier] & 0xf8) != (byte)EnumIdentifierID.DATA_VAL_PFL)
                 {
                     throw new ArgumentNullException("Error 4020 (frmMain.classVM.Update())");
                 }
@@ -2842,17 +2840,17 @@ namespace MPI
             }
             public bool Update(byte[] DATA_FRAME)
             {
-                byte[,] p = new byte[1, cnRcvBuffSize];
-                int nLen = cnRcvBuffSize > DATA_FRAME.Length ? DATA_FRAME.Length : 263;
+                byte[,] u8Frame = new byte[1, cnRcvBuffSize];
+                int nLen = cnRcvBuffSize > DATA_FRAME.Length ? DATA_FRAME.Length : cnRcvBuffSize;
                 for (int i = 0; i < nLen; i++)
                 {
-                    p[0, i] = DATA_FRAME[i];
+                    u8Frame[0, i] = DATA_FRAME[i];
                 }
-                return this.Update(p);
+                return this.Update(u8Frame);
             }
             public static void GetInfo(byte[,] DATA_FRAME, out StructNodeValueNum structValNum)
             {
-                structValNum = new StructNodeValueNum((byte)(DATA_FRAME[0, 3] & 7), DATA_FRAME[0, 4]);
+                structValNum = new StructNodeValueNum((byte)(DATA_FRAME[0, cnOffIdentifier] & 7), DATA_FRAME[0, (byte)ValPfl.ValNum]);
             }
 
             private void Dump()
@@ -2876,7 +2874,7 @@ namespace MPI
             #endregion
 
             #region Declarations
-            private byte[, ,] PARAMETERATRIX = new byte[cnNUM_OF_NODES, cnParameterNumberSize, cnRcvBuffSize];// 263
+            private byte[, ,] PARAMETERMATRIX = new byte[cnNUM_OF_NODES, cnParameterNumberSize, cnRcvBuffSize];// 263
 
             /// <summary>
             /// Anzahl der Parameter
@@ -2886,9 +2884,9 @@ namespace MPI
                 get
                 {
                     int n = 0;
-                    for (byte nNodeNumber = 0; nNodeNumber < 8; nNodeNumber++)
+                    for (byte nNodeNumber = 0; nNodeNumber < cnNUM_OF_NODES; nNodeNumber++)
                     {
-                        for (byte nParNumber = 0; nParNumber < 255; nParNumber++)
+                        for (byte nParNumber = 0; nParNumber < cnParameterNumberSize; nParNumber++)
                         {
                             StructNodeParameterNum structNodeNumber =new StructNodeParameterNum(nNodeNumber, nParNumber);
                             if (IsData(structNodeNumber))
@@ -2907,7 +2905,7 @@ namespace MPI
             {
                 get
                 {
-                    return CreateHashCodeDevice(PARAMETERATRIX);
+                    return CreateHashCodeDevice(PARAMETERMATRIX);
                 }
             }
 
@@ -2916,7 +2914,7 @@ namespace MPI
             #region Mehtodes
             public void Save()
             {
-                Save(mdiMPI.GetMPIWorkPath() + "PM_Arr.bin", "PM", PARAMETERATRIX);
+                Save(mdiMPI.GetMPIWorkPath() + "PM_Arr.bin", "PM", PARAMETERMATRIX);
             }
             public void RemoveNode(StructNode uNodeNumber)
             {
@@ -2927,7 +2925,7 @@ namespace MPI
                     {
                         for (int j = 0; j < cnRcvBuffSize; j++)
                         {
-                            PARAMETERATRIX[uNodeNumber.M_uNode, i, j] = 0;
+                            PARAMETERMATRIX[uNodeNumber.M_uNode, i, j] = 0;
                         }
                     }
                 }
@@ -2938,7 +2936,7 @@ namespace MPI
                 int nNodeNumber = uNodeNumber.M_uNode;
                 for (int i = 0; i < cnParameterNumberSize; i++)
                 {
-                    if (PARAMETERATRIX[nNodeNumber, i, 1] == 0)
+                    if (PARAMETERMATRIX[nNodeNumber, i, cnOffAdress] == 0)
                     {
                         return i;
                     }
@@ -2951,9 +2949,9 @@ namespace MPI
             {
                 StringBuilder strBuilder = new StringBuilder(1024);
                 ClassTransfer.ClassParameterProfile classPP;
-                for (byte n = 0; n < 8; n++)
+                for (byte n = 0; n < cnNUM_OF_NODES; n++)
                 {
-                    for (int m = 0; m < 255; m++)
+                    for (int m = 0; m < cnParameterNumberSize; m++)
                     {
                         StructNodeParameterNum structNodeParameterNum = new StructNodeParameterNum(n, m);
                         if (IsData(structNodeParameterNum) && GetData(structNodeParameterNum, out classPP))
@@ -2968,11 +2966,11 @@ namespace MPI
             public StructNodeParameterNum[] GetEmptyNodeNum(StructNode structNodeNumber, int nParameterNum_Size)
             {
                 List<StructNodeParameterNum> listParamNum = new List<StructNodeParameterNum>();
-                if (nParameterNum_Size > 255)
-                    nParameterNum_Size = 255;
+                if (nParameterNum_Size > cnParameterNumberSize)
+                    nParameterNum_Size = cnParameterNumberSize;
                 for (int n = 0; n < nParameterNum_Size; n++)
                 {
-                    if (PARAMETERATRIX[structNodeNumber.M_uNode, n, 1] == 0)
+                    if (PARAMETERMATRIX[structNodeNumber.M_uNode, n, cnOffAdress] == 0)
                     {
                         listParamNum.Add(new StructNodeParameterNum(structNodeNumber, n));
                     }
@@ -2981,11 +2979,11 @@ namespace MPI
             }
             public void ClearDataBuffer(object sender)
             {
-                ClearDataBuffer(ref PARAMETERATRIX);
+                ClearDataBuffer(ref PARAMETERMATRIX);
             }
             public bool IsData(StructNodeParameterNum structParameterNum)
             {
-                if (AdressIndex(structParameterNum) == (byte)0)
+                if (AdressIndex(structParameterNum) == 0)
                     return false;
                 return true;
             }
@@ -2995,7 +2993,7 @@ namespace MPI
                 byte uParameterNumber = structParameterNum.M_uParNum;
                 if (structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
-                    return Convert.ToUInt32(0xffff & (PARAMETERATRIX[uNodeNumber, uParameterNumber, 8] * 0x100 + PARAMETERATRIX[uNodeNumber, uParameterNumber, 9]));
+                    return Convert.ToUInt32(0xffff & (PARAMETERMATRIX[uNodeNumber, uParameterNumber, (byte)ParPfl.Border_PL] * 0x100 + PARAMETERMATRIX[uNodeNumber, uParameterNumber, (byte)ParPfl.Border_PL + 1]));
                 }
                 return 0;
             }
@@ -3005,7 +3003,7 @@ namespace MPI
                 byte uParameterNumber = structParameterNum.M_uParNum;
                 if (structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
-                    return Convert.ToUInt32(0xffff & (PARAMETERATRIX[uNodeNumber, uParameterNumber, 10] * 0x100 + PARAMETERATRIX[uNodeNumber, uParameterNumber, 11]));
+                    return Convert.ToUInt32(0xffff & (PARAMETERMATRIX[uNodeNumber, uParameterNumber, (byte)ParPfl.Border_PU] * 0x100 + PARAMETERMATRIX[uNodeNumber, uParameterNumber, (byte)ParPfl.Border_PU + 1]));
                 }
                 return 0;
             }
@@ -3015,7 +3013,7 @@ namespace MPI
                 byte uParameterNumber = structParameterNum.M_uParNum;
                 if (structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
-                    return PARAMETERATRIX[uNodeNumber, uParameterNumber, 1];
+                    return PARAMETERMATRIX[uNodeNumber, uParameterNumber, cnOffAdress];
                 }
                 return 0;
             }
@@ -3026,17 +3024,17 @@ namespace MPI
                 byte uParameterNumber;
                 if (structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
-                    return PARAMETERATRIX[uNodeNumber, uParameterNumber, 12];
+                    return PARAMETERMATRIX[uNodeNumber, uParameterNumber, (byte)ParPfl.DP];
                 }
                 return 0;
             }
-            public bool IsExteded(StructNodeParameterNum structParameterNum)
+            public bool IsExtended(StructNodeParameterNum structParameterNum)
             {
                 byte uNodeNumber;
                 byte uParameterNumber;
                 if (structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
-                    return Convert.ToBoolean(PARAMETERATRIX[uNodeNumber, uParameterNumber, 6] & 0x01);
+                    return Convert.ToBoolean(PARAMETERMATRIX[uNodeNumber, uParameterNumber, (byte)ParPfl.Access] & 0x01);
                 }
                 return false;
             }
@@ -3047,7 +3045,7 @@ namespace MPI
                 if (structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
                     /* get parameter access level */
-                    return PARAMETERATRIX[uNodeNumber, uParameterNumber, 6];
+                    return PARAMETERMATRIX[uNodeNumber, uParameterNumber, (byte)ParPfl.Access];
                 }
                 return 0;
             }
@@ -3057,17 +3055,17 @@ namespace MPI
                 byte uParameterNumber;
                 if (structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
-                    return Convert.ToBoolean(PARAMETERATRIX[uNodeNumber, uParameterNumber, 6] & 0x10);
+                    return Convert.ToBoolean(PARAMETERMATRIX[uNodeNumber, uParameterNumber, (byte)ParPfl.Access] & 0x10);
                 }
                 return false;
             }
-            public bool IsEdittable(StructNodeParameterNum structParameterNum)
+            public bool IsEditable(StructNodeParameterNum structParameterNum)
             {
                 byte uNodeNumber;
                 byte uParameterNumber;
                 if (structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
-                    return Convert.ToBoolean(PARAMETERATRIX[uNodeNumber, uParameterNumber, 6] & 0x20);
+                    return Convert.ToBoolean(PARAMETERMATRIX[uNodeNumber, uParameterNumber, (byte)ParPfl.Access] & 0x20);
                 }
                 return false;
             }
@@ -3077,7 +3075,7 @@ namespace MPI
                 byte uParameterNumber;
                 if (structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
-                    return Convert.ToBoolean(PARAMETERATRIX[uNodeNumber, uParameterNumber, 6] & 0x40);
+                    return Convert.ToBoolean(PARAMETERMATRIX[uNodeNumber, uParameterNumber, (byte)ParPfl.Access] & 0x40);
                 }
                 return false;
             }
@@ -3089,7 +3087,7 @@ namespace MPI
                 if (structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
                     /* get parameter format */
-                    return (EnumFormatID)PARAMETERATRIX[uNodeNumber, uParameterNumber, 7];
+                    return (EnumFormatID)PARAMETERMATRIX[uNodeNumber, uParameterNumber, (byte)ParPfl.Format];
                 }
                 return default(EnumFormatID);
             }
@@ -3102,7 +3100,7 @@ namespace MPI
                 if (structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
                     /* get parameter format */
-                    byte n = PARAMETERATRIX[uNodeNumber, uParameterNumber, 7];
+                    byte n = PARAMETERMATRIX[uNodeNumber, uParameterNumber, (byte)ParPfl.Format];
                     structFormatID = new StructFormatID(n);
                     return true;
                 }
@@ -3147,7 +3145,7 @@ namespace MPI
                 byte uParameterNumber;
                 if ( structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
-                    return PARAMETERATRIX[uNodeNumber, uParameterNumber, 5];
+                    return PARAMETERMATRIX[uNodeNumber, uParameterNumber, (byte)ParPfl.ValNum];
                 }
                 return 0;
             }
@@ -3157,7 +3155,7 @@ namespace MPI
                 byte uParameterNumber;
                 if (structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
-                    return GetString2(PARAMETERATRIX, uNodeNumber, uParameterNumber, 17, 5);
+                    return GetString2(PARAMETERMATRIX, uNodeNumber, uParameterNumber, (byte)ParPfl.UnitName, (byte)ParPfl.UnitName_Len);
                 }
                 return "";
             }
@@ -3167,7 +3165,7 @@ namespace MPI
                 byte uParameterNumber;
                 if (structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
-                    return Convert.ToInt32((PARAMETERATRIX[uNodeNumber, uParameterNumber, 22] * 0x100) + PARAMETERATRIX[uNodeNumber, uParameterNumber, 23]);
+                    return Convert.ToInt32((PARAMETERMATRIX[uNodeNumber, uParameterNumber, (byte)ParPfl.Designator] * 0x100) + PARAMETERMATRIX[uNodeNumber, uParameterNumber, (byte)ParPfl.Designator + 1]);
                 }
                 return 0;
             }
@@ -3177,7 +3175,7 @@ namespace MPI
                 byte uParameterNumber;
                 if (structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
-                    return PARAMETERATRIX[uNodeNumber, uParameterNumber, 24];
+                    return PARAMETERMATRIX[uNodeNumber, uParameterNumber, (byte)ParPfl.TextFormat];
                 }
                 return 0;
             }
@@ -3188,15 +3186,15 @@ namespace MPI
                 byte uParameterNumber;
                 if (structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
-                    if ((PARAMETERATRIX[uNodeNumber, uParameterNumber, 24] & 128) == 0)
+                    if ((PARAMETERMATRIX[uNodeNumber, uParameterNumber, (byte)ParPfl.TextFormat] & 128) == 0)
                     {
-                        nCharAnzahl = (PARAMETERATRIX[uNodeNumber, uParameterNumber, 24] & 127) - 1;
+                        nCharAnzahl = (PARAMETERMATRIX[uNodeNumber, uParameterNumber, (byte)ParPfl.TextFormat] & 127) - 1;
                     }
                     else
                     {
-                        nCharAnzahl = ((PARAMETERATRIX[uNodeNumber, uParameterNumber, 24] & 127) - 1) * 2;
+                        nCharAnzahl = ((PARAMETERMATRIX[uNodeNumber, uParameterNumber, (byte)ParPfl.TextFormat] & 127) - 1) * 2;
                     }
-                    return GetString2(PARAMETERATRIX, uNodeNumber, uParameterNumber, 25, nCharAnzahl);
+                    return GetString2(PARAMETERMATRIX, uNodeNumber, uParameterNumber, (byte)ParPfl.ParName, nCharAnzahl);
                 }
                 return "";
             }
@@ -3224,7 +3222,7 @@ namespace MPI
                 byte uParameterNumber;
                 if (structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
-                    byte uLevel = (byte)((PARAMETERATRIX[uNodeNumber, uParameterNumber, 6] >> 1) & 0x07);
+                    byte uLevel = (byte)((PARAMETERMATRIX[uNodeNumber, uParameterNumber, (byte)ParPfl.Access] >> 1) & 0x07);
                     EnumModeLevel enlevel = (EnumModeLevel)uLevel;
                     if ((byte)enlevel > (byte)enCurrentAccessLevel)
                     {
@@ -3257,11 +3255,11 @@ namespace MPI
                 byte uParameterNumber;
                 if (structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
-                    if (PARAMETERATRIX[uNodeNumber, uParameterNumber, 14] + PARAMETERATRIX[uNodeNumber, uParameterNumber, 13] * 0x100 != 0)
+                    if (PARAMETERMATRIX[uNodeNumber, uParameterNumber, (byte)ParPfl.UnitBase + 1] + PARAMETERMATRIX[uNodeNumber, uParameterNumber, (byte)ParPfl.UnitBase] * 0x100 != 0)
                     {
-                        classUnitRangeBase.SetUnitBase(PARAMETERATRIX[uNodeNumber, uParameterNumber, 14] + PARAMETERATRIX[uNodeNumber, uParameterNumber, 13] * 0x100 - 0x10000);
+                        classUnitRangeBase.SetUnitBase(PARAMETERMATRIX[uNodeNumber, uParameterNumber, (byte)ParPfl.UnitBase + 1] + PARAMETERMATRIX[uNodeNumber, uParameterNumber, (byte)ParPfl.UnitBase] * 0x100 - 0x10000);
                     }
-                    classUnitRangeBase.SetUnitRange(PARAMETERATRIX[uNodeNumber, uParameterNumber, 16] + PARAMETERATRIX[uNodeNumber, uParameterNumber, 15] * 0x100);
+                    classUnitRangeBase.SetUnitRange(PARAMETERMATRIX[uNodeNumber, uParameterNumber, (byte)ParPfl.UnitRange + 1] + PARAMETERMATRIX[uNodeNumber, uParameterNumber, (byte)ParPfl.UnitRange] * 0x100);
                     return true;
                 }
                 return false;
@@ -3274,7 +3272,7 @@ namespace MPI
                 byte uParameterNumber;
                 if (structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
-                    byte uLevel = (byte)((PARAMETERATRIX[uNodeNumber, uParameterNumber, 6] >> 1) & 0x07);
+                    byte uLevel = (byte)((PARAMETERMATRIX[uNodeNumber, uParameterNumber, (byte)ParPfl.Access] >> 1) & 0x07);
                     enUserLevel = (EnumModeLevel)uLevel;
                     return true; 
                 }
@@ -3296,7 +3294,7 @@ namespace MPI
                 {
                     if (AdressIndex(structParameterNum) != 0)
                     {
-                        for (int n = 0; n < cnRcvBuffSize; n++) { u8FRAME[0, n] = PARAMETERATRIX[uNodeNumber, uParameterNumber, n]; }
+                        for (int n = 0; n < cnRcvBuffSize; n++) { u8FRAME[0, n] = PARAMETERMATRIX[uNodeNumber, uParameterNumber, n]; }
                         classParameterProfile = new CMatrix.ClassTransfer.ClassParameterProfile(u8FRAME);
                         return true;
                     }
@@ -3307,33 +3305,33 @@ namespace MPI
             }
             public bool GetData(StructNodeParameterNum structParameterNum, out byte[,] DATA_FRAME)
             {
-                bool bparRF_isData = false;
+                bool bParameterIsData = false;
                 DATA_FRAME = new byte[1, cnRcvBuffSize];
                 byte uNodeNumber;
                 byte uParameterNumber;
                 if (structParameterNum.GetData(out uNodeNumber, out uParameterNumber))
                 {
-                    bparRF_isData = PARAMETERATRIX[uNodeNumber, uParameterNumber, 1] == 0 ? false : true;
+                    bParameterIsData = PARAMETERMATRIX[uNodeNumber, uParameterNumber, cnOffAdress] == 0 ? false : true;
 
-                    if (bparRF_isData)
+                    if (bParameterIsData)
                     {
                         for (int n = 0; n < cnRcvBuffSize; n++)
-                        { DATA_FRAME[0, n] = PARAMETERATRIX[uNodeNumber, uParameterNumber, n]; }
+                        { DATA_FRAME[0, n] = PARAMETERMATRIX[uNodeNumber, uParameterNumber, n]; }
                     }
                     else
                     {
                         for (int n = 0; n < cnRcvBuffSize; n++) { DATA_FRAME[0, n] = 0; }
                     }
                 }
-                return bparRF_isData;
+                return bParameterIsData;
             }
-            public void GetData(StructNode structNode, EnumModeLevel enUserLevel, int nMaxPrameterLen, out CMatrix.ClassTransfer.ClassParameterProfile[] classArrValueProfile)
+            public void GetData(StructNode structNode, EnumModeLevel enUserLevel, int nMaxParameterLen, out CMatrix.ClassTransfer.ClassParameterProfile[] classArrParameterProfile)
             {
                 List<CMatrix.ClassTransfer.ClassParameterProfile> list = new List<CMatrix.ClassTransfer.ClassParameterProfile>();
                 CMatrix.ClassTransfer.ClassParameterProfile classPP;
                 byte nNodeNumber = structNode.M_uNode;
 
-                int n = nMaxPrameterLen < 255 ? nMaxPrameterLen : 255;
+                int n = nMaxParameterLen < cnParameterNumberSize ? nMaxParameterLen : cnParameterNumberSize;
                 for (int nNumber = 0; nNumber < n; nNumber++)
                 {
                     StructNodeParameterNum structNumber = new StructNodeParameterNum(nNodeNumber, (byte)nNumber);
@@ -3344,16 +3342,16 @@ namespace MPI
                         list.Add(classPP);
                     }
                 }
-                classArrValueProfile = list.ToArray();
+                classArrParameterProfile = list.ToArray();
             }
-            public void GetAllData(out CMatrix.ClassTransfer.ClassParameterProfile[] classArrValueProfile)
+            public void GetAllData(out CMatrix.ClassTransfer.ClassParameterProfile[] classArrParameterProfile)
             {
                 List<CMatrix.ClassTransfer.ClassParameterProfile> list = new List<CMatrix.ClassTransfer.ClassParameterProfile>();
                 CMatrix.ClassTransfer.ClassParameterProfile classPP;
                 StructNodeParameterNum structNumber;
-                for (byte nNode = 0; nNode < 8; nNode++)
+                for (byte nNode = 0; nNode < cnNUM_OF_NODES; nNode++)
                 {
-                    for (int nNumber = 0; nNumber < 255; nNumber++)
+                    for (int nNumber = 0; nNumber < cnParameterNumberSize; nNumber++)
                     {
                         structNumber = new StructNodeParameterNum(nNode, (byte)nNumber);
                         if (GetData(structNumber, out  classPP))
@@ -3363,7 +3361,7 @@ namespace MPI
                     }
                 }
 
-                classArrValueProfile = list.ToArray();
+                classArrParameterProfile = list.ToArray();
             }
 
 
@@ -3372,38 +3370,38 @@ namespace MPI
                 bool bUpdate = false;
                 byte uNodeNumer;
                 byte uParameterNumber;
-                string tStr;
-                string valStr;
-                tStr = CreateHashCode(structParameterNum.M_uNode, structParameterNum.M_uParNum, DATA_FRAME);
+                string strHashFrame;
+                string strHashMatrix;
+                strHashFrame = CreateHashCode(structParameterNum.M_uNode, structParameterNum.M_uParNum, DATA_FRAME);
 
-                valStr = CreateHashCode(structParameterNum.M_uNode, structParameterNum.M_uParNum, PARAMETERATRIX);
+                strHashMatrix = CreateHashCode(structParameterNum.M_uNode, structParameterNum.M_uParNum, PARAMETERMATRIX);
 
-                if ((byte)(DATA_FRAME[0, 3] & 0xf8) != 0x18 && DATA_FRAME[0, 1] != 0)
+                if ((byte)(DATA_FRAME[0, cnOffIdentifier] & 0xf8) != (byte)EnumIdentifierID.DATA_PRM_PFL && DATA_FRAME[0, cnOffAdress] != 0)
                 {
                     bUpdate = false;
-                    throw new ArgumentException(string.Format("Error 4021a wrong protocol (DATA_PAR_PRF != {0:X2})", DATA_FRAME[0, 3]));
+                    throw new ArgumentException(string.Format("Error 4021a wrong protocol (DATA_PAR_PRF != {0:X2})", DATA_FRAME[0, cnOffIdentifier]));
                 }
-                if (DATA_FRAME[0, 0] != 0)
+                if (DATA_FRAME[0, cnOffSOF] != 0)
                 {
                     return false;
                 }
 
-                if (tStr.CompareTo(valStr) == 0)
+                if (strHashFrame.CompareTo(strHashMatrix) == 0)
                 {
                     return false;
                 }
                 if (structParameterNum.GetData(out uNodeNumer, out uParameterNumber)
-                 && DATA_FRAME[0, 1] != 0)
+                 && DATA_FRAME[0, cnOffAdress] != 0)
                 {
-                    if ((byte)(DATA_FRAME[0, 3] & 0xf8) != 0x18)
+                    if ((byte)(DATA_FRAME[0, cnOffIdentifier] & 0xf8) != (byte)EnumIdentifierID.DATA_PRM_PFL)
                     {
                         throw new ArgumentNullException("Error 4021 (frmMain.classPM.Update())");
                     }
                     for (int i = 0; i < cnRcvBuffSize; i++)
                     {
-                        if (PARAMETERATRIX[uNodeNumer, uParameterNumber, i] != DATA_FRAME[0, i])
+                        if (PARAMETERMATRIX[uNodeNumer, uParameterNumber, i] != DATA_FRAME[0, i])
                         {
-                            PARAMETERATRIX[uNodeNumer, uParameterNumber, i] = DATA_FRAME[0, i];
+                            PARAMETERMATRIX[uNodeNumer, uParameterNumber, i] = DATA_FRAME[0, i];
                         }
                     }
                     bUpdate = true;
@@ -3414,27 +3412,27 @@ namespace MPI
             }
             public bool Update(byte[,] DATA_FRAME)
             {
-                byte uParameterNumber = DATA_FRAME[0, 4];
-                byte uNodeNumber = (byte)(DATA_FRAME[0, 3] & 7);
+                byte uParameterNumber = DATA_FRAME[0, (byte)ParPfl.ParNum];
+                byte uNodeNumber = (byte)(DATA_FRAME[0, cnOffIdentifier] & 7);
                 StructNodeParameterNum structParameterNum = new StructNodeParameterNum(uNodeNumber, uParameterNumber);
                 bool bUpdate = Update(structParameterNum, DATA_FRAME);
                 return bUpdate;
             }
             public bool Update(byte[] DATA_FRAME)
             {
-                byte[,] p = new byte[1, cnRcvBuffSize];
-                int nLen = cnRcvBuffSize > DATA_FRAME.Length ? DATA_FRAME.Length : 263;
+                byte[,] u8Frame = new byte[1, cnRcvBuffSize];
+                int nLen = cnRcvBuffSize > DATA_FRAME.Length ? DATA_FRAME.Length : cnRcvBuffSize;
                 for (int i = 0; i < nLen; i++)
                 {
-                    p[0, i] = DATA_FRAME[i];
+                    u8Frame[0, i] = DATA_FRAME[i];
                 }
-                return this.Update(p);
+                return this.Update(u8Frame);
             }
             public static void GetInfo(byte[,] DATA_FRAME, out StructNodeParameterNum structParameterNum)
             {
-                byte nParNum = DATA_FRAME[0, 4];    // name of a magnitude value (parameter)
+                byte nParNum = DATA_FRAME[0, (byte)ParPfl.ParNum];    // name of a magnitude value (parameter)
 
-                byte uNodeNumber = (byte)(DATA_FRAME[0, 3] & 7);
+                byte uNodeNumber = (byte)(DATA_FRAME[0, cnOffIdentifier] & 7);
                 structParameterNum = new StructNodeParameterNum( uNodeNumber, nParNum);
             }
             private void Dump()
