@@ -22,14 +22,13 @@ namespace MPI
 			try
 			{
 				bool isLoadTreeParameters = this.m_classSimulatorFlag.IsLoadTreeParameters;
-				List<object> list = new List<object>();
-				StructNode strctNode_Current = new StructNode(this.m_NodeNumber);
-				int parameterLength = (int)this.m_classWaiting2.Node[(int)strctNode_Current.M_uNode].Parameters.M_uLength;
+				List<object> listDebug = new List<object>();
+				StructNode structNode_Current = new StructNode(this.m_NodeNumber);
+				int parameterLength = this.m_classWaiting2.Node[structNode_Current.M_uNode].Parameters.M_uLength;
 				TreeNode selectedNode = this.treeViewNew.SelectedNode;
 				string strLog = string.Format("selectedNode: {0}; {1}; ", selectedNode.Level, selectedNode.Text);
 				ClassLogFile.WriteFunctionData("frmMain.LoadTreeParameters()", strLog);
 				this.m_extNode = new TreeNode();
-				new List<StructNodeValueNum>();
 				if (this.treeViewNew.IsNodeLevel2)
 				{
 					selectedNode.Nodes.Clear();
@@ -38,74 +37,71 @@ namespace MPI
 				if (selectedNode_Tag is UserControlTreeView.IInterfaceTag_Level2_or_3)
 				{
 					StructNodeValueNum structNodeValueNum_Current = ((UserControlTreeView.IInterfaceTag_Level2_or_3)selectedNode_Tag).M_structNodeValueNum;
-					List<ClassParameterProfile> list2 = new List<ClassParameterProfile>();
-					List<StructNodeParameterNum> list3 = new List<StructNodeParameterNum>();
+					List<ClassParameterProfile> listParameterProfiles = new List<ClassParameterProfile>();
+					List<StructNodeParameterNum> listMissingParameterNums = new List<StructNodeParameterNum>();
 					for (int i = 0; i < parameterLength; i++)
 					{
 						StructNodeParameterNum structNodeParameterNum = new StructNodeParameterNum(this.m_NodeNumber, i);
-						ClassParameterProfile item;
-						if (this.m_cMatrix.m_classPM.GetData(structNodeParameterNum, out item))
+						ClassParameterProfile classParameterProfile;
+						if (this.m_cMatrix.m_classPM.GetData(structNodeParameterNum, out classParameterProfile))
 						{
-							list2.Add(item);
+							listParameterProfiles.Add(classParameterProfile);
 						}
 						else
 						{
-							list3.Add(structNodeParameterNum);
+							listMissingParameterNums.Add(structNodeParameterNum);
 						}
 					}
-					new List<object>();
-					ClassParameterProfile[] allProfiles = list2.ToArray();
+					ClassParameterProfile[] allProfiles = listParameterProfiles.ToArray();
 					IEnumerable<ClassParameterProfile> nodeProfiles = allProfiles
-						.Where(p => p.M_structNodeParameterNum.M_structNode.CompareTo(strctNode_Current) == 0)
+						.Where(p => p.M_structNodeParameterNum.M_structNode.CompareTo(structNode_Current) == 0)
 						.Where(p => p.M_structNodeValueNum.M_uValNum == structNodeValueNum_Current.M_uValNum)
 						.Where(p => p.M_structNodeParameterNum.M_uParNum != 0);
 					ClassParameterProfile[] sortedProfiles = nodeProfiles.Where(p => !string.IsNullOrEmpty(p.M_strParameterName)).OrderBy(p => p.M_structNodeParameterNum.M_uParNum).OrderBy(p => p.M_structAccessID.IsExtendedMenu).ToArray<ClassParameterProfile>();
-					ClassParameterProfile[] array = sortedProfiles.Where(p => p.M_structAccessID.Check(this.m_enModusLevel)).OrderBy(p => p.M_structNodeParameterNum.M_uParNum).OrderBy(p => p.M_structAccessID.IsExtendedMenu).ToArray<ClassParameterProfile>();
-					TreeNode treeNode = selectedNode;
-					bool flag = false;
+					ClassParameterProfile[] userLevelProfiles = sortedProfiles.Where(p => p.M_structAccessID.Check(this.m_enModusLevel)).OrderBy(p => p.M_structNodeParameterNum.M_uParNum).OrderBy(p => p.M_structAccessID.IsExtendedMenu).ToArray<ClassParameterProfile>();
+					bool isExtendedMenuNodeAdded = false;
 					if (isLoadTreeParameters)
 					{
-						list.Add("LoadTreeParameter() -> listExtendedMenu_all_with_UserLevel -> all");
-						list.AddRange(allProfiles);
-						list.Add("LoadTreeParameter() -> listExtendedMenu_all_with_UserLevel -> ungefiltert");
-						list.AddRange(sortedProfiles);
-						list.Add("LoadTreeParameter() -> listExtendedMenu_all_with_UserLevel -> gefilter: " + this.m_enModusLevel.ToString());
-						list.AddRange(array);
-						this.SaveTest("LoadTreeParameter()", list, null);
+						listDebug.Add("LoadTreeParameter() -> listExtendedMenu_all_with_UserLevel -> all");
+						listDebug.AddRange(allProfiles);
+						listDebug.Add("LoadTreeParameter() -> listExtendedMenu_all_with_UserLevel -> ungefiltert");
+						listDebug.AddRange(sortedProfiles);
+						listDebug.Add("LoadTreeParameter() -> listExtendedMenu_all_with_UserLevel -> gefilter: " + this.m_enModusLevel.ToString());
+						listDebug.AddRange(userLevelProfiles);
+						this.SaveTest("LoadTreeParameter()", listDebug, null);
 					}
-					ClassParameterProfile[] array2 = array;
-					for (int j = 0; j < array2.Length; j++)
+					for (int j = 0; j < userLevelProfiles.Length; j++)
 					{
-						ClassParameterProfile classParameterProfile2 = array2[j];
-						UserControlTreeView.StructParameterNodes structParameterNodes = new UserControlTreeView.StructParameterNodes(classParameterProfile2.M_structNodeParameterNum, classParameterProfile2.M_structNodeValueNum.M_uValNum, classParameterProfile2.M_strParameterName, classParameterProfile2.M_Designator, classParameterProfile2.M_structAccessID, classParameterProfile2.M_structFormatID);
-						if (!classParameterProfile2.M_structAccessID.IsExtendedMenu)
+						ClassParameterProfile classParameterProfile = userLevelProfiles[j];
+						UserControlTreeView.StructParameterNodes structParameterNodes = new UserControlTreeView.StructParameterNodes(classParameterProfile.M_structNodeParameterNum, classParameterProfile.M_structNodeValueNum.M_uValNum, classParameterProfile.M_strParameterName, classParameterProfile.M_Designator, classParameterProfile.M_structAccessID, classParameterProfile.M_structFormatID);
+						if (!classParameterProfile.M_structAccessID.IsExtendedMenu)
 						{
-							TreeNode treeNode2 = new TreeNode();
-							treeNode2.Text = structParameterNodes.M_strTitle;
-							treeNode2.Tag = structParameterNodes;
-							treeNode2.Name = structParameterNodes.GetTreeName();
-							treeNode2.ForeColor = ClassColorMpi.cnColorGreen;
-							treeNode.Nodes.Add(treeNode2);
+							TreeNode treeNodeParameter = new TreeNode();
+							treeNodeParameter.Text = structParameterNodes.M_strTitle;
+							treeNodeParameter.Tag = structParameterNodes;
+							treeNodeParameter.Name = structParameterNodes.GetTreeName();
+							treeNodeParameter.ForeColor = ClassColorMpi.cnColorGreen;
+							selectedNode.Nodes.Add(treeNodeParameter);
 						}
 						else
 						{
-							if (!flag)
+							if (!isExtendedMenuNodeAdded)
 							{
-								UserControlTreeView.StructParameterNodes structParameterNodes2 = new UserControlTreeView.StructParameterNodes(new StructNodeParameterNum(classParameterProfile2.M_structNodeParameterNum.M_structNode, 0), classParameterProfile2.M_structNodeValueNum.M_uValNum, "(+)", 0, new StructAccessID(2), default(StructFormatID));
-								TreeNode treeNode3 = new TreeNode();
-								treeNode3.Text = "(+)";
-								treeNode3.Tag = structParameterNodes2;
-								treeNode3.Name = structParameterNodes2.GetTreeName();
-								treeNode3.ForeColor = ClassColorMpi.cnColorGreen;
-								treeNode.Nodes.Add(treeNode3);
-								flag = true;
+								UserControlTreeView.StructParameterNodes structParameterNodes_ExtendedMenu = new UserControlTreeView.StructParameterNodes(new StructNodeParameterNum(classParameterProfile.M_structNodeParameterNum.M_structNode, 0), classParameterProfile.M_structNodeValueNum.M_uValNum, cnstrAdd, 0, new StructAccessID(2), default(StructFormatID));
+								TreeNode treeNodeExtendedMenu = new TreeNode();
+								treeNodeExtendedMenu.Text = cnstrAdd;
+								treeNodeExtendedMenu.Tag = structParameterNodes_ExtendedMenu;
+								treeNodeExtendedMenu.Name = structParameterNodes_ExtendedMenu.GetTreeName();
+								treeNodeExtendedMenu.ForeColor = ClassColorMpi.cnColorGreen;
+								selectedNode.Nodes.Add(treeNodeExtendedMenu);
+								isExtendedMenuNodeAdded = true;
 							}
-							TreeNode treeNode4 = new TreeNode();
-							treeNode4.Text = structParameterNodes.M_strTitle;
-							treeNode4.Tag = structParameterNodes;
-							treeNode4.Name = structParameterNodes.GetTreeName();
-							treeNode4.ForeColor = ClassColorMpi.cnColorGreen;
-							this.m_extNode.Nodes.Add(treeNode4);
+							TreeNode treeNodeExtendedParameter = new TreeNode();
+							treeNodeExtendedParameter.Text = structParameterNodes.M_strTitle;
+							treeNodeExtendedParameter.Tag = structParameterNodes;
+							treeNodeExtendedParameter.Name = structParameterNodes.GetTreeName();
+							treeNodeExtendedParameter.ForeColor = ClassColorMpi.cnColorGreen;
+							this.m_extNode.Nodes.Add(treeNodeExtendedParameter);
 						}
 					}
 				}
