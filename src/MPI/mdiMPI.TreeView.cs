@@ -156,7 +156,6 @@ namespace MPI
 		private bool ShowAfterSelect(object sender, EnumNodeID enNodeID_Show)
 		{
 			bool result = false;
-			new List<ClassValueProfile>();
 			EnumNodeID[] nodes = new EnumNodeID[]
 			{
 				EnumNodeID.Node0,
@@ -168,55 +167,54 @@ namespace MPI
 				EnumNodeID.Node6,
 				EnumNodeID.Node7
 			};
-			List<object> list = new List<object>();
-			for (byte b = 0; b < nodes.Length; b += 1)
+			List<object> listMissing = new List<object>();
+			for (byte uNode = 0; uNode < nodes.Length; uNode += 1)
 			{
-				if ((nodes[b] & enNodeID_Show) != 0)
+				if ((nodes[uNode] & enNodeID_Show) != 0)
 				{
 					var entry = new
 					{
 						enUserLevel = this.m_enModusLevel,
-						nNodeNumber = b,
-						structNodeValueNum_Device = new StructNodeValueNum(b, 0),
-						structNodeDevice = new StructNode(b)
+						nNodeNumber = uNode,
+						structNodeValueNum_Device = new StructNodeValueNum(uNode, 0),
+						structNodeDevice = new StructNode(uNode)
 					};
 					if (this.m_cMatrix.m_classVM.IsData(entry.structNodeValueNum_Device))
 					{
-						int num = (int)this.m_classWaiting2.Node[(int)entry.nNodeNumber].Values.M_uLength;
-						int num2 = (int)this.m_classWaiting2.Node[(int)entry.nNodeNumber].Parameters.M_uLength;
-						if (num == 0)
+						int valueLength = this.m_classWaiting2.Node[entry.nNodeNumber].Values.M_uLength;
+						int parameterLength = this.m_classWaiting2.Node[entry.nNodeNumber].Parameters.M_uLength;
+						if (valueLength == 0)
 						{
 							this.ScanMaxValueNum(entry.structNodeDevice);
-							num = (int)this.m_classWaiting2.Node[(int)entry.nNodeNumber].Values.M_uLength;
+							valueLength = this.m_classWaiting2.Node[entry.nNodeNumber].Values.M_uLength;
 						}
-						if (num2 == 0)
+						if (parameterLength == 0)
 						{
 							this.ScanMaxParameterNum(entry.structNodeDevice);
-							num2 = (int)this.m_classWaiting2.Node[(int)entry.nNodeNumber].Parameters.M_uLength;
+							parameterLength = this.m_classWaiting2.Node[entry.nNodeNumber].Parameters.M_uLength;
 						}
-						List<object> list2 = new List<object>();
-						for (int i = 0; i < num; i++)
+						List<object> listProfiles = new List<object>();
+						for (int i = 0; i < valueLength; i++)
 						{
 							StructNodeValueNum structNodeValueNum = new StructNodeValueNum(entry.nNodeNumber, (ushort)i);
 							ClassValueProfile classValueProfile;
 							if (this.m_cMatrix.m_classVM.GetData(structNodeValueNum, out classValueProfile))
 							{
-								StructAccessID structAccessID = classValueProfile.M_structAccessID;
-								if (structAccessID.Check(entry.enUserLevel))
+								if (classValueProfile.M_structAccessID.Check(entry.enUserLevel))
 								{
 									if (classValueProfile.IsDevice)
 									{
-										list2.Add(classValueProfile);
+										listProfiles.Add(classValueProfile);
 									}
 									else if (!string.IsNullOrEmpty(classValueProfile.M_ValueName))
 									{
-										list2.Add(classValueProfile);
+										listProfiles.Add(classValueProfile);
 									}
 								}
 							}
 							else
 							{
-								list.Add(structNodeValueNum);
+								listMissing.Add(structNodeValueNum);
 								byte[,] framedata = null;
 								if (this.ScanValueProfile("ShowAfterSelect()", structNodeValueNum, out framedata, mdiMPI.EnumQueueType.Direct) > 0)
 								{
@@ -224,7 +222,7 @@ namespace MPI
 								}
 							}
 						}
-						for (int j = 0; j < num2; j++)
+						for (int j = 0; j < parameterLength; j++)
 						{
 							StructNodeParameterNum structNodeParameterNum = new StructNodeParameterNum(entry.nNodeNumber, j);
 							ClassParameterProfile classParameterProfile;
@@ -234,31 +232,31 @@ namespace MPI
 								{
 									if (classParameterProfile.M_structNodeParameterNum.M_uParNum == 0)
 									{
-										list2.Add(classParameterProfile);
+										listProfiles.Add(classParameterProfile);
 									}
 									else if (!string.IsNullOrEmpty(classParameterProfile.M_strParameterName))
 									{
-										list2.Add(classParameterProfile);
+										listProfiles.Add(classParameterProfile);
 									}
 								}
 							}
 							else
 							{
-								list.Add(structNodeParameterNum);
+								listMissing.Add(structNodeParameterNum);
 								this.ScanParameterProfile(structNodeParameterNum, mdiMPI.EnumQueueType.Direct);
 							}
 						}
 					}
 					else
 					{
-						list.Add(entry.structNodeDevice);
+						listMissing.Add(entry.structNodeDevice);
 						this.ScanDeviceData("ShowAfterSelect(40)", entry.structNodeDevice, mdiMPI.EnumQueueType.Direct);
 					}
 				}
 			}
-			if (list.Count > 0)
+			if (listMissing.Count > 0)
 			{
-				Console.WriteLine(list.Count);
+				Console.WriteLine(listMissing.Count);
 			}
 			return result;
 		}
@@ -267,42 +265,41 @@ namespace MPI
 		{
 			string str = (sender != null) ? sender.ToString() : "";
 			mdiMPI.m_classTrace1.Add(str + "->OnEventScanValue()", "Start");
-			StructNode m_structNode = e.M_structNode;
-			byte b = m_structNode.M_uNode;
+			StructNode structNode = e.M_structNode;
+			byte uNode = structNode.M_uNode;
 			bool setEnabledRemoveNode_S = this.SetEnabledRemoveNode(false);
 			this.m_nTmScanNodeCounter = 0;
 			this.tmScanNode.Stop();
-			this.m_structNodeScanNode = new StructNode?(m_structNode);
+			this.m_structNodeScanNode = new StructNode?(structNode);
 			this.treeViewNew.IsWaiting = true;
-			int valueLength = (int)this.m_classWaiting2.Node[(int)b].Values.M_uLength;
-			int parameterLength = (int)this.m_classWaiting2.Node[(int)b].Parameters.M_uLength;
-			int timeout = READ_TIMEOUT;
+			int valueLength = this.m_classWaiting2.Node[uNode].Values.M_uLength;
+			int parameterLength = this.m_classWaiting2.Node[uNode].Parameters.M_uLength;
 			if (valueLength == 0)
 			{
-				this.ScanMaxValueNum(m_structNode);
-				Thread.Sleep(timeout);
+				this.ScanMaxValueNum(structNode);
+				Thread.Sleep(READ_TIMEOUT);
 				Application.DoEvents();
-				valueLength = (int)this.m_classWaiting2.Node[(int)b].Values.M_uLength;
+				valueLength = this.m_classWaiting2.Node[uNode].Values.M_uLength;
 			}
 			if (parameterLength == 0)
 			{
-				this.ScanMaxParameterNum(m_structNode);
-				Thread.Sleep(timeout);
+				this.ScanMaxParameterNum(structNode);
+				Thread.Sleep(READ_TIMEOUT);
 				Application.DoEvents();
-				parameterLength = (int)this.m_classWaiting2.Node[(int)b].Parameters.M_uLength;
+				parameterLength = this.m_classWaiting2.Node[uNode].Parameters.M_uLength;
 			}
 			for (int i = 0; i < valueLength; i++)
 			{
-				StructNodeValueNum structNodeValueNum = new StructNodeValueNum(b, (ushort)i);
+				StructNodeValueNum structNodeValueNum = new StructNodeValueNum(uNode, (ushort)i);
 				if (!this.m_cMatrix.m_classVM.IsData(structNodeValueNum))
 				{
-					byte[,] array = null;
-					this.ScanValueProfile(str + "->OnEventScanValue()", structNodeValueNum, out array, mdiMPI.EnumQueueType.WithCache);
+					byte[,] framedata = null;
+					this.ScanValueProfile(str + "->OnEventScanValue()", structNodeValueNum, out framedata, mdiMPI.EnumQueueType.WithCache);
 				}
 			}
 			for (int j = 0; j < parameterLength; j++)
 			{
-				StructNodeParameterNum structNodeParameterNum = new StructNodeParameterNum(b, j);
+				StructNodeParameterNum structNodeParameterNum = new StructNodeParameterNum(uNode, j);
 				if (!this.m_cMatrix.m_classPM.IsData(structNodeParameterNum))
 				{
 					this.ScanParameterProfile(structNodeParameterNum, mdiMPI.EnumQueueType.WithCache);
@@ -316,16 +313,16 @@ namespace MPI
 
 		private object[] GetProfileEntry(StructNode structNode, EnumModeLevel enUserLevel)
 		{
-			List<object> list = new List<object>();
-			int valueLength = (int)this.m_classWaiting2.Node[(int)structNode.M_uNode].Values.M_uLength;
-			int parameterLength = (int)this.m_classWaiting2.Node[(int)structNode.M_uNode].Parameters.M_uLength;
-			ClassValueProfile[] array = null;
-			this.m_cMatrix.m_classVM.GetData(structNode, enUserLevel, valueLength, out array);
-			list.AddRange(array);
-			ClassParameterProfile[] array2 = null;
-			this.m_cMatrix.m_classPM.GetData(structNode, enUserLevel, parameterLength, out array2);
-			list.AddRange(array2);
-			return list.ToArray();
+			List<object> listProfiles = new List<object>();
+			int valueLength = this.m_classWaiting2.Node[structNode.M_uNode].Values.M_uLength;
+			int parameterLength = this.m_classWaiting2.Node[structNode.M_uNode].Parameters.M_uLength;
+			ClassValueProfile[] valueProfiles = null;
+			this.m_cMatrix.m_classVM.GetData(structNode, enUserLevel, valueLength, out valueProfiles);
+			listProfiles.AddRange(valueProfiles);
+			ClassParameterProfile[] parameterProfiles = null;
+			this.m_cMatrix.m_classPM.GetData(structNode, enUserLevel, parameterLength, out parameterProfiles);
+			listProfiles.AddRange(parameterProfiles);
+			return listProfiles.ToArray();
 		}
 
 		private void OnEventUpdateTree(object sender, mdiMPI.ChangeValue0EventArgs e)
@@ -339,32 +336,32 @@ namespace MPI
 				});
 				return;
 			}
-			StructNode m_structNode = e.M_structNode;
-			int m_uNode = (int)m_structNode.M_uNode;
-			bool flag = false;
-			if (!m_structNode.IsEmpty)
+			StructNode structNode = e.M_structNode;
+			int nNode = structNode.M_uNode;
+			bool bScan = false;
+			if (!structNode.IsEmpty)
 			{
-				int num = (int)this.m_classWaiting2.Node[m_uNode].Values.M_uLength;
-				int num2 = (int)this.m_classWaiting2.Node[m_uNode].Parameters.M_uLength;
-				if (num == 0)
+				int valueLength = this.m_classWaiting2.Node[nNode].Values.M_uLength;
+				int parameterLength = this.m_classWaiting2.Node[nNode].Parameters.M_uLength;
+				if (valueLength == 0)
 				{
-					this.ScanMaxValueNum(m_structNode);
-					num = (int)this.m_classWaiting2.Node[m_uNode].Values.M_uLength;
+					this.ScanMaxValueNum(structNode);
+					valueLength = this.m_classWaiting2.Node[nNode].Values.M_uLength;
 				}
-				if (num2 == 0)
+				if (parameterLength == 0)
 				{
-					this.ScanMaxParameterNum(m_structNode);
-					num2 = (int)this.m_classWaiting2.Node[m_uNode].Parameters.M_uLength;
+					this.ScanMaxParameterNum(structNode);
+					parameterLength = this.m_classWaiting2.Node[nNode].Parameters.M_uLength;
 				}
-				if (num == 0 || num2 == 0 || (int)this.m_cMatrix.m_classVM.GetNodeLen(m_structNode) != num || (int)this.m_cMatrix.m_classPM.GetNodeLen(m_structNode) != num2)
+				if (valueLength == 0 || parameterLength == 0 || this.m_cMatrix.m_classVM.GetNodeLen(structNode) != valueLength || this.m_cMatrix.m_classPM.GetNodeLen(structNode) != parameterLength)
 				{
 					mdiMPI.EnumScanEbene enumScanEbene = mdiMPI.EnumScanEbene.Empty;
-					this.GetNextNodeInfo(m_structNode, out enumScanEbene, out flag);
+					this.GetNextNodeInfo(structNode, out enumScanEbene, out bScan);
 					this.tmScanNode.Start();
 					return;
 				}
-				List<object> list = new List<object>(this.GetProfileEntry(m_structNode, this.m_enModusLevel));
-				this.OnCreateTree("OnEventUpdateTree(3)", list);
+				List<object> listProfiles = new List<object>(this.GetProfileEntry(structNode, this.m_enModusLevel));
+				this.OnCreateTree("OnEventUpdateTree(3)", listProfiles);
 				this.treeViewNew.IsWaiting = false;
 			}
 		}
