@@ -383,12 +383,12 @@ namespace MPI
 					bool focused = treeView.Focused;
 					if (selectedNode != null)
 					{
-						string text = (selectedNode.Tag != null) ? string.Format("{0};{1};", selectedNode.FullPath, selectedNode.Tag) : string.Format("{0};", selectedNode.FullPath);
+						string strTree = (selectedNode.Tag != null) ? string.Format("{0};{1};", selectedNode.FullPath, selectedNode.Tag) : string.Format("{0};", selectedNode.FullPath);
 						bool setEnabledRemoveNode_S = this.SetEnabledRemoveNode(false);
-						if (this.m_strCurrentTree != text)
+						if (this.m_strCurrentTree != strTree)
 						{
-							bool flag = false;
-							this.m_strCurrentTree = text;
+							bool bStartScan = false;
+							this.m_strCurrentTree = strTree;
 							this.tmGalviren.Stop();
 							this.tmGalviren.Tag = null;
 							this.m_classTmScan.Clear();
@@ -411,18 +411,18 @@ namespace MPI
 							{
 								if (selectedNode.Tag is UserControlTreeView.IInterfaceTag_Level2_or_3)
 								{
-									UserControlTreeView.IInterfaceTag_Level2_or_3 @interface = (NamespaceUserCtrlTreeView.UserControlTreeView.IInterfaceTag_Level2_or_3)selectedNode.Tag;
-									List<StructNodeValueNum> list = new List<StructNodeValueNum>();
+									UserControlTreeView.IInterfaceTag_Level2_or_3 interfaceTag = (UserControlTreeView.IInterfaceTag_Level2_or_3)selectedNode.Tag;
+									List<StructNodeValueNum> listScan = new List<StructNodeValueNum>();
 									var classNumbers = new
 									{
-										M_structNodeValueNum_ProcessValue = @interface.M_structNodeValueNum,
-										@interface.M_strTitle
+										M_structNodeValueNum_ProcessValue = interfaceTag.M_structNodeValueNum,
+										interfaceTag.M_strTitle
 									};
-									StructNodeValueNum m_structNodeValueNum_ProcessValue = classNumbers.M_structNodeValueNum_ProcessValue;
-									if (m_structNodeValueNum_ProcessValue.M_uValNum > 0)
+									StructNodeValueNum structNodeValueNum_ProcessValue = classNumbers.M_structNodeValueNum_ProcessValue;
+									if (structNodeValueNum_ProcessValue.M_uValNum > 0)
 									{
-										mdiMPI.ClassNameUnit classNameUnit = new mdiMPI.ClassNameUnit();
-										mdiMPI.ClassNameUnit classNameUnit2 = new mdiMPI.ClassNameUnit();
+										mdiMPI.ClassNameUnit classProcessValue = new mdiMPI.ClassNameUnit();
+										mdiMPI.ClassNameUnit classSourceValue = new mdiMPI.ClassNameUnit();
 										ClassValueProfile classValueProfile = null;
 										if (selectedNode.Nodes.Count == 0)
 										{
@@ -431,38 +431,38 @@ namespace MPI
 											{
 												this.ScanValueProfile(str + "trLevelNodes_AfterSelect_fkt(32)", classValueProfile.M_structSourceNodeValNum, mdiMPI.EnumQueueType.WithCache);
 											}
-											this.GetProcessValueAndSourceValue(classNumbers.M_structNodeValueNum_ProcessValue, out classNameUnit, out classNameUnit2);
+											this.GetProcessValueAndSourceValue(classNumbers.M_structNodeValueNum_ProcessValue, out classProcessValue, out classSourceValue);
 											byte[,] framedata = null;
 											if (!this.m_cMatrix.m_classVM.IsSelfTimed(classNumbers.M_structNodeValueNum_ProcessValue) && this.ScanValueData(classNumbers.M_structNodeValueNum_ProcessValue, out framedata))
 											{
 												this.ShowValueData("trLevel_AfterSelect(51)", framedata);
 											}
 											List<StructNodeValueNum> scanList = new List<StructNodeValueNum>();
-											scanList.Add(classNameUnit2.m_structDestNodeValueNum);
-											if (!classNameUnit2.m_structSrcNodeValueNum.IsEmpty)
+											scanList.Add(classSourceValue.m_structDestNodeValueNum);
+											if (!classSourceValue.m_structSrcNodeValueNum.IsEmpty)
 											{
-												scanList.Add(classNameUnit2.m_structSrcNodeValueNum);
+												scanList.Add(classSourceValue.m_structSrcNodeValueNum);
 											}
 											this.m_classTmScan.SetData(scanList.ToArray());
-											flag = true;
-											if (!classNameUnit2.m_structDestNodeValueNum.IsEmpty && !this.m_cMatrix.m_classVM.IsSelfTimed(classNameUnit2.m_structDestNodeValueNum) && this.ScanValueData(classNameUnit2.m_structDestNodeValueNum, out framedata))
+											bStartScan = true;
+											if (!classSourceValue.m_structDestNodeValueNum.IsEmpty && !this.m_cMatrix.m_classVM.IsSelfTimed(classSourceValue.m_structDestNodeValueNum) && this.ScanValueData(classSourceValue.m_structDestNodeValueNum, out framedata))
 											{
 												this.ShowValueData("trLevel_AfterSelect(52)", framedata);
 											}
 										}
 										else
 										{
-											this.GetProcessValueAndSourceValue(classNumbers.M_structNodeValueNum_ProcessValue, out classNameUnit, out classNameUnit2);
+											this.GetProcessValueAndSourceValue(classNumbers.M_structNodeValueNum_ProcessValue, out classProcessValue, out classSourceValue);
 											this.m_cMatrix.m_classVM.GetData(classNumbers.M_structNodeValueNum_ProcessValue, out classValueProfile);
 										}
-										bool flag2 = true;
+										bool bHideSourceValue = true;
 										if (classValueProfile != null && this.m_cMatrix.m_classVM.IsAccess(classValueProfile.M_structSourceNodeValNum, this.m_enModusLevel))
 										{
-											flag2 = false;
+											bHideSourceValue = false;
 										}
-										this.userControlValueDef_ProcessValue.M_strName = classNameUnit.m_ValueName;
-										this.userControlValueDef_ProcessValue.M_strUnit = classNameUnit.m_ValueUnit;
-										if (flag2)
+										this.userControlValueDef_ProcessValue.M_strName = classProcessValue.m_ValueName;
+										this.userControlValueDef_ProcessValue.M_strUnit = classProcessValue.m_ValueUnit;
+										if (bHideSourceValue)
 										{
 											this.userControlValueDef_SourceValue.M_strName = "";
 											this.userControlValueDef_SourceValue.M_strUnit = "";
@@ -470,40 +470,37 @@ namespace MPI
 										}
 										else
 										{
-											this.userControlValueDef_SourceValue.M_strName = classNameUnit2.m_ValueName;
-											this.userControlValueDef_SourceValue.M_strUnit = classNameUnit2.m_ValueUnit;
+											this.userControlValueDef_SourceValue.M_strName = classSourceValue.m_ValueName;
+											this.userControlValueDef_SourceValue.M_strUnit = classSourceValue.m_ValueUnit;
 										}
 										if (classValueProfile != null)
 										{
-											StructNodeValueNum m_structDestinationNodeValNum = classValueProfile.M_structDestinationNodeValNum;
-											if (!m_structDestinationNodeValNum.IsEmpty)
+											if (!classValueProfile.M_structDestinationNodeValNum.IsEmpty)
 											{
-												StructFormatID m_structFormatID = classValueProfile.M_structFormatID;
-												if (!m_structFormatID.IsSelfTimed)
+												if (!classValueProfile.M_structFormatID.IsSelfTimed)
 												{
-													list.Add(classValueProfile.M_structDestinationNodeValNum);
+													listScan.Add(classValueProfile.M_structDestinationNodeValNum);
 												}
 											}
-											if (!flag2)
+											if (!bHideSourceValue)
 											{
 												if (!classValueProfile.M_structSourceNodeValNum.IsEmpty)
 												{
-													ClassValueProfile classValueProfile2;
-													if (this.m_cMatrix.m_classVM.GetData(classValueProfile.M_structSourceNodeValNum, out classValueProfile2))
+													ClassValueProfile classValueProfile_Source;
+													if (this.m_cMatrix.m_classVM.GetData(classValueProfile.M_structSourceNodeValNum, out classValueProfile_Source))
 													{
-														StructFormatID m_structFormatID = classValueProfile2.M_structFormatID;
-														if (!m_structFormatID.IsSelfTimed)
+														if (!classValueProfile_Source.M_structFormatID.IsSelfTimed)
 														{
-															list.Add(classValueProfile.M_structSourceNodeValNum);
+															listScan.Add(classValueProfile.M_structSourceNodeValNum);
 														}
 													}
 												}
 											}
 										}
-										if (list.Count > 0)
+										if (listScan.Count > 0)
 										{
-											this.m_classTmScan.SetData(list.ToArray());
-											flag = true;
+											this.m_classTmScan.SetData(listScan.ToArray());
+											bStartScan = true;
 										}
 									}
 								}
@@ -516,7 +513,7 @@ namespace MPI
 										structParameterNodes.M_structNodeValueNum,
 										strParameterName = structParameterNodes.M_strTitle
 									};
-									if (parameterEntry.strParameterName != "(+)" && parameterEntry.strParameterName != "(-)")
+									if (parameterEntry.strParameterName != cnstrAdd && parameterEntry.strParameterName != cnstrSub1)
 									{
 										this.userControlParameter1.M_strParameterName = parameterEntry.strParameterName;
 									}
@@ -525,12 +522,11 @@ namespace MPI
 									if (this.m_cMatrix.m_classPM.GetData(parameterEntry.M_structNodeParameterNum, out classParameterProfile))
 									{
 										byte[,] framedata = null;
-										bool m_struct_uFormatIDSelfTimed = classParameterProfile.M_structFormatID.IsSelfTimed;
+										bool bSelfTimed = classParameterProfile.M_structFormatID.IsSelfTimed;
 										ClassValueProfile classValueProfile;
 										if (this.m_cMatrix.m_classVM.GetData(parameterEntry.M_structNodeValueNum, out classValueProfile))
 										{
-											StructNodeValueNum m_structSourceNodeValNum = classValueProfile.M_structSourceNodeValNum;
-											if (this.ScanValueProfile(str + "->trLevelNodes_AfterSelect_fkt(1)", m_structSourceNodeValNum, out framedata, mdiMPI.EnumQueueType.WithCache) > 0)
+											if (this.ScanValueProfile(str + "->trLevelNodes_AfterSelect_fkt(1)", classValueProfile.M_structSourceNodeValNum, out framedata, mdiMPI.EnumQueueType.WithCache) > 0)
 											{
 												this.SetFrameData("trLevelNodes_AfterSelect(34)", framedata);
 											}
@@ -539,21 +535,21 @@ namespace MPI
 										{
 											this.SetFrameData("trLevelNodes_AfterSelect(34)", framedata);
 										}
-										if (!m_struct_uFormatIDSelfTimed)
+										if (!bSelfTimed)
 										{
 											this.m_classTmScan.SetData(parameterEntry.M_structNodeParameterNum);
-											flag = true;
+											bStartScan = true;
 										}
 									}
-									byte[,] framedata2 = null;
-									if (this.ScanParameterData(parameterEntry.M_structNodeParameterNum, out framedata2))
+									byte[,] framedataParameter = null;
+									if (this.ScanParameterData(parameterEntry.M_structNodeParameterNum, out framedataParameter))
 									{
-										this.fillData("trLevelNodes_AfterSelect", framedata2);
+										this.fillData("trLevelNodes_AfterSelect", framedataParameter);
 									}
 								}
 								this.treeViewNew.Expand(selectedNode);
 							}
-							if (flag)
+							if (bStartScan)
 							{
 								this.tmGalviren.Tag = this.m_classTmScan;
 								this.tmGalviren.Start();
@@ -595,7 +591,7 @@ namespace MPI
 					string strHelpText = Convert.ToString(rows[0]["HelpText"]);
 					strHelpText = strHelpText.Replace("\\", "\r\n");
 					strHelpText = strHelpText.Replace("\"", "");
-					result = Convert.ToString(strHelpText);
+					result = strHelpText;
 				}
 				else
 				{
