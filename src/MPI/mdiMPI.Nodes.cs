@@ -56,11 +56,11 @@ namespace MPI
                         treeViewNew.SelectedNode.Text != mdiMPI.cnstrAdd &&
                         treeViewNew.SelectedNode.Text != mdiMPI.cnstrSub1)
                     {
-                        var obj = treeViewNew.GetSelectedNode_Tag();
+                        var objTag = treeViewNew.GetSelectedNode_Tag();
 
-                        if (obj is UserControlTreeView.StructParameterNodes)
+                        if (objTag is UserControlTreeView.StructParameterNodes)
                         {
-                            UserControlTreeView.StructParameterNodes structParameterNodes_CurrentTag = (UserControlTreeView.StructParameterNodes)obj;
+                            UserControlTreeView.StructParameterNodes structParameterNodes_CurrentTag = (UserControlTreeView.StructParameterNodes)objTag;
 
                             m_objTest.Add("vor der Verarbeitung (1)");
                             m_objTest.Add(classParameterCoding_Frame.HashCode);
@@ -71,7 +71,7 @@ namespace MPI
                                 {
                                     if (classParameterProfile_Frame.M_structNodeValueNum.CompareTo(structParameterNodes_CurrentTag.M_structNodeValueNum) == 0)
                                     {
-                                        var structParameterNodes = new
+                                        var parameterEntry = new
                                         {
                                             classParameterProfile_Frame.M_structNodeParameterNum,
                                             classParameterProfile_Frame.M_structNodeValueNum,
@@ -79,7 +79,7 @@ namespace MPI
                                             strParameterName = classParameterProfile_Frame.M_strParameterName,
                                             strValueText = classParameterCoding_Frame.M_strValueText,
                                             strUnitName = classParameterProfile_Frame.M_strUnitName,
-                                            bEditModeAvilable = classParameterProfile_Frame.M_structAccessID.IsEditable && classParameterProfile_Frame.M_structAccessID.IsSetable,
+                                            bEditModeAvailable = classParameterProfile_Frame.M_structAccessID.IsEditable && classParameterProfile_Frame.M_structAccessID.IsSetable,
                                             uPRM_MAG = classParameterCoding_Frame.M_uParMag,
                                             uPRM_DATA = classParameterCoding_Frame.M_uParData,
                                             uSliderValue1 = classParameterCoding_Frame.M_uParData,
@@ -102,7 +102,7 @@ namespace MPI
                                             listDebug.Add(classParameterProfile_Frame.M_enAccessFormatID);
                                             listDebug.Add(classParameterProfile_Frame.M_structAccessID.M_enAccess);
                                             listDebug.Add(string.Format("FormatID: 0x{0:X2}", classParameterProfile_Frame.M_structFormatID, classParameterProfile_Frame.M_structAccessID.M_enAccess));
-                                            listDebug.Add(structParameterNodes);
+                                            listDebug.Add(parameterEntry);
                                             listDebug.Add("--- structParameterNodes_CurrentTag ---");
                                             listDebug.Add(structParameterNodes_CurrentTag);
                                             listDebug.Add("--- classParameterCoding_Frame ---");
@@ -111,7 +111,7 @@ namespace MPI
                                             listDebug.Add(classParameterProfile_Frame);
                                         }
 
-                                        if (structParameterNodes.bUserLevel == false)
+                                        if (parameterEntry.bUserLevel == false)
                                         {
                                             SetEditModeSperre(sender != null ? sender.ToString() : "->fillData(20)", true);
                                             userControlParameter1.Clear("fillData()->UserLevel (wrong)");
@@ -120,13 +120,13 @@ namespace MPI
                                         {
                                             UserControlParameter.EnumButtonEnabled3 enButtonEnabled3 = 0;
 
-                                            StructShowData structShowData_CurentData = default;
-                                            StructShowData structShowData_Min = new StructShowData(structParameterNodes.uSliderMin1, structParameterNodes.strUnitName);
-                                            StructShowData structShowData_Max = new StructShowData(structParameterNodes.uSliderMax1, structParameterNodes.strUnitName);
+                                            StructShowData structShowData_CurrentData = default;
+                                            StructShowData structShowData_Min = new StructShowData(parameterEntry.uSliderMin1, parameterEntry.strUnitName);
+                                            StructShowData structShowData_Max = new StructShowData(parameterEntry.uSliderMax1, parameterEntry.strUnitName);
 
-                                            if (structParameterNodes.bEditModeAvilable == true)
+                                            if (parameterEntry.bEditModeAvailable == true)
                                             {
-                                                if (structParameterNodes.bEditModusActive == true)
+                                                if (parameterEntry.bEditModusActive == true)
                                                 {
                                                     SetEditModeSperre("fillData1", false);
 
@@ -150,8 +150,8 @@ namespace MPI
                                                 }
                                             }
 
-                                            uint uPRM_MAG = structParameterNodes.uPRM_MAG;
-                                            uint uPRM_DATA = structParameterNodes.uPRM_DATA;
+                                            uint uPRM_MAG = parameterEntry.uPRM_MAG;
+                                            uint uPRM_DATA = parameterEntry.uPRM_DATA;
 
                                             if (userControlParameter1.M_enLastButton == UserControlParameter.EnumLastButton.ButtonSelectDefault ||
                                                 userControlParameter1.M_enLastButton == UserControlParameter.EnumLastButton.ButtonSelectSource)
@@ -161,9 +161,9 @@ namespace MPI
                                             }
 
                                             UserControlParameter.EnumSliderDataType enSliderDataType = UserControlParameter.EnumSliderDataType.PrnData;
-                                            int nMinValue = Convert.ToInt32(structParameterNodes.uSliderMin1);
-                                            int nMaxValue = Convert.ToInt32(structParameterNodes.uSliderMax1);
-                                            int nSliderValue = Convert.ToInt32(structParameterNodes.uSliderValue1);
+                                            int nMinValue = Convert.ToInt32(parameterEntry.uSliderMin1);
+                                            int nMaxValue = Convert.ToInt32(parameterEntry.uSliderMax1);
+                                            int nSliderValue = Convert.ToInt32(parameterEntry.uSliderValue1);
                                             int nTicks = 1;
 
                                             if ((enButtonEnabled3 & UserControlParameter.EnumButtonEnabled3.Edit) > 0)
@@ -172,26 +172,26 @@ namespace MPI
                                                 structShowData_Min = default;
                                             }
 
-                                            if (structParameterNodes.IsTextList)
+                                            if (parameterEntry.IsTextList)
                                             {
                                                 if (IsFillData)
                                                 {
                                                     m_objTest.Add("vor der Verarbeitung (3)");
                                                     m_objTest.Add(classParameterCoding_Frame.HashCode);
-                                                    m_objTest.Add(structParameterNodes.strValueText + " <<" + structParameterNodes.strUnitName + ">>");
+                                                    m_objTest.Add(parameterEntry.strValueText + " <<" + parameterEntry.strUnitName + ">>");
                                                 }
 
-                                                structShowData_CurentData = new StructShowData(structParameterNodes.strValueText, structParameterNodes.strUnitName);
+                                                structShowData_CurrentData = new StructShowData(parameterEntry.strValueText, parameterEntry.strUnitName);
                                                 structShowData_Max = default;
                                                 structShowData_Min = default;
                                             }
                                             else
                                             {
-                                                bool bWriteable = structParameterNodes.bEditable;
+                                                bool bWriteable = parameterEntry.bEditable;
 
-                                                var classDP_Unit = structParameterNodes.classDP;
-                                                ClassUnitRangeBase classUnitRangeBase = structParameterNodes.classUnitRangeBase;
-                                                string strUnitName = structParameterNodes.strUnitName;
+                                                var classDP_Unit = parameterEntry.classDP;
+                                                ClassUnitRangeBase classUnitRangeBase = parameterEntry.classUnitRangeBase;
+                                                string strUnitName = parameterEntry.strUnitName;
 
                                                 strUnitName.IndexOf(mdiMPI.cnstrChangeUnit);
 
@@ -202,30 +202,30 @@ namespace MPI
 
                                                 classDP_Unit.GetUnitString();
 
-                                                ClassGlobalFunction.CalculateValuePrmDataToDisplay(classDP_Unit, uPRM_MAG, classUnitRangeBase, out structShowData_CurentData, strUnitName);
-                                                ClassGlobalFunction.CalculateValuePrmDataToDisplay(classDP_Unit, structParameterNodes.uSliderMax1, classUnitRangeBase, out structShowData_Max, strUnitName);
-                                                ClassGlobalFunction.CalculateValuePrmDataToDisplay(classDP_Unit, structParameterNodes.uSliderMin1, classUnitRangeBase, out structShowData_Min, strUnitName);
+                                                ClassGlobalFunction.CalculateValuePrmDataToDisplay(classDP_Unit, uPRM_MAG, classUnitRangeBase, out structShowData_CurrentData, strUnitName);
+                                                ClassGlobalFunction.CalculateValuePrmDataToDisplay(classDP_Unit, parameterEntry.uSliderMax1, classUnitRangeBase, out structShowData_Max, strUnitName);
+                                                ClassGlobalFunction.CalculateValuePrmDataToDisplay(classDP_Unit, parameterEntry.uSliderMin1, classUnitRangeBase, out structShowData_Min, strUnitName);
 
                                                 double factorPow = classDP_Unit.ConvertPow();
 
-                                                var StructFormatID = classParameterProfile_Frame.M_structFormatID;
-                                                if (StructFormatID.IsNumberList)
+                                                var structFormatID = classParameterProfile_Frame.M_structFormatID;
+                                                if (structFormatID.IsNumberList)
                                                 {
                                                     double valData = Convert.ToDouble(uPRM_DATA);
-                                                    double valMax = Convert.ToDouble(structParameterNodes.uSliderMax1);
-                                                    double valMin = Convert.ToDouble(structParameterNodes.uSliderMin1);
+                                                    double valMax = Convert.ToDouble(parameterEntry.uSliderMax1);
+                                                    double valMin = Convert.ToDouble(parameterEntry.uSliderMin1);
 
                                                     nMinValue = Convert.ToInt32(valMin);
                                                     nMaxValue = Convert.ToInt32(valMax);
                                                     nSliderValue = Convert.ToInt32(valData);
-                                                    structShowData_Max = new StructShowData(structParameterNodes.uSliderMax1, "");
-                                                    structShowData_Min = new StructShowData(structParameterNodes.uSliderMin1, "");
+                                                    structShowData_Max = new StructShowData(parameterEntry.uSliderMax1, "");
+                                                    structShowData_Min = new StructShowData(parameterEntry.uSliderMin1, "");
                                                 }
                                                 else
                                                 {
                                                     double valData = ClassGlobalFunction.CalculateValuePrmDataToDisplay(classDP_Unit, uPRM_MAG, classUnitRangeBase);
-                                                    double valMax = ClassGlobalFunction.CalculateValuePrmDataToDisplay(classDP_Unit, structParameterNodes.uSliderMax1, classUnitRangeBase);
-                                                    double valMin = ClassGlobalFunction.CalculateValuePrmDataToDisplay(classDP_Unit, structParameterNodes.uSliderMin1, classUnitRangeBase);
+                                                    double valMax = ClassGlobalFunction.CalculateValuePrmDataToDisplay(classDP_Unit, parameterEntry.uSliderMax1, classUnitRangeBase);
+                                                    double valMin = ClassGlobalFunction.CalculateValuePrmDataToDisplay(classDP_Unit, parameterEntry.uSliderMin1, classUnitRangeBase);
 
                                                     nMinValue = Convert.ToInt32(valMin * factorPow);
                                                     nMaxValue = Convert.ToInt32(valMax * factorPow);
@@ -235,21 +235,20 @@ namespace MPI
 
                                                 enSliderDataType = UserControlParameter.EnumSliderDataType.ShowData;
 
-                                                var StructFormatID1 = classParameterProfile_Frame.M_structFormatID;
-                                                nTicks = StructFormatID1.IsNumberList ? 1 : classDP_Unit.M_uStep;
+                                                nTicks = structFormatID.IsNumberList ? 1 : classDP_Unit.M_uStep;
 
 
-                                                uint nValue = Convert.ToUInt32(classDP_Unit.M_uStep);
-                                                if (nValue >= 1 && !StructFormatID1.IsNumberList)
+                                                uint uStep = Convert.ToUInt32(classDP_Unit.M_uStep);
+                                                if (uStep >= 1 && !structFormatID.IsNumberList)
                                                 {
-                                                    nTicks = (int)nValue;
+                                                    nTicks = (int)uStep;
                                                 }
 
 
 
                                                 enButtonEnabled3 |= UserControlParameter.EnumButtonEnabled3.LblMinMax;
 
-                                                if (structParameterNodes.M_enDataTyp == CMatrix.ClassTransfer.ClassParameterProfile.EnumDataTyp.NumList)
+                                                if (parameterEntry.M_enDataTyp == CMatrix.ClassTransfer.ClassParameterProfile.EnumDataTyp.NumList)
                                                 {
                                                     structShowData_Max = default;
                                                     structShowData_Min = default;
@@ -261,12 +260,12 @@ namespace MPI
                                                 }
                                             }
 
-                                            if (ClassChangeUnitVNN.IsChangeUnitVNN(structShowData_CurentData.M_strUnit))
+                                            if (ClassChangeUnitVNN.IsChangeUnitVNN(structShowData_CurrentData.M_strUnit))
                                             {
 
-                                                if (ClassChangeUnitVNN.ChangeUnitVNN(m_cMatrix, classParameterCoding_Frame, ref structShowData_CurentData, false))
+                                                if (ClassChangeUnitVNN.ChangeUnitVNN(m_cMatrix, classParameterCoding_Frame, ref structShowData_CurrentData, false))
                                                 {
-                                                    if (structParameterNodes.M_enDataTyp != CMatrix.ClassTransfer.ClassParameterProfile.EnumDataTyp.NumList)
+                                                    if (parameterEntry.M_enDataTyp != CMatrix.ClassTransfer.ClassParameterProfile.EnumDataTyp.NumList)
                                                     {
                                                         var strUnit = "";
                                                         structShowData_Max = new StructShowData(structShowData_Max.M_objData, strUnit);
@@ -277,17 +276,17 @@ namespace MPI
 
                                             if (IsFillData)
                                             {
-                                                listDebug.Add(string.Format("ParameterValue: <<{0}>>", structShowData_CurentData));
+                                                listDebug.Add(string.Format("ParameterValue: <<{0}>>", structShowData_CurrentData));
                                                 listDebug.Add("ShowPrmData_new(......)");
                                                 listDebug.Add("-------------------");
                                             }
 
-                                            if (structParameterNodes.uPRM_DATA >= structParameterNodes.uSliderMax1)
+                                            if (parameterEntry.uPRM_DATA >= parameterEntry.uSliderMax1)
                                             {
                                                 enButtonEnabled3 &= ~UserControlParameter.EnumButtonEnabled3.Increase;
                                             }
 
-                                            if (structParameterNodes.uPRM_DATA <= structParameterNodes.uSliderMin1)
+                                            if (parameterEntry.uPRM_DATA <= parameterEntry.uSliderMin1)
                                             {
                                                 enButtonEnabled3 &= ~UserControlParameter.EnumButtonEnabled3.Decrease;
                                             }
@@ -300,8 +299,8 @@ namespace MPI
                                             userControlParameter1.M_strParameterMax = structShowData_Max.ToString();
                                             userControlParameter1.M_strParameterMin = structShowData_Min.ToString();
                                             userControlParameter1.M_strParameterName = classParameterProfile_Frame.M_strParameterName;
-                                            userControlParameter1.M_strParameterCurrentValue = structShowData_CurentData.ToString();
-                                            userControlParameter1.M_enParameterCurrentValue_TextAlign = structParameterNodes.IsTextList ? UserControlParameter.EnumTextAlign.Center : UserControlParameter.EnumTextAlign.Right;
+                                            userControlParameter1.M_strParameterCurrentValue = structShowData_CurrentData.ToString();
+                                            userControlParameter1.M_enParameterCurrentValue_TextAlign = parameterEntry.IsTextList ? UserControlParameter.EnumTextAlign.Center : UserControlParameter.EnumTextAlign.Right;
                                             userControlParameter1.M_enButtonEnabled3 = enButtonEnabled3;
                                             m_classTrace1.Add("UserControlParameter.M_enButtonEnabled3-A", enButtonEnabled3.ToString());
 
