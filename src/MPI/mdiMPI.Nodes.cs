@@ -376,8 +376,8 @@ namespace MPI
             }
             else
             {
-                var enUserControlReset1 = EnumUserControl.AllBufferAndDisplayAndTreeView & ~EnumUserControl.ResetBuffer;
-                reset("getNodes().m_bUserLevelChange (3)", enUserControlReset1);
+                var enUserControlReset = EnumUserControl.AllBufferAndDisplayAndTreeView & ~EnumUserControl.ResetBuffer;
+                reset("getNodes().m_bUserLevelChange (3)", enUserControlReset);
 
                 m_bUserLevelChange = false;
             }
@@ -389,8 +389,8 @@ namespace MPI
             {
                 for (int nI = 0; nI < cnArrStructNodeScan.Length; nI++)
                 {
-                    var enNodeID1 = ScanDeviceData("getNodes()", cnArrStructNodeScan[nI], EnumQueueType.WithCache);
-                    enNodeID = enNodeID | enNodeID1;
+                    var enNodeIDScanned = ScanDeviceData("getNodes()", cnArrStructNodeScan[nI], EnumQueueType.WithCache);
+                    enNodeID = enNodeID | enNodeIDScanned;
                 }
 
                 M_bWaitForResponse = true;
@@ -410,11 +410,11 @@ namespace MPI
             int conf = ClassDllApi.DllPrHApplnGetParameterDataMag(m_StructDataBaseValues.PRM_NUM_CONF);
             EnumConfirm enConfirm = ClassDllApi.DllPrHApplnGetParameterDataMag(m_StructDataBaseValues.PRM_NUM_CONF) == 0 ? EnumConfirm.Yes : EnumConfirm.No;
 
-            var PC_SELF_TIMED_CYCLE_PARAMETER = new { PRM_COM_NUM, PC_LANG, TEXT_SELECTION, PRM_FTDI_NO, PRM_MPI_POWER, pc_node_num, pc_node_number, pc_node_type, par_count, val_count, conf, enConfirm, selftimed = ClassDllApi.DllPrHApplnGetParameterDataMag(m_StructDataBaseValues.PRM_NUM_SELF_TIMED_PERIOD) };
+            var PC_NODE_PARAMETER = new { PRM_COM_NUM, PC_LANG, TEXT_SELECTION, PRM_FTDI_NO, PRM_MPI_POWER, pc_node_num, pc_node_number, pc_node_type, par_count, val_count, conf, enConfirm, selftimed = ClassDllApi.DllPrHApplnGetParameterDataMag(m_StructDataBaseValues.PRM_NUM_SELF_TIMED_PERIOD) };
 
-            int pc_node_num1 = PC_SELF_TIMED_CYCLE_PARAMETER.pc_node_num & 0x07;
-            m_classWaiting2.Node[pc_node_num1].Values.M_uLength = PC_SELF_TIMED_CYCLE_PARAMETER.val_count;
-            m_classWaiting2.Node[pc_node_num1].Parameters.M_uLength = PC_SELF_TIMED_CYCLE_PARAMETER.par_count;
+            int pc_node_index = PC_NODE_PARAMETER.pc_node_num & 0x07;
+            m_classWaiting2.Node[pc_node_index].Values.M_uLength = PC_NODE_PARAMETER.val_count;
+            m_classWaiting2.Node[pc_node_index].Parameters.M_uLength = PC_NODE_PARAMETER.par_count;
 
             var objProfileList = new List<object>();
             CMatrix.ClassTransfer.ClassValueProfile classValueProfile = null;
@@ -444,7 +444,7 @@ namespace MPI
 
         private void CreateTree(object sender, List<object> objClassArrProfile)
         {
-            var objTreeNodeValueNumNullable = new List<object>();
+            var objTreeTagList = new List<object>();
 
             for (int nI = 0; nI < objClassArrProfile.Count; nI++)
             {
@@ -458,80 +458,80 @@ namespace MPI
                         EnumNodeID enNodeId = default;
                         if (classValueProfile_Current.GetDeviceName(out string strName, out enNodeId, out int nHelpCode))
                         {
-                            objTreeNodeValueNumNullable.Add(new UserControlTreeView.StructDevice(enNodeId, strName, nHelpCode));
+                            objTreeTagList.Add(new UserControlTreeView.StructDevice(enNodeId, strName, nHelpCode));
                         }
 
-                        StructNodeValueNum structNodeValueNum1 = classValueProfile_Current.M_structDestinationNodeValNum;
-                        var ValueNumNullable = new
+                        StructNodeValueNum structNodeValueNum = classValueProfile_Current.M_structDestinationNodeValNum;
+                        var valueEntry = new
                         {
-                            structNodeValueNum1.M_enNodeID,
+                            structNodeValueNum.M_enNodeID,
                             strValueName = classValueProfile_Current.M_ValueName,
                             structNode = classValueProfile_Current.M_structDestinationNodeValNum.M_structNode,
                             IsUserLevel = classValueProfile_Current.Check(m_enModusLevel)
                         };
 
-                        if (ValueNumNullable.IsUserLevel == true)
+                        if (valueEntry.IsUserLevel == true)
                         {
                             int nValueHelpCode = 0;
                             string strValueName;
 
                             if (classValueProfile_Current.GetValueName(out strValueName, out nValueHelpCode))
                             {
-                                UserControlTreeView.StructValueNodes1 StructValueNodes_A = new UserControlTreeView.StructValueNodes1(ValueNumNullable.structNode, strValueName, nValueHelpCode);
-                                objTreeNodeValueNumNullable.Add(StructValueNodes_A);
+                                UserControlTreeView.StructValueNodes1 structValueNodes1 = new UserControlTreeView.StructValueNodes1(valueEntry.structNode, strValueName, nValueHelpCode);
+                                objTreeTagList.Add(structValueNodes1);
                             }
                         }
                     }
                     else
                     {
-                        StructNodeValueNum structNodeValueNum1 = classValueProfile_Current.M_structDestinationNodeValNum;
-                        var ValueNumNullable = new
+                        StructNodeValueNum structNodeValueNum = classValueProfile_Current.M_structDestinationNodeValNum;
+                        var valueEntry = new
                         {
-                            structNodeValueNum1.M_enNodeID,
+                            structNodeValueNum.M_enNodeID,
                             strValueName = classValueProfile_Current.M_ValueName,
-                            structNodeValueNum1 = classValueProfile_Current.M_structDestinationNodeValNum,
+                            structNodeValueNum = classValueProfile_Current.M_structDestinationNodeValNum,
                             IsUserLevel = classValueProfile_Current.Check(m_enModusLevel),
-                            nHelpCode = (int?)classValueProfile_Current.M_Designator
+                            nHelpCode = classValueProfile_Current.M_Designator
                         };
 
-                        if (ValueNumNullable.IsUserLevel == true && !string.IsNullOrEmpty(ValueNumNullable.strValueName) == true)
+                        if (valueEntry.IsUserLevel == true && !string.IsNullOrEmpty(valueEntry.strValueName) == true)
                         {
-                            UserControlTreeView.StructValueNodes2 StructValueNodes_B = new UserControlTreeView.StructValueNodes2(ValueNumNullable.structNodeValueNum1, ValueNumNullable.strValueName, ValueNumNullable.nHelpCode.Value);
-                            objTreeNodeValueNumNullable.Add(StructValueNodes_B);
+                            UserControlTreeView.StructValueNodes2 structValueNodes2 = new UserControlTreeView.StructValueNodes2(valueEntry.structNodeValueNum, valueEntry.strValueName, valueEntry.nHelpCode);
+                            objTreeTagList.Add(structValueNodes2);
                         }
                     }
                 }
                 else if (objClassArrProfile[nI] is CMatrix.ClassTransfer.ClassParameterProfile)
                 {
-                    CMatrix.ClassTransfer.ClassParameterProfile cmatrixClassParameterInformation = (CMatrix.ClassTransfer.ClassParameterProfile)objClassArrProfile[nI];
+                    CMatrix.ClassTransfer.ClassParameterProfile classParameterProfile_Current = (CMatrix.ClassTransfer.ClassParameterProfile)objClassArrProfile[nI];
 
-                    var StructParameterNodes = new
+                    var parameterEntry = new
                     {
-                        cmatrixClassParameterInformation.M_structNodeParameterNum,
-                        uValueNum = cmatrixClassParameterInformation.M_ValueNumber,
-                        strParameterName = cmatrixClassParameterInformation.M_strParameterName,
-                        nHelpCode = cmatrixClassParameterInformation.M_Designator,
-                        cmatrixClassParameterInformation.M_structAccessID,
-                        cmatrixClassParameterInformation.M_structFormatID,
-                        IsUserLevel = cmatrixClassParameterInformation.Check(m_enModusLevel)
+                        classParameterProfile_Current.M_structNodeParameterNum,
+                        uValueNum = classParameterProfile_Current.M_ValueNumber,
+                        strParameterName = classParameterProfile_Current.M_strParameterName,
+                        nHelpCode = classParameterProfile_Current.M_Designator,
+                        classParameterProfile_Current.M_structAccessID,
+                        classParameterProfile_Current.M_structFormatID,
+                        IsUserLevel = classParameterProfile_Current.Check(m_enModusLevel)
                     };
 
-                    if (StructParameterNodes.IsUserLevel == true && !string.IsNullOrEmpty(StructParameterNodes.strParameterName) == true)
+                    if (parameterEntry.IsUserLevel == true && !string.IsNullOrEmpty(parameterEntry.strParameterName) == true)
                     {
-                        UserControlTreeView.StructParameterNodes StructParameterNodes_new = new UserControlTreeView.StructParameterNodes(StructParameterNodes.M_structNodeParameterNum, StructParameterNodes.uValueNum, StructParameterNodes.strParameterName, StructParameterNodes.nHelpCode, StructParameterNodes.M_structAccessID, StructParameterNodes.M_structFormatID);
-                        objTreeNodeValueNumNullable.Add(StructParameterNodes_new);
+                        UserControlTreeView.StructParameterNodes structParameterNodes = new UserControlTreeView.StructParameterNodes(parameterEntry.M_structNodeParameterNum, parameterEntry.uValueNum, parameterEntry.strParameterName, parameterEntry.nHelpCode, parameterEntry.M_structAccessID, parameterEntry.M_structFormatID);
+                        objTreeTagList.Add(structParameterNodes);
 
-                        if (StructParameterNodes_new.M_structNodeValueNum.M_uValNum == 1)
+                        if (structParameterNodes.M_structNodeValueNum.M_uValNum == 1)
                         {
-                            Console.WriteLine(StructParameterNodes_new.M_strTitle);
+                            Console.WriteLine(structParameterNodes.M_strTitle);
                         }
                     }
                 }
             }
 
-            if (objTreeNodeValueNumNullable.Count > 0)
+            if (objTreeTagList.Count > 0)
             {
-                treeViewNew.AddTree(sender.ToString() + "->CreateTree(List<object>)", objTreeNodeValueNumNullable.ToArray());
+                treeViewNew.AddTree(sender.ToString() + "->CreateTree(List<object>)", objTreeTagList.ToArray());
                 if (userControlParameter1.IsEditMode) treeViewNew.SelectedNode = m_trNodeSelect;    // nur der Parameter im Edit-Modus
             }
         }
@@ -558,16 +558,16 @@ namespace MPI
                         byte nMask3 = 0x78;
 
                         byte byIdentifierID = Frame[0, 3];
-                        var x1 = new
+                        var identifier = new
                         {
-                            x0 = byIdentifierID & nMask1,
+                            nRequestBits = byIdentifierID & nMask1,
                             IsWaiting = (byIdentifierID & nMask1) != 0,
                             IsIdle = ((byIdentifierID & nMask2) != nMask3),
                             IsResponse = ((byIdentifierID & nMask1) != 0) && !((byIdentifierID & nMask2) == nMask3),
-                            enIdentifierID = (EnumIdentifierID)(byIdentifierID & 0xF8)
+                            enIdentifierID = (EnumIdentifierID)(byIdentifierID & nMask2)
                         };
 
-                        var str1 = x1.ToString();
+                        var strIdentifier = identifier.ToString();
 
                         ClassDllApi.DllPrHandler(Frame, Res);
 
@@ -585,8 +585,8 @@ namespace MPI
                             if (m_classSerial.IsOpen)
                             {
                                 m_ulSerialOutCounter++;
-                                int nLength1 = ConvertToUartOutputFrame(Frame, out dataSC);
-                                m_classSerial.Write(strDebug + "->PcRouter()", dataSC, 0, nLength1, m_classSimulatorFlag.IsClassVersuch);
+                                int nLength = ConvertToUartOutputFrame(Frame, out dataSC);
+                                m_classSerial.Write(strDebug + "->PcRouter()", dataSC, 0, nLength, m_classSimulatorFlag.IsClassVersuch);
                             }
                         }
                         else
@@ -616,13 +616,13 @@ namespace MPI
 
         private static bool validateAccessLevel(byte[,] resValPflData, EnumModeLevel enUserLevel_Current)
         {
-            int nl;
+            int nAccessLevel;
 
             #region check userlevel
 
-            nl = Convert.ToInt32(((resValPflData[0, 5] >> 1) & 7)); //enAccess
+            nAccessLevel = (resValPflData[0, 5] >> 1) & 7; //enAccess
 
-            var enModusLevel = (EnumModeLevel)(byte)nl;
+            var enModusLevel = (EnumModeLevel)nAccessLevel;
 
             if (enModusLevel > enUserLevel_Current)
             {
@@ -638,23 +638,23 @@ namespace MPI
         {
             try
             {
-                CMatrix.ClassTransfer.ClassParameterCoding_ParameterData classParameterCoding_ParameterData1 = new CMatrix.ClassTransfer.ClassParameterCoding_ParameterData(DATA_FRAME);
-                var stru = new
+                CMatrix.ClassTransfer.ClassParameterCoding_ParameterData classParameterCoding_ParameterData = new CMatrix.ClassTransfer.ClassParameterCoding_ParameterData(DATA_FRAME);
+                var destination = new
                 {
-                    m_DestNodeNumber = classParameterCoding_ParameterData1.m_DestNodeNumber,
-                    dstEnNodeID = classParameterCoding_ParameterData1.M_structNodeParameterNum.M_structNode
+                    m_DestNodeNumber = classParameterCoding_ParameterData.m_DestNodeNumber,
+                    dstEnNodeID = classParameterCoding_ParameterData.M_structNodeParameterNum.M_structNode
                 };
 
                 if (m_classSimulatorFlag.IsClassVersuch == true)
                 {
                     m_classVersuch.Write(string.Format("ValuePrmsCount({0})->A", sender), DATA_FRAME);
-                    m_classVersuch.Write(string.Format("ValuePrmsCount({0})->B", sender), classParameterCoding_ParameterData1.ToString());
+                    m_classVersuch.Write(string.Format("ValuePrmsCount({0})->B", sender), classParameterCoding_ParameterData.ToString());
                 }
 
-                if (classParameterCoding_ParameterData1.IsMaxValueCounter)
+                if (classParameterCoding_ParameterData.IsMaxValueCounter)
                 {
-                    var dstNodeNum = stru.m_DestNodeNumber & 0x07;
-                    m_classWaiting2.Node[dstNodeNum].Values.M_uLength = Convert.ToInt32(classParameterCoding_ParameterData1.M_uParData + 1u);
+                    var dstNodeNum = destination.m_DestNodeNumber & 0x07;
+                    m_classWaiting2.Node[dstNodeNum].Values.M_uLength = Convert.ToInt32(classParameterCoding_ParameterData.M_uParData + 1u);
                     m_classWaiting2.Node[dstNodeNum].Values.Waiting = m_classWaiting2.Node[dstNodeNum].Values.M_uLength;
 
                     if (treeViewNew.IsNodeLevel1 == true)
@@ -662,18 +662,18 @@ namespace MPI
                         SELECTED_VALUE_NODE = treeViewNew.SelectedNode;
                     }
 
-                    m_classWaiting2.Node[(int)m_NodeNumber.M_uNode].Values.Requested = true;
+                    m_classWaiting2.Node[m_NodeNumber.M_uNode].Values.Requested = true;
                 }
-                else if (classParameterCoding_ParameterData1.IsMaxParameterCounter)
+                else if (classParameterCoding_ParameterData.IsMaxParameterCounter)
                 {
-                    var dstNodeNum = stru.m_DestNodeNumber & 0x07;
+                    var dstNodeNum = destination.m_DestNodeNumber & 0x07;
                     if (m_classWaiting2.Node[dstNodeNum].Parameters.M_uLength == 0)
                     {
-                        m_classWaiting2.Node[dstNodeNum].Parameters.M_uLength = Convert.ToInt32(classParameterCoding_ParameterData1.M_uParData + 1u);
+                        m_classWaiting2.Node[dstNodeNum].Parameters.M_uLength = Convert.ToInt32(classParameterCoding_ParameterData.M_uParData + 1u);
                         m_classWaiting2.Node[dstNodeNum].Parameters.Waiting = m_classWaiting2.Node[dstNodeNum].Parameters.M_uLength;
                     }
 
-                    m_classWaiting2.Node[(int)m_NodeNumber.M_uNode].Parameters.Requested = true;
+                    m_classWaiting2.Node[m_NodeNumber.M_uNode].Parameters.Requested = true;
                 }
             }
             catch (Exception ex)
