@@ -26,7 +26,7 @@ namespace MPI
 			static object _objectDataLock = new object();
 			private class ClassDataCache{
 				int m_nIndex;
-				byte[]  m_uDataCache = new byte[263];
+				byte[]  m_uDataCache = new byte[CMatrix.cnRcvBuffSize];
 				public ClassDataCache(){
 				}
 				public void Empty(){
@@ -37,10 +37,10 @@ namespace MPI
 				}
 				public bool IsFrame{
 					get{
-						if(Length > 5 && m_uDataCache[0] == 0x5A && Length > 6 + m_uDataCache[2]){
-							int l = m_uDataCache[2];
-							Console.WriteLine("[{0}] 0x{1:X2}", 6 + l, this[6 + l]);
-							if(this[6 + l] == 0xA5){
+						if(Length > 5 && m_uDataCache[0] == cnSOF && Length > cnOffEOF + m_uDataCache[2]){
+							int nLen = m_uDataCache[2];
+							Console.WriteLine("[{0}] 0x{1:X2}", cnOffEOF + nLen, this[cnOffEOF + nLen]);
+							if(this[cnOffEOF + nLen] == cnEOF){
 								return true;
 							}
 						}
@@ -50,7 +50,7 @@ namespace MPI
 				public bool Add(byte uData){
 					if(m_nIndex + 1 < m_uDataCache.Length){
 						if(m_nIndex == 0){
-							if(uData == 0x5A){
+							if(uData == cnSOF){
 								m_uDataCache[m_nIndex++] = uData;
 							}
 						}
@@ -90,11 +90,11 @@ namespace MPI
 				lock(_objectDataLock){
 					for(int i = 0; i < arrData.Length; ++i){
 						++m_ulDataCounter;
-						if(m_uData1 == 0x5A && arrData[i] == 0x5A){
+						if(m_uData1 == cnSOF && arrData[i] == cnSOF){
 							m_uData1 = 0;
 							continue;
 						}
-						else if(m_uData1 == 0x5A){
+						else if(m_uData1 == cnSOF){
 							if(m_classDataCache.IsFrame){
 								if(m_structFrameHeader.m_nFrameLen >= cnFramesSize){
 									m_structFrameHeader.m_nFrameIndex = (m_structFrameHeader.m_nFrameIndex + 1)%cnFramesSize;
@@ -108,9 +108,9 @@ namespace MPI
 								m_classDataCache.Empty();
 							}
 							else m_classDataCache.Empty();	// kein ganzer Frame vor diesem SOF: verwerfen
-							m_classDataCache.Add(0x5A);	// SOF des neuen Frames
+							m_classDataCache.Add(cnSOF);	// SOF des neuen Frames
 						}
-						if(m_uData1 == 0xA5 && arrData[i] == 0xA5){
+						if(m_uData1 == cnEOF && arrData[i] == cnEOF){
 							m_uData1 = 0;
 						}
 						else{
@@ -123,7 +123,7 @@ namespace MPI
 			public bool GetDataFrom(out byte[,] DataFromSc){
 				lock(_objectDataLock){
 					if(m_structFrameHeader.m_nFrameLen > 0){
-						DataFromSc = new byte[1, 263];
+						DataFromSc = new byte[1, CMatrix.cnRcvBuffSize];
 						for(int i = 0; i < DataFromSc.GetLength(1); ++i){
 							DataFromSc[0, i] = m_DataFromSc[m_structFrameHeader.m_nFrameIndex, i];
 						}
