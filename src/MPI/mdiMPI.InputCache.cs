@@ -315,18 +315,18 @@ namespace MPI
 						switch(strUnit.Trim(' ')){
 							case cnstrChangeUnitNNNum:{
 									string strDescription = "";
-									string str = "";
-									int nPrmInd = 0;
+									string strValueName = "";
+									int nHelpCode = 0;
 									byte uNode = 0;
 									if(byte.TryParse(structCurrentParameterValue.M_strData, out uNode)){
 										string strNNNum = string.Format("(N{0})", uNode);
-										if(cMatrix.m_classVM.GetValueName(new StructNodeValueNum(uNode, 0), out str, out nPrmInd)){
-											if(!string.IsNullOrEmpty(str)){
+										if(cMatrix.m_classVM.GetValueName(new StructNodeValueNum(uNode, 0), out strValueName, out nHelpCode)){
+											if(!string.IsNullOrEmpty(strValueName)){
 												if(bSetNumber){
-													structCurrentParameterValue = new StructShowData(string.Format("{0} {1}", str, strNNNum), strDescription);
+													structCurrentParameterValue = new StructShowData(string.Format("{0} {1}", strValueName, strNNNum), strDescription);
 												}
 												else{
-													structCurrentParameterValue = new StructShowData(str, strDescription);
+													structCurrentParameterValue = new StructShowData(strValueName, strDescription);
 												}
 											}
 											else{
@@ -349,22 +349,22 @@ namespace MPI
 							case cnstrChangeUnitVNNum6:
 							case cnstrChangeUnitVNNum7:{
 									byte uNode = System.Convert.ToByte(strUnit.Trim(' ')[3] - '0');
-									byte uMsg = 0;
-									if(byte.TryParse(structCurrentParameterValue.M_strData, out uMsg)){
-										StructNodeValueNum structValueNode = new StructNodeValueNum(uNode, uMsg);
+									byte uValueNum = 0;
+									if(byte.TryParse(structCurrentParameterValue.M_strData, out uValueNum)){
+										StructNodeValueNum structValueNode = new StructNodeValueNum(uNode, uValueNum);
 										string strDescription = "";
 
-										int nPrmInd = 0;
-										string str = "";
+										int nHelpCode = 0;
+										string strValueName = "";
 
-										string strVNNum = string.Format("(N{0}:V{1})", uNode, uMsg);
-										cMatrix.m_classVM.GetValueName(structValueNode, out str, out nPrmInd);
-										if(!string.IsNullOrEmpty(str)){
+										string strVNNum = string.Format("(N{0}:V{1})", uNode, uValueNum);
+										cMatrix.m_classVM.GetValueName(structValueNode, out strValueName, out nHelpCode);
+										if(!string.IsNullOrEmpty(strValueName)){
 											if(bSetNumber){
-												structCurrentParameterValue = new StructShowData(string.Format("{0} {1}", str, strVNNum), strDescription);
+												structCurrentParameterValue = new StructShowData(string.Format("{0} {1}", strValueName, strVNNum), strDescription);
 											}
 											else{
-												structCurrentParameterValue = new StructShowData(str, strDescription);
+												structCurrentParameterValue = new StructShowData(strValueName, strDescription);
 											}
 										}
 										else{
@@ -401,12 +401,12 @@ namespace MPI
 						switch(strUnit.Trim(' ')){
 							case cnstrChangeUnitNNNum:{
 									string strDescription = "";
-									string str = "";
-									int nPrmInd = 0;
+									string strValueName = "";
+									int nHelpCode = 0;
 									StructNodeValueNum structValueNode = new StructNodeValueNum((byte)(0xFF&uParMag), 0);
-									cMatrix.m_classVM.GetValueName(structValueNode, out str, out nPrmInd);
-									if(!string.IsNullOrEmpty(str)){
-										structCurrentParameterValue = new StructShowData(str, strDescription);
+									cMatrix.m_classVM.GetValueName(structValueNode, out strValueName, out nHelpCode);
+									if(!string.IsNullOrEmpty(strValueName)){
+										structCurrentParameterValue = new StructShowData(strValueName, strDescription);
 									}
 									else{
 										structCurrentParameterValue = new StructShowData(structCurrentParameterValue.M_objData, strDescription);
@@ -423,18 +423,18 @@ namespace MPI
 							case cnstrChangeUnitVNNum6:
 							case cnstrChangeUnitVNNum7:{
 									byte uNode = System.Convert.ToByte(strUnit.Trim(' ')[3] - '0');
-									byte uMsg = (byte)(0xFF&uParMag);
-									StructNodeValueNum structValueNode = new StructNodeValueNum(uNode, uMsg);
+									byte uValueNum = (byte)(0xFF&uParMag);
+									StructNodeValueNum structValueNode = new StructNodeValueNum(uNode, uValueNum);
 									string strDescription = "";
 
-									int nPrmInd = 0;
-									string str = "";
-									cMatrix.m_classVM.GetValueName(structValueNode, out str, out nPrmInd);
-									if(!string.IsNullOrEmpty(str)){
-										structCurrentParameterValue = new StructShowData(str, strDescription);
+									int nHelpCode = 0;
+									string strValueName = "";
+									cMatrix.m_classVM.GetValueName(structValueNode, out strValueName, out nHelpCode);
+									if(!string.IsNullOrEmpty(strValueName)){
+										structCurrentParameterValue = new StructShowData(strValueName, strDescription);
 									}
 									else{
-										string strVNNum = string.Format("N{0}:V{1}",uNode, uMsg);
+										string strVNNum = string.Format("N{0}:V{1}",uNode, uValueNum);
 										structCurrentParameterValue = new StructShowData(strVNNum , strDescription);
 									}
 									bRet = true;
@@ -553,8 +553,8 @@ namespace MPI
 			Dictionary<StructNode, int> m_dicDesignatorNode = new Dictionary<StructNode, int>();
 			public ClassDesignatorNode() {
 			}
-			public void Set(StructNode m_structNode, int m_nDesignator) {
-				m_dicDesignatorNode[m_structNode] = m_nDesignator;
+			public void Set(StructNode structNode, int nDesignator) {
+				m_dicDesignatorNode[structNode] = nDesignator;
 			}
 			public bool GetStructNode(int nModuleDesignator, out StructNode structNode) {
 				bool bRet = false;
