@@ -2641,7 +2641,7 @@ namespace MPI
             public bool GetData(NamespaceUserCtrlTreeView.UserControlTreeView.StructValueNodes2 structValueNodes2, out CMatrix.ClassTransfer.ClassValueProfile classValueProfile)
             {
 
-                return GetData(new StructNodeValueNum(structValueNodes2.M_nNodes, structValueNodes2.M_uValNum), out classValueProfile);
+                return GetData(new StructNodeValueNum(structValueNodes2.M_uNode, structValueNodes2.M_uValNum), out classValueProfile);
             }
             public bool GetData(StructNodeValueNum structNodeValueNum, out CMatrix.ClassTransfer.ClassValueProfile classValueProfile)
             {

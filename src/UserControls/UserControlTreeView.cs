@@ -138,7 +138,7 @@ namespace NamespaceUserCtrlTreeView
             }
             public StructNodeValueNum M_structNodeValueNum { get; private set; }
             public StructNode M_structNode { get { return M_structNodeValueNum.M_structNode; } }
-            public byte M_nNodes { get { return M_structNodeValueNum.M_uNode; } }
+            public byte M_uNode { get { return M_structNodeValueNum.M_uNode; } }
             public byte M_uValNum { get { return M_structNodeValueNum.M_uValNum; } }
             public string M_strTitle { get; private set; }
             public int M_nHelpCode { get; private set; }
