@@ -1,5 +1,5 @@
 /* Galviren_C_Code_DLL2.c: stands in for Galviren_C_Code_DLL2.dll, the PC node's protocol library
- * that mdiMPI.ClassDllApi imports (src/MPI/mdiMPI.2.cs); built as a Linux shared object of that name.
+ * that mdiMPI.ClassDllApi imports (src/MPI/mdiMPI.DllApi.cs); built as a Linux shared object of that name.
  *
  * Default passwords (parameters 19..22): Adjust 1111, Setup 2222, Calibration 3333, Factory 4444.
  *

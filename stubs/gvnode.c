@@ -1,5 +1,5 @@
 /* gvnode.c: one node of the Galviren bus, shared by the stand-in PC node library and the
- * stand-in bus nodes: answers requests from its value and parameter tables (NOTES.md section 2). */
+ * stand-in bus nodes: answers requests from its value and parameter tables. */
 #include <string.h>
 #include "gvnode.h"
 

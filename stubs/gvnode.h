@@ -1,4 +1,4 @@
-/* gvnode.h: one node of the Galviren bus (NOTES.md section 2), shared by the stand-in
+/* gvnode.h: one node of the Galviren bus, shared by the stand-in
  * PC node library (Galviren_C_Code_DLL2.c) and the stand-in bus nodes (nodes.c). */
 #ifndef GVNODE_H
 #define GVNODE_H
