@@ -601,11 +601,11 @@ namespace MPI
 			private class ClassValuePrf : ClassNode {
 				List<ClassParameterPrf> listParameterPrf = new List<ClassParameterPrf>();
 				public byte M_uNodeID;
-				public byte M_uValuNum;
+				public byte M_uValueNum;
 				public string M_strName;
-				public ClassValuePrf(byte uNodeID, byte uValuNum, string strName) : base(uNodeID) {
+				public ClassValuePrf(byte uNodeID, byte uValueNum, string strName) : base(uNodeID) {
 					M_uNodeID = uNodeID;
-					M_uValuNum = uValuNum;
+					M_uValueNum = uValueNum;
 					M_strName = strName;
 				}
 			}
