@@ -413,12 +413,12 @@ namespace MPI
 								{
 									UserControlTreeView.IInterfaceTag_Level2_or_3 interfaceTag = (UserControlTreeView.IInterfaceTag_Level2_or_3)selectedNode.Tag;
 									List<StructNodeValueNum> listScan = new List<StructNodeValueNum>();
-									var classNumbers = new
+									var processValueEntry = new
 									{
 										M_structNodeValueNum_ProcessValue = interfaceTag.M_structNodeValueNum,
 										interfaceTag.M_strTitle
 									};
-									StructNodeValueNum structNodeValueNum_ProcessValue = classNumbers.M_structNodeValueNum_ProcessValue;
+									StructNodeValueNum structNodeValueNum_ProcessValue = processValueEntry.M_structNodeValueNum_ProcessValue;
 									if (structNodeValueNum_ProcessValue.M_uValNum > 0)
 									{
 										mdiMPI.ClassNameUnit classProcessValue = new mdiMPI.ClassNameUnit();
@@ -426,14 +426,14 @@ namespace MPI
 										ClassValueProfile classValueProfile = null;
 										if (selectedNode.Nodes.Count == 0)
 										{
-											this.ScanValueProfile(str + "trLevelNodes_AfterSelect_fkt(31)", classNumbers.M_structNodeValueNum_ProcessValue, mdiMPI.EnumQueueType.WithCache);
-											if (this.m_cMatrix.m_classVM.GetData(classNumbers.M_structNodeValueNum_ProcessValue, out classValueProfile))
+											this.ScanValueProfile(str + "trLevelNodes_AfterSelect_fkt(31)", processValueEntry.M_structNodeValueNum_ProcessValue, mdiMPI.EnumQueueType.WithCache);
+											if (this.m_cMatrix.m_classVM.GetData(processValueEntry.M_structNodeValueNum_ProcessValue, out classValueProfile))
 											{
 												this.ScanValueProfile(str + "trLevelNodes_AfterSelect_fkt(32)", classValueProfile.M_structSourceNodeValNum, mdiMPI.EnumQueueType.WithCache);
 											}
-											this.GetProcessValueAndSourceValue(classNumbers.M_structNodeValueNum_ProcessValue, out classProcessValue, out classSourceValue);
+											this.GetProcessValueAndSourceValue(processValueEntry.M_structNodeValueNum_ProcessValue, out classProcessValue, out classSourceValue);
 											byte[,] framedata = null;
-											if (!this.m_cMatrix.m_classVM.IsSelfTimed(classNumbers.M_structNodeValueNum_ProcessValue) && this.ScanValueData(classNumbers.M_structNodeValueNum_ProcessValue, out framedata))
+											if (!this.m_cMatrix.m_classVM.IsSelfTimed(processValueEntry.M_structNodeValueNum_ProcessValue) && this.ScanValueData(processValueEntry.M_structNodeValueNum_ProcessValue, out framedata))
 											{
 												this.ShowValueData("trLevel_AfterSelect(51)", framedata);
 											}
@@ -452,8 +452,8 @@ namespace MPI
 										}
 										else
 										{
-											this.GetProcessValueAndSourceValue(classNumbers.M_structNodeValueNum_ProcessValue, out classProcessValue, out classSourceValue);
-											this.m_cMatrix.m_classVM.GetData(classNumbers.M_structNodeValueNum_ProcessValue, out classValueProfile);
+											this.GetProcessValueAndSourceValue(processValueEntry.M_structNodeValueNum_ProcessValue, out classProcessValue, out classSourceValue);
+											this.m_cMatrix.m_classVM.GetData(processValueEntry.M_structNodeValueNum_ProcessValue, out classValueProfile);
 										}
 										bool bHideSourceValue = true;
 										if (classValueProfile != null && this.m_cMatrix.m_classVM.IsAccess(classValueProfile.M_structSourceNodeValNum, this.m_enModusLevel))
