@@ -26,7 +26,7 @@ namespace MPI
 			static object _objectDataLock = new object();
 			private class ClassDataCache{
 				int m_nIndex;
-				byte[]  m_uDataCache = new byte[263];
+				byte[]  m_uDataCache = new byte[CMatrix.cnRcvBuffSize];
 				public ClassDataCache(){
 				}
 				public void Empty(){
@@ -37,10 +37,10 @@ namespace MPI
 				}
 				public bool IsFrame{
 					get{
-						if(Length > 5 && m_uDataCache[0] == 0x5A && Length > 6 + m_uDataCache[2]){
-							int l = m_uDataCache[2];
-							Console.WriteLine("[{0}] 0x{1:X2}", 6 + l, this[6 + l]);
-							if(this[6 + l] == 0xA5){
+						if(Length > 5 && m_uDataCache[0] == cnSOF && Length > cnOffEOF + m_uDataCache[2]){
+							int nLen = m_uDataCache[2];
+							Console.WriteLine("[{0}] 0x{1:X2}", cnOffEOF + nLen, this[cnOffEOF + nLen]);
+							if(this[cnOffEOF + nLen] == cnEOF){
 								return true;
 							}
 						}
@@ -50,7 +50,7 @@ namespace MPI
 				public bool Add(byte uData){
 					if(m_nIndex + 1 < m_uDataCache.Length){
 						if(m_nIndex == 0){
-							if(uData == 0x5A){
+							if(uData == cnSOF){
 								m_uDataCache[m_nIndex++] = uData;
 							}
 						}
@@ -90,11 +90,11 @@ namespace MPI
 				lock(_objectDataLock){
 					for(int i = 0; i < arrData.Length; ++i){
 						++m_ulDataCounter;
-						if(m_uData1 == 0x5A && arrData[i] == 0x5A){
+						if(m_uData1 == cnSOF && arrData[i] == cnSOF){
 							m_uData1 = 0;
 							continue;
 						}
-						else if(m_uData1 == 0x5A){
+						else if(m_uData1 == cnSOF){
 							if(m_classDataCache.IsFrame){
 								if(m_structFrameHeader.m_nFrameLen >= cnFramesSize){
 									m_structFrameHeader.m_nFrameIndex = (m_structFrameHeader.m_nFrameIndex + 1)%cnFramesSize;
@@ -108,9 +108,9 @@ namespace MPI
 								m_classDataCache.Empty();
 							}
 							else m_classDataCache.Empty();	// kein ganzer Frame vor diesem SOF: verwerfen
-							m_classDataCache.Add(0x5A);	// SOF des neuen Frames
+							m_classDataCache.Add(cnSOF);	// SOF des neuen Frames
 						}
-						if(m_uData1 == 0xA5 && arrData[i] == 0xA5){
+						if(m_uData1 == cnEOF && arrData[i] == cnEOF){
 							m_uData1 = 0;
 						}
 						else{
@@ -123,7 +123,7 @@ namespace MPI
 			public bool GetDataFrom(out byte[,] DataFromSc){
 				lock(_objectDataLock){
 					if(m_structFrameHeader.m_nFrameLen > 0){
-						DataFromSc = new byte[1, 263];
+						DataFromSc = new byte[1, CMatrix.cnRcvBuffSize];
 						for(int i = 0; i < DataFromSc.GetLength(1); ++i){
 							DataFromSc[0, i] = m_DataFromSc[m_structFrameHeader.m_nFrameIndex, i];
 						}
@@ -315,18 +315,18 @@ namespace MPI
 						switch(strUnit.Trim(' ')){
 							case cnstrChangeUnitNNNum:{
 									string strDescription = "";
-									string str = "";
-									int nPrmInd = 0;
+									string strValueName = "";
+									int nHelpCode = 0;
 									byte uNode = 0;
 									if(byte.TryParse(structCurrentParameterValue.M_strData, out uNode)){
 										string strNNNum = string.Format("(N{0})", uNode);
-										if(cMatrix.m_classVM.GetValueName(new StructNodeValueNum(uNode, 0), out str, out nPrmInd)){
-											if(!string.IsNullOrEmpty(str)){
+										if(cMatrix.m_classVM.GetValueName(new StructNodeValueNum(uNode, 0), out strValueName, out nHelpCode)){
+											if(!string.IsNullOrEmpty(strValueName)){
 												if(bSetNumber){
-													structCurrentParameterValue = new StructShowData(string.Format("{0} {1}", str, strNNNum), strDescription);
+													structCurrentParameterValue = new StructShowData(string.Format("{0} {1}", strValueName, strNNNum), strDescription);
 												}
 												else{
-													structCurrentParameterValue = new StructShowData(str, strDescription);
+													structCurrentParameterValue = new StructShowData(strValueName, strDescription);
 												}
 											}
 											else{
@@ -349,22 +349,22 @@ namespace MPI
 							case cnstrChangeUnitVNNum6:
 							case cnstrChangeUnitVNNum7:{
 									byte uNode = System.Convert.ToByte(strUnit.Trim(' ')[3] - '0');
-									byte uMsg = 0;
-									if(byte.TryParse(structCurrentParameterValue.M_strData, out uMsg)){
-										StructNodeValueNum structValueNode = new StructNodeValueNum(uNode, uMsg);
+									byte uValueNum = 0;
+									if(byte.TryParse(structCurrentParameterValue.M_strData, out uValueNum)){
+										StructNodeValueNum structValueNode = new StructNodeValueNum(uNode, uValueNum);
 										string strDescription = "";
 
-										int nPrmInd = 0;
-										string str = "";
+										int nHelpCode = 0;
+										string strValueName = "";
 
-										string strVNNum = string.Format("(N{0}:V{1})", uNode, uMsg);
-										cMatrix.m_classVM.GetValueName(structValueNode, out str, out nPrmInd);
-										if(!string.IsNullOrEmpty(str)){
+										string strVNNum = string.Format("(N{0}:V{1})", uNode, uValueNum);
+										cMatrix.m_classVM.GetValueName(structValueNode, out strValueName, out nHelpCode);
+										if(!string.IsNullOrEmpty(strValueName)){
 											if(bSetNumber){
-												structCurrentParameterValue = new StructShowData(string.Format("{0} {1}", str, strVNNum), strDescription);
+												structCurrentParameterValue = new StructShowData(string.Format("{0} {1}", strValueName, strVNNum), strDescription);
 											}
 											else{
-												structCurrentParameterValue = new StructShowData(str, strDescription);
+												structCurrentParameterValue = new StructShowData(strValueName, strDescription);
 											}
 										}
 										else{
@@ -401,12 +401,12 @@ namespace MPI
 						switch(strUnit.Trim(' ')){
 							case cnstrChangeUnitNNNum:{
 									string strDescription = "";
-									string str = "";
-									int nPrmInd = 0;
+									string strValueName = "";
+									int nHelpCode = 0;
 									StructNodeValueNum structValueNode = new StructNodeValueNum((byte)(0xFF&uParMag), 0);
-									cMatrix.m_classVM.GetValueName(structValueNode, out str, out nPrmInd);
-									if(!string.IsNullOrEmpty(str)){
-										structCurrentParameterValue = new StructShowData(str, strDescription);
+									cMatrix.m_classVM.GetValueName(structValueNode, out strValueName, out nHelpCode);
+									if(!string.IsNullOrEmpty(strValueName)){
+										structCurrentParameterValue = new StructShowData(strValueName, strDescription);
 									}
 									else{
 										structCurrentParameterValue = new StructShowData(structCurrentParameterValue.M_objData, strDescription);
@@ -423,18 +423,18 @@ namespace MPI
 							case cnstrChangeUnitVNNum6:
 							case cnstrChangeUnitVNNum7:{
 									byte uNode = System.Convert.ToByte(strUnit.Trim(' ')[3] - '0');
-									byte uMsg = (byte)(0xFF&uParMag);
-									StructNodeValueNum structValueNode = new StructNodeValueNum(uNode, uMsg);
+									byte uValueNum = (byte)(0xFF&uParMag);
+									StructNodeValueNum structValueNode = new StructNodeValueNum(uNode, uValueNum);
 									string strDescription = "";
 
-									int nPrmInd = 0;
-									string str = "";
-									cMatrix.m_classVM.GetValueName(structValueNode, out str, out nPrmInd);
-									if(!string.IsNullOrEmpty(str)){
-										structCurrentParameterValue = new StructShowData(str, strDescription);
+									int nHelpCode = 0;
+									string strValueName = "";
+									cMatrix.m_classVM.GetValueName(structValueNode, out strValueName, out nHelpCode);
+									if(!string.IsNullOrEmpty(strValueName)){
+										structCurrentParameterValue = new StructShowData(strValueName, strDescription);
 									}
 									else{
-										string strVNNum = string.Format("N{0}:V{1}",uNode, uMsg);
+										string strVNNum = string.Format("N{0}:V{1}",uNode, uValueNum);
 										structCurrentParameterValue = new StructShowData(strVNNum , strDescription);
 									}
 									bRet = true;
@@ -553,8 +553,8 @@ namespace MPI
 			Dictionary<StructNode, int> m_dicDesignatorNode = new Dictionary<StructNode, int>();
 			public ClassDesignatorNode() {
 			}
-			public void Set(StructNode m_structNode, int m_nDesignator) {
-				m_dicDesignatorNode[m_structNode] = m_nDesignator;
+			public void Set(StructNode structNode, int nDesignator) {
+				m_dicDesignatorNode[structNode] = nDesignator;
 			}
 			public bool GetStructNode(int nModuleDesignator, out StructNode structNode) {
 				bool bRet = false;
@@ -601,11 +601,11 @@ namespace MPI
 			private class ClassValuePrf : ClassNode {
 				List<ClassParameterPrf> listParameterPrf = new List<ClassParameterPrf>();
 				public byte M_uNodeID;
-				public byte M_uValuNum;
+				public byte M_uValueNum;
 				public string M_strName;
-				public ClassValuePrf(byte uNodeID, byte uValuNum, string strName) : base(uNodeID) {
+				public ClassValuePrf(byte uNodeID, byte uValueNum, string strName) : base(uNodeID) {
 					M_uNodeID = uNodeID;
-					M_uValuNum = uValuNum;
+					M_uValueNum = uValueNum;
 					M_strName = strName;
 				}
 			}

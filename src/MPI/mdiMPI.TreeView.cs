@@ -22,14 +22,13 @@ namespace MPI
 			try
 			{
 				bool isLoadTreeParameters = this.m_classSimulatorFlag.IsLoadTreeParameters;
-				List<object> list = new List<object>();
-				StructNode strctNode_Current = new StructNode(this.m_NodeNumber);
-				int parameterLength = (int)this.m_classWaiting2.Node[(int)strctNode_Current.M_uNode].Parameters.M_uLength;
+				List<object> listDebug = new List<object>();
+				StructNode structNode_Current = new StructNode(this.m_NodeNumber);
+				int parameterLength = this.m_classWaiting2.Node[structNode_Current.M_uNode].Parameters.M_uLength;
 				TreeNode selectedNode = this.treeViewNew.SelectedNode;
 				string strLog = string.Format("selectedNode: {0}; {1}; ", selectedNode.Level, selectedNode.Text);
 				ClassLogFile.WriteFunctionData("frmMain.LoadTreeParameters()", strLog);
 				this.m_extNode = new TreeNode();
-				new List<StructNodeValueNum>();
 				if (this.treeViewNew.IsNodeLevel2)
 				{
 					selectedNode.Nodes.Clear();
@@ -38,74 +37,71 @@ namespace MPI
 				if (selectedNode_Tag is UserControlTreeView.IInterfaceTag_Level2_or_3)
 				{
 					StructNodeValueNum structNodeValueNum_Current = ((UserControlTreeView.IInterfaceTag_Level2_or_3)selectedNode_Tag).M_structNodeValueNum;
-					List<ClassParameterProfile> list2 = new List<ClassParameterProfile>();
-					List<StructNodeParameterNum> list3 = new List<StructNodeParameterNum>();
+					List<ClassParameterProfile> listParameterProfiles = new List<ClassParameterProfile>();
+					List<StructNodeParameterNum> listMissingParameterNums = new List<StructNodeParameterNum>();
 					for (int i = 0; i < parameterLength; i++)
 					{
 						StructNodeParameterNum structNodeParameterNum = new StructNodeParameterNum(this.m_NodeNumber, i);
-						ClassParameterProfile item;
-						if (this.m_cMatrix.m_classPM.GetData(structNodeParameterNum, out item))
+						ClassParameterProfile classParameterProfile;
+						if (this.m_cMatrix.m_classPM.GetData(structNodeParameterNum, out classParameterProfile))
 						{
-							list2.Add(item);
+							listParameterProfiles.Add(classParameterProfile);
 						}
 						else
 						{
-							list3.Add(structNodeParameterNum);
+							listMissingParameterNums.Add(structNodeParameterNum);
 						}
 					}
-					new List<object>();
-					ClassParameterProfile[] allProfiles = list2.ToArray();
+					ClassParameterProfile[] allProfiles = listParameterProfiles.ToArray();
 					IEnumerable<ClassParameterProfile> nodeProfiles = allProfiles
-						.Where(p => p.M_structNodeParameterNum.M_structNode.CompareTo(strctNode_Current) == 0)
+						.Where(p => p.M_structNodeParameterNum.M_structNode.CompareTo(structNode_Current) == 0)
 						.Where(p => p.M_structNodeValueNum.M_uValNum == structNodeValueNum_Current.M_uValNum)
 						.Where(p => p.M_structNodeParameterNum.M_uParNum != 0);
 					ClassParameterProfile[] sortedProfiles = nodeProfiles.Where(p => !string.IsNullOrEmpty(p.M_strParameterName)).OrderBy(p => p.M_structNodeParameterNum.M_uParNum).OrderBy(p => p.M_structAccessID.IsExtendedMenu).ToArray<ClassParameterProfile>();
-					ClassParameterProfile[] array = sortedProfiles.Where(p => p.M_structAccessID.Check(this.m_enModusLevel)).OrderBy(p => p.M_structNodeParameterNum.M_uParNum).OrderBy(p => p.M_structAccessID.IsExtendedMenu).ToArray<ClassParameterProfile>();
-					TreeNode treeNode = selectedNode;
-					bool flag = false;
+					ClassParameterProfile[] userLevelProfiles = sortedProfiles.Where(p => p.M_structAccessID.Check(this.m_enModusLevel)).OrderBy(p => p.M_structNodeParameterNum.M_uParNum).OrderBy(p => p.M_structAccessID.IsExtendedMenu).ToArray<ClassParameterProfile>();
+					bool isExtendedMenuNodeAdded = false;
 					if (isLoadTreeParameters)
 					{
-						list.Add("LoadTreeParameter() -> listExtendedMenu_all_with_UserLevel -> all");
-						list.AddRange(allProfiles);
-						list.Add("LoadTreeParameter() -> listExtendedMenu_all_with_UserLevel -> ungefiltert");
-						list.AddRange(sortedProfiles);
-						list.Add("LoadTreeParameter() -> listExtendedMenu_all_with_UserLevel -> gefilter: " + this.m_enModusLevel.ToString());
-						list.AddRange(array);
-						this.SaveTest("LoadTreeParameter()", list, null);
+						listDebug.Add("LoadTreeParameter() -> listExtendedMenu_all_with_UserLevel -> all");
+						listDebug.AddRange(allProfiles);
+						listDebug.Add("LoadTreeParameter() -> listExtendedMenu_all_with_UserLevel -> ungefiltert");
+						listDebug.AddRange(sortedProfiles);
+						listDebug.Add("LoadTreeParameter() -> listExtendedMenu_all_with_UserLevel -> gefilter: " + this.m_enModusLevel.ToString());
+						listDebug.AddRange(userLevelProfiles);
+						this.SaveTest("LoadTreeParameter()", listDebug, null);
 					}
-					ClassParameterProfile[] array2 = array;
-					for (int j = 0; j < array2.Length; j++)
+					for (int j = 0; j < userLevelProfiles.Length; j++)
 					{
-						ClassParameterProfile classParameterProfile2 = array2[j];
-						UserControlTreeView.StructParameterNodes structParameterNodes = new UserControlTreeView.StructParameterNodes(classParameterProfile2.M_structNodeParameterNum, classParameterProfile2.M_structNodeValueNum.M_uValNum, classParameterProfile2.M_strParameterName, classParameterProfile2.M_Designator, classParameterProfile2.M_structAccessID, classParameterProfile2.M_structFormatID);
-						if (!classParameterProfile2.M_structAccessID.IsExtendedMenu)
+						ClassParameterProfile classParameterProfile = userLevelProfiles[j];
+						UserControlTreeView.StructParameterNodes structParameterNodes = new UserControlTreeView.StructParameterNodes(classParameterProfile.M_structNodeParameterNum, classParameterProfile.M_structNodeValueNum.M_uValNum, classParameterProfile.M_strParameterName, classParameterProfile.M_Designator, classParameterProfile.M_structAccessID, classParameterProfile.M_structFormatID);
+						if (!classParameterProfile.M_structAccessID.IsExtendedMenu)
 						{
-							TreeNode treeNode2 = new TreeNode();
-							treeNode2.Text = structParameterNodes.M_strTitle;
-							treeNode2.Tag = structParameterNodes;
-							treeNode2.Name = structParameterNodes.GetTreeName();
-							treeNode2.ForeColor = ClassColorMpi.cnColorGreen;
-							treeNode.Nodes.Add(treeNode2);
+							TreeNode treeNodeParameter = new TreeNode();
+							treeNodeParameter.Text = structParameterNodes.M_strTitle;
+							treeNodeParameter.Tag = structParameterNodes;
+							treeNodeParameter.Name = structParameterNodes.GetTreeName();
+							treeNodeParameter.ForeColor = ClassColorMpi.cnColorGreen;
+							selectedNode.Nodes.Add(treeNodeParameter);
 						}
 						else
 						{
-							if (!flag)
+							if (!isExtendedMenuNodeAdded)
 							{
-								UserControlTreeView.StructParameterNodes structParameterNodes2 = new UserControlTreeView.StructParameterNodes(new StructNodeParameterNum(classParameterProfile2.M_structNodeParameterNum.M_structNode, 0), classParameterProfile2.M_structNodeValueNum.M_uValNum, "(+)", 0, new StructAccessID(2), default(StructFormatID));
-								TreeNode treeNode3 = new TreeNode();
-								treeNode3.Text = "(+)";
-								treeNode3.Tag = structParameterNodes2;
-								treeNode3.Name = structParameterNodes2.GetTreeName();
-								treeNode3.ForeColor = ClassColorMpi.cnColorGreen;
-								treeNode.Nodes.Add(treeNode3);
-								flag = true;
+								UserControlTreeView.StructParameterNodes structParameterNodes_ExtendedMenu = new UserControlTreeView.StructParameterNodes(new StructNodeParameterNum(classParameterProfile.M_structNodeParameterNum.M_structNode, 0), classParameterProfile.M_structNodeValueNum.M_uValNum, cnstrAdd, 0, new StructAccessID(2), default(StructFormatID));
+								TreeNode treeNodeExtendedMenu = new TreeNode();
+								treeNodeExtendedMenu.Text = cnstrAdd;
+								treeNodeExtendedMenu.Tag = structParameterNodes_ExtendedMenu;
+								treeNodeExtendedMenu.Name = structParameterNodes_ExtendedMenu.GetTreeName();
+								treeNodeExtendedMenu.ForeColor = ClassColorMpi.cnColorGreen;
+								selectedNode.Nodes.Add(treeNodeExtendedMenu);
+								isExtendedMenuNodeAdded = true;
 							}
-							TreeNode treeNode4 = new TreeNode();
-							treeNode4.Text = structParameterNodes.M_strTitle;
-							treeNode4.Tag = structParameterNodes;
-							treeNode4.Name = structParameterNodes.GetTreeName();
-							treeNode4.ForeColor = ClassColorMpi.cnColorGreen;
-							this.m_extNode.Nodes.Add(treeNode4);
+							TreeNode treeNodeExtendedParameter = new TreeNode();
+							treeNodeExtendedParameter.Text = structParameterNodes.M_strTitle;
+							treeNodeExtendedParameter.Tag = structParameterNodes;
+							treeNodeExtendedParameter.Name = structParameterNodes.GetTreeName();
+							treeNodeExtendedParameter.ForeColor = ClassColorMpi.cnColorGreen;
+							this.m_extNode.Nodes.Add(treeNodeExtendedParameter);
 						}
 					}
 				}
@@ -160,7 +156,6 @@ namespace MPI
 		private bool ShowAfterSelect(object sender, EnumNodeID enNodeID_Show)
 		{
 			bool result = false;
-			new List<ClassValueProfile>();
 			EnumNodeID[] nodes = new EnumNodeID[]
 			{
 				EnumNodeID.Node0,
@@ -172,55 +167,54 @@ namespace MPI
 				EnumNodeID.Node6,
 				EnumNodeID.Node7
 			};
-			List<object> list = new List<object>();
-			for (byte b = 0; b < nodes.Length; b += 1)
+			List<object> listMissing = new List<object>();
+			for (byte uNode = 0; uNode < nodes.Length; uNode += 1)
 			{
-				if ((nodes[b] & enNodeID_Show) != 0)
+				if ((nodes[uNode] & enNodeID_Show) != 0)
 				{
 					var entry = new
 					{
 						enUserLevel = this.m_enModusLevel,
-						nNodeNumber = b,
-						structNodeValueNum_Device = new StructNodeValueNum(b, 0),
-						structNodeDevice = new StructNode(b)
+						nNodeNumber = uNode,
+						structNodeValueNum_Device = new StructNodeValueNum(uNode, 0),
+						structNodeDevice = new StructNode(uNode)
 					};
 					if (this.m_cMatrix.m_classVM.IsData(entry.structNodeValueNum_Device))
 					{
-						int num = (int)this.m_classWaiting2.Node[(int)entry.nNodeNumber].Values.M_uLength;
-						int num2 = (int)this.m_classWaiting2.Node[(int)entry.nNodeNumber].Parameters.M_uLength;
-						if (num == 0)
+						int valueLength = this.m_classWaiting2.Node[entry.nNodeNumber].Values.M_uLength;
+						int parameterLength = this.m_classWaiting2.Node[entry.nNodeNumber].Parameters.M_uLength;
+						if (valueLength == 0)
 						{
 							this.ScanMaxValueNum(entry.structNodeDevice);
-							num = (int)this.m_classWaiting2.Node[(int)entry.nNodeNumber].Values.M_uLength;
+							valueLength = this.m_classWaiting2.Node[entry.nNodeNumber].Values.M_uLength;
 						}
-						if (num2 == 0)
+						if (parameterLength == 0)
 						{
 							this.ScanMaxParameterNum(entry.structNodeDevice);
-							num2 = (int)this.m_classWaiting2.Node[(int)entry.nNodeNumber].Parameters.M_uLength;
+							parameterLength = this.m_classWaiting2.Node[entry.nNodeNumber].Parameters.M_uLength;
 						}
-						List<object> list2 = new List<object>();
-						for (int i = 0; i < num; i++)
+						List<object> listProfiles = new List<object>();
+						for (int i = 0; i < valueLength; i++)
 						{
 							StructNodeValueNum structNodeValueNum = new StructNodeValueNum(entry.nNodeNumber, (ushort)i);
 							ClassValueProfile classValueProfile;
 							if (this.m_cMatrix.m_classVM.GetData(structNodeValueNum, out classValueProfile))
 							{
-								StructAccessID structAccessID = classValueProfile.M_structAccessID;
-								if (structAccessID.Check(entry.enUserLevel))
+								if (classValueProfile.M_structAccessID.Check(entry.enUserLevel))
 								{
 									if (classValueProfile.IsDevice)
 									{
-										list2.Add(classValueProfile);
+										listProfiles.Add(classValueProfile);
 									}
 									else if (!string.IsNullOrEmpty(classValueProfile.M_ValueName))
 									{
-										list2.Add(classValueProfile);
+										listProfiles.Add(classValueProfile);
 									}
 								}
 							}
 							else
 							{
-								list.Add(structNodeValueNum);
+								listMissing.Add(structNodeValueNum);
 								byte[,] framedata = null;
 								if (this.ScanValueProfile("ShowAfterSelect()", structNodeValueNum, out framedata, mdiMPI.EnumQueueType.Direct) > 0)
 								{
@@ -228,7 +222,7 @@ namespace MPI
 								}
 							}
 						}
-						for (int j = 0; j < num2; j++)
+						for (int j = 0; j < parameterLength; j++)
 						{
 							StructNodeParameterNum structNodeParameterNum = new StructNodeParameterNum(entry.nNodeNumber, j);
 							ClassParameterProfile classParameterProfile;
@@ -238,31 +232,31 @@ namespace MPI
 								{
 									if (classParameterProfile.M_structNodeParameterNum.M_uParNum == 0)
 									{
-										list2.Add(classParameterProfile);
+										listProfiles.Add(classParameterProfile);
 									}
 									else if (!string.IsNullOrEmpty(classParameterProfile.M_strParameterName))
 									{
-										list2.Add(classParameterProfile);
+										listProfiles.Add(classParameterProfile);
 									}
 								}
 							}
 							else
 							{
-								list.Add(structNodeParameterNum);
+								listMissing.Add(structNodeParameterNum);
 								this.ScanParameterProfile(structNodeParameterNum, mdiMPI.EnumQueueType.Direct);
 							}
 						}
 					}
 					else
 					{
-						list.Add(entry.structNodeDevice);
+						listMissing.Add(entry.structNodeDevice);
 						this.ScanDeviceData("ShowAfterSelect(40)", entry.structNodeDevice, mdiMPI.EnumQueueType.Direct);
 					}
 				}
 			}
-			if (list.Count > 0)
+			if (listMissing.Count > 0)
 			{
-				Console.WriteLine(list.Count);
+				Console.WriteLine(listMissing.Count);
 			}
 			return result;
 		}
@@ -271,42 +265,41 @@ namespace MPI
 		{
 			string str = (sender != null) ? sender.ToString() : "";
 			mdiMPI.m_classTrace1.Add(str + "->OnEventScanValue()", "Start");
-			StructNode m_structNode = e.M_structNode;
-			byte b = m_structNode.M_uNode;
+			StructNode structNode = e.M_structNode;
+			byte uNode = structNode.M_uNode;
 			bool setEnabledRemoveNode_S = this.SetEnabledRemoveNode(false);
 			this.m_nTmScanNodeCounter = 0;
 			this.tmScanNode.Stop();
-			this.m_structNodeScanNode = new StructNode?(m_structNode);
+			this.m_structNodeScanNode = new StructNode?(structNode);
 			this.treeViewNew.IsWaiting = true;
-			int valueLength = (int)this.m_classWaiting2.Node[(int)b].Values.M_uLength;
-			int parameterLength = (int)this.m_classWaiting2.Node[(int)b].Parameters.M_uLength;
-			int timeout = READ_TIMEOUT;
+			int valueLength = this.m_classWaiting2.Node[uNode].Values.M_uLength;
+			int parameterLength = this.m_classWaiting2.Node[uNode].Parameters.M_uLength;
 			if (valueLength == 0)
 			{
-				this.ScanMaxValueNum(m_structNode);
-				Thread.Sleep(timeout);
+				this.ScanMaxValueNum(structNode);
+				Thread.Sleep(READ_TIMEOUT);
 				Application.DoEvents();
-				valueLength = (int)this.m_classWaiting2.Node[(int)b].Values.M_uLength;
+				valueLength = this.m_classWaiting2.Node[uNode].Values.M_uLength;
 			}
 			if (parameterLength == 0)
 			{
-				this.ScanMaxParameterNum(m_structNode);
-				Thread.Sleep(timeout);
+				this.ScanMaxParameterNum(structNode);
+				Thread.Sleep(READ_TIMEOUT);
 				Application.DoEvents();
-				parameterLength = (int)this.m_classWaiting2.Node[(int)b].Parameters.M_uLength;
+				parameterLength = this.m_classWaiting2.Node[uNode].Parameters.M_uLength;
 			}
 			for (int i = 0; i < valueLength; i++)
 			{
-				StructNodeValueNum structNodeValueNum = new StructNodeValueNum(b, (ushort)i);
+				StructNodeValueNum structNodeValueNum = new StructNodeValueNum(uNode, (ushort)i);
 				if (!this.m_cMatrix.m_classVM.IsData(structNodeValueNum))
 				{
-					byte[,] array = null;
-					this.ScanValueProfile(str + "->OnEventScanValue()", structNodeValueNum, out array, mdiMPI.EnumQueueType.WithCache);
+					byte[,] framedata = null;
+					this.ScanValueProfile(str + "->OnEventScanValue()", structNodeValueNum, out framedata, mdiMPI.EnumQueueType.WithCache);
 				}
 			}
 			for (int j = 0; j < parameterLength; j++)
 			{
-				StructNodeParameterNum structNodeParameterNum = new StructNodeParameterNum(b, j);
+				StructNodeParameterNum structNodeParameterNum = new StructNodeParameterNum(uNode, j);
 				if (!this.m_cMatrix.m_classPM.IsData(structNodeParameterNum))
 				{
 					this.ScanParameterProfile(structNodeParameterNum, mdiMPI.EnumQueueType.WithCache);
@@ -320,16 +313,16 @@ namespace MPI
 
 		private object[] GetProfileEntry(StructNode structNode, EnumModeLevel enUserLevel)
 		{
-			List<object> list = new List<object>();
-			int valueLength = (int)this.m_classWaiting2.Node[(int)structNode.M_uNode].Values.M_uLength;
-			int parameterLength = (int)this.m_classWaiting2.Node[(int)structNode.M_uNode].Parameters.M_uLength;
-			ClassValueProfile[] array = null;
-			this.m_cMatrix.m_classVM.GetData(structNode, enUserLevel, valueLength, out array);
-			list.AddRange(array);
-			ClassParameterProfile[] array2 = null;
-			this.m_cMatrix.m_classPM.GetData(structNode, enUserLevel, parameterLength, out array2);
-			list.AddRange(array2);
-			return list.ToArray();
+			List<object> listProfiles = new List<object>();
+			int valueLength = this.m_classWaiting2.Node[structNode.M_uNode].Values.M_uLength;
+			int parameterLength = this.m_classWaiting2.Node[structNode.M_uNode].Parameters.M_uLength;
+			ClassValueProfile[] valueProfiles = null;
+			this.m_cMatrix.m_classVM.GetData(structNode, enUserLevel, valueLength, out valueProfiles);
+			listProfiles.AddRange(valueProfiles);
+			ClassParameterProfile[] parameterProfiles = null;
+			this.m_cMatrix.m_classPM.GetData(structNode, enUserLevel, parameterLength, out parameterProfiles);
+			listProfiles.AddRange(parameterProfiles);
+			return listProfiles.ToArray();
 		}
 
 		private void OnEventUpdateTree(object sender, mdiMPI.ChangeValue0EventArgs e)
@@ -343,32 +336,32 @@ namespace MPI
 				});
 				return;
 			}
-			StructNode m_structNode = e.M_structNode;
-			int m_uNode = (int)m_structNode.M_uNode;
-			bool flag = false;
-			if (!m_structNode.IsEmpty)
+			StructNode structNode = e.M_structNode;
+			int nNode = structNode.M_uNode;
+			bool bScan = false;
+			if (!structNode.IsEmpty)
 			{
-				int num = (int)this.m_classWaiting2.Node[m_uNode].Values.M_uLength;
-				int num2 = (int)this.m_classWaiting2.Node[m_uNode].Parameters.M_uLength;
-				if (num == 0)
+				int valueLength = this.m_classWaiting2.Node[nNode].Values.M_uLength;
+				int parameterLength = this.m_classWaiting2.Node[nNode].Parameters.M_uLength;
+				if (valueLength == 0)
 				{
-					this.ScanMaxValueNum(m_structNode);
-					num = (int)this.m_classWaiting2.Node[m_uNode].Values.M_uLength;
+					this.ScanMaxValueNum(structNode);
+					valueLength = this.m_classWaiting2.Node[nNode].Values.M_uLength;
 				}
-				if (num2 == 0)
+				if (parameterLength == 0)
 				{
-					this.ScanMaxParameterNum(m_structNode);
-					num2 = (int)this.m_classWaiting2.Node[m_uNode].Parameters.M_uLength;
+					this.ScanMaxParameterNum(structNode);
+					parameterLength = this.m_classWaiting2.Node[nNode].Parameters.M_uLength;
 				}
-				if (num == 0 || num2 == 0 || (int)this.m_cMatrix.m_classVM.GetNodeLen(m_structNode) != num || (int)this.m_cMatrix.m_classPM.GetNodeLen(m_structNode) != num2)
+				if (valueLength == 0 || parameterLength == 0 || this.m_cMatrix.m_classVM.GetNodeLen(structNode) != valueLength || this.m_cMatrix.m_classPM.GetNodeLen(structNode) != parameterLength)
 				{
 					mdiMPI.EnumScanEbene enumScanEbene = mdiMPI.EnumScanEbene.Empty;
-					this.GetNextNodeInfo(m_structNode, out enumScanEbene, out flag);
+					this.GetNextNodeInfo(structNode, out enumScanEbene, out bScan);
 					this.tmScanNode.Start();
 					return;
 				}
-				List<object> list = new List<object>(this.GetProfileEntry(m_structNode, this.m_enModusLevel));
-				this.OnCreateTree("OnEventUpdateTree(3)", list);
+				List<object> listProfiles = new List<object>(this.GetProfileEntry(structNode, this.m_enModusLevel));
+				this.OnCreateTree("OnEventUpdateTree(3)", listProfiles);
 				this.treeViewNew.IsWaiting = false;
 			}
 		}
@@ -390,12 +383,12 @@ namespace MPI
 					bool focused = treeView.Focused;
 					if (selectedNode != null)
 					{
-						string text = (selectedNode.Tag != null) ? string.Format("{0};{1};", selectedNode.FullPath, selectedNode.Tag) : string.Format("{0};", selectedNode.FullPath);
+						string strTree = (selectedNode.Tag != null) ? string.Format("{0};{1};", selectedNode.FullPath, selectedNode.Tag) : string.Format("{0};", selectedNode.FullPath);
 						bool setEnabledRemoveNode_S = this.SetEnabledRemoveNode(false);
-						if (this.m_strCurrentTree != text)
+						if (this.m_strCurrentTree != strTree)
 						{
-							bool flag = false;
-							this.m_strCurrentTree = text;
+							bool bStartScan = false;
+							this.m_strCurrentTree = strTree;
 							this.tmGalviren.Stop();
 							this.tmGalviren.Tag = null;
 							this.m_classTmScan.Clear();
@@ -418,58 +411,58 @@ namespace MPI
 							{
 								if (selectedNode.Tag is UserControlTreeView.IInterfaceTag_Level2_or_3)
 								{
-									UserControlTreeView.IInterfaceTag_Level2_or_3 @interface = (NamespaceUserCtrlTreeView.UserControlTreeView.IInterfaceTag_Level2_or_3)selectedNode.Tag;
-									List<StructNodeValueNum> list = new List<StructNodeValueNum>();
-									var classNumbers = new
+									UserControlTreeView.IInterfaceTag_Level2_or_3 interfaceTag = (UserControlTreeView.IInterfaceTag_Level2_or_3)selectedNode.Tag;
+									List<StructNodeValueNum> listScan = new List<StructNodeValueNum>();
+									var processValueEntry = new
 									{
-										M_structNodeValueNum_ProcessValue = @interface.M_structNodeValueNum,
-										@interface.M_strTitle
+										M_structNodeValueNum_ProcessValue = interfaceTag.M_structNodeValueNum,
+										interfaceTag.M_strTitle
 									};
-									StructNodeValueNum m_structNodeValueNum_ProcessValue = classNumbers.M_structNodeValueNum_ProcessValue;
-									if (m_structNodeValueNum_ProcessValue.M_uValNum > 0)
+									StructNodeValueNum structNodeValueNum_ProcessValue = processValueEntry.M_structNodeValueNum_ProcessValue;
+									if (structNodeValueNum_ProcessValue.M_uValNum > 0)
 									{
-										mdiMPI.ClassNameUnit classNameUnit = new mdiMPI.ClassNameUnit();
-										mdiMPI.ClassNameUnit classNameUnit2 = new mdiMPI.ClassNameUnit();
+										mdiMPI.ClassNameUnit classProcessValue = new mdiMPI.ClassNameUnit();
+										mdiMPI.ClassNameUnit classSourceValue = new mdiMPI.ClassNameUnit();
 										ClassValueProfile classValueProfile = null;
 										if (selectedNode.Nodes.Count == 0)
 										{
-											this.ScanValueProfile(str + "trLevelNodes_AfterSelect_fkt(31)", classNumbers.M_structNodeValueNum_ProcessValue, mdiMPI.EnumQueueType.WithCache);
-											if (this.m_cMatrix.m_classVM.GetData(classNumbers.M_structNodeValueNum_ProcessValue, out classValueProfile))
+											this.ScanValueProfile(str + "trLevelNodes_AfterSelect_fkt(31)", processValueEntry.M_structNodeValueNum_ProcessValue, mdiMPI.EnumQueueType.WithCache);
+											if (this.m_cMatrix.m_classVM.GetData(processValueEntry.M_structNodeValueNum_ProcessValue, out classValueProfile))
 											{
 												this.ScanValueProfile(str + "trLevelNodes_AfterSelect_fkt(32)", classValueProfile.M_structSourceNodeValNum, mdiMPI.EnumQueueType.WithCache);
 											}
-											this.GetProcessValueAndSourceValue(classNumbers.M_structNodeValueNum_ProcessValue, out classNameUnit, out classNameUnit2);
+											this.GetProcessValueAndSourceValue(processValueEntry.M_structNodeValueNum_ProcessValue, out classProcessValue, out classSourceValue);
 											byte[,] framedata = null;
-											if (!this.m_cMatrix.m_classVM.IsSelfTimed(classNumbers.M_structNodeValueNum_ProcessValue) && this.ScanValueData(classNumbers.M_structNodeValueNum_ProcessValue, out framedata))
+											if (!this.m_cMatrix.m_classVM.IsSelfTimed(processValueEntry.M_structNodeValueNum_ProcessValue) && this.ScanValueData(processValueEntry.M_structNodeValueNum_ProcessValue, out framedata))
 											{
 												this.ShowValueData("trLevel_AfterSelect(51)", framedata);
 											}
 											List<StructNodeValueNum> scanList = new List<StructNodeValueNum>();
-											scanList.Add(classNameUnit2.m_structDestNodeValueNum);
-											if (!classNameUnit2.m_structSrcNodeValueNum.IsEmpty)
+											scanList.Add(classSourceValue.m_structDestNodeValueNum);
+											if (!classSourceValue.m_structSrcNodeValueNum.IsEmpty)
 											{
-												scanList.Add(classNameUnit2.m_structSrcNodeValueNum);
+												scanList.Add(classSourceValue.m_structSrcNodeValueNum);
 											}
 											this.m_classTmScan.SetData(scanList.ToArray());
-											flag = true;
-											if (!classNameUnit2.m_structDestNodeValueNum.IsEmpty && !this.m_cMatrix.m_classVM.IsSelfTimed(classNameUnit2.m_structDestNodeValueNum) && this.ScanValueData(classNameUnit2.m_structDestNodeValueNum, out framedata))
+											bStartScan = true;
+											if (!classSourceValue.m_structDestNodeValueNum.IsEmpty && !this.m_cMatrix.m_classVM.IsSelfTimed(classSourceValue.m_structDestNodeValueNum) && this.ScanValueData(classSourceValue.m_structDestNodeValueNum, out framedata))
 											{
 												this.ShowValueData("trLevel_AfterSelect(52)", framedata);
 											}
 										}
 										else
 										{
-											this.GetProcessValueAndSourceValue(classNumbers.M_structNodeValueNum_ProcessValue, out classNameUnit, out classNameUnit2);
-											this.m_cMatrix.m_classVM.GetData(classNumbers.M_structNodeValueNum_ProcessValue, out classValueProfile);
+											this.GetProcessValueAndSourceValue(processValueEntry.M_structNodeValueNum_ProcessValue, out classProcessValue, out classSourceValue);
+											this.m_cMatrix.m_classVM.GetData(processValueEntry.M_structNodeValueNum_ProcessValue, out classValueProfile);
 										}
-										bool flag2 = true;
+										bool bHideSourceValue = true;
 										if (classValueProfile != null && this.m_cMatrix.m_classVM.IsAccess(classValueProfile.M_structSourceNodeValNum, this.m_enModusLevel))
 										{
-											flag2 = false;
+											bHideSourceValue = false;
 										}
-										this.userControlValueDef_ProcessValue.M_strName = classNameUnit.m_ValueName;
-										this.userControlValueDef_ProcessValue.M_strUnit = classNameUnit.m_ValueUnit;
-										if (flag2)
+										this.userControlValueDef_ProcessValue.M_strName = classProcessValue.m_ValueName;
+										this.userControlValueDef_ProcessValue.M_strUnit = classProcessValue.m_ValueUnit;
+										if (bHideSourceValue)
 										{
 											this.userControlValueDef_SourceValue.M_strName = "";
 											this.userControlValueDef_SourceValue.M_strUnit = "";
@@ -477,40 +470,37 @@ namespace MPI
 										}
 										else
 										{
-											this.userControlValueDef_SourceValue.M_strName = classNameUnit2.m_ValueName;
-											this.userControlValueDef_SourceValue.M_strUnit = classNameUnit2.m_ValueUnit;
+											this.userControlValueDef_SourceValue.M_strName = classSourceValue.m_ValueName;
+											this.userControlValueDef_SourceValue.M_strUnit = classSourceValue.m_ValueUnit;
 										}
 										if (classValueProfile != null)
 										{
-											StructNodeValueNum m_structDestinationNodeValNum = classValueProfile.M_structDestinationNodeValNum;
-											if (!m_structDestinationNodeValNum.IsEmpty)
+											if (!classValueProfile.M_structDestinationNodeValNum.IsEmpty)
 											{
-												StructFormatID m_structFormatID = classValueProfile.M_structFormatID;
-												if (!m_structFormatID.IsSelfTimed)
+												if (!classValueProfile.M_structFormatID.IsSelfTimed)
 												{
-													list.Add(classValueProfile.M_structDestinationNodeValNum);
+													listScan.Add(classValueProfile.M_structDestinationNodeValNum);
 												}
 											}
-											if (!flag2)
+											if (!bHideSourceValue)
 											{
 												if (!classValueProfile.M_structSourceNodeValNum.IsEmpty)
 												{
-													ClassValueProfile classValueProfile2;
-													if (this.m_cMatrix.m_classVM.GetData(classValueProfile.M_structSourceNodeValNum, out classValueProfile2))
+													ClassValueProfile classValueProfile_Source;
+													if (this.m_cMatrix.m_classVM.GetData(classValueProfile.M_structSourceNodeValNum, out classValueProfile_Source))
 													{
-														StructFormatID m_structFormatID = classValueProfile2.M_structFormatID;
-														if (!m_structFormatID.IsSelfTimed)
+														if (!classValueProfile_Source.M_structFormatID.IsSelfTimed)
 														{
-															list.Add(classValueProfile.M_structSourceNodeValNum);
+															listScan.Add(classValueProfile.M_structSourceNodeValNum);
 														}
 													}
 												}
 											}
 										}
-										if (list.Count > 0)
+										if (listScan.Count > 0)
 										{
-											this.m_classTmScan.SetData(list.ToArray());
-											flag = true;
+											this.m_classTmScan.SetData(listScan.ToArray());
+											bStartScan = true;
 										}
 									}
 								}
@@ -523,7 +513,7 @@ namespace MPI
 										structParameterNodes.M_structNodeValueNum,
 										strParameterName = structParameterNodes.M_strTitle
 									};
-									if (parameterEntry.strParameterName != "(+)" && parameterEntry.strParameterName != "(-)")
+									if (parameterEntry.strParameterName != cnstrAdd && parameterEntry.strParameterName != cnstrSub1)
 									{
 										this.userControlParameter1.M_strParameterName = parameterEntry.strParameterName;
 									}
@@ -532,12 +522,11 @@ namespace MPI
 									if (this.m_cMatrix.m_classPM.GetData(parameterEntry.M_structNodeParameterNum, out classParameterProfile))
 									{
 										byte[,] framedata = null;
-										bool m_struct_uFormatIDSelfTimed = classParameterProfile.M_structFormatID.IsSelfTimed;
+										bool bSelfTimed = classParameterProfile.M_structFormatID.IsSelfTimed;
 										ClassValueProfile classValueProfile;
 										if (this.m_cMatrix.m_classVM.GetData(parameterEntry.M_structNodeValueNum, out classValueProfile))
 										{
-											StructNodeValueNum m_structSourceNodeValNum = classValueProfile.M_structSourceNodeValNum;
-											if (this.ScanValueProfile(str + "->trLevelNodes_AfterSelect_fkt(1)", m_structSourceNodeValNum, out framedata, mdiMPI.EnumQueueType.WithCache) > 0)
+											if (this.ScanValueProfile(str + "->trLevelNodes_AfterSelect_fkt(1)", classValueProfile.M_structSourceNodeValNum, out framedata, mdiMPI.EnumQueueType.WithCache) > 0)
 											{
 												this.SetFrameData("trLevelNodes_AfterSelect(34)", framedata);
 											}
@@ -546,21 +535,21 @@ namespace MPI
 										{
 											this.SetFrameData("trLevelNodes_AfterSelect(34)", framedata);
 										}
-										if (!m_struct_uFormatIDSelfTimed)
+										if (!bSelfTimed)
 										{
 											this.m_classTmScan.SetData(parameterEntry.M_structNodeParameterNum);
-											flag = true;
+											bStartScan = true;
 										}
 									}
-									byte[,] framedata2 = null;
-									if (this.ScanParameterData(parameterEntry.M_structNodeParameterNum, out framedata2))
+									byte[,] framedataParameter = null;
+									if (this.ScanParameterData(parameterEntry.M_structNodeParameterNum, out framedataParameter))
 									{
-										this.fillData("trLevelNodes_AfterSelect", framedata2);
+										this.fillData("trLevelNodes_AfterSelect", framedataParameter);
 									}
 								}
 								this.treeViewNew.Expand(selectedNode);
 							}
-							if (flag)
+							if (bStartScan)
 							{
 								this.tmGalviren.Tag = this.m_classTmScan;
 								this.tmGalviren.Start();
@@ -602,7 +591,7 @@ namespace MPI
 					string strHelpText = Convert.ToString(rows[0]["HelpText"]);
 					strHelpText = strHelpText.Replace("\\", "\r\n");
 					strHelpText = strHelpText.Replace("\"", "");
-					result = Convert.ToString(strHelpText);
+					result = strHelpText;
 				}
 				else
 				{
