@@ -93,8 +93,8 @@ namespace MPI
         /// </summary>
         private bool SendPrHApplnTrnsEdtPrm(StructNodeParameterNum structNodeParameterNum, uint uPrmData, out byte[,] abMsgOut)
         {
-            abMsgOut = new byte[1, 263];
-            var abMsgIn = new byte[1, 263];
+            abMsgOut = new byte[1, CMatrix.cnSendBuffSize];
+            var abMsgIn = new byte[1, CMatrix.cnRcvBuffSize];
             try
             {
                 ClassDllApi.DllPrHApplnTrnsEdtPrm(structNodeParameterNum, uPrmData, abMsgOut);

@@ -573,7 +573,7 @@ namespace MPI
 
                         OnUpdateData("PcRouter()", Res);
 
-                        Res = new byte[1, 263];
+                        Res = new byte[1, CMatrix.cnRcvBuffSize];
                         bResult = true;
                     }
 

@@ -193,8 +193,8 @@ namespace MPI
             {
                 tm_EditTimeout.Enabled = false;
                 EDIT_PRM_NUMx = structNodeParameterNum.M_uParNum;
-                var abMsgOut = new byte[1, 263];
-                var abMsgIn = new byte[1, 263];
+                var abMsgOut = new byte[1, CMatrix.cnSendBuffSize];
+                var abMsgIn = new byte[1, CMatrix.cnRcvBuffSize];
                 ClassDllApi.DllPrHApplnTrnsEdtDflt(structNodeParameterNum, abMsgOut);
                 ClassGlobalFunction.PcPrepareFrame(ref abMsgOut);
                 if (PcRouter("setToDefault()", ref abMsgOut, ref abMsgIn, EnumQueueType.WithCache))
@@ -226,8 +226,8 @@ namespace MPI
 
         private void MasterReset(byte AccessLevel, byte DestNdNum)
         {
-            var abMsgOut = new byte[1, 263];
-            var abMsgIn = new byte[1, 263];
+            var abMsgOut = new byte[1, CMatrix.cnSendBuffSize];
+            var abMsgIn = new byte[1, CMatrix.cnRcvBuffSize];
             ClassDllApi.DllPrHApplnTrnsSetDflt(DestNdNum, AccessLevel, abMsgOut);
             ClassGlobalFunction.PcPrepareFrame(ref abMsgOut);
             PcRouter("MasterReset()", ref abMsgOut, ref abMsgIn, EnumQueueType.Direct);
@@ -303,8 +303,8 @@ namespace MPI
             {
                 var structParameterNodes = (NamespaceUserCtrlTreeView.UserControlTreeView.StructParameterNodes)objTagSelectedNode;
                 var myCallback = new MyCallback(GetPushSetVal);
-                var abMsgOut = new byte[1, 263];
-                var abMsgIn = new byte[1, 263];
+                var abMsgOut = new byte[1, CMatrix.cnSendBuffSize];
+                var abMsgIn = new byte[1, CMatrix.cnRcvBuffSize];
                 ClassDllApi.DllPrHApplnTrnsReqRstDflt(Convert.ToByte(1 << m_NodeNumber.M_uNode), structParameterNodes.M_uPRM_NUM, abMsgOut);
                 ClassGlobalFunction.PcPrepareFrame(ref abMsgOut);
                 EnumNodeID enumNodeID;
@@ -477,8 +477,8 @@ namespace MPI
                         var structParameterNodes = (NamespaceUserCtrlTreeView.UserControlTreeView.StructParameterNodes)objTag;
                         var structNodeParameterNum = structParameterNodes.M_structNodeParameterNum;
 
-                        var abMsgOut = new byte[1, 263];
-                        var abMsgIn = new byte[1, 263];
+                        var abMsgOut = new byte[1, CMatrix.cnSendBuffSize];
+                        var abMsgIn = new byte[1, CMatrix.cnRcvBuffSize];
 
                         var builder = new StringBuilder();
                         builder.AppendFormat("{0}; {1}; {2}; ",
@@ -737,8 +737,8 @@ namespace MPI
             if (bProtokol_Deb)
                 m_objTest.Add(String.Format("EDIT_DATA.1({0})", prmDATA));
 
-            var abMsgOut = new byte[1, 263];
-            var abMsgIn = new byte[1, 263];
+            var abMsgOut = new byte[1, CMatrix.cnSendBuffSize];
+            var abMsgIn = new byte[1, CMatrix.cnRcvBuffSize];
 
             EDIT_PRM_NUMx = classParameterCoding_userControl.M_structNodeParameterNum.M_uParNum;
             m_NodeNumber = classParameterCoding_userControl.M_structNodeParameterNum.M_structNode;

@@ -33,7 +33,7 @@ namespace MPI
 				m_formDataInfo2.updateTree(sender, DataFromSc);
 				return;
 			}
-			byte[,] XFRAME = new byte[1, 263];
+			byte[,] XFRAME = new byte[1, CMatrix.cnRcvBuffSize];
 			if (m_classUartLog != null) m_classUartLog.Add("updateTree()", (byte[,])DataFromSc.Clone());
 			try
 			{
@@ -302,7 +302,7 @@ namespace MPI
 				int i = 0;
 				if (RESPONSE != null)
 				{
-					REQUEST = new byte[1, 263];
+					REQUEST = new byte[1, CMatrix.cnRcvBuffSize];
 					bResponse = RESPONSE[0, i++];
 					if (bResponse == SOFRM)
 					{

@@ -15,7 +15,7 @@ namespace MPI
         private bool SendFrame(object sender, byte[,] frReq, out byte[,] frResp, EnumQueueType enQueueType)
         {
             ClassGlobalFunction.PcPrepareFrame(ref frReq);
-            frResp = new byte[1, 263];
+            frResp = new byte[1, CMatrix.cnRcvBuffSize];
             EnumNodeID enNodeID;
             if (ClassGlobalFunction.GetSrcNodeNum(frReq, out enNodeID) && (enNodeID & m_SrcNodeNum.M_enNodeID) != 0)
             {
@@ -37,7 +37,7 @@ namespace MPI
 
         private byte ScanValueProfile(object sender, StructNodeValueNum structNodeValueNum, out byte[,] frameData, EnumQueueType enQueueType)
         {
-            byte[,] frReq = new byte[1, 263];
+            byte[,] frReq = new byte[1, CMatrix.cnSendBuffSize];
             ClassDllApi.DllPrHApplnTrnsReqValPfl(structNodeValueNum, m_enLanguage, frReq);
             return SendFrame(sender, frReq, out frameData, enQueueType) ? (byte)structNodeValueNum.M_enNodeID : (byte)0;
         }
@@ -51,7 +51,7 @@ namespace MPI
 
         private EnumNodeID ScanParameterProfile(StructNodeParameterNum structNodeParameterNum, EnumQueueType enQueueType)
         {
-            byte[,] frReq = new byte[1, 263];
+            byte[,] frReq = new byte[1, CMatrix.cnSendBuffSize];
             byte[,] frameData;
             ClassDllApi.DllPrHApplnTrnsReqPrmPfl(structNodeParameterNum, m_enLanguage, frReq);
             if (SendFrame("ScanParameterProfile()", frReq, out frameData, enQueueType)) SetFrameData("ScanParameterProfile()", frameData);
@@ -91,14 +91,14 @@ namespace MPI
 
         private bool ScanValueData(StructNodeValueNum structNodeValueNum, out byte[,] frameData)
         {
-            byte[,] frReq = new byte[1, 263];
+            byte[,] frReq = new byte[1, CMatrix.cnSendBuffSize];
             ClassDllApi.DllPrHApplnTrnsReqValData(structNodeValueNum, frReq);
             return SendFrame("ScanValueData()", frReq, out frameData, EnumQueueType.Direct);
         }
 
         private bool ScanParameterData(StructNodeParameterNum structNodeParameterNum, out byte[,] frameData)
         {
-            byte[,] frReq = new byte[1, 263];
+            byte[,] frReq = new byte[1, CMatrix.cnSendBuffSize];
             ClassDllApi.DllPrHApplnTrnsReqPrmData(structNodeParameterNum, m_enLanguage, frReq);
             return SendFrame("ScanParameterData()", frReq, out frameData, EnumQueueType.Direct);
         }

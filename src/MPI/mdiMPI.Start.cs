@@ -470,7 +470,7 @@ namespace MPI{
         {
             try
             {
-                byte[,] ucArray = new byte[1, 263];
+                byte[,] ucArray = new byte[1, CMatrix.cnRcvBuffSize];
                 byte bt_ANZ_DOWN_CONTROLLED_VARIABLES = ClassDllApi.DllInitDatabase(ucArray);
                 int nPosIndx = 0;
                 m_StructDataBaseValues.PRM_NUM_PC_NODE = ucArray[0, nPosIndx++];
@@ -540,7 +540,7 @@ namespace MPI{
             try
             {
                 mdiMPI.m_classTrace1.Add("updateTreeUart(A1||A2)", "Start");
-                byte[,] ucArray = new byte[1, 263];
+                byte[,] ucArray = new byte[1, CMatrix.cnRcvBuffSize];
 
                 if (!m_classSerial.IsEmpty)
                 {
@@ -567,7 +567,7 @@ namespace MPI{
 
         private TreeNode SELECTED_VALUE_NODE = new TreeNode();
 
-        private byte[] dataSC = new byte[263];  //Uart-Data
+        private byte[] dataSC = new byte[CMatrix.cnSendBuffSize];  //Uart-Data
 
         private CMatrix m_cMatrix = new CMatrix();
 

@@ -169,8 +169,8 @@ namespace MPI
                     if (editState.IsEditMode)
                         {
                         EditTimeOut_NodeNumber1 = editState.M_structNodeParameterNum;
-                        var outQueue = new byte[1, 263];
-                        var dataSC = new byte[1, 263];
+                        var outQueue = new byte[1, CMatrix.cnSendBuffSize];
+                        var dataSC = new byte[1, CMatrix.cnRcvBuffSize];
                         ClassDllApi.DllPrHApplnTrnsEdtPrm(EditTimeOut_NodeNumber1, m_uEditTimeOut_PrmData, outQueue);
                         byte[,] dataCopy = (byte[,])outQueue.Clone();
                         ClassGlobalFunction.PcPrepareFrame(ref dataCopy);
