@@ -685,31 +685,5 @@ namespace MPI
         private static readonly String cnstrLanguageName = System.Globalization.CultureInfo.CurrentCulture.Name;
         private static object _objectTimerLockTM = new object();
         private static object _objectTimerLock = new object();
-
-        internal partial class ClassInputCache
-        {
-            private const byte cnSOF = 0x5A;
-            private const byte cnEOF = 0xA5;
-            private const int cnHeaderLen = 6;
-            private const int cnOffEOF = 6;
-            private const int cnFramesSize = 20;
-            private byte m_uData1;
-            private UInt64 m_ulDataCounter;
-            private StructFrameHeader m_structFrameHeader = new StructFrameHeader();
-            private ClassDataCache m_classDataCache = new ClassDataCache();
-            private Byte[,] m_DataFromSc = new byte[cnFramesSize, CMatrix.cnRcvBuffSize];
-
-            public ClassInputCache()
-            {
-                M_nFrame = 0;
-                Empty();
-            }
-            private void Empty()
-            {
-                m_structFrameHeader = new StructFrameHeader();
-            }
-            public int M_nFrame { get; private set; }
-            public int Length { get { return m_structFrameHeader.m_nFrameLen; } }
-        }
     }
 }

@@ -90,11 +90,11 @@ namespace MPI
 				lock(_objectDataLock){
 					for(int i = 0; i < arrData.Length; ++i){
 						++m_ulDataCounter;
-						if(m_uData1 == cnSOF && arrData[i] == cnSOF){
-							m_uData1 = 0;
+						if(m_uDataPrevious == cnSOF && arrData[i] == cnSOF){
+							m_uDataPrevious = 0;
 							continue;
 						}
-						else if(m_uData1 == cnSOF){
+						else if(m_uDataPrevious == cnSOF){
 							if(m_classDataCache.IsFrame){
 								if(m_structFrameHeader.m_nFrameLen >= cnFramesSize){
 									m_structFrameHeader.m_nFrameIndex = (m_structFrameHeader.m_nFrameIndex + 1)%cnFramesSize;
@@ -110,12 +110,12 @@ namespace MPI
 							else m_classDataCache.Empty();	// kein ganzer Frame vor diesem SOF: verwerfen
 							m_classDataCache.Add(cnSOF);	// SOF des neuen Frames
 						}
-						if(m_uData1 == cnEOF && arrData[i] == cnEOF){
-							m_uData1 = 0;
+						if(m_uDataPrevious == cnEOF && arrData[i] == cnEOF){
+							m_uDataPrevious = 0;
 						}
 						else{
 							m_classDataCache.Add(arrData[i]);
-							m_uData1 = arrData[i];
+							m_uDataPrevious = arrData[i];
 						}
 					}//for
 				}//lock
@@ -137,6 +137,31 @@ namespace MPI
 					}
 				}//lock
 			}
+		}
+		internal partial class ClassInputCache
+		{
+			private const byte cnSOF = 0x5A;
+			private const byte cnEOF = 0xA5;
+			private const int cnHeaderLen = 6;
+			private const int cnOffEOF = 6;
+			private const int cnFramesSize = 20;
+			private byte m_uDataPrevious;
+			private UInt64 m_ulDataCounter;
+			private StructFrameHeader m_structFrameHeader = new StructFrameHeader();
+			private ClassDataCache m_classDataCache = new ClassDataCache();
+			private Byte[,] m_DataFromSc = new byte[cnFramesSize, CMatrix.cnRcvBuffSize];
+
+			public ClassInputCache()
+			{
+				M_nFrame = 0;
+				Empty();
+			}
+			private void Empty()
+			{
+				m_structFrameHeader = new StructFrameHeader();
+			}
+			public int M_nFrame { get; private set; }
+			public int Length { get { return m_structFrameHeader.m_nFrameLen; } }
 		}
 		#region ClassSimulatorFlag
 		internal class ClassSimulatorFlag{
