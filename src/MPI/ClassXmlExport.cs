@@ -347,9 +347,9 @@ namespace MPI
                             arrParListe = str.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
 
                             List<StructShowData> structShowListPrmData = new List<StructShowData>();
-                            foreach(string strParListe in arrParListe)
+                            foreach(string strParEntry in arrParListe)
                             {
-                                StructShowData structShowData = new StructShowData(strParListe.Trim(), strUnit2);
+                                StructShowData structShowData = new StructShowData(strParEntry.Trim(), strUnit2);
                                 structShowListPrmData.Add(structShowData);
                             }
                             structXmlParameter.structShowListPrmData = structShowListPrmData.ToArray();
