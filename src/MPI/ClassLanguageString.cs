@@ -58,7 +58,7 @@ namespace MPI
 
         private readonly static string[,] cnstrLanguage =
         {
-             //English                             Geman
+             //English                             German
              { "Mode",                               "Modus"},
              { "Modes",                              "Modi"},
              { "Date",                              "Datum"},

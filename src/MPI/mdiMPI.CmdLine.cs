@@ -37,8 +37,8 @@ namespace MPI
             bool boolUserSetting = false;
             if (objPar is StructThreadImportParameter)
             {
-                var structThreadImportParamerter = ((StructThreadImportParameter)objPar);
-                FormSlider formSlider = structThreadImportParamerter.m_formSlider;
+                var structThreadImportParameter = ((StructThreadImportParameter)objPar);
+                FormSlider formSlider = structThreadImportParameter.m_formSlider;
                 SetEnabledRemoveNode(false);
 
                 try
@@ -60,7 +60,7 @@ namespace MPI
 
                     formSlider.M_strInfo2 = ClassLanguageString.GetLanguageString(m_enLanguage, "Calculated Data");
 
-                    var arrStructXmlParameter = ClassXmlExport.Load(structThreadImportParamerter.m_strFilename);
+                    var arrStructXmlParameter = ClassXmlExport.Load(structThreadImportParameter.m_strFilename);
                     ClassDataSetTrace.Save(arrStructXmlParameter);
 
                     int nCountXmlLine = arrStructXmlParameter.Length;
