@@ -18,7 +18,7 @@ namespace MPI
 	public partial class mdiMPI : Form{
 
 		#region Member...
-		internal partial class ClassInputCache{
+		internal class ClassInputCache{
 			struct StructFrameHeader{
 				public int m_nFrameIndex;
 				public int m_nFrameLen;
@@ -137,9 +137,6 @@ namespace MPI
 					}
 				}//lock
 			}
-		}
-		internal partial class ClassInputCache
-		{
 			private const byte cnSOF = 0x5A;
 			private const byte cnEOF = 0xA5;
 			private const int cnHeaderLen = 6;
